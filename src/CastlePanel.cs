@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+/// <summary>
+/// Panel with no behaviour of its own beyond what BasePanel provides.
+/// </summary>
+public class CastlePanel : BasePanel
+{
+    
+}

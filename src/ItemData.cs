@@ -1,0 +1,128 @@
+using System;
+using SimpleJson;
+using UnityEngine;
+
+/// <summary>
+/// Balance entry for one item; only runes load past the basic fields, other types keep defaults and
+/// have no levels.
+/// </summary>
+public class ItemData : IDataStorageObject
+{
+	private int id;
+
+	public string name { get; private set; }
+
+	public string sprite { get; private set; }
+
+	public string icon { get; private set; }
+
+	public ItemType type { get; private set; }
+
+	public ItemQuality quality { get; private set; }
+
+	public TimeSpan runeLifeTime { get; private set; }
+
+	public string description { get; private set; }
+
+	public int workshopLevel { get; private set; }
+
+	public int order { get; private set; }
+
+	public string AnalyticsKey { get; private set; }
+
+	private ItemLevelData[] levels;
+
+	public string[] vFxCache;
+
+	public bool Init(JsonObject info)
+	{
+		id = info.Get<int>("id");
+		name = info.Get<string>("name");
+		AnalyticsKey = info.Get<string>("analyticsKey");
+		description = info.Get<string>("description");
+		string a = info.Get<string>("type");
+		// Type strings must match exactly in lowercase; any other value becomes ItemType.Unknown
+		// rather than failing.
+		switch (a)
+		{
+		case "weapon":
+			type = ItemType.Weapon;
+			break;
+		case "shield":
+			type = ItemType.Shield;
+			break;
+		case "armor":
+			type = ItemType.Armor;
+			break;
+		case "rune":
+			type = ItemType.Rune;
+			break;
+		default:
+			type = ItemType.Unknown;
+			break;
+		}
+		// Non-rune items stop here, so order, sprite, icon, lifetime and levels stay unset and
+		// GetInfoByLevel returns null for them.
+		if (type != ItemType.Rune)
+		{
+			return true;
+		}
+		order = info.Get<int>("inventoryOrder");
+		sprite = info.Get<string>("sprite");
+		icon = info.Get<string>("icon");
+		// Lifetime is given in whole days, e.g. 7 gives a seven-day TimeSpan.
+		runeLifeTime = TimeSpan.FromDays(info.Get<int>("lifetimeDays"));
+		if (info.ContainsKey("workshopLevel"))
+		{
+			workshopLevel = info.Get<int>("workshopLevel");
+		}
+		else
+		{
+			// -1 marks a rune with no workshop level requirement in the data.
+			workshopLevel = -1;
+		}
+		JsonArray jsonArray = info.Get<JsonArray>("levels");
+		levels = new ItemLevelData[jsonArray.Count];
+		for (int i = 0; i < jsonArray.Count; i++)
+		{
+			ItemLevelData itemLevelData = new ItemLevelData((JsonObject)jsonArray[i]);
+			levels[i] = itemLevelData;
+		}
+		if (info.ContainsKey("vFxCache"))
+		{
+			JsonArray jsonArray2 = (JsonArray)info["vFxCache"];
+			vFxCache = new string[jsonArray2.Count];
+			for (int j = 0; j < jsonArray2.Count; j++)
+			{
+				vFxCache[j] = SimpleJsonExtensions.ParseString(jsonArray2[j]);
+			}
+		}
+		else
+		{
+			vFxCache = null;
+		}
+		return true;
+	}
+
+	public int GetId()
+	{
+		return id;
+	}
+
+	/// <summary>
+	/// Returns null for a negative or out-of-range level, or when levels were never loaded, instead
+	/// of throwing.
+	/// </summary>
+	public ItemLevelData GetInfoByLevel(int level)
+	{
+		if (levels == null)
+		{
+			return null;
+		}
+		if (level >= 0 && level < levels.Length)
+		{
+			return levels[level];
+		}
+		return null;
+	}
+}

@@ -1,0 +1,66 @@
+using UnityEngine;
+
+namespace NativePlugins
+{
+    public class PaymentBase
+    {
+        /// <summary>
+        /// Set when a purchase starts and read on success for analytics; failure clears it.
+        /// </summary>
+        protected InAppLots.Lot processingInapp;
+
+        public delegate void Callback();
+
+        public static event Callback OnBuyInAppSuccess;
+        public static event Callback OnBuySubscribeSuccess;
+        public static event Callback OnBuyInAppFail;
+
+        public PaymentBase()
+        {
+        }
+
+        /// <summary>
+        /// Success does not clear processingInapp, so a later purchase with no lot set would reuse
+        /// it.
+        /// </summary>
+        protected void ProcessSuccessfulInapp()
+        {
+            if (processingInapp != null)
+            {
+                Analytics.TrackSapphiresIncomeShop(processingInapp);
+            }
+
+            Debug.Log("SUCCES");
+
+            if (OnBuyInAppSuccess != null)
+            {
+                OnBuyInAppSuccess();
+            }
+        }
+
+        protected void ProcessSuccessfulSubscribe()
+        {
+            Debug.Log("SUCCES");
+
+            if (OnBuySubscribeSuccess != null)
+            {
+                OnBuySubscribeSuccess();
+            }
+        }
+
+        protected void ProcessFailedInapp()
+        {
+            Debug.Log("FAIL");
+
+            processingInapp = null;
+
+            if (OnBuyInAppFail != null)
+            {
+                OnBuyInAppFail();
+            }
+
+            // Every failure path, including an uninitialised store, shows a localized alert.
+            UIManagerCamp.ShowAlert(I2.Loc.ScriptLocalization.Get("purchaseError"));
+        }
+    }
+}
