@@ -55,6 +55,14 @@ public class ItemsDataStorage : BaseDataStorage<ItemData>
 
         return null;
     }
+
+    public override void Reset()
+    {
+        // Emptied here so a reload does not list every rune twice.
+        workshopRunes.Clear();
+
+        base.Reset();
+    }
 }
 
 public class ItemsNewDataStorage : BaseDataStorage<ItemNewData>

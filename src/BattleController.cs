@@ -571,8 +571,7 @@ public static class BattleController
 
         if (spawnSlot != CharacterSlotIndex) //если призванный юнит это НЕ наш игровой персонаж
         {
-            // This checks the player card index even when the enemy side is spawning.
-            if (model.playerCardIndex != -1)
+            if ((side == PlayerSide.Player ? model.playerCardIndex : model.enemyCardIndex) != -1)
             {
                 var currentCard = Player.GetCurrentCard(model, side);
                 var cardInfo = BattleHelper.GetBattleCard(currentCard);

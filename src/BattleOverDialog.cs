@@ -1,10 +1,7 @@
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
-using PlayerDataSpace;
-using PlayerDataSpace.ChestData;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class BattleOverDialog : BasePanel
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DG.Tweening;
 using UnityEngine.EventSystems;
 
 public class CampBuilding : MonoBehaviour, IPointerClickHandler

@@ -4,7 +4,6 @@ using DG.Tweening;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Panel for one camp building at a time; the type field picks which building every reload, timer
@@ -452,12 +451,12 @@ public class CampBuildingPanel : BasePanel
 			currentLevel.levelLabel.text = string.Format(ScriptLocalization.Get("labelLevel"), data.levelNum);
 			currentLevel.statsNames.text = ScriptLocalization.Get("labelCapacity");
 			currentLevel.statsValues.text = data.capacity.ToString("F0");
-			currentLevel.UpdateImage(GameHelper.GetPathSiloSprite(data.levelNum, bigSizePath: true));
+			currentLevel.UpdateImage(GameHelper.GetPathSiloSprite(data.levelNum, full: true));
 			nextLevel.levelLabel.text = string.Format(ScriptLocalization.Get("labelLevel"), infoByLevel.levelNum);
 			nextLevel.statsNames.text = ScriptLocalization.Get("labelCapacity");
 			nextLevel.statsValues.text = infoByLevel.capacity.ToString("F0");
 			nextLevel.statsBonuses.text = $"+{infoByLevel.capacity - data.capacity:F0}";
-			nextLevel.UpdateImage(GameHelper.GetPathSiloSprite(infoByLevel.levelNum, bigSizePath: true));
+			nextLevel.UpdateImage(GameHelper.GetPathSiloSprite(infoByLevel.levelNum, full: true));
 			// Written before the state branches, so the running branch shows the full duration
 			// until the first timer tick replaces it.
 			upgradeTimeLabel.text = GameHelper.TimeSpanToString(data.upgradeTime, ":");
@@ -501,7 +500,7 @@ public class CampBuildingPanel : BasePanel
 			maxLevel.levelLabel.text = ScriptLocalization.Get("maxLevelLabel");
 			maxLevel.statsNames.text = ScriptLocalization.Get("labelCapacity");
 			maxLevel.statsValues.text = data.capacity.ToString("F0");
-			maxLevel.UpdateImage(GameHelper.GetPathSiloSprite(data.levelNum, bigSizePath: true));
+			maxLevel.UpdateImage(GameHelper.GetPathSiloSprite(data.levelNum, full: true));
 			upgradeExpRewardGroup.SetActive(value: false);
 		}
 	}

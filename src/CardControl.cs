@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
 using I2.Loc;
 
 /// <summary>
@@ -270,7 +269,7 @@ public class CardControl : MonoBehaviour
                 MasterCard.Instance.BuyCardOnSale(slotCard);
                 // Redraws right after buying so the copy count, bar and buttons match the new
                 // state.
-                UpdateCardInfo(slotCard, cardStatus);
+                UpdateCardInfo(slotCard, cardStatus, isDeckControl);
                 UpdateView(viewState);
                 break;
 
@@ -320,7 +319,7 @@ public class CardControl : MonoBehaviour
     /// </summary>
     public void RefreshView()
     {
-        UpdateCardInfo(slotCard, cardStatus);
+        UpdateCardInfo(slotCard, cardStatus, isDeckControl);
         UpdateView(viewState);
     }
 }

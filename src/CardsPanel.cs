@@ -35,6 +35,9 @@ public class CardsPanel : BasePanel
 
     private int _cachedDeckIndex;
 
+    /// <summary>Removes the tutorial listeners of the last show; run on hide.</summary>
+    private readonly List<Action> removeTutorialListeners = new List<Action>();
+
     public int cellInRow = 5;
 
     /// <summary>
@@ -118,9 +121,7 @@ public class CardsPanel : BasePanel
                         arrowType = TutorialHintArrow.TopCenter,
                         tutorialStep = TutorialStep.selectCard
                     };
-                    // Listeners are added on every show without being removed, so repeated shows
-                    // stack handlers on the same buttons.
-                    deckControl.border.GetComponent<Button>().onClick.AddListener(() => { step1.MarkAsCompleted(); });
+                    AddTutorialListener(deckControl.border.GetComponent<Button>(), step1);
                     var step2 = deckControl.buttons[0].GetComponent<TutorialStepUI>();
                     step2.steps = new TutorialStepObject[1];
                     step2.steps[0] = new TutorialStepObject
@@ -128,8 +129,7 @@ public class CardsPanel : BasePanel
                         arrowType = TutorialHintArrow.TopCenter,
                         tutorialStep = TutorialStep.showCardUpgrade
                     };
-                    deckControl.buttons[0].GetComponent<Button>().onClick
-                        .AddListener(() => { step2.MarkAsCompleted(); });
+                    AddTutorialListener(deckControl.buttons[0].GetComponent<Button>(), step2);
                 }
                 else if (deckControl.slotCard.GetId() == 101)
                 {
@@ -140,7 +140,7 @@ public class CardsPanel : BasePanel
                         arrowType = TutorialHintArrow.TopCenter,
                         tutorialStep = TutorialStep.replaceCard
                     };
-                    deckControl.buttons[0].GetComponent<Button>().onClick.AddListener(() => { step.MarkAsCompleted(); });
+                    AddTutorialListener(deckControl.buttons[0].GetComponent<Button>(), step);
                 }
             }
 
@@ -155,7 +155,7 @@ public class CardsPanel : BasePanel
                         arrowType = TutorialHintArrow.BotCenter,
                         tutorialStep = TutorialStep.selectCardSwap
                     };
-                    control.border.GetComponent<Button>().onClick.AddListener(() => { step1.MarkAsCompleted(); });
+                    AddTutorialListener(control.border.GetComponent<Button>(), step1);
                     var step2 = control.buttons[0].GetComponent<TutorialStepUI>();
                     step2.steps = new TutorialStepObject[1];
                     step2.steps[0] = new TutorialStepObject
@@ -163,7 +163,7 @@ public class CardsPanel : BasePanel
                         arrowType = TutorialHintArrow.BotCenter,
                         tutorialStep = TutorialStep.showDeck
                     };
-                    control.buttons[0].GetComponent<Button>().onClick.AddListener(() => { step2.MarkAsCompleted(); });
+                    AddTutorialListener(control.buttons[0].GetComponent<Button>(), step2);
                     break;
                 }
             }
@@ -172,6 +172,13 @@ public class CardsPanel : BasePanel
         {
             scrollView.enabled = true;
         }
+    }
+
+    private void AddTutorialListener(Button button, TutorialStepUI step)
+    {
+        UnityEngine.Events.UnityAction action = step.MarkAsCompleted;
+        button.onClick.AddListener(action);
+        removeTutorialListeners.Add(() => button.onClick.RemoveListener(action));
     }
 
     /// <summary>
@@ -187,6 +194,8 @@ public class CardsPanel : BasePanel
         CardInfoPanel.OnUpgradeCard -= OnCardUpgrade;
         CardsScrollRect.OnScrollBeginDrag -= DeselectActiveControl;
         prevControl = null;
+        removeTutorialListeners.ForEach(remove => remove());
+        removeTutorialListeners.Clear();
 
         if (_cachedDeckIndex != MasterCard.Instance.activeDeckIndex)
         {

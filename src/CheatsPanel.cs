@@ -1,21 +1,14 @@
 using System;
-using Daltator;
 using DG.Tweening;
-using EasyMobile;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
 using I2.Loc;
-using Plugins.Stores.Scripts;
 using SimpleJson;
 using TMPro;
 using UIWidgets;
 using UI.Clans;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Security;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Daltator;
 using I2.Loc;
 using SimpleJson;
 using TMPro;
@@ -538,7 +537,6 @@ public class CheatsPanelAddBot : BasePanel
 		jsonElements.Add("numOfWins", winsCount);
 		jsonElements.Add("honor", honor);
 		jsonElements.Add("equipmentCoefficient", avgItemLvl);
-		jsonElements.Add("cardsCoefficient", avgCardsLvl);
 
 
 		// cards construct 
@@ -612,10 +610,8 @@ public class CheatsPanelAddBot : BasePanel
 			cards.RemoveAt(randomIndex);
 		}
 
-		// The form average is recomputed from the random deck, but avgCardsLvl has already been
-		// written to "cardsCoefficient" above. The JSON therefore holds the value from before this
-		// deck was drawn.
 		UpdateAverageCardLevel();
+		jsonElements.Add("cardsCoefficient", avgCardsLvl);
 		
 		var cardsArray = new JsonArray();
 

@@ -332,13 +332,11 @@ public class ChestSlotControl : MonoBehaviour
         else
             UIManagerCamp.Instance.shopChests.BattleChest(chest);
 
-        // The slot is cleared before the view reloads, so the open event handlers get the slot's
-        // chest after PlaceChest has run.
         slotData.PlaceChest();
         ReloadView();
 
         if (OnChestOpen != null)
-            OnChestOpen(slotData.chest);
+            OnChestOpen(chest);
 
         RateGamePanel.OnChestWasOpened();
     }

@@ -230,9 +230,8 @@ public static class ComboManager
 
     static void DoSacrificeCombo(BattleModel model, UnitModel unit, ComboInfo combo)
     {
-        // The activator is not removed from the list here, so units[0] may be the activator
-        // itself.
         List<UnitModel> units = GetCreaturesOnField(model, unit.side, combo, model.comboActivatorUnit.creatureCardId);
+        RemoveActivatorUnit(model, units);
 
         // play remove FX
         SharedGameController.PlayComboEffect(new UnitModel[]{ units[0] }, null, combo);

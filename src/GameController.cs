@@ -6,7 +6,6 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;
-using UnityEngine.Purchasing;
 using DG.Tweening;
 
 public class GameController : MonoBehaviour
@@ -631,8 +630,7 @@ public class GameController : MonoBehaviour
             EventSystem.current.RaycastAll(cursor, results);
             if (results.Count>0)
             {
-                // The card is discarded only when released over an object tagged DiscardZone. If
-                // the raycast hits nothing, the card data is not cleared here.
+                // The card is discarded only when released over an object tagged DiscardZone.
                 if (results.Find(r => r.gameObject.CompareTag(DiscardZoneTag)).isValid)
                 {
                     BattleController.DiscardPlayerCard(battleModel, index);
@@ -642,8 +640,8 @@ public class GameController : MonoBehaviour
                         tutorialStep.MarkAsCompleted();
                     }
                 }
-                ClearCardData();
             }
+            ClearCardData();
             results.Clear();
         }
         _cardPosition = Vector3.zero;
@@ -714,6 +712,20 @@ public class GameController : MonoBehaviour
         isEnemyBot = data.Get<bool>("isBot");
     }
     #region Initialization Functions
+
+    /// <summary>
+    /// Battle info for a fight with no server: the tutorial's scripted opponent, or for a mirror
+    /// fight the player's own character as the opponent (its deck and items come from local data
+    /// in LoadBattleInfo), each with the battle config shipped for it.
+    /// </summary>
+    public static JsonObject LoadLocalBattleInfo()
+    {
+        bool tutorial = TutorialManager.Instance.IsTutorialActive();
+        JsonObject info = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(Resources.Load<TextAsset>(tutorial ? GameConfig.TutorialBattleConfigPath : GameConfig.MirrorFightConfigPath).text);
+        if (!tutorial)
+            info["opponent"] = new JsonObject { { "character", new JsonObject { { "id", PlayerProfile.Instance.characterInfo.id } } } };
+        return info;
+    }
 
     /// <summary>
     /// Builds the battle input. Offline uses mocked player data with a random seed; the tutorial
@@ -916,6 +928,8 @@ public class GameController : MonoBehaviour
 
     private void StopReplay()
     {
+        pauseUpdate = true;
+        gameOver = true;
         battleModel.isGameOver = true;
         OnWaitFinalSync();
         OnBattleOverEvent(battleResult);
@@ -1362,7 +1376,7 @@ public class GameController : MonoBehaviour
 
         if (Unit.IsCharacter(unitModel))
         {
-            unitview.AddEquipment(unitModel.side == PlayerSide.Player ? playerEquipmentVisual : enemyEquipmentVisual, isForDeath: false, isForHub: false);
+            unitview.AddEquipment(unitModel.side == PlayerSide.Player ? playerEquipmentVisual : enemyEquipmentVisual, forCharacterPanel: false, forPublic: false);
         }
 
         Transform tr;

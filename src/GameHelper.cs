@@ -401,7 +401,7 @@ public static class GameHelper
                             {
                                 propertys.Add(string.Format(fmtUnitItemSpecialDmgEffChance, i), FormatActionProperty(dmgInfo.effectsChance, (upDmgInfo != null ? upDmgInfo.effectsChance : 0), true));
                             }
-                            if (action.precision > 0)
+                            if (dmgInfo.precision > 0)
                             {
                                 propertys.Add(string.Format(fmtUnitItemSpecialDmgPrecision, i), FormatActionProperty(dmgInfo.precision, (upDmgInfo != null ? upDmgInfo.precision : 0), true));
                             }

@@ -23,10 +23,11 @@ public class InBattlePanel : BasePanel
         closeButton.SetActive(false);
         statusLabel.text = ScriptLocalization.Get("labelSeach");
 
-        // Offline mode, an active tutorial and mirror fights skip the server search and go to
-        // battle with no opponent info filled.
+        // Offline mode, an active tutorial and mirror fights skip the server search; the tutorial
+        // and mirror fights take their opponent info from the shipped configs.
         if (GameConfig.IsOfflineModeEnabled || TutorialManager.Instance.IsTutorialActive() || Cheats.IsMirrorFight)
         {
+            if (!GameConfig.IsOfflineModeEnabled) GameController.opponentBattleInfo = GameController.LoadLocalBattleInfo();
             StartCoroutine(SearchOfflineOpponent());
             return;
         }

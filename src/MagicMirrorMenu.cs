@@ -153,6 +153,7 @@ public class MagicMirrorMenu : BasePanel
                 Debug.Log(response);
                 var resp = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(response);
                 GameController.opponentBattleInfo = resp;
+                Hide();
                 SceneLoader.LoadScene(SceneType.Battle);
             },
             (string data, int code) =>

@@ -72,6 +72,7 @@ public class MasterCard
 		upgradeJob = null;
 		cardsSaleEndTime = DateTime.MinValue;
 		chestInStash = null;
+		hasActiveReloadAssortmentRequest = false;
 		_cardIdToBuy = -1;
 		_cardToBuyAmount = 0;
 	}
@@ -219,8 +220,8 @@ public class MasterCard
 
 	public void ReloadCardsAssortment()
 	{
-		// Only one assortment request runs at a time. The flag is cleared on success and on 503;
-		// after any other error it stays set and later calls return here.
+		// Only one assortment request runs at a time. The flag is cleared when the request ends,
+		// whether it succeeded or failed.
 		if (hasActiveReloadAssortmentRequest)
 			return;
 
@@ -245,9 +246,9 @@ public class MasterCard
 				OnCardsAssortmentReloaded();
 
 		}, delegate(string data, int code) { 
+			hasActiveReloadAssortmentRequest = false;
 			if (code == 503) 
 			{
-				hasActiveReloadAssortmentRequest = false;
 
 				if (OnGetCardsAssortmentFailed != null)
 					OnGetCardsAssortmentFailed();

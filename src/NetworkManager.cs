@@ -71,6 +71,7 @@ public class NetworkManager
     ApiVersion = null;
     _activeRequest = null;
     _requestOnHold = null;
+    _requestToRepeat = null;
     requestSeq = 0;
     _isBlocked = false;
   }
@@ -2034,7 +2035,13 @@ public class NetworkManager
           case (HTTPRequestStates.TimedOut):
             // A read timeout leaves _activeRequest set and returns before the queue is processed.
             // That keeps the queue stopped until Reconnect decides what happens to this request. A
-            // connection timeout is treated as an ordinary failure instead.
+            // connection timeout is treated as an ordinary failure instead, and so is a timed-out
+            // long poll, which holds no sequence number to recover.
+            if (gameRequest.isLPRequest)
+            {
+              failed = true;
+              break;
+            }
             Reconnect(gameRequest);
             return;
           default:
@@ -2184,11 +2191,13 @@ public class NetworkManager
       else
       {
         _chatRequest = request;
-        // Chat long-polls are cut off after 20 s. They do not pass through Reconnect because a
-        // read timeout is checked before the type of request.
+        // Chat long-polls are cut off after 20 s. A timed-out poll fails like any other request
+        // and does not pass through Reconnect.
         _chatRequest.Timeout = TimeSpan.FromSeconds(20);
         _chatRequest.Send();
         Debug.Log("~~> " + _chatRequest.Uri + " : #" + "CHAT REQUEST");
+        // The poll holds no slot, so the requests queued behind it go on.
+        ProcessRequestQueue();
       }
     }
 
@@ -2221,7 +2230,7 @@ public class NetworkManager
         {
           // Only a change in the major or minor part counts. For example, 1.4.2 to 1.4.3 does not
           // ask for a restart, but 1.4.2 to 1.5.0 does.
-          needReconnect = (sem.Major != ApiVersion.Major || sem.Minor != ApiVersion.Minor);
+          needReconnect = needReconnect || (sem.Major != ApiVersion.Major || sem.Minor != ApiVersion.Minor);
         }
       }
 

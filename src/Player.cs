@@ -70,8 +70,8 @@ public static class Player
 
 			// A character whose side is still discarding blocks the whole queue. It stays at the
 			// head of the list and is tried again on a later tick.
-			if ((Unit.IsCharacter (unit) && unit.side == PlayerSide.Player && model.playerDiscardState != DiscardState.Idle) ||
-				(Unit.IsCharacter (unit) && unit.side == PlayerSide.Enemy && model.enemyDiscardState != DiscardState.Idle)) {
+			if ((Unit.IsCharacter (unit) && unit.side == PlayerSide.Player && model.playerDiscardState != CardDiscardState.Idle) ||
+				(Unit.IsCharacter (unit) && unit.side == PlayerSide.Enemy && model.enemyDiscardState != CardDiscardState.Idle)) {
 				return;
 			}
 			model.activeUnit = unit;

@@ -143,7 +143,7 @@ public class PlayerCurrencyManager {
     }
 
     // returns true if have enough currency
-    public bool CanSpendCurrency(double amount, CurrencyType currency, bool redirectToShop) {
+    public bool CanSpendCurrency(double amount, CurrencyType currency, bool redirectToShop = true) {
         bool res = true;
         // A zero or negative amount is always affordable and never opens the shop. Active cheats
         // and unlisted currencies also pass.

@@ -666,15 +666,15 @@ public class PlayerItem
 
 		if (GetItemType () == ItemType.Rune) {
 
-			// A fully charged rune is rejected here; only a rune whose discharge has started and
-			// not run out counts as usable in battle.
-			if (state != PlayerItemState.Default) {
+			// A fully charged rune is usable, as is one whose discharge has started and not run
+			// out; BattleDataParser puts both in the battle.
+			if (state == PlayerItemState.RuneCharged) {
 
-				return false;
+				return true;
 
 			} 
 
-			if (GetRuneTimeToDischarge ().Equals (TimeSpan.Zero)) {
+			if (state != PlayerItemState.Default || GetRuneTimeToDischarge ().Equals (TimeSpan.Zero)) {
 
 				return false;
 

@@ -30,8 +30,9 @@ public class PrefabsPool : MonoBehaviour
         {
             // A missing resource makes obj null and nothing is registered, so a later GetUnit with
             // that name throws.
-            var obj = Instantiate(Resources.Load("Prefabs/Units/" + prefabName), transform, true) as GameObject;
-            if (obj == null) return;
+            var prefab = Resources.Load<UnitView>("Prefabs/Units/" + prefabName);
+            if (prefab == null) return;
+            var obj = Instantiate(prefab.gameObject, transform, true);
 
             obj.SetActive(false);
 
@@ -72,10 +73,10 @@ public class PrefabsPool : MonoBehaviour
     {
         if (!vFx.ContainsKey(prefabName))
         {
-            UnityEngine.Object effectObj = Resources.Load("FX/Prefab_Battle/" + prefabName);
+            BattleFX effectObj = Resources.Load<BattleFX>("FX/Prefab_Battle/" + prefabName);
             if (effectObj == null) return;
 
-            var obj = Instantiate(effectObj, transform, true) as GameObject;
+            var obj = Instantiate(effectObj.gameObject, transform, true);
             obj.SetActive(false);
 
             var fx = obj.GetComponent<BattleFX>();
@@ -118,10 +119,10 @@ public class PrefabsPool : MonoBehaviour
 
     public void LoadTextPool(Transform parent)
     {
-        UnityEngine.Object textObj = Resources.Load("Prefabs/GUI/Battle/" + _textPrefabName);
+        InfoTextImg textObj = Resources.Load<InfoTextImg>("Prefabs/GUI/Battle/" + _textPrefabName);
         for (int i = 0; i < _textPoolStartAmount; i++)
         {
-            var obj = (GameObject)Instantiate(textObj, parent);
+            var obj = Instantiate(textObj.gameObject, parent);
             obj.SetActive(false);
             textsPool.Add(obj);
         }
@@ -149,11 +150,11 @@ public class PrefabsPool : MonoBehaviour
             }
         }
 
-        // The pool grows by one when every text is busy. This new text is not marked inUse or
-        // reset.
-        UnityEngine.Object textObj = Resources.Load("Prefabs/GUI/Battle/" + _textPrefabName);
-        var newText = (GameObject)Instantiate(textObj, parent);
+        // The pool grows by one when every text is busy; the new text is claimed like a pooled one.
+        InfoTextImg textObj = Resources.Load<InfoTextImg>("Prefabs/GUI/Battle/" + _textPrefabName);
+        var newText = Instantiate(textObj.gameObject, parent);
         newText.SetActive(false);
+        newText.GetComponent<InfoTextImg>().inUse = true;
         newText.GetComponent<InfoTextImg>().msg.color = color;
         newText.GetComponent<InfoTextImg>().msg.text = text;
         newText.GetComponent<InfoTextImg>().audioClip = audioToPlay;

@@ -105,7 +105,7 @@ public static class SharedGameController
 		}
 	}
 	
-	public static void UnitReceivedManaInc (UnitModel unitModel, double value, bool crit)
+	public static void UnitReceivedManaInc (UnitModel unitModel, double value, bool crit = false)
 	{
 		if (OnUnitReceivedMana != null) {
 			OnUnitReceivedMana (unitModel, value, crit);
@@ -116,7 +116,7 @@ public static class SharedGameController
 	/// Mana loss goes through the same event as mana gain, with the value negated. Handlers tell
 	/// the two apart by sign.
 	/// </summary>
-	public static void UnitReceivedManaDec (UnitModel unitModel, double value, bool crit)
+	public static void UnitReceivedManaDec (UnitModel unitModel, double value, bool crit = false)
 	{
 		if (OnUnitReceivedMana != null) {
 			OnUnitReceivedMana (unitModel, -value, crit);
@@ -254,7 +254,7 @@ public static class SharedGameController
 		}
 	}
 
-	public static void PlayComboEffect (UnitModel[] fromUnits, UnitModel[] toUnits, ComboInfo combo, string fxName)
+	public static void PlayComboEffect (UnitModel[] fromUnits, UnitModel[] toUnits, ComboInfo combo, string fxName = null)
 	{
 		if (OnPlayComboEffect != null) {
 			OnPlayComboEffect (fromUnits, toUnits, combo, fxName);

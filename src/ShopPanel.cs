@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
 using I2.Loc;
-using ModestTree;
 using TMPro;
-using UIWidgets;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -295,9 +292,7 @@ public class ShopPanel : BasePanel
             return;
         }
         
-        selectedItemSlot = slot.shopData != null
-            ? slot.shopData
-            : slot.inAppData as IShopItem;
+        selectedItemSlot = (IShopItem)slot.shopData ?? (IShopItem)slot.inAppData ?? (IShopItem)slot.ChestData ?? slot.EpicChestData;
 
         if (prevSlot != null)
         {
@@ -357,7 +352,7 @@ public class ShopPanel : BasePanel
                 return 0;
             }
 
-            if (a.data.quality == Quality.Silver)
+            if (a.data.quality == CardQuality.Rare)
             {
                 return -1;
             }

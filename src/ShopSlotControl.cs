@@ -1,4 +1,3 @@
-using DG.Tweening;
 using TMPro;
 using UIWidgets;
 using UnityEngine;

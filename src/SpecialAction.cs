@@ -22,7 +22,7 @@ public static class SpecialAction
     /// clear targets themselves. An action type with no case here does nothing and leaves targets
     /// as they are.
     /// </summary>
-    public static void Apply( BattleModel model, UnitModel owner, BattleActionInfo action, BattleCardInfo cardInfo, double manaCost )
+    public static void Apply( BattleModel model, UnitModel owner, BattleActionInfo action, BattleCardInfo cardInfo = null, double manaCost = 0 )
     {
         switch ( action.type )
         {

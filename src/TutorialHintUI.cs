@@ -1,8 +1,5 @@
-using DG.Tweening;
-using Spine;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Tutorial hint box that locks the screen while enabled and points an arrow at the step's target.
@@ -140,10 +137,9 @@ public class TutorialHintUI : MonoBehaviour
     public void Show(TutorialStepBase tutor, TutorialStepObject stepObj)
     {
         gameObject.SetActive(true);
-        AdjustAnchorsAndPivot(stepObj.arrowType);
-        // Text sets the height before positioning, and the pivot was computed from the size before
-        // this resize.
+        // Text sets the height first, so the pivot and the position use the new size.
         SetText(stepObj.tutorialStep);
+        AdjustAnchorsAndPivot(stepObj.arrowType);
         SetPosition(tutor, stepObj);
         // Starts transparent; fading in is left to other code.
         canvasGroup.alpha = 0f;

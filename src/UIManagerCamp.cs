@@ -1,14 +1,8 @@
 using System;
 using System.Collections;
-using ValterenOnline;
-using Models;
-using Stores;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
-using ISX;
 
 
 public class UIManagerCamp : UIManagerBase
@@ -489,7 +483,7 @@ public class UIManagerCamp : UIManagerBase
             OnShowWaitPanel(show);
     }
 
-    public static void ShowAlert(string text, Action callbackOk, Action callbackCancel, ButtonsType btnsType)
+    public static void ShowAlert(string text, Action callbackOk = null, Action callbackCancel = null, ButtonsType btnsType = ButtonsType.Ok)
     {
         if (OnShowAlert != null)
             OnShowAlert(text, callbackOk, callbackCancel, btnsType);

@@ -171,13 +171,13 @@ public static class Unit
                 break;
             case UnitTurnState.ApplySpecialEnd:
                 if (tick == unit.stateTurnEndTick) {
-                    // For BuffAndAttack specials the unit picks a fresh enemy and switches to a
-                    // normal attack. The turn state is not changed here, so the Attack state
-                    // machine drives what follows.
-                    unit.willAttackAfterSpecial = WillAttackAfterSpecial(unit);
+                    // For BuffAndAttack specials the unit picks a fresh enemy and starts a normal
+                    // attack; the Attack state machine then ends the turn in FinishAttack.
+                    unit.willAttackAfterSpecial = WillAttackAfterSpecial(unit) && Player.GetAliveUnits(model, Player.GetOppositeSide(unit.side)).Count > 0;
                     if (unit.willAttackAfterSpecial) {
                         unit.targets = FindTargets(model, unit, Player.GetOppositeSide(unit.side), ActionTarget.Default, 1, -1);
                         unit.isSpecialAttack = false;
+                        SetState(model, unit, UnitState.Attack);
                     } else {
                         SetTurnState(model, unit, UnitTurnState.FinishAttack);
                     }
@@ -217,7 +217,9 @@ public static class Unit
                 }
                 break;
             case UnitTurnState.ComboStart:
-                SetTurnState(model, unit, UnitTurnState.ComboEnd);
+                if (tick == unit.stateTurnEndTick) {
+                    SetTurnState(model, unit, UnitTurnState.ComboEnd);
+                }
                 break;
             case UnitTurnState.ComboEnd:
                 if (tick == unit.stateTurnEndTick) {
@@ -1728,8 +1730,10 @@ public static class Unit
                     }
                 }
                 List<UnitModel> targetsByDamage = aliveUnits;
+                if (targetsByDamage.Count <= targetCount) {
+                    return targetsByDamage.ToArray();
+                }
                 List<UnitModel> targetsList2 = new List<UnitModel>();
-                // This loop never ends if fewer units that have damage are alive than targetCount.
                 while (targetsList2.Count < targetCount) {
                     UnitModel target = targetsByDamage[BattleHelper.RandomRange(model, 0, targetsByDamage.Count)];
                     if (targetsList2.IndexOf(target) < 0) {

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Random = UnityEngine.Random;
-using Spine.Unity;
 using Object = System.Object;
 
-[RequireComponent(typeof(AudioSource))]
+[RequireComponent(typeof(AudioSource), typeof(Canvas))]
 public class UnitView : MonoBehaviour
 {
 	public delegate void PlayFxOnUnit(UnitView unit, string fxName);

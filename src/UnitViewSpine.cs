@@ -163,8 +163,7 @@ public class UnitViewSpine : UnitView
         // 0.2 s of tweening.
         moveForwardDuration = (moveForwardEndTime - moveForwardStartTime) / animator.timeScale;
         moveBackwardDuration = (moveBackwardEndTime - moveBackwardStartTime) / animator.timeScale;
-        // Unlike the move durations, this one is not divided by timeScale.
-        bulletMoveDuration = hitMaxTime - startBulletTime;
+        bulletMoveDuration = (hitMaxTime - startBulletTime) / animator.timeScale;
 
         // Subscribed after the durations are computed, because HandleEvent uses
         // bulletMoveDuration.
@@ -994,7 +993,7 @@ public class UnitViewSpineElemF : UnitViewSpine
 
         // Stops 2.2 units short of the target: left of it for the bottom side, right of it
         // otherwise.
-        if (side == PlayerSide.Bottom)
+        if (side == PlayerSide.Player)
         {
             finalResult = new Vector3(targetPosition.x - visualPositionCorrection, targetPosition.y, targetPosition.z);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using TMPro;
 using I2.Loc;
 
@@ -522,7 +521,7 @@ public class WorkShopPanel : InventoryScreen
 
 		switch (currentTab)
 		{
-			case InventoryScrollTab.Amunition:
+			case InventoryScrollTab.Items:
 				if (isRuneUpgrading)
 					return;
 				break;

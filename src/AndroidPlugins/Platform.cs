@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 namespace AndroidPlugins
 {
@@ -212,10 +211,8 @@ namespace AndroidPlugins
                     }
                     else
                     {
-                        callback(false);
-                        // gameSave is cleared after the callback, so code run inside the callback
-                        // still sees it set.
                         gameSave = null;
+                        callback(false);
                     }
                 });
         }

@@ -187,6 +187,29 @@ namespace MobilePlugins
 
         #endregion
 
+        /// <summary>
+        /// A purchase the native side reports goes to the server as ProcessPurchase's does; it is
+        /// paid only when the server accepts it.
+        /// </summary>
+        public void OnPurchaseInapp(JsonObject data)
+        {
+            NetworkManager.Instance.MakeMePurchase(data.Get<string>("json"), data.Get<string>("signature"),
+                delegate(string response, int code)
+                {
+                    JsonObject reply = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
+                    if (reply != null && reply.ContainsKey("actualSapphires"))
+                    {
+                        PlayerCurrencyManager.Instance.UpdateActualSapphires(reply.Get<int>("actualSapphires"));
+                    }
+                    ProcessSuccessfulInapp();
+                },
+                delegate(string response, int code)
+                {
+                    ProcessFailedInapp();
+                    return true;
+                });
+        }
+
         private bool IsInitialized()
         {
             return m_StoreController != null && m_StoreExtensionProvider != null;

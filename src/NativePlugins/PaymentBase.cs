@@ -20,14 +20,15 @@ namespace NativePlugins
         }
 
         /// <summary>
-        /// Success does not clear processingInapp, so a later purchase with no lot set would reuse
-        /// it.
+        /// Success clears processingInapp after tracking, so a later delivery is not reported as
+        /// this lot.
         /// </summary>
         protected void ProcessSuccessfulInapp()
         {
             if (processingInapp != null)
             {
                 Analytics.TrackSapphiresIncomeShop(processingInapp);
+                processingInapp = null;
             }
 
             Debug.Log("SUCCES");

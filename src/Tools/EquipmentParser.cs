@@ -55,8 +55,8 @@ namespace Tools
 		public void SpawnUnit()
 		{
 			// The dropdown caption must equal a prefab name under Resources/Prefabs/Units; an
-			// unknown name leaves nothing to instantiate and the cast yields null.
-			GameObject go = Instantiate(Resources.Load("Prefabs/Units/" + charactersList.captionText.text), transform.parent) as GameObject;
+			// unknown name loads nothing to instantiate.
+			GameObject go = Instantiate(Resources.Load<UnitViewSpine>("Prefabs/Units/" + charactersList.captionText.text).gameObject, transform.parent);
 			go.transform.position = Vector3.zero;
 			unit = go.GetComponent<UnitViewSpine>();
 			unit.PrefabName = charactersList.captionText.text;
@@ -80,7 +80,7 @@ namespace Tools
 
 			// Items with no saved entry for this unit keep whatever transform the renderer already
 			// has.
-			if (json[jsonKey] != null)
+			if (json.ContainsKey(jsonKey))
 			{
 				JsonObject jo = (JsonObject)json[jsonKey];
 				
@@ -108,9 +108,9 @@ namespace Tools
 		public void PlayAttackAnimation(bool special)
 		{
 			if (special)
-				unit.PlayAttackSpecialAnimation();
+				unit.PlayAttackSpecialAnimation(null, 0f);
 			else
-				unit.PlayAttackNormalAnimation();
+				unit.PlayAttackNormalAnimation(null, 0f);
 		}
 		
 		public void PlayIdleAnimation()
@@ -153,8 +153,8 @@ namespace Tools
 
 			this.statusLabel.text = success ? "config updated" : "error";
 			// Status fades in over 0.25 s, holds 0.5 s, then fades out: about 1 s in all.
-			this.statusLabel.alpha = 0f;
 			this.statusLabel.color = success ? Color.green : Color.red;
+			this.statusLabel.alpha = 0f;
 			this.statusLabel.DOFade(1f, 0.25f).OnComplete(() => 
 			{
 				this.statusLabel.DOFade(0f, 0.25f).SetDelay(0.5f);
@@ -166,7 +166,7 @@ namespace Tools
 			string key = GenerateJsonKey(itemName);
 			
 			// Removed first so the add below does not hit an existing key.
-			if (json[key] != null)
+			if (json.ContainsKey(key))
 				json.Remove(key);
 			
 			JsonObject config = new JsonObject();

@@ -2,11 +2,9 @@ namespace Gameplay.Camp
 {
 	using System;
 	using System.Collections.Generic;
-	using Core.Stores;
 	using Gameplay.Camp.Buildings;
 	using UnityEngine;
 	using System.Collections;
-	using BubbleShooter.StaticData;
 	using Random = UnityEngine.Random;
 	
 	/// <summary>
@@ -74,8 +72,7 @@ namespace Gameplay.Camp
 			
 			if (chest.GetStatus() == ChestStatus.Decrypting)
 			{
-				// Any earlier decrypt coroutine is not stopped here, so a second start event
-				// leaves two loops writing to the same timer.
+				if (chestTask != null) StopCoroutine(chestTask);
 				chestTask = StartCoroutine(DoChestDecrtypting(chest));
 			}
 			else

@@ -1,10 +1,7 @@
 namespace Gameplay.Camp.Buildings
 {
-    using BubbleShooter.StaticData;
-    using DG.Tweening;
     using UnityEngine;
     using System.Collections;
-    using BubbleShooter.Utils;
 
     /// <summary>
     /// Camp building for the gold silo: its sprite, collider, sparkle and flag follow the silo

@@ -2,9 +2,6 @@ namespace Gameplay.Camp.Buildings
 {
 	using System;
 	using System.Collections;
-	using BubbleShooter.StaticData;
-	using Core.Stores;
-	using DG.Tweening;
 	using UnityEngine;
 	using Random = UnityEngine.Random;
 

@@ -1,11 +1,7 @@
 namespace Gameplay.Camp.Buildings
 {
-	using BubbleShooter.StaticData;
-	using Core.Stores;
-	using DG.Tweening;
 	using UnityEngine;
 	using System.Collections;
-	using BubbleShooter.Utils;
 	using Random = UnityEngine.Random;
 	
 	/// <summary>

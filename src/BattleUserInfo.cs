@@ -1,0 +1,9 @@
+public class BattleUserInfo
+{
+    public BattleUnitInfo characterInfo;
+    /// <summary>
+    /// Card level uids.
+    /// </summary>
+    public int[] deck;
+    public int sysId;
+}

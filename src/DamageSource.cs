@@ -1,0 +1,6 @@
+/// <summary>
+/// Where a hit came from; the rules pass null for every hit.
+/// </summary>
+public class DamageSource
+{
+}

@@ -1,0 +1,1 @@
+public enum ItemType { Unknown, Weapon, Shield, Armor, Rune }

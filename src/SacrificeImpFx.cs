@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Sacrifice combo: the floor effect under the sacrificed creature.
+/// </summary>
+public class SacrificeImpFx : BattleFX
+{
+    /// <summary>
+    /// Places the effect at the given pivot position before it plays.
+    /// </summary>
+    public void Setup(Vector3 position)
+    {
+        transform.position = position;
+    }
+}

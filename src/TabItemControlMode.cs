@@ -1,0 +1,1 @@
+public enum TabItemControlMode { withIcon, withoutIcon }

@@ -1,0 +1,26 @@
+using DG.Tweening;
+using UnityEngine;
+
+/// <summary>
+/// Totem Power combo: the shot that flies from the activator to the enemy character.
+/// </summary>
+public class TotemPowerShootFx : BattleFX
+{
+    public float flyTime = 0.5f;
+    private Vector3 target;
+
+    /// <summary>
+    /// Starts the effect at fromPos; PlayFX then moves it to toPos over flyTime.
+    /// </summary>
+    public void Setup(Vector3 fromPos, Vector3 toPos)
+    {
+        transform.position = fromPos;
+        target = toPos;
+    }
+
+    public override void PlayFX(float delay = 0)
+    {
+        base.PlayFX(delay);
+        transform.DOMove(target, flyTime).SetDelay(delay);
+    }
+}

@@ -1,0 +1,1 @@
+public enum UserSex { Male, Female }

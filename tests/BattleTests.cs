@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// A small battle data set registered straight into BattleHelper.battleData, and a driver that
+    /// runs BattleController tick by tick as GameController.FixedUpdate does.
+    /// </summary>
+    public static class BattleRig
+    {
+        public const int Summon = 1001, Bolt = 1002, Heal = 1003, Poison = 1004, Stun = 1005, Rage = 1006, Frost = 1007, Spark = 1008;
+        public const int PoisonEffect = 901, StunEffect = 902;
+
+        public static void Data()
+        {
+            var d = BattleHelper.battleData = new BattleData();
+            d.AddEffectInfo(new EffectInfo { uid = PoisonEffect, name = "Poison", type = EffectType.DoT, lifeTime = 2, damage = 5 });
+            d.AddEffectInfo(new EffectInfo { uid = StunEffect, name = "Stun", type = EffectType.Stun, lifeTime = 1, stun = true, stunChance = 100 });
+            d.AddEffectInfo(new EffectInfo { uid = -100, name = "SuddenDeath", type = EffectType.SuddenDeath, lifeTime = int.MaxValue, damage = 10, suddenDeathMultiplier = 2 });
+            var wolf = new BattleUnitInfo { animationName = "wolf", hasNormalAttack = true, hpMax = 20, damage = 4, manaMax = 5, specialActionUID = -1, deathActionUID = -1 };
+            Card(d, Summon, CardType.Creature, CardSchool.Forest, new BattleActionInfo { type = ActionType.Summon, manaCost = 1, targetType = ActionTarget.Self, targetCount = 1, creatureInfo = wolf, creaturesAmount = 1 });
+            Card(d, Bolt, CardType.Spell, CardSchool.Fire, new BattleActionInfo { type = ActionType.Damage, manaCost = 1, targetType = ActionTarget.Character, targetEnemy = true, targetCount = 1, damage = 12, ignoreMiss = true });
+            Card(d, Heal, CardType.Spell, CardSchool.Water, new BattleActionInfo { type = ActionType.Heal, manaCost = 1, targetType = ActionTarget.MinHP, targetCount = 1, healPoints = 8 });
+            Card(d, Poison, CardType.Spell, CardSchool.Death, new BattleActionInfo { type = ActionType.Effect, manaCost = 1, targetType = ActionTarget.Character, targetEnemy = true, targetCount = 1, ignoreMiss = true, effects = new List<int> { PoisonEffect } });
+            Card(d, Stun, CardType.Spell, CardSchool.Storm, new BattleActionInfo { type = ActionType.Effect, manaCost = 1, targetType = ActionTarget.Character, targetEnemy = true, targetCount = 1, ignoreMiss = true, effects = new List<int> { StunEffect } });
+            Card(d, Rage, CardType.Spell, CardSchool.Fire, new BattleActionInfo { type = ActionType.BuffAndAttack, manaCost = 1, targetType = ActionTarget.Self, targetCount = 1, damage = 6 });
+            Card(d, Frost, CardType.Spell, CardSchool.Water, new BattleActionInfo { type = ActionType.Damage, manaCost = 1, targetType = ActionTarget.Character, targetEnemy = true, targetCount = 1, damage = 3, ignoreMiss = true });
+            Card(d, Spark, CardType.Spell, CardSchool.Storm, new BattleActionInfo { type = ActionType.Damage, manaCost = 1, targetType = ActionTarget.Character, targetEnemy = true, targetCount = 1, damage = 3, ignoreMiss = true });
+            // Three cards of three schools in a row: +5 mana.
+            d.AddComboInfo(new ComboInfo { uid = 1, name = "Caleidoscope", type = ComboType.Caleidoscope, family = ComboFamily.DifferntShcools, minAmount = 3, param = 5, cards = new List<int>(), essentialCards = new List<int>() });
+        }
+
+        static void Card(BattleData d, int id, CardType type, CardSchool school, BattleActionInfo action)
+        {
+            action.uid = id * 10;
+            d.AddSpecialActionInfo(action);
+            d.AddBattleCardInfo(new BattleCardInfo { uid = id, id = id, actionUID = action.uid, cardType = type, cardSchool = school });
+        }
+
+        public static BattleUserInfo User(int sysId, double damage, params int[] deck)
+        {
+            var character = new BattleUnitInfo { animationName = "hero", hasNormalAttack = true, hpMax = 60, damage = damage, manaMax = 10, manaRegeneration = 1, specialActionUID = -1, deathActionUID = -1, equipment = new Dictionary<int, int>(), equipmentEffects = new List<int>(), pForce = 10, mForce = 20 };
+            return new BattleUserInfo { characterInfo = character, deck = deck, sysId = sysId };
+        }
+
+        public static BattleInfo Info(uint seed, BattleUserInfo player, BattleUserInfo enemy, int maxRounds = 10)
+        {
+            return new BattleInfo { playerInfo = player, enemyInfo = enemy, randomSeed = seed, enemySeed = seed + 1, maxRounds = maxRounds, maxSpawnPoints = 6 };
+        }
+
+        /// <summary>
+        /// What a battle left: the sync body, the rounds played and the recorded player inputs.
+        /// </summary>
+        public class Run
+        {
+            public BattleModel model;
+            public int rounds;
+            public List<int> discardTicks = new List<int>(), playedCards = new List<int>(), playedCardTick = new List<int>();
+            public string Sync { get { var vo = SharedGameController.GetSyncBody(model); return string.Join(";", vo.playerSpawnPoints.Concat(vo.enemySpawnPoints).Select(u => u == null ? "-" : u.hp + "/" + u.mp)) + vo.playerWon + vo.noWinner; } }
+        }
+
+        /// <summary>
+        /// Runs a battle as GameController.FixedUpdate does. Live: on the player's wait, pick(model)
+        /// gives the card index (-1 ends the turn) and the inputs are recorded. Replay: the recorded
+        /// inputs of a previous run are fed in at each round start, as WatchReplay does.
+        /// </summary>
+        public static Run Play(BattleInfo info, Func<BattleModel, int> pick, Run replayOf = null, int maxRounds = 60, Action<BattleModel, int> onTick = null)
+        {
+            var run = new Run { model = BattleController.CreateBattleModel(info) };
+            var m = run.model;
+            if (replayOf != null) { m.playerDiscardTick = replayOf.discardTicks[0]; m.playerCardIndex = replayOf.playedCards[0]; m.playerCardTick = replayOf.playedCardTick[0]; }
+            int tick = 0; bool picked = false;
+            for (int total = 0; total < maxRounds * 3000 && !m.isGameOver; total++)
+            {
+                tick++;
+                BattleController.UpdateRound(m, tick);
+                if (onTick != null) onTick(m, tick);
+                if (m.isGameOver) break;
+                if (replayOf == null && !picked && m.roundState == RoundState.WaitPlayerTurn)
+                {
+                    picked = true;
+                    BattleController.SetCardIndex(m, pick(m));
+                }
+                if (m.roundState == RoundState.RoundEnded)
+                {
+                    run.rounds++;
+                    if (replayOf == null)
+                    {
+                        run.discardTicks.Add(m.playerDiscardTick); run.playedCards.Add(m.playerCardIndex); run.playedCardTick.Add(m.playerCardTick);
+                        m.playerDiscardTick = -1; m.playerCardIndex = -1; m.playerCardTick = 0;
+                    }
+                    else
+                    {
+                        m.playerDiscardTick = replayOf.discardTicks[run.rounds]; m.playerCardIndex = replayOf.playedCards[run.rounds]; m.playerCardTick = replayOf.playedCardTick[run.rounds];
+                    }
+                    m.enemyDiscardTick = -1; m.enemyCardIndex = -1;
+                    tick = 0; picked = false;
+                    m.roundState = RoundState.Start;
+                    if (run.rounds >= maxRounds) break;
+                }
+            }
+            if (replayOf == null) { run.discardTicks.Add(m.playerDiscardTick); run.playedCards.Add(m.playerCardIndex); run.playedCardTick.Add(m.playerCardTick); }
+            return run;
+        }
+
+        /// <summary>
+        /// The first card in the hand the player's character can pay for, else -1.
+        /// </summary>
+        public static int Affordable(BattleModel m)
+        {
+            var c = Player.GetCharacter(m, PlayerSide.Player);
+            for (int i = 0; i < 3; i++)
+            {
+                var card = BattleHelper.GetBattleCard(m.playerCards[i]);
+                if (Player.GetCharacterCardManacost(m, c, BattleHelper.GetSpecialActionInfo(card.actionUID), card) <= c.mp) return i;
+            }
+            return -1;
+        }
+
+    }
+
+    [Collection("Engine")]
+    public class BattleTests
+    {
+        public BattleTests() { UnityEngine.EngineLoop.Reset(); BattleRig.Data(); }
+
+        static readonly int[] Deck = { BattleRig.Summon, BattleRig.Bolt, BattleRig.Heal, BattleRig.Poison, BattleRig.Summon, BattleRig.Bolt, BattleRig.Heal, BattleRig.Poison };
+
+        static BattleUserInfo Fighter(int sysId, double damage)
+        {
+            var u = BattleRig.User(sysId, damage, (int[])Deck.Clone());
+            u.characterInfo.critChance = 20; u.characterInfo.critMultiplier = 50; u.characterInfo.avoidChance = 10;
+            return u;
+        }
+
+        [Fact]
+        public void BattleRunsToAWinnerAndReplaysTheSame()
+        {
+            var info = BattleRig.Info(12345, Fighter(7, 6), Fighter(8, 5));
+            var live = BattleRig.Play(info, BattleRig.Affordable);
+            Assert.True(live.model.isGameOver);
+            var pc = Player.GetCharacter(live.model, PlayerSide.Player); var ec = Player.GetCharacter(live.model, PlayerSide.Enemy);
+            bool playerDown = pc == null || pc.isDead, enemyDown = ec == null || ec.isDead;
+            Assert.True(playerDown || enemyDown);
+            Assert.Equal(!playerDown, BattleController.IsPlayerWon(live.model));
+
+            var info2 = BattleRig.Info(12345, Fighter(7, 6), Fighter(8, 5));
+            var replay = BattleRig.Play(info2, null, live);
+            Assert.Equal(live.rounds, replay.rounds);
+            Assert.Equal(live.Sync, replay.Sync);
+            Assert.Equal(live.model.randomCounter, replay.model.randomCounter);
+        }
+
+        [Fact]
+        public void CreatureCardSummonsAUnit()
+        {
+            var info = BattleRig.Info(1, BattleRig.User(7, 0, BattleRig.Summon, BattleRig.Summon, BattleRig.Summon, BattleRig.Summon), BattleRig.User(8, 0, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal));
+            var run = BattleRig.Play(info, m => 0, maxRounds: 1);
+            var wolf = run.model.playerSpawnPoints[1];
+            Assert.NotNull(wolf);
+            Assert.Equal("wolf", wolf.animationName);
+            Assert.Equal(BattleRig.Summon, wolf.creatureCardId);
+            Assert.Equal(CardSchool.Forest, wolf.school);
+            Assert.Equal(0, Player.GetCharacter(run.model, PlayerSide.Player).mp);
+        }
+
+        [Fact]
+        public void SpellDealsDamageAndHeals()
+        {
+            var info = BattleRig.Info(2, BattleRig.User(7, 0, BattleRig.Bolt, BattleRig.Bolt, BattleRig.Bolt, BattleRig.Bolt), BattleRig.User(8, 0, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal));
+            var run = BattleRig.Play(info, m => 0, maxRounds: 1);
+            var enemy = Player.GetCharacter(run.model, PlayerSide.Enemy);
+            // 12 damage, then the enemy's heal of 8 (it starts with the 1 mana it needs).
+            Assert.Equal(56, enemy.hp);
+        }
+
+        [Fact]
+        public void EffectTicksAndExpires()
+        {
+            var info = BattleRig.Info(3, BattleRig.User(7, 0, BattleRig.Poison, BattleRig.Poison, BattleRig.Poison, BattleRig.Poison), BattleRig.User(8, 0, BattleRig.Frost, BattleRig.Frost, BattleRig.Frost, BattleRig.Frost));
+            var hp = new List<double>();
+            BattleRig.Play(info, m => m.roundCounter == 1 ? 0 : -1, maxRounds: 3, onTick: (m, t) => { if (m.roundState == RoundState.RoundEnded) hp.Add(Player.GetCharacter(m, PlayerSide.Enemy).hp); });
+            // Poison (5 a turn, 2 turns): on cast, at the next turn, then gone.
+            Assert.Equal(new double[] { 55, 50, 50 }, hp);
+        }
+
+        [Fact]
+        public void StunnedUnitSkipsItsTurn()
+        {
+            var info = BattleRig.Info(4, BattleRig.User(7, 0, BattleRig.Stun, BattleRig.Stun, BattleRig.Stun, BattleRig.Stun), BattleRig.User(8, 0, BattleRig.Frost, BattleRig.Frost, BattleRig.Frost, BattleRig.Frost));
+            var run = BattleRig.Play(info, m => 0, maxRounds: 1);
+            Assert.Equal(60, Player.GetCharacter(run.model, PlayerSide.Player).hp);
+            Assert.Empty(Player.GetCharacter(run.model, PlayerSide.Enemy).effects);
+        }
+
+        [Fact]
+        public void ThreeSchoolsInARowFireTheCaleidoscopeCombo()
+        {
+            var info = BattleRig.Info(5, BattleRig.User(7, 0, BattleRig.Bolt, BattleRig.Frost, BattleRig.Spark, BattleRig.Poison), BattleRig.User(8, 0, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal));
+            info.playerInfo.characterInfo.manaRegeneration = 0;
+            info.playerInfo.characterInfo.manaValue = 3;
+            var played = new List<CardSchool>();
+            int comboStartTicks = 0, fired = 0;
+            // Each round a card of a school not played yet (the four cards have four schools).
+            Func<BattleModel, int> pick = m =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    var school = BattleHelper.GetBattleCard(m.playerCards[i]).cardSchool;
+                    if (!played.Contains(school)) { played.Add(school); return i; }
+                }
+                return -1;
+            };
+            var run = BattleRig.Play(info, pick, maxRounds: 3, onTick: (m, t) =>
+            {
+                var c = Player.GetCharacter(m, PlayerSide.Player);
+                if (c.turnState == UnitTurnState.ComboStart) comboStartTicks++;
+                if (m.combosToPlay.Count > 0) fired = 1;
+            });
+            Assert.Equal(1, fired);
+            // 3 mana spent, 5 back from the combo.
+            Assert.Equal(5, Player.GetCharacter(run.model, PlayerSide.Player).mp);
+            // Fault 1: ComboStart waits its 100 ticks before ComboEnd.
+            Assert.True(comboStartTicks >= 99, "ComboStart lasted " + comboStartTicks + " ticks");
+        }
+
+        [Fact]
+        public void MirrorFightPlaysTheOwnDeckOnBothSides()
+        {
+            var me = BattleRig.User(7, 6, Deck);
+            var mirror = BattleRig.User(7, 6, (int[])Deck.Clone());
+            var info = BattleRig.Info(BattleHelper.GetSeedByCharacterId(7), me, mirror);
+            var run = BattleRig.Play(info, BattleRig.Affordable);
+            Assert.True(run.model.isGameOver);
+            Assert.Equal(Deck.OrderBy(x => x), run.model.enemyCards.OrderBy(x => x));
+        }
+
+        // Fault 2: a BuffAndAttack special ends in the normal attack; before, the round stalled.
+        [Fact]
+        public void BuffAndAttackSpecialAttacksAndEndsTheTurn()
+        {
+            var info = BattleRig.Info(6, BattleRig.User(7, 4, BattleRig.Rage, BattleRig.Rage, BattleRig.Rage, BattleRig.Rage), BattleRig.User(8, 0, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal));
+            info.playerInfo.characterInfo.critChance = 0; info.enemyInfo.characterInfo.avoidChance = 0;
+            var run = BattleRig.Play(info, m => m.roundCounter == 1 ? 0 : -1, maxRounds: 1);
+            Assert.Equal(1, run.rounds);
+            // 4 damage + 6 bonus; the enemy heals 8 of it back in its turn.
+            Assert.Equal(58, Player.GetCharacter(run.model, PlayerSide.Enemy).hp);
+        }
+
+        // Fault 3: HasNormalAttack targets with fewer such units than targetCount returns them all.
+        [Fact]
+        public void HasNormalAttackTargetsWithFewUnitsReturns()
+        {
+            var m = BattleController.CreateBattleModel(BattleRig.Info(7, BattleRig.User(7, 5, Deck), BattleRig.User(8, 5, (int[])Deck.Clone())));
+            var task = Task.Run(() => Unit.FindTargets(m, Player.GetCharacter(m, PlayerSide.Player), PlayerSide.Enemy, ActionTarget.HasNormalAttack, 3, -1));
+            Assert.True(task.Wait(3000), "FindTargets never returned");
+            Assert.Single(task.Result);
+        }
+
+        // Fault 4: the Sacrifice combo absorbs another imp, never the activator itself.
+        [Fact]
+        public void SacrificeComboAbsorbsAnotherCreature()
+        {
+            var m = BattleController.CreateBattleModel(BattleRig.Info(8, BattleRig.User(7, 5, Deck), BattleRig.User(8, 5, (int[])Deck.Clone())));
+            var succa = new BattleUnitInfo { animationName = "succa", hpMax = 30, damage = 6, specialActionUID = -1, deathActionUID = -1 };
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 777, type = ActionType.Summon, creatureInfo = succa, creaturesAmount = 1 });
+            var imp = new BattleUnitInfo { animationName = "imp", hpMax = 10, damage = 2, specialActionUID = 777, deathActionUID = -1 };
+            var activator = BattleController.SpawnUnit(m, PlayerSide.Player, imp, -1);
+            var other = BattleController.SpawnUnit(m, PlayerSide.Player, imp, -1);
+            activator.creatureCardId = other.creatureCardId = 55;
+            m.comboActivatorUnit = activator;
+            m.combosToPlay.Add(new ComboInfo { name = "Sacrifice", type = ComboType.Sacrifice, family = ComboFamily.Creatures, cards = new List<int> { 55 }, essentialCards = new List<int> { 55 }, minAmount = 2 });
+            ComboManager.DoCombo(m, Player.GetCharacter(m, PlayerSide.Player));
+            Assert.DoesNotContain(other, m.playerSpawnPoints);
+            Assert.Equal("succa", m.playerSpawnPoints[activator.slotId].animationName);
+        }
+
+        // Fault 5: an enemy summon in a replay (player card preset, enemy card not yet picked).
+        [Fact]
+        public void EnemySpawnReadsTheEnemyCardIndex()
+        {
+            var m = BattleController.CreateBattleModel(BattleRig.Info(9, BattleRig.User(7, 5, Deck), BattleRig.User(8, 5, (int[])Deck.Clone())));
+            m.playerCardIndex = 0; m.enemyCardIndex = -1;
+            var wolf = BattleController.SpawnUnit(m, PlayerSide.Enemy, new BattleUnitInfo { animationName = "wolf", hpMax = 5, specialActionUID = -1, deathActionUID = -1 }, -1);
+            Assert.Equal(-1, wolf.creatureCardId);
+        }
+    }
+}

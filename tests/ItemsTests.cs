@@ -1,0 +1,287 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Tests.TestHost;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue 9: workshop upgrade, rune charge, disenchant, rune slots and the equipment loaded at the
+    /// start (replies: TestHost.StartData — item 101 equipped, item 102 in the inventory, rune 11
+    /// charged in slot 0, rune 12 discharged in the inventory, one opened rune slot).
+    /// </summary>
+    [Collection("Engine")]
+    public class ItemsTests : IDisposable
+    {
+        /// <summary>Hides what a test showed, so no hidden-away panel keeps static handlers.</summary>
+        public void Dispose()
+        {
+            if (UIManagerCamp.Instance != null) UIManagerCamp.Instance.HideAllDialogs();
+        }
+
+        static PlayerItemsManager Items => PlayerItemsManager.Instance;
+        static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
+
+        static PlayerItem ById(int dbId) =>
+            Items.inventory.Concat(Items.equipmentItems).Concat(Items.equipmentRunes).First(i => i.dbId == dbId);
+
+        /// <summary>The nine stat rows the scene holds (the engine leaves such arrays empty).</summary>
+        internal static ShopLotPanel.ItemStat[] StatRows() => Enumerable.Range(0, 9).Select(i => new ShopLotPanel.ItemStat
+        {
+            title = new GameObject("title").AddComponent<TMPro.TextMeshProUGUI>(),
+            value = new GameObject("value").AddComponent<TMPro.TextMeshProUGUI>(),
+            itemStatObject = new GameObject("stat")
+        }).ToArray();
+
+        static WorkShopPanel OpenWorkshop()
+        {
+            var panel = UIManagerCamp.Instance.workshopPanel;
+            panel.itemStats = StatRows();
+            panel.itemUpStats = StatRows();
+            panel.Show();
+            return panel;
+        }
+
+        /// <summary>Drags a list slot holding the item onto the workshop slot.</summary>
+        static void DropInWorkshop(WorkShopPanel panel, PlayerItem item)
+        {
+            var slot = new GameObject("listSlot").AddComponent<InventorySlotControl>();
+            slot.UpdateInfo(item);
+            panel.upSlot.rectTransform.sizeDelta = new Vector2(100, 100);
+            var p = panel.upSlot.rectTransform.position;
+            Assert.True(panel.DropItemOnSlot(slot, new Vector2(p.x, p.y)));
+            Assert.Same(item, Items.GetWorkshopWaitItem());
+        }
+
+        static int Sent(string path) => Requests(path).Count;
+
+        /// <summary>
+        /// The start with this class's items (item 101 equipped, 102 in the inventory, rune 11 charged
+        /// in slot 0, rune 12 discharged, one opened rune slot), tutorials done, plain replies for the
+        /// item requests.
+        /// </summary>
+        internal static void Start()
+        {
+            var replies = new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["api/runes/list"] = "{\"runes\":[{\"dbId\":11,\"itemId\":1,\"slotNum\":0,\"decayLastSnapshotTs\":0,\"decayLastSnapshotValue\":-1},"
+                    + "{\"dbId\":12,\"itemId\":2,\"slotNum\":-1,\"decayLastSnapshotTs\":1,\"decayLastSnapshotValue\":-1}]}",
+                ["api/runes/slots"] = "{\"openedSlots\":1}",
+                ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},"
+                    + "{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}],\"workshopItem\":null}",
+                ["api/character"] = "{\"tutorialStage\":" + (int)TutorialGroup.upgrading + "," + StartData["api/character"].Substring(1),
+            };
+            var saved = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (var kv in replies)
+            {
+                saved[kv.Key] = StartData.TryGetValue(kv.Key, out var v) ? v : null;
+                StartData[kv.Key] = kv.Value;
+            }
+            try { TestHost.Start(); }
+            finally
+            {
+                foreach (var kv in saved)
+                    if (kv.Value == null) StartData.Remove(kv.Key); else StartData[kv.Key] = kv.Value;
+            }
+            // the scene keeps its dialogs inactive until shown
+            foreach (var f in typeof(UIManagerCamp).GetFields())
+                if (typeof(BasePanel).IsAssignableFrom(f.FieldType) && f.GetValue(UIManagerCamp.Instance) is BasePanel panel && panel.gameObject.activeSelf)
+                    panel.gameObject.SetActive(false);
+            foreach (var p in new[] { "items/upgrade", "items/upgrade-instantly", "items/cancel-upgrade", "items/take-upgraded", "items/break",
+                "items/swap", "runes/charge", "runes/charge-instantly", "runes/take-charged", "runes/cancel-charge", "runes/equip", "runes/unequip",
+                "runes/swap", "runes/buy-slot" })
+                Server.SetResponse("api/" + p, "{}");
+        }
+
+        [Fact]
+        public void UpgradeItemStartSpeedUpTake()
+        {
+            Start();
+            var panel = OpenWorkshop();
+            var item = ById(2);
+            double dust = Money.Dust, sapphires = Money.sapphiresAmount;
+            DropInWorkshop(panel, item);
+            Assert.DoesNotContain(item, Items.GetInventoryItemsEquipment(true));
+
+            panel.OnButtonUpgrade();
+            Assert.Equal(PlayerItemState.OnUpgrade, item.state);
+            Assert.Equal(dust - item.UpgradeDust, Money.Dust);
+            Assert.True(RunUntil(() => Sent("/api/items/upgrade") == 1));
+            Assert.Equal("?id=2", Requests("/api/items/upgrade")[0].Query);
+
+            panel.OnButtonUpgrade();
+            Assert.Equal(PlayerItemState.Upgraded, item.state);
+            Assert.True(Money.sapphiresAmount < sapphires);
+            Assert.True(RunUntil(() => Sent("/api/items/upgrade-instantly") == 1));
+
+            int exp = PlayerProfile.Instance.Experience;
+            panel.OnButtonUpgrade();
+            Assert.Equal(1, item.level);
+            Assert.Equal(PlayerItemState.Default, item.state);
+            Assert.Null(Items.GetWorkShopActiveItem());
+            Assert.True(PlayerProfile.Instance.Experience > exp || PlayerProfile.Instance.Level > 1);
+            Assert.True(RunUntil(() => Sent("/api/items/take-upgraded") == 1));
+            Assert.Contains(item, Items.GetInventoryItemsEquipment(true));
+        }
+
+        [Fact]
+        public void CancelUpgradeLeavesTheItemWaiting()
+        {
+            Start();
+            var panel = OpenWorkshop();
+            var item = ById(2);
+            DropInWorkshop(panel, item);
+            panel.OnButtonUpgrade();
+            Assert.Equal(PlayerItemState.OnUpgrade, item.state);
+
+            panel.OnButtonCancelUpgrade();
+            UIManagerCamp.Instance.alertPanel.OnButtonOk();
+            Assert.Equal(PlayerItemState.Default, item.state);
+            Assert.Null(Items.GetWorkShopActiveItem());
+            Assert.Same(item, Items.GetWorkshopWaitItem());
+            Assert.True(RunUntil(() => Sent("/api/items/cancel-upgrade") == 1));
+        }
+
+        [Fact]
+        public void ChargeRuneAndTakeIt()
+        {
+            Start();
+            var panel = OpenWorkshop();
+            panel.OnTabSelected((int)InventoryScrollTab.Runes);
+            var rune = ById(12);
+            Assert.True(rune.CanUpgradeOrCharge());
+            DropInWorkshop(panel, rune);
+
+            panel.OnButtonUpgrade();
+            Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
+            Assert.True(Items.IsRune());
+            Assert.True(RunUntil(() => Sent("/api/runes/charge") == 1));
+            panel.OnButtonUpgrade();
+            Assert.True(RunUntil(() => Sent("/api/runes/charge-instantly") == 1));
+            panel.OnButtonUpgrade();
+            Assert.Equal(PlayerItemState.RuneCharged, rune.state);
+            Assert.True(RunUntil(() => Sent("/api/runes/take-charged") == 1));
+            Assert.Contains(rune, Items.GetInventoryItems(ItemType.Rune));
+        }
+
+        [Fact]
+        public void DisenchantBreaksTheWaitingItemForDust()
+        {
+            Start();
+            var panel = OpenWorkshop();
+            var item = ById(2);
+            double dust = Money.Dust;
+            int gain = Mathf.CeilToInt(item.UpgradeDust * 0.2f);
+            DropInWorkshop(panel, item);
+
+            panel.OnButtonDisenchant();
+            Assert.True(RunUntil(() => !Items.inventory.Contains(item)));
+            Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
+            Assert.Equal(dust + gain, Money.Dust);
+            Assert.Null(Items.GetWorkshopWaitItem());
+            Assert.Null(panel.upSlot.playerItem);
+        }
+
+        [Fact]
+        public void RuneSlotsShowEquipAndBuy()
+        {
+            Start();
+            var info = UIManagerCamp.Instance.runeInfoPanel;
+            var runeSlot = new GameObject("runeSlot").AddComponent<InventorySlotControl>();
+            runeSlot.runeSlot = 0;
+            runeSlot.OnPointerDown(null); // a tap on the character's rune slot 0
+            Assert.True(info.gameObject.activeSelf);
+            Assert.Equal(0, info.runeSlot);
+            Assert.Same(ById(11), info.shownRune);
+
+            info.OnButtonAction(); // unequip
+            Assert.Null(Items.GetRuneInSlot(0));
+            Assert.True(RunUntil(() => Sent("/api/runes/unequip") == 1));
+
+            info.Show(1); // locked: price of the second slot
+            Assert.Null(info.shownRune);
+            double sapphires = Money.sapphiresAmount;
+            info.OnButtonAction();
+            Assert.True(Items.IsRuneSlotOpened(1));
+            Assert.Equal(sapphires - GameData.Instance.slotsUnlockPrices.runeSecondSlot, Money.sapphiresAmount);
+            Assert.True(RunUntil(() => Sent("/api/runes/buy-slot") == 1));
+
+            // now opened and empty: the charged rune 11 is offered (the discharged 12 is not)
+            Assert.Same(ById(11), info.shownRune);
+            info.OnButtonAction();
+            Assert.Same(ById(11), Items.GetRuneInSlot(1));
+            Assert.True(RunUntil(() => Sent("/api/runes/equip") == 1));
+            Assert.Equal("?id=11&slot=1", Requests("/api/runes/equip")[0].Query);
+        }
+
+        [Fact]
+        public void LockedThirdSlotCannotBeBoughtBeforeTheSecond()
+        {
+            Start();
+            Assert.False(Items.BuyRuneSlot(2));
+            Assert.False(Items.IsRuneSlotOpened(2));
+            Assert.Empty(Requests("/api/runes/buy-slot"));
+        }
+
+        [Fact]
+        public void EquipmentLoadedAtStartGoesIntoTheBattle()
+        {
+            Start();
+            Assert.Equal(101, Items.equipmentItems.Single().itemId);
+            Assert.Equal(1, Items.equipmentRunes.Single().itemId);
+            Assert.Equal(PlayerItemState.RuneCharged, Items.equipmentRunes[0].state);
+            var info = BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now());
+            Assert.True(info.characterInfo.equipment.ContainsKey(101));
+            Assert.True(info.characterInfo.equipment.ContainsKey(1));
+        }
+
+        /// <summary>Fault 6: a fully charged rune goes into the battle, so it must get its rune view too.</summary>
+        [Fact]
+        public void ChargedRuneInTheBattleIsAvailableForItsView()
+        {
+            Start();
+            var rune = Items.equipmentRunes[0];
+            Assert.True(rune.IsAvailableForBattle(ServerTime.Instance.Now()));
+            Assert.True(rune.IsAvailableInBattle());
+        }
+
+        [Fact]
+        public void EquipItemSwapsTheGearOfThatType()
+        {
+            Start();
+            var sword = ById(1);
+            Items.AddItemToInventory(104, 30, 0); // a second weapon
+            var other = ById(30);
+            Items.EquipItem(other);
+            Assert.Contains(other, Items.equipmentItems);
+            Assert.Contains(sword, Items.inventory);
+            Assert.True(RunUntil(() => Requests("/api/items/swap").Count == 1));
+            Assert.Equal("?current=1&new=30", Requests("/api/items/swap")[0].Query);
+        }
+
+        [Fact]
+        public void CharacterPanelEquipsGearDroppedOnItsSlot()
+        {
+            Start();
+            var panel = new GameObject("characterPanel").AddComponent<CharacterPanel>();
+            panel.itemStats = StatRows();
+            var weaponSlot = new GameObject("weaponSlot").AddComponent<InventorySlotControl>();
+            weaponSlot.slotType = ItemType.Weapon;
+            panel.equipSlots = new[] { weaponSlot };
+            panel.runeSlots = new[] { new GameObject("runeSlot0").AddComponent<InventorySlotControl>() };
+            panel.Show();
+            Assert.Same(ById(1), weaponSlot.playerItem);
+            Assert.Same(ById(11), panel.runeSlots[0].playerItem);
+            Assert.Equal(0, panel.runeSlots[0].runeSlot);
+
+            Items.AddItemToInventory(104, 30, 0);
+            var dragged = new GameObject("listSlot").AddComponent<InventorySlotControl>();
+            dragged.UpdateInfo(ById(30));
+            var p = weaponSlot.rectTransform.position;
+            Assert.True(panel.DropItemOnSlot(dragged, new Vector2(p.x, p.y)));
+            Assert.Same(ById(30), weaponSlot.playerItem);
+            Assert.Contains(ById(1), Items.GetInventoryItemsEquipment(true));
+        }
+    }
+}

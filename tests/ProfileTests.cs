@@ -1,0 +1,133 @@
+using System.Linq;
+using SimpleJson;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue 5: character creation, the currencies following the server, and the level-up reward.
+    /// </summary>
+    [Collection("Engine")]
+    public class ProfileTests
+    {
+        [Fact]
+        public void CreateCharacterChecksTheNameSendsAddCharacterAndOpensCamp()
+        {
+            var server = TestHost.Start(null);
+            server.SetResponse("api/profile/android", "{\"unicorn\":\"u1\",\"profileId\":7,\"characterSysId\":null}");
+            SceneManager.LoadScene(SceneType.SceneLoader.ToString());
+            Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.CreateCharacter.ToString()));
+            var scene = Object.FindObjectOfType<CreateCharacterScene>();
+            TestHost.RunUntil(() => scene.nameField.text == "Alex", 1);
+            Assert.Equal("Alex", scene.nameField.text);
+
+            // Too short: the hint shows and nothing is sent.
+            scene.nameField.text = "A";
+            scene.OnButtonStartGame();
+            Assert.True(scene.tooltip.gameObject.activeSelf);
+            TestHost.RunFor(0.2);
+            Assert.Empty(TestHost.Requests("/api/character/add"));
+
+            // 403: the name is taken; the controls come back.
+            server.SetResponse("api/character/add", "{\"code\":1}", 403);
+            scene.nameField.text = "Aria";
+            scene.OnButtonStartGame();
+            Assert.False(scene.startButton.interactable);
+            Assert.True(TestHost.RunUntil(() => scene.nameWarningLabel.gameObject.activeSelf));
+            Assert.True(scene.startButton.interactable);
+
+            server.SetResponse("api/character/add", TestHost.StartData["api/character"]);
+            scene.OnButtonStartGame();
+            Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.Camp.ToString()));
+            var body = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(TestHost.Requests("/api/character/add").Last().Body);
+            Assert.Equal("Aria", body.Get<string>("characterName"));
+            Assert.Equal(scene.characterManButton.id, body.Get<int>("characterId"));
+            Assert.Equal("Hero", PlayerProfile.Instance.characterInfo.name);
+            Assert.Equal(1001, PlayerProfile.Instance.CharacterSysIdInt);
+            Assert.True(TestHost.RunUntil(() => PlayerCurrencyManager.Instance.sapphiresAmount == 100));
+        }
+
+        [Fact]
+        public void CurrenciesFollowTheServerSnapshots()
+        {
+            var server = TestHost.Start();
+            var pcm = PlayerCurrencyManager.Instance;
+            Assert.Equal(100, pcm.sapphiresAmount);
+            Assert.Equal(30, pcm.Dust);
+            Assert.Equal(200, pcm.siloGoldAmount);
+
+            // Gold spent locally after the snapshot stays spent; only the server's change applies.
+            var snapshot = pcm.GetGoldSnapshot();
+            double mine = pcm.GetGoldMineGoldAmount();
+            pcm.SpendGold(mine + 20);
+            var reply = SimpleJson.SimpleJson.DeserializeObject<JsonObject>("{\"goldSiloSnapshot\":{\"goldAmount\":260,\"aboveGold\":15}}");
+            pcm.SyncGold(reply, snapshot);
+            Assert.Equal(200 - 20 + 60 + 15, pcm.siloGoldAmount);
+            Assert.Equal(15, pcm.SiloGoldAbove);
+
+            server.SetResponse("api/currency/dust", "{\"dust\":75}");
+            server.SetResponse("api/gold-silo/info", "{\"levelCounter\":2,\"upgradeStartTimestamp\":null,\"goldSnapshotAmount\":900,\"aboveGold\":0}");
+            bool dust = false, silo = false;
+            pcm.ReloadDustInfo(ok => dust = ok);
+            pcm.ReloadGoldSiloInfo(ok => silo = ok);
+            Assert.True(TestHost.RunUntil(() => dust && silo));
+            Assert.Equal(75, pcm.Dust);
+            Assert.Equal(900, pcm.siloGoldAmount);
+            Assert.Equal(3000, pcm.goldSilo.capacity);
+        }
+
+        [Fact]
+        public void LevelUpShowsThePanelAndClosingItAddsTheSapphireReward()
+        {
+            TestHost.Start();
+            var profile = PlayerProfile.Instance;
+            var panel = UIManagerCamp.Instance.levelUpPanel;
+            // As in the scene, the dialog starts hidden.
+            panel.gameObject.SetActive(false);
+            int newLevel = 0, expChanges = 0;
+            PlayerProfile.LevelCallback onLevel = l => newLevel = l;
+            PlayerProfile.Callback onExp = () => expChanges++;
+            PlayerProfile.OnNewLevel += onLevel;
+            PlayerProfile.OnExpChaged += onExp;
+            try
+            {
+                profile.AddExperience(60);
+                Assert.Equal(1, profile.Level);
+                Assert.Equal(0, newLevel);
+
+                // 60 + 70 passes level 1's 100: level 2 with 30 left over.
+                profile.AddExperience(70);
+                Assert.Equal(2, newLevel);
+                Assert.Equal(2, profile.Level);
+                Assert.Equal(30, profile.Experience);
+                Assert.Equal(2, expChanges);
+            }
+            finally
+            {
+                PlayerProfile.OnNewLevel -= onLevel;
+                PlayerProfile.OnExpChaged -= onExp;
+            }
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal("2", panel.levelNum.text);
+            Assert.Equal("+10", panel.sapphiresReward.text);
+
+            panel.CloseDialog();
+            Assert.Equal(110, PlayerCurrencyManager.Instance.sapphiresAmount);
+        }
+
+        [Fact]
+        public void ExperienceStopsLevellingAtTheLastLevel()
+        {
+            TestHost.Start();
+            var profile = PlayerProfile.Instance;
+            // 100 + 200 + 400 + 800 reach level 5, the table's last; the rest stays as experience.
+            profile.AddExperience(100 + 200 + 400 + 800 + 5000);
+            Assert.Equal(5, profile.Level);
+            Assert.Equal(5000, profile.Experience);
+            Assert.False(profile.HasLevelForUpgradeBuilding(6));
+            Assert.True(profile.HasLevelForUpgradeBuilding(5));
+        }
+    }
+}

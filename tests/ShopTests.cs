@@ -1,0 +1,257 @@
+using System;
+using System.Linq;
+using NativePlugins;
+using SimpleJson;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+using static Tests.TestHost;
+
+namespace Tests
+{
+    /// <summary>Issue 8: shop lots, in-app purchases on the billing stand-in, rune power, video, sharing and rating.</summary>
+    [Collection("Engine")]
+    public class ShopTests : IDisposable
+    {
+        public void Dispose()
+        {
+            if (UIManagerCamp.Instance != null) UIManagerCamp.Instance.HideAllDialogs();
+        }
+
+        static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
+        static UIManagerCamp Camp => UIManagerCamp.Instance;
+
+        /// <summary>The start, with the scene's wiring the shop needs: tab prefabs with their control.</summary>
+        static void Start()
+        {
+            ItemsTests.Start();
+            foreach (var prefab in new[] { Camp.shopPanel.tabActivePrefab, Camp.shopPanel.tabNotActivePrefab })
+                if (prefab.GetComponent<TabItemControl>() == null) prefab.AddComponent<TabItemControl>();
+        }
+
+        /// <summary>Opens the shop on a category and taps the row holding the lot.</summary>
+        static ShopSlotControl TapLot(int category, Func<ShopSlotControl, bool> isLot)
+        {
+            var shop = Camp.shopPanel;
+            shop.ShowCategory(category);
+            var row = shop.shopListView.GetVisibleComponents().First(isLot);
+            row.OnClickLot();
+            return row;
+        }
+
+        [Fact]
+        public void BuyShopSlotSyncsCurrenciesAndCountsThePurchase()
+        {
+            Start();
+            Server.SetResponse("api/shop/buy-slot", "{\"actualSapphires\":50,\"items\":{\"21\":102}}");
+            var row = TapLot(0, r => r.shopData != null && r.shopData.GetId() == 2);
+            Assert.True(Camp.shopLotPanel.gameObject.activeSelf);
+            Assert.Same(row.shopData, ShopPanel.selectedItemSlot);
+
+            Camp.shopLotPanel.OnButtonBuy();
+            Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
+            Assert.Equal("?id=2", Requests("/api/shop/buy-slot")[0].Query);
+            Assert.Equal(50, Money.sapphiresAmount);
+            Assert.Contains(PlayerItemsManager.Instance.inventory, i => i.dbId == 21 && i.itemId == 102);
+            Assert.Equal(1, PlayerProfile.Instance.GetShopSlotPurchaseCount(2));
+        }
+
+        [Fact]
+        public void SoldOutLotLeavesTheItemsTab()
+        {
+            Start();
+            Money.AddGold(300);
+            Server.SetResponse("api/shop/buy-slot", "{\"items\":{\"22\":101}}");
+            TapLot(0, r => r.shopData != null && r.shopData.GetId() == 1);
+            Camp.shopLotPanel.OnButtonBuy();
+            Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
+            Assert.False(Camp.shopPanel.shopListView.DataSource.Any(i => i is ShopSlotData slot && slot.GetId() == 1));
+            Assert.Contains(Camp.shopPanel.shopListView.DataSource, i => i is ShopSlotData slot && slot.GetId() == 2);
+        }
+
+        /// <summary>Fault 23: a chest lot tapped in the shop is the selected one and glows.</summary>
+        [Fact]
+        public void ChestLotTappedInShopGlows()
+        {
+            Start();
+            var row = TapLot(4, r => r.ChestData != null);
+            Assert.Same(row.ChestData, ShopPanel.selectedItemSlot);
+            Assert.True(row.glow.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BuyChestLotAndEpicChestLot()
+        {
+            Start();
+            Server.SetResponse("api/chests/buy-instant", "{\"cards\":{\"101\":2},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
+            Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
+            var chestLot = GameData.Instance.ChestShopLotsData.lots[0];
+            Camp.shopLotPanel.Show(chestLot);
+            Camp.shopLotPanel.OnButtonBuy();
+            Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
+            Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
+            Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
+
+            var epicLot = GameData.Instance.epicChestShopLotData.epicLots[0];
+            Money.UpdateActualSapphires(epicLot.PriceGems);
+            Camp.shopLotPanel.Show(epicLot, true);
+            Camp.shopLotPanel.OnButtonBuy();
+            Assert.True(RunUntil(() => Requests("/api/chests/epic/buy").Count == 1));
+            Assert.True(RunUntil(() => Money.sapphiresAmount == 5));
+        }
+
+        [Fact]
+        public void EpicChestLotWithoutSapphiresOpensCurrencyTab()
+        {
+            Start();
+            Camp.shopLotPanel.Show(GameData.Instance.epicChestShopLotData.epicLots[0], true);
+            Camp.shopLotPanel.OnButtonBuy();
+            Assert.True(Camp.shopPanel.gameObject.activeSelf);
+            RunFor(0.2);
+            Assert.Empty(Requests("/api/chests/epic/buy"));
+            Assert.Equal(100, Money.sapphiresAmount);
+        }
+
+        [Fact]
+        public void InAppLotFailsOnTheStandInWithPurchaseError()
+        {
+            Start();
+            bool failed = false;
+            PaymentBase.Callback onFail = () => failed = true;
+            PaymentBase.OnBuyInAppFail += onFail;
+            try
+            {
+                TapLot(1, r => r.inAppData != null && r.inAppData.itemId == "sapphires_small");
+                Camp.shopLotPanel.OnButtonBuy();
+            }
+            finally { PaymentBase.OnBuyInAppFail -= onFail; }
+            Assert.True(failed);
+            Assert.True(Camp.alertPanel.gameObject.activeSelf);
+            Assert.Contains(Debug.logged, l => l.Contains("FAIL"));
+            RunFor(0.2);
+            Assert.Empty(Requests("/api/shop/purchase"));
+            Assert.Equal(100, Money.sapphiresAmount);
+        }
+
+        [Fact]
+        public void DeliveredPurchaseGoesToMakeMePurchaseAndSetsSapphires()
+        {
+            Start();
+            Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":200}");
+            var payload = new JsonObject { { "json", "{\"productId\":\"sapphires_small\"}" }, { "signature", "sig1" } }.ToString();
+            var receipt = new JsonObject { { "Store", "GooglePlay" }, { "Payload", payload } }.ToString();
+            Assert.Equal(PurchaseProcessingResult.Pending, UnityPurchasing.DeliverPurchase("sapphires_small", receipt));
+            Assert.True(RunUntil(() => Money.sapphiresAmount == 200));
+            var body = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(Requests("/api/shop/purchase")[0].Body);
+            Assert.Equal("sig1", body["signature"]);
+            Assert.Contains("sapphires_small", UnityPurchasing.confirmed);
+        }
+
+        static string Receipt(string signature) => new JsonObject { { "Store", "GooglePlay" },
+            { "Payload", new JsonObject { { "json", "{}" }, { "signature", signature } }.ToString() } }.ToString();
+
+        static int TrackedAs(InAppLots.Lot lot) => Debug.logged.Count(l => l.Contains("SapphiresIncome") && l.Contains(lot.itemId));
+
+        /// <summary>
+        /// Fault 16: a lot declined by the store and then delivered is tracked once; the success
+        /// clears it, so a later native delivery is not reported as that lot again.
+        /// </summary>
+        [Fact]
+        public void LaterDeliveryIsNotTrackedAsTheEarlierLot()
+        {
+            Start();
+            Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":150}");
+            UnityPurchasing.DeliverPurchase("sapphires_small", Receipt("s1")); // opens the store
+            Assert.True(RunUntil(() => Money.sapphiresAmount == 150));
+            var lot = GameData.Instance.inAppLots.lots.First(l => l.itemId == "sapphires_big");
+            PlatformPlugins.Instance.payment.BuyInapp(lot); // the stand-in declines it
+            Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":700}");
+            PlatformPlugins.Instance.ProcessNativeMessage("{\"module\":\"Payment\",\"method\":\"OnPurchaseInapp\",\"data\":{\"json\":\"{}\",\"signature\":\"s2\"}}");
+            Assert.True(RunUntil(() => Money.sapphiresAmount == 700));
+            Assert.Equal(1, TrackedAs(lot));
+
+            Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":800}");
+            PlatformPlugins.Instance.ProcessNativeMessage("{\"module\":\"Payment\",\"method\":\"OnPurchaseInapp\",\"data\":{\"json\":\"{}\",\"signature\":\"s3\"}}");
+            Assert.True(RunUntil(() => Money.sapphiresAmount == 800));
+            Assert.Equal(1, TrackedAs(lot));
+        }
+
+        [Fact]
+        public void RunePowerSubscriptionChargesHeldRuneAndShowsTimer()
+        {
+            Start();
+            Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":100}");
+            Server.SetResponse("api/character/runes-power", "{\"runesPowerTs\":" + ServerNow + "}");
+            var workshop = new GameObject("workshop").AddComponent<Gameplay.Camp.Buildings.WorkshopBuilding>();
+            var rune = PlayerItemsManager.Instance.inventory.First(i => i.dbId == 12);
+            PlayerItemsManager.Instance.HoldItemForUpgradeOrCharge(rune);
+            PlayerItemsManager.Instance.StartUpgradeOrChargeCurrentItem();
+            Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
+
+            var lot = new InAppLots.Lot();
+            lot.Init(new JsonObject { { "itemId", GameData.Instance.subscribeLots.itemId }, { "name", "runesPower" }, { "type", "NonConsumable" } });
+            bool subscribed = false;
+            ShopLotPanel.Callback onSubscribe = () => subscribed = true;
+            ShopLotPanel.OnSubscribe += onSubscribe;
+            try
+            {
+                Camp.shopLotPanel.Show(lot);
+                Assert.True(Camp.shopLotPanel.IsSubscriptionLot(lot));
+                PlatformPlugins.Instance.payment.OnPurchaseInapp(new JsonObject { { "json", "{}" }, { "signature", "s" } });
+                Assert.True(RunUntil(() => subscribed));
+            }
+            finally { ShopLotPanel.OnSubscribe -= onSubscribe; }
+            Assert.Equal(GameHelper.ParseDateTime(ServerNow), PlayerProfile.Instance.RunesPowerTs);
+            Assert.Equal(PlayerItemState.Upgraded, rune.state);
+            Assert.True(RunUntil(() => !string.IsNullOrEmpty(Camp.runesTimerLabel.text)));
+            Assert.False(Camp.shopLotPanel.gameObject.activeSelf);
+            UnityEngine.Object.Destroy(workshop.gameObject);
+        }
+
+        [Fact]
+        public void VideoPanelWithNoAdSaysSo()
+        {
+            Start();
+            Server.SetResponse("api/chests/daily-acceleration", "{\"aval\":3}");
+            Camp.videoPanel.Show();
+            var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
+            Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
+            Assert.All(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => Assert.False(b.gameObject.activeSelf));
+            Camp.videoPanel.ShowRewardedVideo();
+            Assert.False(AdsManager.Instance.IsAvailable);
+        }
+
+        [Fact]
+        public void ShareNewCardPost()
+        {
+            Start();
+            var post = GameData.Instance.SocialSharing.GetPostData("new_card101");
+            Camp.sharingPanel.Show(post, true);
+            Assert.True(Camp.sharingPanel.gameObject.activeSelf);
+            Assert.Equal(I2.Loc.ScriptLocalization.Get(post.message), Camp.sharingPanel.messageLabel.text);
+            Assert.True(Camp.sharingPanel.photoObject.activeSelf);
+            Camp.sharingPanel.OnButtonShare();
+            Assert.False(Camp.sharingPanel.gameObject.activeSelf);
+            lock (AndroidJavaObject.calls) Assert.Contains(AndroidJavaObject.calls, c => c.Contains("Share") && c.Contains(post.photo));
+        }
+
+        [Fact]
+        public void RatePromptAfterChestsAtLevelUpClose()
+        {
+            Start();
+            RateGamePanel.Reset();
+            for (int i = 0; i < RateGamePanel.ChestsToAsk; i++)
+            {
+                Assert.False(RateGamePanel.NeedToRate);
+                RateGamePanel.OnChestWasOpened();
+            }
+            Assert.True(RateGamePanel.NeedToRate);
+            Camp.levelUpPanel.ShowWithLevel(2);
+            Camp.levelUpPanel.CloseDialog();
+            Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
+            Camp.rateGamePanel.OnButtonLater();
+            Assert.False(RateGamePanel.NeedToRate);
+            Assert.False(Camp.rateGamePanel.gameObject.activeSelf);
+        }
+    }
+}

@@ -1,0 +1,293 @@
+using System;
+using System.IO;
+using System.Linq;
+using SimpleJson;
+using UI.Leaderboards;
+using UnityEngine;
+using Xunit;
+using static Tests.ClansTests;
+using static Tests.TestHost;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue 14: leaderboards, public profile, friends, battle journal, account link and cheats from their
+    /// handlers through the requests to the server stand-in; fault 25 (the dumped bot's cards coefficient).
+    /// </summary>
+    [Collection("Engine")]
+    public class SocialTests : IDisposable
+    {
+        static UIManagerCamp Camp => UIManagerCamp.Instance;
+        static string T(string term) => I2.Loc.ScriptLocalization.Get(term);
+
+        public void Dispose() => Clans.Instance.Reset();
+
+        static void Start()
+        {
+            Leaderboards.Instance.Reset();
+            BattleJournal.Instance.Reset();
+            ClansTests.Boot();
+        }
+
+        /// <summary>A dialog as the scene holds it: hidden, its prefab arrays filled.</summary>
+        static P Panel<P>() where P : BasePanel
+        {
+            var panel = new GameObject(typeof(P).Name).AddComponent<P>();
+            panel.gameObject.SetActive(false);
+            Wire(panel);
+            return panel;
+        }
+
+        static string Row(int pos, string id, int clid = 0) =>
+            $"{{\"position\":{pos},\"name\":\"p{id}\",\"level\":3,\"honor\":{1000 - pos},\"dynamics\":{pos % 3 - 1},\"profileId\":\"{id}\",\"clid\":{clid},\"clanIc\":2,\"clanNm\":\"Wolves\"}}";
+        static string Rows(int from, int n) => "[" + string.Join(",", Enumerable.Range(from, n).Select(i => Row(i, (2000 + i).ToString(), i == 1 ? 5 : 0))) + "]";
+
+        [Fact]
+        public void LeaderboardsAllAndFriendsPageAndRowsOpenProfileAndClan()
+        {
+            Start();
+            var panel = Panel<LeaderboardsPanel>();
+            ClansTests.Rows<LeaderboardListItem>(panel.listView, 25);
+            Server.SetResponse("api/leaderboard/all", Rows(1, 20));
+            panel.Show();
+            Assert.True(RunUntil(() => panel.listView.DataSource.Count == 20));
+            Assert.False(panel.getDataLabel.gameObject.activeSelf);
+            Server.SetResponse("api/leaderboard/all", Rows(21, 3));
+            panel.OnScrollrectValueChanged(Vector2.zero);
+            Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
+            Assert.Equal(new[] { "?skip=0&limit=20", "?skip=20&limit=20" }, Requests("/api/leaderboard/all").Select(r => r.Query));
+            panel.OnScrollrectValueChanged(Vector2.zero); // the short page was the last
+            RunFor(0.2);
+            Assert.Equal(2, Requests("/api/leaderboard/all").Count);
+            Assert.False(panel.getDataLabel.gameObject.activeSelf);
+
+            Server.SetResponse("api/leaderboard/friends", "[" + Row(1, "2101") + "," + Row(2, "2102") + "]");
+            panel.tabsControl.SelectTab(1);
+            Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
+            Assert.Equal("?skip=0&limit=20&ids=101%2C102", Requests("/api/leaderboard/friends")[0].Query);
+            panel.tabsControl.SelectTab(0); // fresh: from the cache
+            Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
+            Assert.Equal(2, Requests("/api/leaderboard/all").Count);
+
+            Server.SetResponse("api/profile/public", "{\"characterName\":\"Ann\",\"levelCounter\":7,\"honor\":999,\"battleCount\":9,\"numOfWins\":4,\"characterId\":2,\"clanId\":5,\"clanNm\":\"Wolves\",\"clanIc\":2}");
+            var profile = Camp.playerPublicProfilePanel;
+            var first = panel.listView.GetVisibleComponents()[0];
+            first.OnClick();
+            Assert.True(RunUntil(() => profile.playerName.text == "Ann"));
+            Assert.Equal("?id=2001", Requests("/api/profile/public")[0].Query);
+            Assert.Equal("7", profile.level.text);
+            Assert.True(profile.clanGroup.activeSelf);
+            Server.SetResponse("api/clans/get", "{\"clid\":5,\"name\":\"Wolves\",\"ico\":2,\"membCount\":3,\"isOpen\":true}");
+            first.OnClanClick();
+            Assert.True(Sent("clans/get", "clid=5"));
+            Assert.True(Camp.clanInfoPanel.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void FriendsRowShowsTheFriendsWhoPlay()
+        {
+            Start();
+            Server.SetResponse("api/profile/friends", "[{\"socialId\":\"101\",\"profileId\":\"2101\",\"name\":\"Mira\",\"level\":4,\"honor\":50}]");
+            Camp.friendList.transform.parent.gameObject.SetActive(true);
+            Assert.True(RunUntil(() => Camp.friendList.items.Count == 1));
+            Assert.Equal("?ids=101%2C102", Requests("/api/profile/friends")[0].Query);
+            Assert.Equal("Mira", Camp.friendList.items[0].playerName.text);
+            Server.SetResponse("api/profile/public", "{\"characterName\":\"Mira\",\"levelCounter\":4,\"clanId\":-1}");
+            Camp.friendList.items[0].OnClick();
+            Assert.True(Sent("profile/public", "id=2101"));
+        }
+
+        static string Battle(string attacker, string defender, int attackerWon, long ago) =>
+            $"{{\"attackingId\":\"{attacker}\",\"defendingId\":\"{defender}\",\"unixWhen\":{(ServerNow - ago) / 1000},\"goldStolen\":15,\"receivedHonor\":20,\"lostHonor\":50,\"isAttackingWon\":{attackerWon},\"isBot\":false,"
+            + "\"attackingLevelAtm\":3,\"attackingHonorAtm\":30,\"attackingCards\":{\"101\":0,\"102\":1},\"attackingCharName\":\"a\",\"attackingVk\":\"101\",\"attackingCharacterId\":1,"
+            + "\"defendingLevelAtm\":4,\"defendingHonorAtm\":80,\"defendingCards\":{\"103\":0},\"defendingCharName\":\"d\",\"defendingVk\":\"102\",\"defendingCharacterId\":2,\"defendingClid\":5}";
+
+        [Fact]
+        public void BattleJournalUnseenCountListsNewDefencesAnd404IsEmpty()
+        {
+            Start();
+            Server.SetResponse("api/journal/unseen", "{\"unseen\":35}");
+            bool? ok = null;
+            BattleJournal.Instance.GetUnseenBattlesCount(r => ok = r);
+            Assert.True(RunUntil(() => ok == true));
+            Assert.Equal(20, BattleJournal.Instance.unseenBattlesCount); // capped
+            Server.SetResponse("api/journal/unseen", "{\"unseen\":2}");
+            BattleJournal.Instance.GetUnseenBattlesCount(null);
+            Assert.True(RunUntil(() => BattleJournal.Instance.unseenBattlesCount == 2));
+
+            Server.SetResponse("api/journal/list", "[" + Battle("1001", "7", 1, 60000) + "," + Battle("7", "1001", 1, 120000) + ","
+                + Battle("8", "1001", 0, 180000) + "," + Battle("9", "1001", 1, 240000) + "]");
+            var panel = Panel<BattleJournalPanel>();
+            ClansTests.Rows<BattleJournalView.JournalEntryComponent>(panel.listView, 4);
+            panel.Show();
+            Assert.True(RunUntil(() => panel.info.activeSelf));
+            var attacks = BattleJournal.Instance.journalAttack;
+            var defences = BattleJournal.Instance.journalDefend;
+            Assert.Single(attacks);
+            Assert.Equal(new[] { true, true, false }, defences.Select(e => e.isNew));
+            Assert.Equal(new[] { -50, 20, -50 }, defences.Select(e => e.honorChange)); // a defence lost gives up at most the honor held
+            Assert.Equal(1, panel.listView.DataSource.Count); // the attack tab
+            panel.tabsControl.SelectTab(1);
+            Assert.Equal(3, panel.listView.DataSource.Count);
+            Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
+            int changed = 0;
+            BattleJournal.Callback seen = () => changed++;
+            BattleJournal.OnUnseenBattlesCountChanged += seen;
+            try { panel.Hide(); } finally { BattleJournal.OnUnseenBattlesCountChanged -= seen; }
+            Assert.Equal(1, changed);
+            Assert.Equal(0, BattleJournal.Instance.unseenBattlesCount);
+            Assert.DoesNotContain(defences, e => e.isNew);
+
+            BattleJournal.Instance.Reset();
+            Server.SetResponse("api/journal/list", "{\"code\":-1}", 404);
+            panel.Show();
+            Assert.True(RunUntil(() => panel.gettingInfoLabel.text == T("labelGettingJournalInfoEmpty")));
+            Assert.Empty(BattleJournal.Instance.journalDefend);
+            Assert.False(Camp.blockGamePanel.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LinkAccountCodeCountdownEnterCodeErrorsAndUnlink()
+        {
+            Start();
+            var panel = Panel<LinkAccountPanel>();
+            Server.SetResponse("api/account/link-data", "{}");
+            panel.Show();
+            Assert.True(RunUntil(() => panel.groupChoseLinkType.activeSelf));
+            Server.SetResponse("api/account/link-code", "{\"theCode\":\"ab12c\",\"until\":" + (ServerNow / 1000 + 120) + "}");
+            panel.GenerateLinkCode();
+            Assert.True(RunUntil(() => panel.groupViewCode.activeSelf));
+            Assert.Equal("AB12C", panel.viewCodeLabel.text);
+            Assert.Contains(panel.viewCodeTimerLabel.text, new[] { 120, 119, 118 }.Select(t => GameHelper.TimeSpanToString(TimeSpan.FromSeconds(t))));
+            Server.SetResponse("api/account/link-code", "{\"code\":234}", 400);
+            panel.GenerateLinkCode();
+            Assert.True(RunUntil(() => panel.infoLabel.text == T("accountLinked")));
+
+            foreach (var (status, code, term) in new[] { (400, 968, "accountLinkErrorYourself"), (400, 983, "accountLinkErrorSamePlatform"),
+                (400, 1, "accountLinkError"), (503, 0, "gameFeatureUnavailable") })
+            {
+                Server.SetResponse("api/account/link", "{\"code\":" + code + "}", status);
+                panel.DisplayEnterCode();
+                panel.enterCodeLabel.text = "Xy9Z";
+                panel.OnBtnEnterCode();
+                Assert.True(RunUntil(() => panel.infoLabel.gameObject.activeSelf && panel.infoLabel.text == T(term)), term);
+            }
+            Assert.Equal("?code=xy9z", Requests("/api/account/link")[0].Query);
+            Server.SetResponse("api/account/link", "{}");
+            panel.DisplayEnterCode();
+            panel.enterCodeLabel.text = "Xy9Z";
+            panel.OnBtnEnterCode();
+            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
+            Assert.True(RunUntil(() => ActiveScene == "Camp" && UIManagerCamp.Instance != null));
+
+            Server.SetResponse("api/account/unlink", "{}");
+            UnityEngine.Debug.logged.Clear();
+            Panel<CheatsPanel>().UnlinkDevice();
+            Assert.True(Sent("account/unlink"));
+            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
+        }
+
+        [Fact]
+        public void CheatsAddCurrenciesAndCardsSwitchesDropProfileAndBots()
+        {
+            Start();
+            var switches = new[] { "inf-gold?enable", "inf-sapphires?enable", "inf-dust?enable", "inf-cards?enable", "exp-reward?disable", "content-lockdown?disable",
+                "unlock-rune-slots?unlock", "always-win?enable", "always-wild-magic?enable", "never-wild-magic?disable" };
+            foreach (var p in switches.Select(s => s.Split('?')[0]).Concat(new[] { "gold", "dust", "sapphires", "add-cards", "deactivate-bots", "drop-profile", "drop-tutorial" }))
+                Server.SetResponse("api/cheats/" + p, "{}");
+            var cheats = Panel<CheatsPanel>();
+            Cheats.IsMirrorFight = true;
+            cheats.Show();
+            Assert.False(cheats.gameObject.activeSelf); // closes itself on show
+            Assert.False(Cheats.IsMirrorFight);
+
+            var money = PlayerCurrencyManager.Instance;
+            money.SpendGold(500); // room in the silo
+            double silo = money.siloGoldAmount, dust = money.Dust, sapphires = money.sapphiresAmount;
+            cheats.goldValue.text = "100";
+            cheats.AddGold();
+            cheats.dustValue.text = "7";
+            cheats.AddDust();
+            cheats.sapphiresValue.text = "5";
+            cheats.AddSapphires();
+            Assert.True(Sent("cheats/sapphires", "amount=5"));
+            Assert.Equal("?amount=100", Requests("/api/cheats/gold")[0].Query);
+            Assert.Equal("?amount=7", Requests("/api/cheats/dust")[0].Query);
+            Assert.Equal(silo + 100, money.siloGoldAmount);
+            Assert.Equal(dust + 7, money.Dust);
+            Assert.Equal(sapphires + 5, money.sapphiresAmount);
+
+            cheats.ComboboxOnSelect(0, "103 Healing rain");
+            cheats.inputFieldCardCount.text = "2";
+            cheats.AddCards();
+            Assert.True(RunUntil(() => cheats.status.text == "> cards added!"));
+            Assert.Equal("{\"103\":2}", Requests("/api/cheats/add-cards")[0].Body);
+            Assert.Contains(MasterCard.Instance.collection, c => c.GetId() == 103);
+
+            cheats.DeactivateAllBots();
+            Assert.True(RunUntil(() => cheats.status.text == "> bots deactivated"));
+            cheats.AddBotsFromFiles();
+            Assert.Equal("> Error: not implemented", cheats.status.text);
+
+            Cheats.EnableInfinityGold(true);
+            Cheats.EnableInfinitySapphires(true);
+            Cheats.EnableInfinityDust(true);
+            Cheats.EnableInfinityCards(true);
+            Cheats.DisableExpReward(true);
+            Cheats.DisableContentLockdown(true);
+            Cheats.UnlockRunesSlots(true);
+            Cheats.EnableAlwaysWin(true);
+            Cheats.EnableWildMagicAlways(true);
+            Cheats.DisableWildMagic(true);
+            try
+            {
+                foreach (var p in switches)
+                    Assert.True(Sent("cheats/" + p.Split('?')[0], p.Split('?')[1] + "=true"), p);
+                double gold = money.siloGoldAmount + money.GetGoldMineGoldAmount();
+                money.SpendGold(500);
+                Assert.InRange(money.siloGoldAmount + money.GetGoldMineGoldAmount(), gold, gold + 1); // infinite gold
+            }
+            finally { Cheats.IsInfGold = Cheats.IsInfSapphires = Cheats.IsInfDust = Cheats.IsInfCards = false; }
+
+            GameConfig.IsTutorialEnabled = false;
+            UnityEngine.Debug.logged.Clear();
+            cheats.ResetProfile();
+            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
+            Assert.Single(Requests("/api/cheats/drop-profile"));
+            Assert.Single(Requests("/api/cheats/drop-tutorial"));
+        }
+
+        [Fact]
+        public void BotDumpWritesEachConfigWithItsOwnDecksCoefficient()
+        {
+            Start();
+            var bots = Panel<CheatsPanelAddBot>();
+            bots.Show();
+            bots.OnWeaponSelect(0, "1 rune");
+            bots.OnShieldSelect(0, "2 rune");
+            bots.OnArmorSelect(0, "1 rune");
+            bots.levelInput.text = "6";
+            bots.OnUpdateInputFields("6");
+            bots.howMuchBotsInput.text = "3";
+            bots.OnUpdateHowMuchField("3");
+            var dir = Path.Combine(Path.GetTempPath(), "botdump-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "a", "Assets"));
+            var cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.Combine(dir, "a");
+            try { bots.DumpBotInfo(); }
+            finally { Environment.CurrentDirectory = cwd; }
+            Assert.Equal("> bot config dump success", bots.cheatsPanel.status.text);
+            var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_6")).OrderBy(f => f).ToArray();
+            Assert.Equal(3, files.Length);
+            foreach (var file in files)
+            {
+                var bot = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(file));
+                var cards = bot.Get<JsonArray>("cards").Cast<JsonObject>().ToList();
+                Assert.Equal(6, cards.Count);
+                int average = cards.Sum(c => CardsDataStorage.Instance.GetById(c.Get<int>("cardId")).GetInfoByLevel(c.Get<int>("cardLevel")).levelWeight) / cards.Count;
+                Assert.Equal(average, bot.Get<int>("cardsCoefficient")); // fault 25: this deck's, not the previous one
+                Assert.Equal(6, bot.Get<int>("levelCounter"));
+            }
+        }
+    }
+}

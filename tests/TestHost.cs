@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests
+{
+    /// <summary>
+    /// Shared test host: a clean engine, the game-server stand-in on a temporary data folder that
+    /// holds the start's replies (tests change them with Server.SetResponse), BuildConfig pointed at
+    /// it, and the start from the SceneLoader scene.
+    /// </summary>
+    public static class TestHost
+    {
+        public const long ServerNow = 1765584000000;
+        public static StubServer Server;
+
+        /// <summary>The replies the start needs, by request path.</summary>
+        public static readonly Dictionary<string, string> StartData = new Dictionary<string, string>
+        {
+            ["api/time"] = "{\"timestamp\":" + ServerNow + "}",
+            ["api/profile/android"] = "{\"unicorn\":\"u1\",\"profileId\":7,\"characterSysId\":\"1001\"}",
+            ["api/character"] = "{\"sysid\":1001,\"characterId\":1,\"characterName\":\"Hero\",\"levelCounter\":1,\"experienceCounter\":0,\"honor\":0,"
+                + "\"battleCount\":0,\"numOfWins\":0,\"clanId\":-1,\"creationTimestamp\":" + (ServerNow - 86400000) + ",\"bobSeed\":123,\"runesPowerTs\":null,"
+                + "\"kingChestWins\":0,\"kingChestTs\":" + (ServerNow - 86400000) + ",\"dailyChestTs\":" + (ServerNow - 86400000) + ",\"shopPurchases\":{},"
+                + "\"activeDeckNum\":0,\"cards\":[{\"cardId\":101,\"cardLevel\":0,\"consumables\":2,\"isInDeck\":[0,1,2]},{\"cardId\":102,\"cardLevel\":0,\"consumables\":2,\"isInDeck\":[0,1,2]}]}",
+            ["api/gold-mine/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"goldSnapshotAmount\":50,\"goldSnapshotTimestamp\":" + (ServerNow - 3600000) + "}",
+            ["api/gold-silo/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"goldSnapshotAmount\":200,\"aboveGold\":0}",
+            ["api/currency/dust"] = "{\"dust\":30}",
+            ["api/currency/sapphires"] = "{\"sapphires\":100}",
+            ["api/master-card/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"chestsCapacity\":3}",
+            ["api/chests/info"] = "{\"cardsChestListing\":[]}",
+            ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},"
+                + "{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}],\"workshopItem\":null}",
+            ["api/runes/list"] = "{\"runes\":[{\"dbId\":11,\"itemId\":1,\"slotNum\":0,\"decayLastSnapshotTs\":0,\"decayLastSnapshotValue\":-1},"
+                + "{\"dbId\":12,\"itemId\":2,\"slotNum\":-1,\"decayLastSnapshotTs\":1,\"decayLastSnapshotValue\":-1}]}",
+            ["api/runes/slots"] = "{\"openedSlots\":1}",
+            ["api/profile/friends"] = "[{\"socialId\":\"101\",\"profileId\":11,\"name\":\"Mira Stone\",\"level\":3,\"honor\":120}]",
+            ["api/live-updates"] = "{}",
+            ["api/log/event"] = "{}",
+        };
+
+        /// <summary>Resets the engine and the session, starts a fresh server and, if asked, runs the start to scene.</summary>
+        public static StubServer Start(string bootTo = "Camp")
+        {
+            Server?.Stop();
+            EngineLoop.Reset();
+            SceneLoader.ResetSession();
+            var dir = Path.Combine(Path.GetTempPath(), "gameserver-" + Guid.NewGuid().ToString("N"));
+            Server = new StubServer(dir) { LogToConsole = false };
+            foreach (var kv in StartData) Server.SetResponse(kv.Key, kv.Value);
+            File.WriteAllText(Path.Combine(dir, "_headers.txt"), "X-API-Version: 1.0.0\nX-Balance-Version: 1\n");
+            Server.Start();
+            BuildConfig.Instance.SetServerUrl(Server.BaseUrl);
+            RegisterScenes();
+            if (bootTo != null)
+            {
+                SceneManager.LoadScene(SceneType.SceneLoader.ToString());
+                if (!RunUntil(() => ActiveScene == bootTo)) throw new Exception("start did not reach " + bootTo + ": " + string.Join("\n", UnityEngine.Debug.logged));
+            }
+            return Server;
+        }
+
+        /// <summary>What each scene holds: its root components.</summary>
+        public static void RegisterScenes()
+        {
+            SceneManager.RegisterScene(SceneType.SceneLoader.ToString(), typeof(SceneLoader), typeof(UIManagerBase));
+            SceneManager.RegisterScene(SceneType.CreateCharacter.ToString(), typeof(CreateCharacterScene), typeof(UIManagerBase));
+            SceneManager.RegisterScene(SceneType.Camp.ToString(), typeof(CampScene));
+        }
+
+        public static string ActiveScene => SceneManager.GetActiveScene().name;
+
+        /// <summary>Steps frames until done, for at most the given real seconds (replies come from another thread).</summary>
+        public static bool RunUntil(Func<bool> done, double seconds = 10)
+        {
+            var sw = Stopwatch.StartNew();
+            while (sw.Elapsed.TotalSeconds < seconds)
+            {
+                EngineLoop.Step();
+                if (done()) return true;
+                Thread.Sleep(10); // about real time, so the 28 s live updates stay out of a test
+            }
+            return false;
+        }
+
+        /// <summary>Steps frames for the given real seconds.</summary>
+        public static void RunFor(double seconds) => RunUntil(() => false, seconds);
+
+        public static List<StubServer.Request> Requests(string path) => Server.Requests.FindAll(r => r.Path == path);
+    }
+
+    /// <summary>
+    /// The Camp scene's layout where the stand-in's wiring is too flat: the friends list sits in its
+    /// own panel, which UIManagerCamp hides on Awake (not the manager's own object), and the runes
+    /// icon has its two sprites (active, expired).
+    /// </summary>
+    public class CampScene : MonoBehaviour
+    {
+        void Awake()
+        {
+            var root = new GameObject("UIManagerCamp");
+            root.SetActive(false);
+            var ui = root.AddComponent<UIManagerCamp>();
+            var friendsPanel = new GameObject("friendsPanel");
+            friendsPanel.transform.SetParent(root.transform, false);
+            ui.friendList.transform.SetParent(friendsPanel.transform, false);
+            ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
+            root.SetActive(true);
+        }
+    }
+}

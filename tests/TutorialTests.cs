@@ -1,0 +1,258 @@
+using System;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.TestHost;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue 12: the tutorial groups from the camp's own calls — the first group (the deck steps in
+    /// CardsPanel) with its hint and save, the gold mine group, saving once, and no tutorial while it
+    /// is switched off. The character holds cards 101-106 in decks 0 and 1 and card 108 outside them.
+    /// </summary>
+    [Collection("Engine")]
+    public class TutorialTests
+    {
+        static TutorialManager Tutor => TutorialManager.Instance;
+
+        const string Cards = "[{\"cardId\":101,\"cardLevel\":0,\"consumables\":5,\"isInDeck\":[0,1]},"
+            + "{\"cardId\":102,\"cardLevel\":0,\"consumables\":5,\"isInDeck\":[0,1]},{\"cardId\":103,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},"
+            + "{\"cardId\":104,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},{\"cardId\":105,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},"
+            + "{\"cardId\":106,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},{\"cardId\":108,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[]}]";
+
+        /// <summary>Starts at the camp with the tutorial on and the given number of tutorial groups saved.</summary>
+        static void Boot(int tutorialStage, bool enabled = true)
+        {
+            string character = StartData["api/character"];
+            int at = character.IndexOf("\"cards\":");
+            StartData["api/character"] = character.Substring(0, at) + "\"tutorialStage\":" + tutorialStage + ",\"cards\":" + Cards + "}";
+            GameConfig.IsTutorialEnabled = enabled;
+            try { ItemsTests.Start(); }
+            finally { StartData["api/character"] = character; }
+            foreach (var path in new[] { "character/tutorial", "cards/upgrade", "cards/swap", "cards/switch-deck", "gold-mine/move-to-silo" })
+                Server.SetResponse("api/" + path, "{}");
+            Tutor.hint = Hint();
+        }
+
+        static T New<T>(string name, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            if (parent != null)
+                go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>The scene's hint box: a rect with a canvas group, a label and one arrow per TutorialHintArrow, hidden.</summary>
+        static TutorialHintUI Hint()
+        {
+            var go = new GameObject("TutorialHint");
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(200, 100);
+            go.AddComponent<CanvasGroup>();
+            var hint = go.AddComponent<TutorialHintUI>();
+            hint.arrows = Enum.GetNames(typeof(TutorialHintArrow)).Select(n =>
+            {
+                var arrow = New<RectTransform>(n, go.transform);
+                arrow.localPosition = new Vector3(100, 100, 0);
+                return arrow.gameObject;
+            }).ToArray();
+            go.SetActive(false);
+            return hint;
+        }
+
+        /// <summary>A button that is a tutorial target of one step, as the scene holds it.</summary>
+        static Button Target(TutorialStep step, Action onClick)
+        {
+            var go = new GameObject(step + "Button");
+            go.SetActive(false);
+            go.AddComponent<RectTransform>();
+            var button = go.AddComponent<Button>();
+            var target = go.AddComponent<TutorialStepUI>();
+            target.steps = new[] { new TutorialStepObject { tutorialStep = step, arrowType = TutorialHintArrow.BotCenter } };
+            button.onClick.AddListener(target.MarkAsCompleted);
+            button.onClick.AddListener(() => onClick());
+            go.SetActive(true);
+            return button;
+        }
+
+        /// <summary>A card tile: two buttons with images and labels; the border and buttons are tutorial targets.</summary>
+        static CardControl Tile()
+        {
+            var tile = New<CardControl>("CardControl");
+            tile.buttons = new[] { New<Transform>("button0", tile.transform).gameObject, New<Transform>("button1", tile.transform).gameObject };
+            tile.buttonsImages = tile.buttons.Select(b => b.AddComponent<Image>()).ToArray();
+            tile.buttonsText = tile.buttons.Select(b => New<TextMeshProUGUI>("label", b.transform)).ToArray();
+            foreach (var target in tile.buttons.Append(tile.border.gameObject))
+            {
+                target.AddComponent<Button>();
+                target.AddComponent<TutorialStepUI>();
+            }
+            return tile;
+        }
+
+        /// <summary>The scene's handlers of a tile: its border selects it, its buttons act.</summary>
+        static CardControl Wired(CardControl tile)
+        {
+            tile.border.GetComponent<Button>().onClick.AddListener(tile.OnControlClick);
+            for (int i = 0; i < tile.buttons.Length; i++)
+            {
+                int index = i;
+                tile.buttons[i].GetComponent<Button>().onClick.AddListener(() => tile.OnButtonClick(index));
+            }
+            return tile;
+        }
+
+        /// <summary>Whether the tile shows the card: its icon is the card's sprite.</summary>
+        static bool Shows(CardControl tile, int cardId) =>
+            tile.icon.overrideSprite == Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(cardId).sprite);
+
+        static void Tap(GameObject target) => target.GetComponent<Button>().onClick.Invoke();
+
+        static void StepIs(TutorialStep step)
+        {
+            Assert.True(RunUntil(() => Tutor.activeTutorialStep == step), "step " + Tutor.activeTutorialStep + ", expected " + step);
+            Assert.True(RunUntil(() => Tutor.hint.gameObject.activeSelf));
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("tutorial/" + step), Tutor.hint.label.text);
+        }
+
+        [Fact]
+        public void NewPlayersFirstGroupRunsThroughTheDeckStepsAndIsSaved()
+        {
+            Boot(0);
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.masterCard));
+            Assert.True(Tutor.IsTutorialActive());
+
+            // the deck panel with the scene's six deck tiles, three deck buttons and the collection tile prefab
+            var panel = UIManagerCamp.Instance.masterCardPanel;
+            panel.gameObject.SetActive(false);
+            panel.deckControls = Enumerable.Range(0, 6).Select(i => Wired(Tile())).ToArray();
+            panel.deckButtons = Enumerable.Range(0, 3).Select(i => New<Image>("deckButton")).ToArray();
+            panel.controlPrefab = Tile().gameObject;
+            UIManagerCamp.Instance.cardInfoPanel.cardPreview = Tile();
+
+            // the HUD button opening the deck panel points the hint at itself
+            var open = Target(TutorialStep.masterCardIntro, panel.Show);
+            StepIs(TutorialStep.masterCardIntro);
+            Assert.True(Tutor.hint.arrows[(int)TutorialHintArrow.BotCenter].activeSelf);
+            Tap(open.gameObject);
+            StepIs(TutorialStep.selectCard);
+            Assert.False(panel.scrollView.enabled);
+
+            CardControl Deck(int id) => panel.deckControls.First(c => Shows(c, id));
+            CardControl Collection(int id) => UnityEngine.Object.FindObjectsOfType<CardControl>().First(c => !c.isDeckControl && Shows(c, id));
+            Wired(Collection(108));
+            Tap(Deck(102).border.gameObject);
+            StepIs(TutorialStep.showCardUpgrade);
+            Tap(Deck(102).buttons[0]); // opens the card's info
+            Assert.True(UIManagerCamp.Instance.cardInfoPanel.gameObject.activeSelf);
+            UIManagerCamp.Instance.cardInfoPanel.Hide();
+            StepIs(TutorialStep.selectCardSwap);
+            Tap(Collection(108).border.gameObject);
+            StepIs(TutorialStep.showDeck);
+            Tap(Collection(108).buttons[0]);
+            StepIs(TutorialStep.replaceCard);
+            Tap(Deck(101).buttons[0]);
+
+            var deckOne = Target(TutorialStep.selectDeckOne, () => panel.SelectDeck(1));
+            StepIs(TutorialStep.selectDeckOne);
+            Tap(deckOne.gameObject);
+            // saved with the card upgrade and swap the tutorial made locally
+            Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
+            Assert.Equal("?group=masterCard", Requests("/api/character/tutorial")[0].Query);
+            Assert.True(RunUntil(() => Requests("/api/cards/upgrade").Count == 1 && Requests("/api/cards/swap").Count == 1));
+            Assert.Equal(1, PlayerProfile.Instance.tutorialStage);
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none && !Tutor.hint.gameObject.activeSelf));
+
+            // the next group starts once no dialog is open
+            panel.Hide();
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.battle));
+            Assert.Equal(TutorialStep.openPortal, Tutor.activeTutorialStep);
+            Assert.True(Tutor.firstTutorBattle);
+            Assert.Single(Requests("/api/character/tutorial"));
+        }
+
+        [Fact]
+        public void WithTheTutorialOffNoGroupStarts()
+        {
+            Boot(0, enabled: false);
+            RunFor(0.3);
+            Tutor.TryStartTutorial();
+            Tutor.TryShowGoldMineTutor();
+            RunFor(0.2);
+            Assert.Equal(TutorialGroup.none, Tutor.activeTutorialGroup);
+            Assert.False(Tutor.IsTutorialActive());
+            Assert.False(Tutor.hint.gameObject.activeSelf);
+            Assert.Empty(Requests("/api/character/tutorial"));
+        }
+
+        [Fact]
+        public void GroupIsSavedOnceAndAnUnsavedGroupIsSavedWhenItEnds()
+        {
+            Boot(5);
+            bool off = false;
+            TutorialManager.TutorialCallback onOff = () => off = true;
+            TutorialManager.OnTutorialOff += onOff;
+            try
+            {
+                Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.shop));
+                Assert.Equal(TutorialStep.openShop, Tutor.activeTutorialStep);
+                // completing twice in one frame moves on by one step
+                Tutor.MarkActiveStepAsCompleted();
+                Tutor.MarkActiveStepAsCompleted();
+                Assert.Equal(TutorialStep.openShop, Tutor.activeTutorialStep); // until the frame ends
+                Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.clickShopSlot));
+                Tutor.MarkActiveStepAsCompleted();
+                Assert.True(RunUntil(() => off));
+                Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
+                Assert.Equal("?group=shop", Requests("/api/character/tutorial")[0].Query);
+                Assert.Equal(6, PlayerProfile.Instance.tutorialStage);
+
+                Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
+                Tutor.SaveActiveTutorial();
+                Tutor.SaveActiveTutorial();
+                RunFor(0.3);
+                Assert.Equal(2, Requests("/api/character/tutorial").Count);
+                Assert.Equal(TutorialGroup.workshop, Tutor.activeTutorialGroup); // saving does not end the group
+            }
+            finally { TutorialManager.OnTutorialOff -= onOff; }
+        }
+
+        [Fact]
+        public void GoldMineGroupStartsOnTheFirstCollectionOnlyAfterTheMainTutorial()
+        {
+            Boot(6);
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
+            Tutor.TryShowGoldMineTutor();
+            Assert.Equal(TutorialGroup.workshop, Tutor.activeTutorialGroup);
+
+            Boot(7);
+            RunFor(0.2);
+            Assert.Equal(TutorialGroup.none, Tutor.activeTutorialGroup); // the main tutorial is done
+            Assert.False(Tutor.IsTutorGoldMineCompleted());
+            var go = new GameObject("GoldMine");
+            go.AddComponent<BoxCollider2D>();
+            var target = go.AddComponent<TutorialStepScene>();
+            target.steps = new[] { new TutorialStepObject { tutorialStep = TutorialStep.upgradeGoldMine, arrowType = TutorialHintArrow.TopCenter } };
+            var mine = go.AddComponent<GoldMine>();
+            mine.dialog.gameObject.SetActive(false);
+            double silo = PlayerCurrencyManager.Instance.siloGoldAmount;
+
+            mine.OnPointerClick(null); // the first collection starts the gold mine group instead
+            Assert.Equal(TutorialGroup.upgrading, Tutor.activeTutorialGroup);
+            Assert.Equal(silo, PlayerCurrencyManager.Instance.siloGoldAmount);
+            StepIs(TutorialStep.upgradeGoldMine);
+
+            mine.OnPointerClick(null); // the tap on the target opens the mine's dialog
+            Assert.True(mine.dialog.gameObject.activeSelf);
+            Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
+            Assert.Equal("?group=upgrading", Requests("/api/character/tutorial")[0].Query);
+            Assert.True(Tutor.IsTutorGoldMineCompleted() && Tutor.IsAllTutorialsFinished());
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none));
+
+            mine.OnPointerClick(null); // now gold is collected
+            Assert.True(PlayerCurrencyManager.Instance.siloGoldAmount > silo);
+        }
+    }
+}
