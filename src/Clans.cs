@@ -188,6 +188,10 @@ public class Clans
             }
             _playerClanTime = Now;
             playerClanInfo = info;
+            if (UIManagerCamp.Instance == null)
+            {
+                return;
+            }
             UIManagerCamp.Instance.UpdateClanInfo();
             if (Panel.gameObject.activeSelf)
             {

@@ -28,8 +28,7 @@ public class PrefabsPool : MonoBehaviour
     {
         if (!units.ContainsKey(prefabName))
         {
-            // A missing resource makes obj null and nothing is registered, so a later GetUnit with
-            // that name throws.
+            // A missing resource registers nothing, so a later GetUnit with that name throws.
             var prefab = Resources.Load<UnitView>("Prefabs/Units/" + prefabName);
             if (prefab == null) return;
             var obj = Instantiate(prefab.gameObject, transform, true);

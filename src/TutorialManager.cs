@@ -15,8 +15,8 @@ using UnityEngine;
 /// </summary>
 public class TutorialManager : Singleton<TutorialManager>
 {
-    public delegate void TutorialCallback();
-    public static event TutorialCallback OnTutorialOff;
+    public delegate void Callback();
+    public static event Callback OnTutorialOff;
 
     private static readonly TutorialStep[][] Steps =
     {

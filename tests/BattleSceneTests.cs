@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using SimpleJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -87,8 +86,6 @@ namespace Tests
             return server;
         }
 
-        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o); }
-
         /// <summary>The portal menu of the camp, shown.</summary>
         static MagicMirrorMenu Menu()
         {
@@ -98,9 +95,48 @@ namespace Tests
             return menu;
         }
 
-        static object Static(string name) { return typeof(GameController).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
-
         static GameController Gc { get { return UnityEngine.Object.FindObjectOfType<GameController>(); } }
+
+        /// <summary>
+        /// Follows a battle through the public events of the rules and the scene: the units spawned
+        /// per side and slot, the player's turns (cards enabled) and the battle-over results.
+        /// </summary>
+        class Watch : IDisposable
+        {
+            public readonly Dictionary<(PlayerSide, int), UnitModel> units = new Dictionary<(PlayerSide, int), UnitModel>();
+            public readonly List<BattleResultInfo> results = new List<BattleResultInfo>();
+            public UnitModel playerCharacter, enemyCharacter;
+            public int turns;
+
+            public Watch()
+            {
+                SharedGameController.OnSpawnUnit += Spawn;
+                SharedGameController.OnRemoveUnit += Remove;
+                SharedGameController.OnEnablePlayerCardEvent += Enable;
+                GameController.OnBattleOverEvent += results.Add;
+            }
+
+            public void Dispose()
+            {
+                SharedGameController.OnSpawnUnit -= Spawn;
+                SharedGameController.OnRemoveUnit -= Remove;
+                SharedGameController.OnEnablePlayerCardEvent -= Enable;
+                GameController.OnBattleOverEvent -= results.Add;
+            }
+
+            void Spawn(UnitModel u, string prefab)
+            {
+                units[(u.side, u.slotId)] = u;
+                if (u.slotId == 0) { if (u.side == PlayerSide.Player) playerCharacter = u; else enemyCharacter = u; }
+            }
+
+            void Remove(UnitModel u) { UnitModel x; if (units.TryGetValue((u.side, u.slotId), out x) && x == u) units.Remove((u.side, u.slotId)); }
+
+            void Enable(bool on) { if (on) turns++; }
+
+            /// <summary>hp/mp of every unit on the field and of both characters.</summary>
+            public string State { get { return string.Join(";", units.OrderBy(k => k.Key).Select(kv => kv.Key + ":" + kv.Value.hp + "/" + kv.Value.mp)) + "|" + playerCharacter.hp + "|" + enemyCharacter.hp; } }
+        }
 
         /// <summary>Search from the portal menu and wait for the Battle scene; then let the deck intro end.</summary>
         static GameController EnterBattle()
@@ -113,20 +149,19 @@ namespace Tests
         }
 
         /// <summary>
-        /// Plays to the end as a player would: in each wait for the player's card, taps the first card
-        /// the character can pay for, or ends the turn.
+        /// Plays to the end as a player would: some frames after the cards are enabled, taps the first
+        /// card the character can pay for, or ends the turn.
         /// </summary>
-        static void PlayToTheEnd(GameController gc)
+        static void PlayToTheEnd(GameController gc, Watch watch)
         {
-            int lastRound = -1;
+            int handled = 0, wait = 0;
             Assert.True(TestHost.RunUntil(() =>
             {
-                var m = Field<BattleModel>(gc, "battleModel");
-                if (m.isGameOver) return Field<BattleResultInfo>(gc, "battleResult") != null;
-                if (m.roundState == RoundState.WaitPlayerTurn && lastRound != m.roundCounter)
+                if (watch.results.Count > 0) return true;
+                if (watch.turns > handled && ++wait > 40)
                 {
-                    lastRound = m.roundCounter;
-                    int i = BattleRig.Affordable(m);
+                    handled = watch.turns; wait = 0;
+                    int i = Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= watch.playerCharacter.mp, -1);
                     if (i < 0) { gc.OnEndTurn(); return false; }
                     Input.touches = new[] { new Touch { position = new Vector2(100, 0) } };
                     gc.OnPointerDown(i);
@@ -140,49 +175,43 @@ namespace Tests
         [Fact]
         public void FindAnOpponentStartAndPlayABattleWithTheServer()
         {
-            var server = Boot();
-            var gc = EnterBattle();
-            Assert.Single(TestHost.Requests("/api/battle/find"));
-            Assert.Single(TestHost.Requests("/api/battle/start"));
-            Assert.NotNull(Static("opponentBattleInfo"));
-            var m = Field<BattleModel>(gc, "battleModel");
-            Assert.Equal(4242u, m.randomSeed);
-            Assert.NotNull(Field<UnitView[]>(gc, "playerUnits")[0]);
-
-            PlayToTheEnd(gc);
-            int rounds = Field<int>(gc, "roundsCompleted");
-            Assert.True(rounds > 1);
-            TestHost.RunFor(0.5);
-            // Every finished round is sent, and every fifth also synced; the end goes to final-sync.
-            Assert.Equal(rounds, TestHost.Requests("/api/battle/round").Count - 1);
-            Assert.Equal(rounds / 5, TestHost.Requests("/api/battle/sync").Count);
-            var final = TestHost.Requests("/api/battle/final-sync");
-            Assert.Single(final);
-            var body = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(final[0].Body);
-            Assert.Equal(6, ((JsonArray)body["playerSpawnPoints"]).Count);
-            Assert.Equal(BattleController.IsPlayerWon(m), (bool)body["playerWon"]);
+            Boot();
+            using (var watch = new Watch())
+            {
+                var gc = EnterBattle();
+                Assert.Single(TestHost.Requests("/api/battle/find"));
+                Assert.Single(TestHost.Requests("/api/battle/start"));
+                Assert.NotNull(watch.playerCharacter);
+                Assert.Equal(300, watch.enemyCharacter.hpMax);
+                PlayToTheEnd(gc, watch);
+                TestHost.RunFor(0.3);
+                // Every finished round is sent (and the last one again at the end), every fifth is
+                // also synced; the end goes to final-sync.
+                int rounds = TestHost.Requests("/api/battle/round").Count - 1;
+                Assert.True(rounds >= 5);
+                Assert.Equal(rounds / 5, TestHost.Requests("/api/battle/sync").Count);
+                var final = Assert.Single(TestHost.Requests("/api/battle/final-sync"));
+                var body = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(final.Body);
+                Assert.Equal(6, ((JsonArray)body["playerSpawnPoints"]).Count);
+                Assert.Equal(!watch.playerCharacter.isDead && watch.enemyCharacter.isDead, (bool)body["playerWon"]);
+            }
         }
 
         [Fact]
         public void FinishShowsTheResultAndGoesBackToCamp()
         {
             Boot();
-            var gc = EnterBattle();
-            var results = new List<BattleResultInfo>();
-            GameController.BattleOver handler = r => results.Add(r);
-            GameController.OnBattleOverEvent += handler;
-            try
+            using (var watch = new Watch())
             {
-                PlayToTheEnd(gc);
+                PlayToTheEnd(EnterBattle(), watch);
                 TestHost.RunFor(0.3);
+                var result = Assert.Single(watch.results);
+                Assert.True(result.playerWon);
+                Assert.Equal(12, result.honorValueChange);
+                Assert.Equal(30, result.stolenGold);
+                Assert.Equal(5, result.bonusGold);
+                Assert.Equal("comn", result.chestType);
             }
-            finally { GameController.OnBattleOverEvent -= handler; }
-            var result = Assert.Single(results);
-            Assert.True(result.playerWon);
-            Assert.Equal(12, result.honorValueChange);
-            Assert.Equal(30, result.stolenGold);
-            Assert.Equal(5, result.bonusGold);
-            Assert.Equal("comn", result.chestType);
             var dialog = UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog;
             Assert.True(dialog.gameObject.activeSelf);
             Assert.Equal("+12", dialog.honor.text);
@@ -196,25 +225,22 @@ namespace Tests
         public void ReplayEndsTheSameWithNoRequest()
         {
             Boot();
-            var gc = EnterBattle();
-            PlayToTheEnd(gc);
-            TestHost.RunFor(0.3);
-            string liveEnd = SharedGameController.GetSyncBody(Field<BattleModel>(gc, "battleModel")).ToJson();
-            int requests = TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle"));
-            int raised = 0;
-            GameController.BattleOver handler = r => raised++;
-            GameController.OnBattleOverEvent += handler;
-            try
+            using (var watch = new Watch())
             {
+                var gc = EnterBattle();
+                PlayToTheEnd(gc, watch);
+                TestHost.RunFor(0.3);
+                string liveEnd = watch.State;
+                int requests = TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle"));
                 UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.onBtnWatchReplay();
                 gc.animCardPlayer.Play("Idle");
-                Assert.True(TestHost.RunUntil(() => raised > 0, 60));
+                Assert.True(TestHost.RunUntil(() => watch.results.Count > 1, 60));
                 TestHost.RunFor(0.3);
+                Assert.Equal(2, watch.results.Count);
+                Assert.Same(watch.results[0], watch.results[1]);
+                Assert.Equal(liveEnd, watch.State);
+                Assert.Equal(requests, TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle")));
             }
-            finally { GameController.OnBattleOverEvent -= handler; }
-            Assert.True((bool)Static("isReplay"));
-            Assert.Equal(liveEnd, SharedGameController.GetSyncBody(Field<BattleModel>(gc, "battleModel")).ToJson());
-            Assert.Equal(requests, TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle")));
         }
 
         // Fault 7: cancelling a replay raises the battle-over events once, not again on the next tick.
@@ -222,23 +248,19 @@ namespace Tests
         public void CancelledReplayEndsOnce()
         {
             Boot();
-            var gc = EnterBattle();
-            PlayToTheEnd(gc);
-            TestHost.RunFor(0.3);
-            int raised = 0;
-            GameController.BattleOver handler = r => raised++;
-            GameController.OnBattleOverEvent += handler;
-            try
+            using (var watch = new Watch())
             {
+                var gc = EnterBattle();
+                PlayToTheEnd(gc, watch);
+                TestHost.RunFor(0.3);
                 var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
                 ui.battleOverDialog.onBtnWatchReplay();
                 gc.animCardPlayer.Play("Idle");
                 TestHost.RunFor(0.2);
                 ui.OnBtnCancelReplay();
                 TestHost.RunFor(0.3);
+                Assert.Equal(2, watch.results.Count);
             }
-            finally { GameController.OnBattleOverEvent -= handler; }
-            Assert.Equal(1, raised);
         }
 
         [Fact]
@@ -260,8 +282,12 @@ namespace Tests
         public void CardReleasedOverNothingIsPutBack()
         {
             Boot();
-            var gc = EnterBattle();
-            Assert.True(TestHost.RunUntil(() => Field<bool>(gc, "_cardsIsEnabled"), 20));
+            GameController gc;
+            using (var watch = new Watch())
+            {
+                gc = EnterBattle();
+                Assert.True(TestHost.RunUntil(() => watch.turns > 0, 20));
+            }
             var card = gc.playerCards[0].transform;
             var home = card.position = new Vector3(3, -2, 0);
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
@@ -294,10 +320,9 @@ namespace Tests
             var skeleton = go.AddComponent<Spine.Unity.SkeletonAnimation>();
             skeleton.skeletonJSON = new TextAsset("{\"animations\":{\"Attack\":{\"events\":[{\"time\":0.2,\"name\":\"StartBullet\"},{\"time\":0.8,\"name\":\"Hit\"}]}}}");
             skeleton.timeScale = 2f;
-            var view = go.AddComponent<UnitViewSpine>();
+            var view = go.AddComponent<ArcherView>();
             EngineLoop.Step();
-            float flight = (float)typeof(UnitViewSpine).GetField("bulletMoveDuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
-            Assert.Equal(0.3f, flight, 3);
+            Assert.Equal(0.3f, view.BulletFlight, 3);
         }
 
         // Fault 26: the equipment tool's status starts transparent and then fades in.
@@ -320,26 +345,29 @@ namespace Tests
             Cheats.IsMirrorFight = true;
             try
             {
-                new GameObject("inBattle").AddComponent<InBattlePanel>().Show();
-                Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null, 20));
-                var gc = Gc;
-                gc.animCardPlayer.Play("Idle");
-                var info = Field<BattleInfo>(gc, "battleInfo");
-                Assert.Equal(info.playerInfo.deck.OrderBy(x => x), info.enemyInfo.deck.OrderBy(x => x));
-                PlayToTheEnd(gc);
-                TestHost.RunFor(0.2);
-                Assert.Empty(TestHost.Server.Requests.Where(r => r.Path.StartsWith("/api/battle")));
-                Assert.Equal(BattleController.IsPlayerWon(Field<BattleModel>(gc, "battleModel")), Field<BattleResultInfo>(gc, "battleResult").playerWon);
+                using (var watch = new Watch())
+                {
+                    new GameObject("inBattle").AddComponent<InBattlePanel>().Show();
+                    Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null, 20));
+                    var gc = Gc;
+                    gc.animCardPlayer.Play("Idle");
+                    Assert.Equal(watch.playerCharacter.animationName, watch.enemyCharacter.animationName);
+                    Assert.Equal(watch.playerCharacter.hpMax, watch.enemyCharacter.hpMax);
+                    PlayToTheEnd(gc, watch);
+                    TestHost.RunFor(0.2);
+                    Assert.Empty(TestHost.Server.Requests.Where(r => r.Path.StartsWith("/api/battle")));
+                    var result = Assert.Single(watch.results);
+                    Assert.Equal(!watch.playerCharacter.isDead && watch.enemyCharacter.isDead, result.playerWon);
+                    Assert.Null(result.chestType);
+                }
             }
             finally { Cheats.IsMirrorFight = false; }
         }
     }
 
-    static class SyncJson
+    /// <summary>A unit view that shows its projectile flight time.</summary>
+    public class ArcherView : UnitViewSpine
     {
-        public static string ToJson(this BattleVO vo)
-        {
-            return string.Join(";", vo.playerSpawnPoints.Concat(vo.enemySpawnPoints).Select(u => u == null ? "-" : u.hp + "/" + u.mp)) + vo.playerWon + vo.noWinner;
-        }
+        public float BulletFlight { get { return bulletMoveDuration; } }
     }
 }

@@ -21,10 +21,16 @@ namespace Tests
         static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
         static UIManagerCamp Camp => UIManagerCamp.Instance;
 
-        /// <summary>The start, with the scene's wiring the shop needs: tab prefabs with their control.</summary>
+        /// <summary>The start, with the scene's wiring the shop needs: tab prefabs with their control, a chest with its Animator.</summary>
         static void Start()
         {
             ItemsTests.Start();
+            if (Camp.shopChests.shopChest.GetComponent<Animator>() == null)
+            {
+                var chest = new GameObject("shopChest");
+                chest.AddComponent<Animator>();
+                Camp.shopChests.shopChest = chest.AddComponent<ShopChest>();
+            }
             foreach (var prefab in new[] { Camp.shopPanel.tabActivePrefab, Camp.shopPanel.tabNotActivePrefab })
                 if (prefab.GetComponent<TabItemControl>() == null) prefab.AddComponent<TabItemControl>();
         }

@@ -63,14 +63,14 @@ namespace Tests
         }
 
         /// <summary>A button that is a tutorial target of one step, as the scene holds it.</summary>
-        static Button Target(TutorialStep step, Action onClick)
+        static Button Target(TutorialStep step, Action onClick, TutorialHintArrow arrow = TutorialHintArrow.BotCenter)
         {
             var go = new GameObject(step + "Button");
             go.SetActive(false);
             go.AddComponent<RectTransform>();
             var button = go.AddComponent<Button>();
             var target = go.AddComponent<TutorialStepUI>();
-            target.steps = new[] { new TutorialStepObject { tutorialStep = step, arrowType = TutorialHintArrow.BotCenter } };
+            target.steps = new[] { new TutorialStepObject { tutorialStep = step, arrowType = arrow } };
             button.onClick.AddListener(target.MarkAsCompleted);
             button.onClick.AddListener(() => onClick());
             go.SetActive(true);
@@ -174,6 +174,22 @@ namespace Tests
         }
 
         [Fact]
+        public void HintArrowTipIsTakenFromTheResizedBox()
+        {
+            Boot(0);
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.masterCard));
+            Tutor.hint.minHeight = 150; // the box grows from 100 when the text is set
+            Target(TutorialStep.masterCardIntro, () => { }, TutorialHintArrow.TopCenter);
+            StepIs(TutorialStep.masterCardIntro);
+            var box = (RectTransform)Tutor.hint.transform;
+            var tip = Tutor.hint.arrows[(int)TutorialHintArrow.TopCenter].transform.localPosition;
+            Assert.True(box.sizeDelta.y >= 150);
+            // the pivot sits on the arrow's tip of the box as sized for this text
+            Assert.Equal(tip.y / box.sizeDelta.y, box.pivot.y, 3);
+            Assert.Equal(tip.x / box.sizeDelta.x, box.pivot.x, 3);
+        }
+
+        [Fact]
         public void WithTheTutorialOffNoGroupStarts()
         {
             Boot(0, enabled: false);
@@ -192,7 +208,7 @@ namespace Tests
         {
             Boot(5);
             bool off = false;
-            TutorialManager.TutorialCallback onOff = () => off = true;
+            TutorialManager.Callback onOff = () => off = true;
             TutorialManager.OnTutorialOff += onOff;
             try
             {

@@ -34,6 +34,19 @@ namespace Tests
         }
 
         [Fact]
+        public void CampStartsWithTheHudFromTheProfile()
+        {
+            Boot();
+            Assert.True(RunUntil(() => Camp.characterLevel.text == "1"));
+            Assert.Equal("Hero", Camp.playerName.text);
+            Assert.Equal("0", Camp.playerRating.text);
+            Assert.Equal("100", Camp.sapphiresLabel.text);
+            Assert.Equal(PlayerCurrencyManager.Instance.siloGoldAmount, Camp.goldBar.Value);
+            Assert.Equal(PlayerCurrencyManager.Instance.goldSilo.capacity, Camp.goldBar.MaxValue);
+            Assert.Equal(PlayerProfile.Instance.Experience, Camp.characterExpBar.Value);
+        }
+
+        [Fact]
         public void DialogShowsAndHidesWithItsEventsAndInitDialogRunsOnce()
         {
             Boot();
@@ -101,7 +114,7 @@ namespace Tests
             Assert.Equal(0, Camp.shownDialogCount);
             Assert.False(Camp.alertPanel.gameObject.activeSelf || Camp.blockGamePanel.gameObject.activeSelf);
 
-            var lockPanel = Camp.transform.Find("screenLockPanel").gameObject;
+            var lockPanel = Camp.GetComponentsInChildren<Transform>(true).First(t => t.name == "screenLockPanel").gameObject;
             // the count is the process's: locks left by earlier tests (tweens cut short by the engine reset) go first
             while (lockPanel.activeSelf)
                 UIManagerBase.LockScreen(false);

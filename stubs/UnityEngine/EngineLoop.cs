@@ -62,7 +62,7 @@ namespace UnityEngine
                 }
                 foreach (var an in animators.ToArray()) an.Apply();
                 Broadcast("LateUpdate");
-                Guard(() => OnFrame?.Invoke());
+                if (OnFrame != null) foreach (Action h in OnFrame.GetInvocationList()) Guard(h);
                 foreach (var co in coroutines.ToArray()) if (!co.done && co.wait is WaitForEndOfFrame) Advance(co);
                 foreach (var d in pendingDestroy.ToArray())
                     if (d.at <= Time.time) { pendingDestroy.Remove(d); DestroyNow(d.obj); }
@@ -219,7 +219,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Stands in for the scene wiring: null public or [SerializeField] fields (not [HideInInspector], not static) of GameObject or
-        /// component type (other than the component's own kind) get a fresh child object (a "...prefab" field gets an inactive asset instead); a singleton type
+        /// component type (other than the component's own kind) get a fresh object, inside its own holder object under the component's
+        /// (code often hides a wired object's parent panel); a "...prefab" field gets a prefab asset (never active) instead; a singleton type
         /// (with a static Instance) gets the live instance if there is one; arrays and lists of them are left empty;
         /// AudioMixer, AnimationCurve and RectOffset fields get blank ones, as Unity's serializer never leaves them null.
         /// </summary>
@@ -243,14 +244,36 @@ namespace UnityEngine
                         else
                         {
                             var go = new GameObject(f.Name) { fillDepth = depth + 1 };
-                            if (f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) go.isAsset = true;
-                            else go._transform.SetParent(c.transform, false);
                             if (c.transform is RectTransform) ToRect(go);
-                            v = ft == typeof(GameObject) ? go : (object)AddComponent(go, ft, true);
+                            if (f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) go.isAsset = true;
+                            else
+                            {
+                                var holder = new GameObject(f.Name + "Holder");
+                                if (c.transform is RectTransform) ToRect(holder);
+                                holder._transform.SetParent(c.transform, false);
+                                go._transform.SetParent(holder._transform, false);
+                            }
+                            v = ft == typeof(GameObject) ? go : (object)AddWired(go, ft);
                         }
                     }
                     if (v != null) f.SetValue(c, v);
                 }
+        }
+        /// <summary>
+        /// Adds a component to an object that stands in for a scene object: first the built-in engine components its code fetches
+        /// itself (non-serialized fields of Animator, AudioSource, CanvasGroup ... type, set by GetComponent in Awake).
+        /// </summary>
+        internal static Component AddWired(GameObject go, Type type)
+        {
+            for (var t = type; t != null && !tooGeneric.Contains(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var ft = f.FieldType;
+                    if (f.IsDefined(typeof(SerializeField), false) || ft.Namespace != "UnityEngine" || !typeof(Component).IsAssignableFrom(ft)
+                        || ft.IsAbstract || ft == typeof(Transform) || typeof(MonoBehaviour).IsAssignableFrom(ft)) continue;
+                    if (go.GetComponent(ft) == null) AddComponent(go, ft, false);
+                }
+            return AddComponent(go, type, true);
         }
         static bool IsWired(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
 

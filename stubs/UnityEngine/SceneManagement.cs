@@ -58,7 +58,7 @@ namespace UnityEngine.SceneManagement
                 names.Remove(activeHandle);
                 activeHandle = nextHandle++;
                 names[activeHandle] = name;
-                foreach (var t in scenes[name]) new GameObject(t.Name).AddComponent(t);
+                foreach (var t in scenes[name]) EngineLoop.AddWired(new GameObject(t.Name), t);
                 op.Complete();
             }
         }

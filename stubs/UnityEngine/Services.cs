@@ -128,7 +128,7 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var go = new GameObject(name) { isAsset = true };
-                return type == typeof(GameObject) ? go : (Object)go.AddComponent(type);
+                return type == typeof(GameObject) ? go : (Object)EngineLoop.AddWired(go, type);
             }
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
