@@ -97,6 +97,7 @@ namespace Tests
             Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
+            Camp.shopChests.Hide(); // the chest panel is modal: the player closes the first chest before buying the next
 
             var epicLot = GameData.Instance.epicChestShopLotData.epicLots[0];
             Money.UpdateActualSapphires(epicLot.PriceGems);

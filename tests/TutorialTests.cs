@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Tests.TestHost;
@@ -269,6 +271,94 @@ namespace Tests
 
             mine.OnPointerClick(null); // now gold is collected
             Assert.True(PlayerCurrencyManager.Instance.siloGoldAmount > silo);
+        }
+
+        /// <summary>Plays (up) or discards (down onto the discard zone) the hand's card, as the player drags it.</summary>
+        static void Drag(GameController gc, int index, bool discard)
+        {
+            Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
+            gc.OnPointerDown(index);
+            Input.touches = new[] { new Touch { position = new Vector2(100, discard ? 100 : 320) } };
+            Input.mousePosition = new Vector3(0, -500, 0);
+            gc.OnPointerUp(index);
+        }
+
+        [Fact]
+        public void TutorialBattleRunsItsScriptedDecksAndSavesTheWin()
+        {
+            Boot(1);
+            Tutor.hint.transform.SetParent(Tutor.transform, false); // the hint stays with the manager across scenes
+            Server.SetResponse("api/character/tutorial", "{\"receivedHonor\":10,\"receivedGold\":25}");
+            Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.openPortal));
+            Assert.True(Tutor.firstTutorBattle);
+            Tutor.MarkActiveStepAsCompleted(); // the portal's and the search button's targets
+            Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.findEnemy));
+            Tutor.MarkActiveStepAsCompleted();
+            SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(GameController), typeof(UIManager), typeof(BattleSceneWiring));
+            var results = new List<BattleResultInfo>();
+            UnitModel hero = null;
+            int turns = 0;
+            GameController.BattleOver onOver = results.Add;
+            SharedGameController.CallbackBool onCards = on => { if (on) turns++; };
+            SharedGameController.SpawnNewUnit onSpawn = (u, prefab) => { if (u.slotId == 0 && u.side == PlayerSide.Player) hero = u; };
+            GameController.OnBattleOverEvent += onOver;
+            SharedGameController.OnEnablePlayerCardEvent += onCards;
+            SharedGameController.OnSpawnUnit += onSpawn;
+            try
+            {
+                new GameObject("inBattle").AddComponent<InBattlePanel>().Show();
+                Assert.True(RunUntil(() => ActiveScene == "Battle" && UnityEngine.Object.FindObjectOfType<GameController>() != null));
+                var gc = UnityEngine.Object.FindObjectOfType<GameController>();
+                gc.animCardPlayer.Play("Idle");
+                Assert.Contains("random seed: 721549904", Debug.logged);
+                var scripted = BattleController._tutorPlayerCards.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
+                Assert.Equal(scripted, gc.playerCards.Take(3).Select(c => c.icon.overrideSprite));
+
+                // the hand is the target of the battle steps; the discard zone lies below it
+                var hand = new GameObject("hand");
+                hand.AddComponent<RectTransform>();
+                foreach (var card in gc.playerCards) card.transform.SetParent(hand.transform, false);
+                hand.AddComponent<TutorialStepUI>().steps = new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll }
+                    .Select(s => new TutorialStepObject { tutorialStep = s }).ToArray();
+                var zone = new GameObject("discard");
+                zone.tag = "DiscardZone";
+                zone.AddComponent<RectTransform>().sizeDelta = new Vector2(2000, 400);
+                zone.transform.position = new Vector3(0, -500, 0);
+                zone.AddComponent<Image>();
+
+                var done = new List<TutorialStep>();
+                int handled = 0, wait = 0;
+                Assert.True(RunUntil(() =>
+                {
+                    if (results.Count > 0) return true;
+                    if (turns > handled && ++wait > 40)
+                    {
+                        wait = 0;
+                        var step = Tutor.activeTutorialStep;
+                        if (!done.Contains(step)) done.Add(step);
+                        if (step == TutorialStep.battleDiscardTroll) { Drag(gc, 0, true); return false; }
+                        handled = turns;
+                        int i = step == TutorialStep.battleWin ? Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= hero.mp, -1) : 0;
+                        if (i < 0 || gc.playerCards[i].Manacost > hero.mp) gc.OnEndTurn(); else Drag(gc, i, false);
+                    }
+                    return false;
+                }, 60), "at " + Tutor.activeTutorialStep);
+                Assert.Equal(new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll, TutorialStep.battleWin }, done);
+                // the win is saved as the battle group, its reply is the reward; no battle request
+                var result = Assert.Single(results);
+                Assert.True(result.playerWon);
+                Assert.Equal(25, result.stolenGold);
+                Assert.Equal("?group=battle", Assert.Single(Requests("/api/character/tutorial")).Query);
+                Assert.Equal(2, PlayerProfile.Instance.tutorialStage);
+                Assert.Equal(10, PlayerProfile.Instance.honor);
+                Assert.DoesNotContain(Server.Requests, r => r.Path.StartsWith("/api/battle"));
+            }
+            finally
+            {
+                GameController.OnBattleOverEvent -= onOver;
+                SharedGameController.OnEnablePlayerCardEvent -= onCards;
+                SharedGameController.OnSpawnUnit -= onSpawn;
+            }
         }
     }
 }
