@@ -12,10 +12,7 @@ if (args.Length > 0) BuildConfig.Instance.SetServerUrl(args[0]);
 var seconds = args.Length > 1 ? double.Parse(args[1]) : 20;
 Console.WriteLine("Server: " + BuildConfig.Instance.GetServerUrl());
 
-SceneManager.RegisterScene(SceneType.SceneLoader.ToString(), typeof(SceneLoader), typeof(UIManagerBase));
-SceneManager.RegisterScene(SceneType.CreateCharacter.ToString(), typeof(CreateCharacterScene), typeof(UIManagerBase));
-SceneManager.RegisterScene(SceneType.Camp.ToString(), typeof(CampScene));
-SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(GameController), typeof(UIManager));
+GameScenes.Register();
 SceneManager.LoadScene(SceneType.SceneLoader.ToString());
 
 // Replies come from other threads, so frames are stepped in real time until a scene past the boot is up.
@@ -36,20 +33,3 @@ foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>().Wher
 foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text)))
     Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", " / "));
 return scene == SceneType.SceneLoader.ToString() ? 1 : 0;
-
-/// <summary>The Camp scene's layout: the friends list sits in its own panel, which UIManagerCamp hides on Awake;
-/// the runes icon has its two sprites (active, expired).</summary>
-class CampScene : MonoBehaviour
-{
-    void Awake()
-    {
-        var root = new GameObject("UIManagerCamp");
-        root.SetActive(false);
-        var ui = root.AddComponent<UIManagerCamp>();
-        var friendsPanel = new GameObject("friendsPanel");
-        friendsPanel.transform.SetParent(root.transform, false);
-        ui.friendList.transform.SetParent(friendsPanel.transform, false);
-        ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
-        root.SetActive(true);
-    }
-}

@@ -56,21 +56,13 @@ namespace Tests
             File.WriteAllText(Path.Combine(dir, "_headers.txt"), "X-API-Version: 1.0.0\nX-Balance-Version: 1\n");
             Server.Start();
             BuildConfig.Instance.SetServerUrl(Server.BaseUrl);
-            RegisterScenes();
+            GameScenes.Register();
             if (bootTo != null)
             {
                 SceneManager.LoadScene(SceneType.SceneLoader.ToString());
                 if (!RunUntil(() => ActiveScene == bootTo)) throw new Exception("start did not reach " + bootTo + ": " + string.Join("\n", UnityEngine.Debug.logged));
             }
             return Server;
-        }
-
-        /// <summary>What each scene holds: its root components.</summary>
-        public static void RegisterScenes()
-        {
-            SceneManager.RegisterScene(SceneType.SceneLoader.ToString(), typeof(SceneLoader), typeof(UIManagerBase));
-            SceneManager.RegisterScene(SceneType.CreateCharacter.ToString(), typeof(CreateCharacterScene), typeof(UIManagerBase));
-            SceneManager.RegisterScene(SceneType.Camp.ToString(), typeof(CampScene));
         }
 
         public static string ActiveScene => SceneManager.GetActiveScene().name;
@@ -92,25 +84,5 @@ namespace Tests
         public static void RunFor(double seconds) => RunUntil(() => false, seconds);
 
         public static List<StubServer.Request> Requests(string path) => Server.Requests.FindAll(r => r.Path == path);
-    }
-
-    /// <summary>
-    /// The Camp scene's layout where the stand-in's wiring is too flat: the friends list sits in its
-    /// own panel, which UIManagerCamp hides on Awake (not the manager's own object), and the runes
-    /// icon has its two sprites (active, expired).
-    /// </summary>
-    public class CampScene : MonoBehaviour
-    {
-        void Awake()
-        {
-            var root = new GameObject("UIManagerCamp");
-            root.SetActive(false);
-            var ui = root.AddComponent<UIManagerCamp>();
-            var friendsPanel = new GameObject("friendsPanel");
-            friendsPanel.transform.SetParent(root.transform, false);
-            ui.friendList.transform.SetParent(friendsPanel.transform, false);
-            ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
-            root.SetActive(true);
-        }
     }
 }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>The Battle scene's layout.</summary>
+public class BattleLayout : MonoBehaviour
+{
+}

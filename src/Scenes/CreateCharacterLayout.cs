@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>The CreateCharacter scene's layout.</summary>
+public class CreateCharacterLayout : MonoBehaviour
+{
+}
