@@ -10,6 +10,7 @@ public partial class CampLayout : MonoBehaviour
     partial void LayoutShopAndCards(UIManagerCamp ui);
     partial void LayoutClans(UIManagerCamp ui);
     partial void LayoutItems(UIManagerCamp ui);
+    partial void LayoutBattleEntry(UIManagerCamp ui);
 
     void Awake()
     {
@@ -25,6 +26,7 @@ public partial class CampLayout : MonoBehaviour
         LayoutShopAndCards(ui);
         LayoutClans(ui);
         LayoutItems(ui);
+        LayoutBattleEntry(ui);
         root.SetActive(true);
     }
 }
