@@ -1,6 +1,7 @@
 using I2.Loc;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class BlazonsPanel : BasePanel {
 

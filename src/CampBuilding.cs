@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using DG.Tweening;
 using UnityEngine.EventSystems;
 
 public class CampBuilding : MonoBehaviour, IPointerClickHandler

@@ -4,6 +4,7 @@ using DG.Tweening;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Panel for one camp building at a time; the type field picks which building every reload, timer

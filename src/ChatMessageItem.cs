@@ -2,6 +2,7 @@ using I2.Loc;
 using System;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// One row of the clan chat list: a member message, a system notice or a card request (alm), each

@@ -9,6 +9,9 @@ using TMPro;
 using UIWidgets;
 using UI.Clans;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 

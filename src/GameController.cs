@@ -6,6 +6,7 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;
+using UnityEngine.Purchasing;
 using DG.Tweening;
 
 public class GameController : MonoBehaviour

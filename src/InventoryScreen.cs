@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using I2.Loc;
 using UIWidgets;
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
 
 /// <summary>

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using Spine;
 using UI.Leaderboards;
 using UnityEngine;
+using UnityEngine.UI;
 using I2.Loc;
 using TMPro;
 using UIWidgets;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using I2.Loc;
 using SimpleJson;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Panel that runs one chest opening: it plays the chest animation, credits the server's rewards,

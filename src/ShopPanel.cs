@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using DG.Tweening;
 using I2.Loc;
 using TMPro;
+using UIWidgets;
 using UnityEngine;
 using UnityEngine.UI;
 

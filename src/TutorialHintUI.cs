@@ -1,5 +1,8 @@
+using DG.Tweening;
+using Spine;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Tutorial hint box that locks the screen while enabled and points an arrow at the step's target.

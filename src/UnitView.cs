@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Random = UnityEngine.Random;
+using Spine.Unity;
 using Object = System.Object;
 
 [RequireComponent(typeof(AudioSource), typeof(Canvas))]

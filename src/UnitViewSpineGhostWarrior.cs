@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Spine.Unity;
 using UnityEngine;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using DG.Tweening;
 using Spine.Unity;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using SimpleJson;
 using System;
 
 /// <summary>

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 
 namespace AndroidPlugins
 {

@@ -2,6 +2,7 @@ namespace Gameplay.Camp.Buildings
 {
 	using System;
 	using System.Collections;
+	using DG.Tweening;
 	using UnityEngine;
 	using Random = UnityEngine.Random;
 

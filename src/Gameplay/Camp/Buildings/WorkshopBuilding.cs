@@ -1,5 +1,6 @@
 namespace Gameplay.Camp.Buildings
 {
+	using DG.Tweening;
 	using UnityEngine;
 	using System.Collections;
 	using Random = UnityEngine.Random;

@@ -1,3 +1,5 @@
+// Stand-in for the localisation library (I2.Loc.ScriptLocalization): the lookup of a term's text, here the English texts of
+// src/Resources/terms.json as Resources.Load gives them.
 using System.Collections.Generic;
 using SimpleJson;
 using UnityEngine;
