@@ -26,19 +26,9 @@ namespace Tests
         static PlayerItem ById(int dbId) =>
             Items.inventory.Concat(Items.equipmentItems).Concat(Items.equipmentRunes).First(i => i.dbId == dbId);
 
-        /// <summary>The nine stat rows the scene holds (the engine leaves such arrays empty).</summary>
-        internal static ShopLotPanel.ItemStat[] StatRows() => Enumerable.Range(0, 9).Select(i => new ShopLotPanel.ItemStat
-        {
-            title = new GameObject("title").AddComponent<TMPro.TextMeshProUGUI>(),
-            value = new GameObject("value").AddComponent<TMPro.TextMeshProUGUI>(),
-            itemStatObject = new GameObject("stat")
-        }).ToArray();
-
         static WorkShopPanel OpenWorkshop()
         {
             var panel = UIManagerCamp.Instance.workshopPanel;
-            panel.itemStats = StatRows();
-            panel.itemUpStats = StatRows();
             panel.Show();
             return panel;
         }
@@ -48,10 +38,17 @@ namespace Tests
         {
             var slot = new GameObject("listSlot").AddComponent<InventorySlotControl>();
             slot.UpdateInfo(item);
-            panel.upSlot.rectTransform.sizeDelta = new Vector2(100, 100);
             var p = panel.upSlot.rectTransform.position;
             Assert.True(panel.DropItemOnSlot(slot, new Vector2(p.x, p.y)));
             Assert.Same(item, Items.GetWorkshopWaitItem());
+        }
+
+        /// <summary>The equipment screen, shown as the camp's character button shows it.</summary>
+        static CharacterPanel CharacterScreen()
+        {
+            var panel = UIManagerCamp.Instance.GetComponentInChildren<CharacterPanel>(true);
+            panel.Show();
+            return panel;
         }
 
         static int Sent(string path) => Requests(path).Count;
@@ -84,10 +81,6 @@ namespace Tests
                 foreach (var kv in saved)
                     if (kv.Value == null) StartData.Remove(kv.Key); else StartData[kv.Key] = kv.Value;
             }
-            // the scene keeps its dialogs inactive until shown
-            foreach (var f in typeof(UIManagerCamp).GetFields())
-                if (typeof(BasePanel).IsAssignableFrom(f.FieldType) && f.GetValue(UIManagerCamp.Instance) is BasePanel panel && panel.gameObject.activeSelf)
-                    panel.gameObject.SetActive(false);
             foreach (var p in new[] { "items/upgrade", "items/upgrade-instantly", "items/cancel-upgrade", "items/take-upgraded", "items/break",
                 "items/swap", "runes/charge", "runes/charge-instantly", "runes/take-charged", "runes/cancel-charge", "runes/equip", "runes/unequip",
                 "runes/swap", "runes/buy-slot" })
@@ -188,9 +181,8 @@ namespace Tests
         {
             Start();
             var info = UIManagerCamp.Instance.runeInfoPanel;
-            var runeSlot = new GameObject("runeSlot").AddComponent<InventorySlotControl>();
-            runeSlot.runeSlot = 0;
-            runeSlot.OnPointerDown(null); // a tap on the character's rune slot 0
+            var character = CharacterScreen();
+            character.runeSlots[0].OnPointerDown(null); // a tap on the character's rune slot 0
             Assert.True(info.gameObject.activeSelf);
             Assert.Equal(0, info.runeSlot);
             Assert.Same(ById(11), info.shownRune);
@@ -199,7 +191,7 @@ namespace Tests
             Assert.Null(Items.GetRuneInSlot(0));
             Assert.True(RunUntil(() => Sent("/api/runes/unequip") == 1));
 
-            info.Show(1); // locked: price of the second slot
+            character.runeSlots[1].OnPointerDown(null); // locked: price of the second slot
             Assert.Null(info.shownRune);
             double sapphires = Money.sapphiresAmount;
             info.OnButtonAction();
@@ -264,16 +256,12 @@ namespace Tests
         public void CharacterPanelEquipsGearDroppedOnItsSlot()
         {
             Start();
-            var panel = new GameObject("characterPanel").AddComponent<CharacterPanel>();
-            panel.itemStats = StatRows();
-            var weaponSlot = new GameObject("weaponSlot").AddComponent<InventorySlotControl>();
-            weaponSlot.slotType = ItemType.Weapon;
-            panel.equipSlots = new[] { weaponSlot };
-            panel.runeSlots = new[] { new GameObject("runeSlot0").AddComponent<InventorySlotControl>() };
-            panel.Show();
+            var panel = CharacterScreen();
+            var weaponSlot = panel.equipSlots.Single(slot => slot.slotType == ItemType.Weapon);
             Assert.Same(ById(1), weaponSlot.playerItem);
             Assert.Same(ById(11), panel.runeSlots[0].playerItem);
             Assert.Equal(0, panel.runeSlots[0].runeSlot);
+            Assert.Equal(new[] { false, true, true }, panel.runeSlotLocks.Select(l => l.activeSelf));
 
             Items.AddItemToInventory(104, 30, 0);
             var dragged = new GameObject("listSlot").AddComponent<InventorySlotControl>();

@@ -1,0 +1,63 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The camp's items part: the workshop, the equipment screen (CharacterPanel, which no manager field
+/// holds: the camp's character button shows it), the rune slot info and the shop lot's item stats.
+/// </summary>
+public partial class CampLayout
+{
+    partial void LayoutItems(UIManagerCamp ui)
+    {
+        GameObject Child(Transform parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        // the nine stat rows (damage, dodge, crit chance, crit factor, max HP, HP regen, max mana, mana regen, start mana)
+        ShopLotPanel.ItemStat[] StatRows(Transform panel) => Enumerable.Range(0, 9).Select(i =>
+        {
+            var row = Child(panel, "stat" + i);
+            return new ShopLotPanel.ItemStat
+            {
+                itemStatObject = row,
+                title = Child(row.transform, "title").AddComponent<TextMeshProUGUI>(),
+                value = Child(row.transform, "value").AddComponent<TextMeshProUGUI>()
+            };
+        }).ToArray();
+
+        InventorySlotControl Slot(Transform panel, ItemType type, int place)
+        {
+            var go = Child(panel, type + "Slot");
+            go.transform.localPosition = new Vector3(-300 + 120 * place, -300, 0);
+            var slot = go.AddComponent<InventorySlotControl>();
+            slot.slotType = type;
+            return slot;
+        }
+
+        // the workshop: stat rows of the selected item and of its next level; its slot above the list
+        var workshop = ui.workshopPanel;
+        workshop.itemStats = StatRows(workshop.transform);
+        workshop.itemUpStats = StatRows(workshop.transform);
+        workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
+        workshop.btnUpgrade.button.onClick.AddListener(workshop.OnButtonUpgrade);
+        workshop.btnCancel.button.onClick.AddListener(workshop.OnButtonCancelUpgrade);
+        workshop.btnDisenchant.button.onClick.AddListener(workshop.OnButtonDisenchant);
+
+        ui.runeInfoPanel.actionButton.button.onClick.AddListener(ui.runeInfoPanel.OnButtonAction);
+        ui.runeInfoPanel.nextButton.AddComponent<Button>().onClick.AddListener(ui.runeInfoPanel.OnButtonNext);
+
+        ui.shopLotPanel.itemStats = StatRows(ui.shopLotPanel.transform);
+
+        // the equipment screen: weapon, shield and armour slots, then the three rune slots with their locks, side by side
+        var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
+        character.itemStats = StatRows(character.transform);
+        character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
+        character.runeSlots = Enumerable.Range(3, 3).Select(i => Slot(character.transform, ItemType.Rune, i)).ToArray();
+        character.runeSlotLocks = character.runeSlots.Select(slot => Child(slot.transform, "lock")).ToArray();
+    }
+}
