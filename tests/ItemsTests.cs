@@ -33,11 +33,14 @@ namespace Tests
             return panel;
         }
 
-        /// <summary>Drags a list slot holding the item onto the workshop slot.</summary>
+        /// <summary>The slot of the screen's list that shows the item.</summary>
+        static InventorySlotControl ListSlot(InventoryScreen panel, PlayerItem item) =>
+            panel.listView.GetVisibleComponents().SelectMany(r => r.slots).First(s => s.playerItem == item);
+
+        /// <summary>Drags the list slot holding the item onto the workshop slot.</summary>
         static void DropInWorkshop(WorkShopPanel panel, PlayerItem item)
         {
-            var slot = new GameObject("listSlot").AddComponent<InventorySlotControl>();
-            slot.UpdateInfo(item);
+            var slot = ListSlot(panel, item);
             var p = panel.upSlot.rectTransform.position;
             Assert.True(panel.DropItemOnSlot(slot, new Vector2(p.x, p.y)));
             Assert.Same(item, Items.GetWorkshopWaitItem());
@@ -256,6 +259,7 @@ namespace Tests
         public void CharacterPanelEquipsGearDroppedOnItsSlot()
         {
             Start();
+            Items.AddItemToInventory(104, 30, 0);
             var panel = CharacterScreen();
             var weaponSlot = panel.equipSlots.Single(slot => slot.slotType == ItemType.Weapon);
             Assert.Same(ById(1), weaponSlot.playerItem);
@@ -263,9 +267,7 @@ namespace Tests
             Assert.Equal(0, panel.runeSlots[0].runeSlot);
             Assert.Equal(new[] { false, true, true }, panel.runeSlotLocks.Select(l => l.activeSelf));
 
-            Items.AddItemToInventory(104, 30, 0);
-            var dragged = new GameObject("listSlot").AddComponent<InventorySlotControl>();
-            dragged.UpdateInfo(ById(30));
+            var dragged = ListSlot(panel, ById(30));
             var p = weaponSlot.rectTransform.position;
             Assert.True(panel.DropItemOnSlot(dragged, new Vector2(p.x, p.y)));
             Assert.Same(ById(30), weaponSlot.playerItem);

@@ -39,10 +39,20 @@ public partial class CampLayout
             return slot;
         }
 
+        // an inventory list's row: four slots
+        void Rows(InventoryListVew list)
+        {
+            var row = Child(list.transform, "row").AddComponent<InventoryListViewComponent>();
+            row.slots = Enumerable.Range(0, 4).Select(i => Child(row.transform, "slot" + i).AddComponent<InventorySlotControl>()).ToArray();
+            row.gameObject.SetActive(false);
+            list.DefaultItem = row;
+        }
+
         // the workshop: stat rows of the selected item and of its next level; its slot above the list
         var workshop = ui.workshopPanel;
         workshop.itemStats = StatRows(workshop.transform);
         workshop.itemUpStats = StatRows(workshop.transform);
+        Rows(workshop.listView);
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
         workshop.btnUpgrade.button.onClick.AddListener(workshop.OnButtonUpgrade);
         workshop.btnCancel.button.onClick.AddListener(workshop.OnButtonCancelUpgrade);
@@ -56,6 +66,7 @@ public partial class CampLayout
         // the equipment screen: weapon, shield and armour slots, then the three rune slots with their locks, side by side
         var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
         character.itemStats = StatRows(character.transform);
+        Rows(character.listView);
         character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
         character.runeSlots = Enumerable.Range(3, 3).Select(i => Slot(character.transform, ItemType.Rune, i)).ToArray();
         character.runeSlotLocks = character.runeSlots.Select(slot => Child(slot.transform, "lock")).ToArray();
