@@ -143,14 +143,7 @@ public class CreateCharacterScene : MonoBehaviour
         postParams.Add("characterId", activeCharacter.id);
         postParams.Add("characterName", characterName);
 
-		NetworkManager.Instance.AddCharacter(postParams.ToString(), (string response, int code) =>
-		{
-			JsonObject resultObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
-			PlayerProfile.Instance.LoadCharacter(resultObject);
-				
-			SceneLoader.StartLiveUpdates();
-			LoadCamp();
-		}, (string data, int code) =>
+		NetworkManager.Instance.AddCharacter(postParams.ToString(), SceneLoader.OnCharacter, (string data, int code) =>
 		{
 			//name not available
 			if(code == 403)
@@ -161,11 +154,6 @@ public class CreateCharacterScene : MonoBehaviour
 			}
 			return false;
 		});
-	}
-
-	private void LoadCamp()
-	{
-		SceneLoader.LoadScene(SceneType.Camp);
 	}
 
 	void SetControlsInteractable(bool value)

@@ -153,9 +153,10 @@ public class SceneLoader : MonoBehaviour
 
 	/// <summary>
 	/// The character brings the cards, gold, dust, sapphires and master card; the items and the
-	/// store follow. Camp opens after the last reply.
+	/// store follow. Camp opens after the last reply. The start and character creation (with the
+	/// AddCharacter reply) both go on from here.
 	/// </summary>
-	private void OnCharacter(string response, int code)
+	public static void OnCharacter(string response, int code)
 	{
 		var json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
 		PlayerProfile.Instance.LoadCharacter(json, () =>

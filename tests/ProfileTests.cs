@@ -38,15 +38,26 @@ namespace Tests
             Assert.True(TestHost.RunUntil(() => scene.nameWarningLabel.gameObject.activeSelf));
             Assert.True(scene.startButton.interactable);
 
+            // The woman this time; the camp opens only once the character's state is loaded, as from the start.
             server.SetResponse("api/character/add", TestHost.StartData["api/character"]);
+            scene.OnSelectCharacter(scene.characterWomanButton);
             scene.OnButtonStartGame();
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.Camp.ToString()));
-            var body = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(TestHost.Requests("/api/character/add").Last().Body);
-            Assert.Equal("Aria", body.Get<string>("characterName"));
-            Assert.Equal(scene.characterManButton.id, body.Get<int>("characterId"));
+            var bodies = TestHost.Requests("/api/character/add").Select(r => SimpleJson.SimpleJson.DeserializeObject<JsonObject>(r.Body)).ToList();
+            Assert.Equal("Aria", bodies.Last().Get<string>("characterName"));
+            Assert.Equal(new[] { 0, AvatarImage.FemaleCharacterId }, bodies.Select(b => b.Get<int>("characterId")));
             Assert.Equal("Hero", PlayerProfile.Instance.characterInfo.name);
             Assert.Equal(1001, PlayerProfile.Instance.CharacterSysIdInt);
-            Assert.True(TestHost.RunUntil(() => PlayerCurrencyManager.Instance.sapphiresAmount == 100));
+            Assert.Equal(100, PlayerCurrencyManager.Instance.sapphiresAmount);
+            Assert.Equal(1, Workshop.Instance.levelInfo.levelNum);
+            Assert.Single(PlayerItemsManager.Instance.equipmentItems);
+            Assert.Single(PlayerItemsManager.Instance.equipmentRunes);
+            Assert.True(PlatformPlugins.Instance.payment.IsLoaded());
+            var ui = UIManagerCamp.Instance;
+            Assert.True(TestHost.RunUntil(() => ui.characterLevel.text == "1"));
+            Assert.Equal(100, ui.characterExpBar.MaxValue);
+            Assert.Equal(1000, ui.goldBar.MaxValue);
+            Assert.Equal(200, ui.goldBar.Value);
         }
 
         [Fact]
