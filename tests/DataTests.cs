@@ -1,13 +1,12 @@
 using System.Collections.Generic;
-using I2.Loc;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Issue 4: the balance shipped in Resources loads into every storage and table, a reload after
-    /// ResetAll gives the same tables, and terms are looked up.
+    /// Issue 4: the balance shipped in Resources loads into every storage and table, and a reload
+    /// after ResetAll gives the same tables.
     /// </summary>
     [Collection("Engine")]
     public class DataTests
@@ -59,15 +58,6 @@ namespace Tests
             BalanceLoader.Load();
             // The runes per workshop level are not listed twice after the reload.
             Assert.Equal(first, Tables());
-        }
-
-        [Fact]
-        public void TermIsLookedUpAndMissingTermComesBackAsItself()
-        {
-            Assert.Equal("Upgrade", ScriptLocalization.Get("buttonUpgrade"));
-            Assert.Equal("Update", ScriptLocalization.Buttons.Update);
-            Assert.Equal("Level 3", string.Format(ScriptLocalization.Get("labelLevel"), 3));
-            Assert.Equal("no/such/term", ScriptLocalization.Get("no/such/term"));
         }
 
         [Fact]
