@@ -1,5 +1,6 @@
 // Stand-in for spine-unity (Spine.Unity.SkeletonAnimation, Spine.Unity.Modules.SkeletonRenderSeparator): the component that owns a skeleton
-// and its animation state and advances the state every frame. Its data is the text asset skeletonJSON, else Resources "Spine/<object name>".
+// and its animation state and advances the state every frame. Its data is the text asset skeletonJSON, else Resources "Spine/<object name>",
+// else a blank skeleton (as art is a blank placeholder) with a unit's animations Idle, Attack, Hit and Death, each without keys.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,11 +24,13 @@ namespace Spine.Unity
             set { if (value != AnimationName) state.SetAnimation(0, value, true); }
         }
 
+        const string blank = "{\"animations\":{\"Idle\":{},\"Attack\":{},\"Hit\":{},\"Death\":{}}}";
+
         void Initialize()
         {
             if (_state != null) return;
             var json = skeletonJSON != null ? skeletonJSON : Resources.Load<TextAsset>("Spine/" + gameObject.name.Replace("(Clone)", "").Trim());
-            var data = json != null && !string.IsNullOrEmpty(json.text) ? SkeletonData.FromJson(json.text) : new SkeletonData();
+            var data = json != null && !string.IsNullOrEmpty(json.text) ? SkeletonData.FromJson(json.text) : SkeletonData.FromJson(blank);
             _skeleton = new Skeleton(data);
             _state = new AnimationState(new AnimationStateData(data));
         }

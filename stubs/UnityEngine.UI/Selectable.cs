@@ -61,9 +61,17 @@ namespace UnityEngine.UI
                 int v = options.Count == 0 ? 0 : Mathf.Clamp(value, 0, options.Count - 1);
                 bool changed = v != _value;
                 _value = v;
-                if (captionText != null && options.Count > 0) captionText.text = options[v].text;
+                RefreshShownValue();
                 if (changed) onValueChanged.Invoke(v);
             }
         }
+
+        /// <summary>The caption shows the selected option's text; called on Start, so it shows from the start.</summary>
+        public void RefreshShownValue()
+        {
+            if (captionText != null && options.Count > 0) captionText.text = options[_value].text;
+        }
+
+        void Start() => RefreshShownValue();
     }
 }

@@ -260,8 +260,9 @@ namespace UnityEngine
                 }
         }
         /// <summary>
-        /// Adds a component to an object that stands in for a scene object: first the built-in engine components its code fetches
-        /// itself (non-serialized fields of Animator, AudioSource, CanvasGroup ... type, set by GetComponent in Awake).
+        /// Adds a component to an object that stands in for a scene object: first the built-in engine components and the Spine
+        /// skeleton its code fetches itself (non-serialized fields of Animator, AudioSource, CanvasGroup, SkeletonAnimation ... type,
+        /// set by GetComponent in Awake), as the object holds them next to it.
         /// </summary>
         internal static Component AddWired(GameObject go, Type type)
         {
@@ -269,8 +270,9 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var ft = f.FieldType;
-                    if (f.IsDefined(typeof(SerializeField), false) || ft.Namespace != "UnityEngine" || !typeof(Component).IsAssignableFrom(ft)
-                        || ft.IsAbstract || ft == typeof(Transform) || typeof(MonoBehaviour).IsAssignableFrom(ft)) continue;
+                    bool engine = ft.Namespace == "UnityEngine" && !typeof(MonoBehaviour).IsAssignableFrom(ft);
+                    if (f.IsDefined(typeof(SerializeField), false) || !(engine || ft.Namespace == "Spine.Unity") || !typeof(Component).IsAssignableFrom(ft)
+                        || ft.IsAbstract || ft == typeof(Transform)) continue;
                     if (go.GetComponent(ft) == null) AddComponent(go, ft, false);
                 }
             return AddComponent(go, type, true);
