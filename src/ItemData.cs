@@ -3,8 +3,8 @@ using SimpleJson;
 using UnityEngine;
 
 /// <summary>
-/// Balance entry for one item; only runes load past the basic fields, other types keep defaults and
-/// have no levels.
+/// Balance entry for one item; only runes load past the basic fields and levels, other types keep
+/// defaults.
 /// </summary>
 public class ItemData : IDataStorageObject
 {
@@ -61,8 +61,14 @@ public class ItemData : IDataStorageObject
 			type = ItemType.Unknown;
 			break;
 		}
-		// Non-rune items stop here, so order, sprite, icon, lifetime and levels stay unset and
-		// GetInfoByLevel returns null for them.
+		JsonArray jsonArray = info.Get<JsonArray>("levels");
+		levels = new ItemLevelData[jsonArray.Count];
+		for (int i = 0; i < jsonArray.Count; i++)
+		{
+			ItemLevelData itemLevelData = new ItemLevelData((JsonObject)jsonArray[i]);
+			levels[i] = itemLevelData;
+		}
+		// Non-rune items stop here, so order, sprite, icon and lifetime stay unset.
 		if (type != ItemType.Rune)
 		{
 			return true;
@@ -80,13 +86,6 @@ public class ItemData : IDataStorageObject
 		{
 			// -1 marks a rune with no workshop level requirement in the data.
 			workshopLevel = -1;
-		}
-		JsonArray jsonArray = info.Get<JsonArray>("levels");
-		levels = new ItemLevelData[jsonArray.Count];
-		for (int i = 0; i < jsonArray.Count; i++)
-		{
-			ItemLevelData itemLevelData = new ItemLevelData((JsonObject)jsonArray[i]);
-			levels[i] = itemLevelData;
 		}
 		if (info.ContainsKey("vFxCache"))
 		{
