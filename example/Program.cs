@@ -1,4 +1,4 @@
-// The example does Unity's part: it registers what each scene holds, loads the boot scene (SceneLoader)
+// The example does Unity's part: it registers the project's scenes (GameScenes), loads the boot scene (SceneLoader)
 // and steps frames against the game-server stand-in, printing the log and the texts the scene shows.
 // Usage: dotnet run --project example -- [serverUrl] [seconds]   (default: BuildConfig's URL, 20 s)
 //        dotnet run --project example -- tool [unit [weapon [armour [x y]]]]
