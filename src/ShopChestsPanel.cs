@@ -316,6 +316,10 @@ public class ShopChestsPanel : BasePanel
 
     private void CheckCard(int cardId)
     {
+        if (!MasterCard.Instance.IsCardInCollectionNow(cardId))
+        {
+            _lastNewCard = cardId;
+        }
     }
 
     public void BuyInstantEpicChest(EpicChestShopLots.Lot epicChestLot)

@@ -82,7 +82,7 @@ public class ShopLotPanel : BasePanel
         Show();
     }
 
-    public bool IsSubscriptionLot(InAppLots.Lot lot)
+    private bool IsSubscriptionLot(InAppLots.Lot lot)
     {
         return lot != null && lot.itemId == GameData.Instance.subscribeLots.itemId;
     }

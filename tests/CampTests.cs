@@ -77,11 +77,12 @@ namespace Tests
 
         static T New<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
+        /// <summary>The magic mirror's chest slot, as the portal shows it.</summary>
         static ChestSlotControl SlotControl(int slot)
         {
-            var control = New<ChestSlotControl>();
-            control.UpdateInfo(Master.chestsSlots[slot]);
-            return control;
+            if (!Camp.magicMirror.gameObject.activeSelf)
+                Camp.magicMirror.Show();
+            return Camp.magicMirror.chestsSlots[slot];
         }
 
         static bool Sent(string path, string query = null) =>
@@ -179,38 +180,10 @@ namespace Tests
             Assert.Equal(TimeSpan.Zero, ws.GetTimeToUpgrade());
         }
 
-        static GameObject Child(Component parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        /// <summary>A card tile as the scene holds it: two buttons with their images and labels; the border and buttons are tutorial targets.</summary>
-        static CardControl Furnish(CardControl tile)
-        {
-            tile.buttons = new[] { Child(tile, "button0"), Child(tile, "button1") };
-            tile.buttonsImages = tile.buttons.Select(b => b.AddComponent<UnityEngine.UI.Image>()).ToArray();
-            tile.buttonsText = tile.buttons.Select(b => Child(b.transform, "label").AddComponent<TMPro.TextMeshProUGUI>()).ToArray();
-            foreach (var target in tile.buttons.Append(tile.border.gameObject))
-            {
-                target.AddComponent<UnityEngine.UI.Button>();
-                target.AddComponent<TutorialStepUI>();
-            }
-            return tile;
-        }
-
-        static CardControl NewTile() => Furnish(New<CardControl>());
-
-        /// <summary>The deck panel with the scene's six deck tiles, three deck buttons and the collection tile prefab.</summary>
         static CardsPanel DeckPanel()
         {
-            var panel = Camp.masterCardPanel;
-            panel.deckControls = Enumerable.Range(0, 6).Select(i => NewTile()).ToArray();
-            panel.deckButtons = Enumerable.Range(0, 3).Select(i => New<UnityEngine.UI.Image>()).ToArray();
-            panel.controlPrefab = NewTile().gameObject;
-            panel.Show();
-            return panel;
+            Camp.masterCardPanel.Show();
+            return Camp.masterCardPanel;
         }
 
         static Card CardOf(CardControl c) =>
@@ -258,22 +231,11 @@ namespace Tests
                 panel.Hide();
                 panel.Show();
                 var border = panel.deckControls.First(c => CardOf(c).GetId() == 102).border.GetComponent<UnityEngine.UI.Button>();
-                Assert.Equal(1, border.onClick.GetListenerCount());
+                Assert.Equal(2, border.onClick.GetListenerCount()); // its own handler and the tutorial's
                 panel.Hide();
-                Assert.Equal(0, border.onClick.GetListenerCount());
+                Assert.Equal(1, border.onClick.GetListenerCount());
             }
             finally { TutorialManager.Instance.activeTutorialStep = TutorialStep.unknown; }
-        }
-
-        /// <summary>The card info popup; its creature block is a UI rect and its preview a full tile, as in the scene.</summary>
-        static void ShowCardInfo(Card card)
-        {
-            if (Camp.cardInfoPanel.creatureInfo.GetComponent<RectTransform>() == null)
-            {
-                Camp.cardInfoPanel.creatureInfo.AddComponent<RectTransform>();
-                Furnish(Camp.cardInfoPanel.cardPreview);
-            }
-            Camp.cardInfoPanel.Show(card);
         }
 
         [Fact]
@@ -283,7 +245,7 @@ namespace Tests
             var card = Master.GetCardInfoById(101);
             double gold = Gold;
             int exp = PlayerProfile.Instance.Experience;
-            ShowCardInfo(card);
+            Camp.cardInfoPanel.Show(card);
 
             Camp.cardInfoPanel.UpgradeCurrentCard();
 
@@ -301,7 +263,7 @@ namespace Tests
             Boot();
             var panel = DeckPanel();
             var tile = panel.deckControls[0];
-            ShowCardInfo(CardOf(tile));
+            Camp.cardInfoPanel.Show(CardOf(tile));
             Camp.cardInfoPanel.UpgradeCurrentCard();
             Assert.Equal(1, CardOf(tile).level);
 
@@ -314,7 +276,7 @@ namespace Tests
         public void BuyCardOnSale()
         {
             Boot();
-            Server.SetResponse("api/cards/assortment", "{\"assortmentIds\":[103],\"yourNs\":[1],\"_auctionEndTs\":" + (ServerNow + 3600000) + "}");
+            Server.SetResponse("api/cards/assortment", "{\"assortmentIds\":[103,104,105],\"yourNs\":[1,0,0],\"_auctionEndTs\":" + (ServerNow + 3600000) + "}");
             bool reloaded = false;
             MasterCard.CallbackVoid onReload = () => reloaded = true;
             MasterCard.OnCardsAssortmentReloaded += onReload;
@@ -324,10 +286,10 @@ namespace Tests
                 Assert.True(RunUntil(() => reloaded));
             }
             finally { MasterCard.OnCardsAssortmentReloaded -= onReload; }
-            var card = Master.GetCardsOnSale().Single();
-            var tile = NewTile();
-            tile.UpdateCardInfo(card, CardControlStatus.Collection);
-            tile.UpdateView(CardControlViewState.OnSale);
+            Camp.shopPanel.ShowCategory(3);
+            var tile = Camp.shopPanel.cardsForSale.Single(c => CardOf(c).GetId() == 103);
+            var card = CardOf(tile);
+            Assert.Equal(CardControlViewState.OnSale, tile.viewState);
             double gold = Gold;
             int copies = card.count;
 
@@ -404,7 +366,7 @@ namespace Tests
             Assert.Equal(dust + 5, Money.Dust);
             Assert.Contains(PlayerItemsManager.Instance.inventory, i => i.dbId == 50);
 
-            var listener = New<ChestListener>();
+            var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
                 panel.HideChestCard();
@@ -437,9 +399,6 @@ namespace Tests
             Server.SetResponse("api/chests/open-daily", "{\"cards\":{\"102\":3},\"gotSapphires\":4,\"gotGold\":10,\"goldSiloSnapshot\":{\"goldAmount\":210},\"now\":" + ServerNow + "}");
             Server.SetResponse("api/chests/open-king", "{\"cards\":{\"108\":1},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{\"goldAmount\":220},\"now\":" + (ServerNow + 1000) + "}");
             var panel = Camp.shopChests;
-            var chestObject = new GameObject("shopChest");
-            chestObject.AddComponent<Animator>();
-            panel.shopChest = chestObject.AddComponent<ShopChest>();
             double sapphires = Money.sapphiresAmount;
             int copies = Master.GetCardInfoById(102).count, exp = PlayerProfile.Instance.Experience;
 
@@ -449,7 +408,7 @@ namespace Tests
             Assert.Equal(sapphires + 4, Money.sapphiresAmount);
             Assert.Equal(copies + 3, Master.GetCardInfoById(102).count);
             Assert.Equal(GameHelper.ParseDateTime(ServerNow), PlayerProfile.Instance.DailyChestReloadingStart);
-            var listener = New<ChestListener>();
+            var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
                 panel.HideChestCard();
@@ -518,16 +477,14 @@ namespace Tests
             Assert.NotEqual(string.Empty, portal.chestTimer.timerLabel.text);
         }
 
-        /// <summary>Cards the player does not own are drawn in grayscale.</summary>
+        /// <summary>Cards the player does not own are drawn in grayscale in the collection.</summary>
         [Fact]
         public void LockedCardTileIsGray()
         {
             Boot();
-            var tile = NewTile();
-            tile.UpdateCardInfo(Master.GetCardInfoById(108), CardControlStatus.Unavailable);
-            Assert.Same(tile.grayscale, tile.icon.material);
-            tile.UpdateCardInfo(Master.GetCardInfoById(107), CardControlStatus.Collection);
-            Assert.Null(tile.icon.material);
+            DeckPanel();
+            Assert.Same(Tile(108).grayscale, Tile(108).icon.material);
+            Assert.Null(Tile(107).icon.material);
         }
     }
 }

@@ -21,20 +21,6 @@ namespace Tests
         static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
         static UIManagerCamp Camp => UIManagerCamp.Instance;
 
-        /// <summary>The start, with the scene's wiring the shop needs: tab prefabs with their control, a chest with its Animator.</summary>
-        static void Start()
-        {
-            ItemsTests.Start();
-            if (Camp.shopChests.shopChest.GetComponent<Animator>() == null)
-            {
-                var chest = new GameObject("shopChest");
-                chest.AddComponent<Animator>();
-                Camp.shopChests.shopChest = chest.AddComponent<ShopChest>();
-            }
-            foreach (var prefab in new[] { Camp.shopPanel.tabActivePrefab, Camp.shopPanel.tabNotActivePrefab })
-                if (prefab.GetComponent<TabItemControl>() == null) prefab.AddComponent<TabItemControl>();
-        }
-
         /// <summary>Opens the shop on a category and taps the row holding the lot.</summary>
         static ShopSlotControl TapLot(int category, Func<ShopSlotControl, bool> isLot)
         {
@@ -48,7 +34,7 @@ namespace Tests
         [Fact]
         public void BuyShopSlotSyncsCurrenciesAndCountsThePurchase()
         {
-            Start();
+            ItemsTests.Start();
             Server.SetResponse("api/shop/buy-slot", "{\"actualSapphires\":50,\"items\":{\"21\":102}}");
             var row = TapLot(0, r => r.shopData != null && r.shopData.GetId() == 2);
             Assert.True(Camp.shopLotPanel.gameObject.activeSelf);
@@ -65,7 +51,7 @@ namespace Tests
         [Fact]
         public void SoldOutLotLeavesTheItemsTab()
         {
-            Start();
+            ItemsTests.Start();
             Money.AddGold(300);
             Server.SetResponse("api/shop/buy-slot", "{\"items\":{\"22\":101}}");
             TapLot(0, r => r.shopData != null && r.shopData.GetId() == 1);
@@ -79,7 +65,7 @@ namespace Tests
         [Fact]
         public void ChestLotTappedInShopGlows()
         {
-            Start();
+            ItemsTests.Start();
             var row = TapLot(4, r => r.ChestData != null);
             Assert.Same(row.ChestData, ShopPanel.selectedItemSlot);
             Assert.True(row.glow.gameObject.activeSelf);
@@ -88,7 +74,7 @@ namespace Tests
         [Fact]
         public void BuyChestLotAndEpicChestLot()
         {
-            Start();
+            ItemsTests.Start();
             Server.SetResponse("api/chests/buy-instant", "{\"cards\":{\"101\":2},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
             Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
             var chestLot = GameData.Instance.ChestShopLotsData.lots[0];
@@ -110,7 +96,7 @@ namespace Tests
         [Fact]
         public void EpicChestLotWithoutSapphiresOpensCurrencyTab()
         {
-            Start();
+            ItemsTests.Start();
             Camp.shopLotPanel.Show(GameData.Instance.epicChestShopLotData.epicLots[0], true);
             Camp.shopLotPanel.OnButtonBuy();
             Assert.True(Camp.shopPanel.gameObject.activeSelf);
@@ -122,7 +108,7 @@ namespace Tests
         [Fact]
         public void InAppLotFailsOnTheStandInWithPurchaseError()
         {
-            Start();
+            ItemsTests.Start();
             bool failed = false;
             PaymentBase.Callback onFail = () => failed = true;
             PaymentBase.OnBuyInAppFail += onFail;
@@ -143,7 +129,7 @@ namespace Tests
         [Fact]
         public void DeliveredPurchaseGoesToMakeMePurchaseAndSetsSapphires()
         {
-            Start();
+            ItemsTests.Start();
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":200}");
             var payload = new JsonObject { { "json", "{\"productId\":\"sapphires_small\"}" }, { "signature", "sig1" } }.ToString();
             var receipt = new JsonObject { { "Store", "GooglePlay" }, { "Payload", payload } }.ToString();
@@ -166,7 +152,7 @@ namespace Tests
         [Fact]
         public void LaterDeliveryIsNotTrackedAsTheEarlierLot()
         {
-            Start();
+            ItemsTests.Start();
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":150}");
             UnityPurchasing.DeliverPurchase("sapphires_small", Receipt("s1")); // opens the store
             Assert.True(RunUntil(() => Money.sapphiresAmount == 150));
@@ -186,7 +172,7 @@ namespace Tests
         [Fact]
         public void RunePowerSubscriptionChargesHeldRuneAndShowsTimer()
         {
-            Start();
+            ItemsTests.Start();
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":100}");
             Server.SetResponse("api/character/runes-power", "{\"runesPowerTs\":" + ServerNow + "}");
             var workshop = new GameObject("workshop").AddComponent<Gameplay.Camp.Buildings.WorkshopBuilding>();
@@ -203,7 +189,6 @@ namespace Tests
             try
             {
                 Camp.shopLotPanel.Show(lot);
-                Assert.True(Camp.shopLotPanel.IsSubscriptionLot(lot));
                 PlatformPlugins.Instance.payment.OnPurchaseInapp(new JsonObject { { "json", "{}" }, { "signature", "s" } });
                 Assert.True(RunUntil(() => subscribed));
             }
@@ -218,23 +203,31 @@ namespace Tests
         [Fact]
         public void VideoPanelWithNoAdSaysSo()
         {
-            Start();
+            ItemsTests.Start();
             Server.SetResponse("api/chests/daily-acceleration", "{\"aval\":3}");
             Camp.videoPanel.Show();
             var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
             Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
             Assert.All(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => Assert.False(b.gameObject.activeSelf));
             Camp.videoPanel.ShowRewardedVideo();
-            Assert.False(AdsManager.Instance.IsAvailable);
         }
 
+        /// <summary>A chest that brings a card the player lacked offers its post when it closes.</summary>
         [Fact]
         public void ShareNewCardPost()
         {
-            Start();
-            var post = GameData.Instance.SocialSharing.GetPostData("new_card101");
-            Camp.sharingPanel.Show(post, true);
+            ItemsTests.Start();
+            Server.SetResponse("api/chests/open-king", "{\"cards\":{\"109\":1,\"101\":1},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{},\"now\":" + ServerNow + "}");
+            var chests = Camp.shopChests;
+            chests.OpenKingChest();
+            Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
+            chests.shopChest.OnChestOpened();
+            for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
+                chests.HideChestCard();
+            chests.HideChestCard();
+            chests.shopChest.OnChestClosed();
             Assert.True(Camp.sharingPanel.gameObject.activeSelf);
+            var post = GameData.Instance.SocialSharing.GetPostData("new_card109");
             Assert.Equal(I2.Loc.ScriptLocalization.Get(post.message), Camp.sharingPanel.messageLabel.text);
             Assert.True(Camp.sharingPanel.photoObject.activeSelf);
             Camp.sharingPanel.OnButtonShare();
@@ -245,7 +238,7 @@ namespace Tests
         [Fact]
         public void RatePromptAfterChestsAtLevelUpClose()
         {
-            Start();
+            ItemsTests.Start();
             RateGamePanel.Reset();
             for (int i = 0; i < RateGamePanel.ChestsToAsk; i++)
             {

@@ -1,0 +1,117 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The Camp layout's shop and cards: the shop's tab prefabs and cards on sale, the deck panel's tiles
+/// and deck buttons, the card info, the chest slots and the chest panel, the HUD buttons of the cards
+/// and the shop, and the tutorial's targets and hint.
+/// </summary>
+public partial class CampLayout
+{
+    /// <summary>A card tile's buttons bound as in the card prefab, on every copy (the stand-in's Instantiate copies no listeners).</summary>
+    class CardTileButtons : MonoBehaviour
+    {
+        void Awake()
+        {
+            var tile = GetComponent<CardControl>();
+            tile.border.GetComponent<Button>().onClick.AddListener(tile.OnControlClick);
+            tile.buttons[0].GetComponent<Button>().onClick.AddListener(() => tile.OnButtonClick(0));
+            tile.buttons[1].GetComponent<Button>().onClick.AddListener(() => tile.OnButtonClick(1));
+            tile.btnBuy.button.onClick.AddListener(() => tile.OnButtonClick(0));
+        }
+    }
+
+    static GameObject Child(Transform parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    /// <summary>A button that is the target of these tutorial steps; its tap completes them.</summary>
+    static Button Target(Button button, params TutorialStep[] steps)
+    {
+        var target = button.gameObject.AddComponent<TutorialStepUI>();
+        target.steps = steps.Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
+        button.onClick.AddListener(target.MarkAsCompleted);
+        return button;
+    }
+
+    /// <summary>A card tile: two buttons with image and label; the border and the buttons are tutorial targets (CardsPanel sets their steps).</summary>
+    static CardControl Tile(CardControl tile, bool bound = true)
+    {
+        tile.buttons = new[] { Child(tile.transform, "button0"), Child(tile.transform, "button1") };
+        tile.buttonsImages = tile.buttons.Select(b => b.AddComponent<Image>()).ToArray();
+        tile.buttonsText = tile.buttons.Select(b => (TMPro.TMP_Text)Child(b.transform, "label").AddComponent<TMPro.TextMeshProUGUI>()).ToArray();
+        foreach (var target in tile.buttons.Append(tile.border.gameObject))
+        {
+            target.AddComponent<Button>();
+            target.AddComponent<TutorialStepUI>();
+        }
+        if (bound)
+            tile.gameObject.AddComponent<CardTileButtons>();
+        return tile;
+    }
+
+    static CardControl NewTile(Transform parent, string name) => Tile(Child(parent, name).AddComponent<CardControl>());
+
+    partial void LayoutShopAndCards(UIManagerCamp ui)
+    {
+        // the shop: its tab prefabs and the three cards on sale
+        foreach (var prefab in new[] { ui.shopPanel.tabActivePrefab, ui.shopPanel.tabNotActivePrefab })
+            prefab.AddComponent<TabItemControl>();
+        ui.shopPanel.cardsForSale = Enumerable.Range(0, 3).Select(i => NewTile(ui.shopPanel.cardsGroup.transform, "cardForSale" + i)).ToArray();
+
+        // the deck panel: six deck tiles, the three deck buttons, the collection tile prefab
+        var cards = ui.masterCardPanel;
+        cards.deckControls = Enumerable.Range(0, 6).Select(i => NewTile(cards.transform, "deckCard" + i)).ToArray();
+        cards.deckButtons = Enumerable.Range(0, 3).Select(i =>
+        {
+            var image = Child(cards.transform, "deckButton" + i).AddComponent<Image>();
+            image.gameObject.AddComponent<Button>().onClick.AddListener(() => cards.SelectDeck(i));
+            return image;
+        }).ToArray();
+        Target(cards.deckButtons[1].GetComponent<Button>(), TutorialStep.selectDeckOne);
+        Tile(cards.controlPrefab.AddComponent<CardControl>());
+
+        // the card info: its creature block is a UI rect, its preview a card tile
+        ui.cardInfoPanel.creatureInfo.AddComponent<RectTransform>();
+        Tile(ui.cardInfoPanel.cardPreview, false);
+
+        // the magic mirror's three chest slots; the first is the tutorial chests' target
+        var mirror = ui.magicMirror;
+        mirror.chestsSlots = Enumerable.Range(0, 3).Select(i =>
+        {
+            var slot = Child(mirror.transform, "chestSlot" + i).AddComponent<ChestSlotControl>();
+            slot.button.onClick.AddListener(slot.OnClick);
+            return slot;
+        }).ToArray();
+        Target(mirror.chestsSlots[0].button, TutorialStep.decryptChest, TutorialStep.decryptChestInstantly, TutorialStep.openChest,
+            TutorialStep.decryptSecondChest, TutorialStep.decryptSecondChestInst, TutorialStep.secondChestOpen);
+
+        // the chest panel: the battle chests' animation events reach their listeners; the skip button
+        var chests = ui.shopChests;
+        chests.commonChestObj.AddComponent<ChestListener>();
+        chests.wildChestObj.AddComponent<ChestListener>();
+        Target(chests.skipCardButton, TutorialStep.watchCards).onClick.AddListener(chests.HideChestCard);
+
+        // the HUD buttons opening the deck panel and the shop
+        Target(Child(ui.transform, "cardsButton").AddComponent<Button>(), TutorialStep.masterCardIntro).onClick.AddListener(cards.Show);
+        Target(Child(ui.transform, "shopButton").AddComponent<Button>(), TutorialStep.openShop).onClick.AddListener(ui.shopPanel.Show);
+
+        // the tutorial hint, kept with the manager: a 200 x 100 box with one arrow per TutorialHintArrow, its tip on the box's edge
+        var hint = TutorialManager.Instance.hint;
+        if (hint.arrows.Length == 0)
+        {
+            ((RectTransform)hint.transform).sizeDelta = new Vector2(200, 100);
+            float[] x = { .5f, .2f, .5f, .8f, 1, 1, 1, .8f, .5f, .2f, 0, 0, 0 }, y = { .5f, 1, 1, 1, .8f, .5f, .2f, 0, 0, 0, .2f, .5f, .8f };
+            hint.arrows = x.Select((f, i) =>
+            {
+                var arrow = Child(hint.transform, ((TutorialHintArrow)i).ToString());
+                arrow.transform.localPosition = new Vector3(f * 200, y[i] * 100, 0);
+                return arrow;
+            }).ToArray();
+        }
+    }
+}
