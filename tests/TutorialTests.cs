@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -36,75 +34,11 @@ namespace Tests
             finally { StartData["api/character"] = character; }
             foreach (var path in new[] { "character/tutorial", "cards/upgrade", "cards/swap", "cards/switch-deck", "gold-mine/move-to-silo" })
                 Server.SetResponse("api/" + path, "{}");
-            Tutor.hint = Hint();
         }
 
-        static T New<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name);
-            if (parent != null)
-                go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
-        /// <summary>The scene's hint box: a rect with a canvas group, a label and one arrow per TutorialHintArrow, hidden.</summary>
-        static TutorialHintUI Hint()
-        {
-            var go = new GameObject("TutorialHint");
-            go.AddComponent<RectTransform>().sizeDelta = new Vector2(200, 100);
-            go.AddComponent<CanvasGroup>();
-            var hint = go.AddComponent<TutorialHintUI>();
-            hint.arrows = Enum.GetNames(typeof(TutorialHintArrow)).Select(n =>
-            {
-                var arrow = New<RectTransform>(n, go.transform);
-                arrow.localPosition = new Vector3(100, 100, 0);
-                return arrow.gameObject;
-            }).ToArray();
-            go.SetActive(false);
-            return hint;
-        }
-
-        /// <summary>A button that is a tutorial target of one step, as the scene holds it.</summary>
-        static Button Target(TutorialStep step, Action onClick, TutorialHintArrow arrow = TutorialHintArrow.BotCenter)
-        {
-            var go = new GameObject(step + "Button");
-            go.SetActive(false);
-            go.AddComponent<RectTransform>();
-            var button = go.AddComponent<Button>();
-            var target = go.AddComponent<TutorialStepUI>();
-            target.steps = new[] { new TutorialStepObject { tutorialStep = step, arrowType = arrow } };
-            button.onClick.AddListener(target.MarkAsCompleted);
-            button.onClick.AddListener(() => onClick());
-            go.SetActive(true);
-            return button;
-        }
-
-        /// <summary>A card tile: two buttons with images and labels; the border and buttons are tutorial targets.</summary>
-        static CardControl Tile()
-        {
-            var tile = New<CardControl>("CardControl");
-            tile.buttons = new[] { New<Transform>("button0", tile.transform).gameObject, New<Transform>("button1", tile.transform).gameObject };
-            tile.buttonsImages = tile.buttons.Select(b => b.AddComponent<Image>()).ToArray();
-            tile.buttonsText = tile.buttons.Select(b => New<TextMeshProUGUI>("label", b.transform)).ToArray();
-            foreach (var target in tile.buttons.Append(tile.border.gameObject))
-            {
-                target.AddComponent<Button>();
-                target.AddComponent<TutorialStepUI>();
-            }
-            return tile;
-        }
-
-        /// <summary>The scene's handlers of a tile: its border selects it, its buttons act.</summary>
-        static CardControl Wired(CardControl tile)
-        {
-            tile.border.GetComponent<Button>().onClick.AddListener(tile.OnControlClick);
-            for (int i = 0; i < tile.buttons.Length; i++)
-            {
-                int index = i;
-                tile.buttons[i].GetComponent<Button>().onClick.AddListener(() => tile.OnButtonClick(index));
-            }
-            return tile;
-        }
+        /// <summary>The camp's button that is the target of the step.</summary>
+        static GameObject TargetOf(TutorialStep step) =>
+            UIManagerCamp.Instance.GetComponentsInChildren<TutorialStepUI>(true).First(t => t.steps.Any(s => s.tutorialStep == step)).gameObject;
 
         /// <summary>Whether the tile shows the card: its icon is the card's sprite.</summary>
         static bool Shows(CardControl tile, int cardId) =>
@@ -126,25 +60,16 @@ namespace Tests
             Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.masterCard));
             Assert.True(Tutor.IsTutorialActive());
 
-            // the deck panel with the scene's six deck tiles, three deck buttons and the collection tile prefab
-            var panel = UIManagerCamp.Instance.masterCardPanel;
-            panel.gameObject.SetActive(false);
-            panel.deckControls = Enumerable.Range(0, 6).Select(i => Wired(Tile())).ToArray();
-            panel.deckButtons = Enumerable.Range(0, 3).Select(i => New<Image>("deckButton")).ToArray();
-            panel.controlPrefab = Tile().gameObject;
-            UIManagerCamp.Instance.cardInfoPanel.cardPreview = Tile();
-
             // the HUD button opening the deck panel points the hint at itself
-            var open = Target(TutorialStep.masterCardIntro, panel.Show);
+            var panel = UIManagerCamp.Instance.masterCardPanel;
             StepIs(TutorialStep.masterCardIntro);
             Assert.True(Tutor.hint.arrows[(int)TutorialHintArrow.BotCenter].activeSelf);
-            Tap(open.gameObject);
+            Tap(TargetOf(TutorialStep.masterCardIntro));
             StepIs(TutorialStep.selectCard);
             Assert.False(panel.scrollView.enabled);
 
             CardControl Deck(int id) => panel.deckControls.First(c => Shows(c, id));
             CardControl Collection(int id) => UnityEngine.Object.FindObjectsOfType<CardControl>().First(c => !c.isDeckControl && Shows(c, id));
-            Wired(Collection(108));
             Tap(Deck(102).border.gameObject);
             StepIs(TutorialStep.showCardUpgrade);
             Tap(Deck(102).buttons[0]); // opens the card's info
@@ -157,9 +82,8 @@ namespace Tests
             StepIs(TutorialStep.replaceCard);
             Tap(Deck(101).buttons[0]);
 
-            var deckOne = Target(TutorialStep.selectDeckOne, () => panel.SelectDeck(1));
             StepIs(TutorialStep.selectDeckOne);
-            Tap(deckOne.gameObject);
+            Tap(TargetOf(TutorialStep.selectDeckOne));
             // saved with the card upgrade and swap the tutorial made locally
             Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
             Assert.Equal("?group=masterCard", Requests("/api/character/tutorial")[0].Query);
@@ -181,8 +105,8 @@ namespace Tests
             Boot(0);
             Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.masterCard));
             Tutor.hint.minHeight = 150; // the box grows from 100 when the text is set
-            Target(TutorialStep.masterCardIntro, () => { }, TutorialHintArrow.TopCenter);
-            StepIs(TutorialStep.masterCardIntro);
+            Tap(TargetOf(TutorialStep.masterCardIntro));
+            StepIs(TutorialStep.selectCard); // the deck's card, the hint below it
             var box = (RectTransform)Tutor.hint.transform;
             var tip = Tutor.hint.arrows[(int)TutorialHintArrow.TopCenter].transform.localPosition;
             Assert.True(box.sizeDelta.y >= 150);
