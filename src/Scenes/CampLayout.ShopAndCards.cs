@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -22,6 +23,15 @@ public partial class CampLayout
         }
     }
 
+    /// <summary>A shop tab's button bound as in the tab prefab, on every copy.</summary>
+    class TabButton : MonoBehaviour
+    {
+        void Awake()
+        {
+            GetComponent<Button>().onClick.AddListener(GetComponent<TabItemControl>().OnClick);
+        }
+    }
+
     static GameObject Child(Transform parent, string name)
     {
         var go = new GameObject(name);
@@ -29,13 +39,20 @@ public partial class CampLayout
         return go;
     }
 
-    /// <summary>A button that is the target of these tutorial steps; its tap completes them.</summary>
-    static Button Target(Button button, params TutorialStep[] steps)
+    /// <summary>Makes the object the target of these tutorial steps.</summary>
+    static TutorialStepUI Target(GameObject go, params TutorialStep[] steps)
     {
-        var target = button.gameObject.AddComponent<TutorialStepUI>();
+        var target = go.AddComponent<TutorialStepUI>();
         target.steps = steps.Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
-        button.onClick.AddListener(target.MarkAsCompleted);
-        return button;
+        return target;
+    }
+
+    /// <summary>A button whose tap completes its tutorial steps, if any, and runs its handler.</summary>
+    static void Bind(Button button, UnityAction onClick, params TutorialStep[] steps)
+    {
+        if (steps.Length > 0)
+            button.onClick.AddListener(Target(button.gameObject, steps).MarkAsCompleted);
+        button.onClick.AddListener(onClick);
     }
 
     /// <summary>A card tile: two buttons with image and label; the border and the buttons are tutorial targets (CardsPanel sets their steps).</summary>
@@ -47,7 +64,7 @@ public partial class CampLayout
         foreach (var target in tile.buttons.Append(tile.border.gameObject))
         {
             target.AddComponent<Button>();
-            target.AddComponent<TutorialStepUI>();
+            Target(target);
         }
         if (bound)
             tile.gameObject.AddComponent<CardTileButtons>();
@@ -58,9 +75,11 @@ public partial class CampLayout
 
     partial void LayoutShopAndCards(UIManagerCamp ui)
     {
-        // the shop: its tab prefabs and the three cards on sale
+        // the shop: its tab prefabs (a tab not selected is a button) and the three cards on sale
         foreach (var prefab in new[] { ui.shopPanel.tabActivePrefab, ui.shopPanel.tabNotActivePrefab })
             prefab.AddComponent<TabItemControl>();
+        ui.shopPanel.tabNotActivePrefab.AddComponent<Button>();
+        ui.shopPanel.tabNotActivePrefab.AddComponent<TabButton>();
         ui.shopPanel.cardsForSale = Enumerable.Range(0, 3).Select(i => NewTile(ui.shopPanel.cardsGroup.transform, "cardForSale" + i)).ToArray();
 
         // the deck panel: six deck tiles, the three deck buttons, the collection tile prefab
@@ -69,10 +88,9 @@ public partial class CampLayout
         cards.deckButtons = Enumerable.Range(0, 3).Select(i =>
         {
             var image = Child(cards.transform, "deckButton" + i).AddComponent<Image>();
-            image.gameObject.AddComponent<Button>().onClick.AddListener(() => cards.SelectDeck(i));
+            Bind(image.gameObject.AddComponent<Button>(), () => cards.SelectDeck(i), i == 1 ? new[] { TutorialStep.selectDeckOne } : new TutorialStep[0]);
             return image;
         }).ToArray();
-        Target(cards.deckButtons[1].GetComponent<Button>(), TutorialStep.selectDeckOne);
         Tile(cards.controlPrefab.AddComponent<CardControl>());
 
         // the card info: its creature block is a UI rect, its preview a card tile
@@ -80,25 +98,27 @@ public partial class CampLayout
         Tile(ui.cardInfoPanel.cardPreview, false);
 
         // the magic mirror's three chest slots; the first is the tutorial chests' target
+        var chestSteps = new[] { TutorialStep.decryptChest, TutorialStep.decryptChestInstantly, TutorialStep.openChest,
+            TutorialStep.decryptSecondChest, TutorialStep.decryptSecondChestInst, TutorialStep.secondChestOpen };
         var mirror = ui.magicMirror;
         mirror.chestsSlots = Enumerable.Range(0, 3).Select(i =>
         {
             var slot = Child(mirror.transform, "chestSlot" + i).AddComponent<ChestSlotControl>();
-            slot.button.onClick.AddListener(slot.OnClick);
+            Bind(slot.button, slot.OnClick, i == 0 ? chestSteps : new TutorialStep[0]);
             return slot;
         }).ToArray();
-        Target(mirror.chestsSlots[0].button, TutorialStep.decryptChest, TutorialStep.decryptChestInstantly, TutorialStep.openChest,
-            TutorialStep.decryptSecondChest, TutorialStep.decryptSecondChestInst, TutorialStep.secondChestOpen);
 
         // the chest panel: the battle chests' animation events reach their listeners; the skip button
+        // (the panel completes its step when the reveal ends)
         var chests = ui.shopChests;
         chests.commonChestObj.AddComponent<ChestListener>();
         chests.wildChestObj.AddComponent<ChestListener>();
-        Target(chests.skipCardButton, TutorialStep.watchCards).onClick.AddListener(chests.HideChestCard);
+        Target(chests.skipCardButton.gameObject, TutorialStep.watchCards);
+        chests.skipCardButton.onClick.AddListener(chests.HideChestCard);
 
         // the HUD buttons opening the deck panel and the shop
-        Target(Child(ui.transform, "cardsButton").AddComponent<Button>(), TutorialStep.masterCardIntro).onClick.AddListener(cards.Show);
-        Target(Child(ui.transform, "shopButton").AddComponent<Button>(), TutorialStep.openShop).onClick.AddListener(ui.shopPanel.Show);
+        Bind(Child(ui.transform, "cardsButton").AddComponent<Button>(), cards.Show, TutorialStep.masterCardIntro);
+        Bind(Child(ui.transform, "shopButton").AddComponent<Button>(), ui.shopPanel.Show, TutorialStep.openShop);
 
         // the tutorial hint, kept with the manager: a 200 x 100 box with one arrow per TutorialHintArrow, its tip on the box's edge
         var hint = TutorialManager.Instance.hint;
