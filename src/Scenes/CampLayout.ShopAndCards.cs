@@ -32,6 +32,16 @@ public partial class CampLayout
         }
     }
 
+    /// <summary>A shop row's lot image is its button, bound as in the row prefab, on every copy.</summary>
+    class ShopRowButton : MonoBehaviour
+    {
+        void Awake()
+        {
+            var row = GetComponent<ShopSlotControl>();
+            row.slotImage.GetComponent<Button>().onClick.AddListener(row.OnClickLot);
+        }
+    }
+
     static GameObject Child(Transform parent, string name)
     {
         var go = new GameObject(name);
@@ -75,11 +85,16 @@ public partial class CampLayout
 
     partial void LayoutShopAndCards(UIManagerCamp ui)
     {
-        // the shop: its tab prefabs (a tab not selected is a button) and the three cards on sale
+        // the shop: its tab prefabs (a tab not selected is a button), its list's row and the three cards on sale
         foreach (var prefab in new[] { ui.shopPanel.tabActivePrefab, ui.shopPanel.tabNotActivePrefab })
             prefab.AddComponent<TabItemControl>();
         ui.shopPanel.tabNotActivePrefab.AddComponent<Button>();
         ui.shopPanel.tabNotActivePrefab.AddComponent<TabButton>();
+        var shopRow = Child(ui.shopPanel.shopListView.transform, "shopRow").AddComponent<ShopSlotControl>();
+        shopRow.slotImage.gameObject.AddComponent<Button>();
+        shopRow.gameObject.AddComponent<ShopRowButton>();
+        shopRow.gameObject.SetActive(false);
+        ui.shopPanel.shopListView.DefaultItem = shopRow;
         ui.shopPanel.cardsForSale = Enumerable.Range(0, 3).Select(i => NewTile(ui.shopPanel.cardsGroup.transform, "cardForSale" + i)).ToArray();
 
         // the deck panel: six deck tiles, the three deck buttons, the collection tile prefab
