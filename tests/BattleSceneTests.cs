@@ -3,33 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace Tests
 {
-    /// <summary>
-    /// Stands in for the Battle scene's wiring that the engine stand-in cannot make up: the six spawn
-    /// points per side (each with its attack point child) and the hand's card views.
-    /// </summary>
-    public class BattleSceneWiring : MonoBehaviour
-    {
-        void Awake()
-        {
-            var gc = FindObjectOfType<GameController>();
-            gc.playerSpawnPoints = Points("P");
-            gc.enemySpawnPoints = Points("E");
-            // The scene's parent of unit views and texts (the stand-in takes a "...prefab..." field for an asset).
-            gc.prefabsParent = new GameObject("prefabsParent");
-            gc.playerCards = Enumerable.Range(0, 4).Select(i => { var go = new GameObject("card" + i); go.AddComponent<CanvasGroup>(); return go.AddComponent<GameCardControl>(); }).ToArray();
-        }
-
-        static Transform[] Points(string side)
-        {
-            return Enumerable.Range(0, 6).Select(i => { var t = new GameObject(side + i).transform; t.position = new Vector3(side == "P" ? -i : i, 0, 0); new GameObject("attack").transform.SetParent(t, false); return t; }).ToArray();
-        }
-    }
-
     [Collection("Engine")]
     public class BattleSceneTests
     {
@@ -51,11 +30,42 @@ namespace Tests
             EngineLoop.Reset();
             BalanceLoader.Load();
             int[] deck = { 101, 102, 103, 104, 105, 106, 107, 108, 109 };
-            var live = BattleRig.Play(BattleRig.Info(777, Opponent(0, 1, deck), Opponent(1, 2, deck)), BattleRig.Affordable);
+            // Each cast of the area spells (heal 103, poison 105, firestorm 108): how many of its targets
+            // stood on the caster's side and on the other, and the change of their hp once it acted.
+            var casts = new List<(int card, int own, int other, double hp)>();
+            var aimed = new Dictionary<UnitModel, (UnitModel[] targets, double hp)>();
+            Action<BattleModel, int> onTick = (m, tick) =>
+            {
+                foreach (var c in new[] { Player.GetCharacter(m, PlayerSide.Player), Player.GetCharacter(m, PlayerSide.Enemy) }.Where(c => c != null))
+                {
+                    int card = c.specialActionUID / 100;
+                    (UnitModel[] targets, double hp) aim;
+                    if (c.isSpecialAttack && c.targets != null && (card == 103 || card == 105 || card == 108) && !aimed.ContainsKey(c))
+                        aimed[c] = (c.targets, c.targets.Sum(t => t.hp));
+                    else if (c.targets == null && aimed.TryGetValue(c, out aim))
+                    {
+                        int own = aim.targets.Count(t => t.side == c.side);
+                        casts.Add((card, own, aim.targets.Length - own, aim.targets.Sum(t => t.hp) - aim.hp));
+                        aimed.Remove(c);
+                    }
+                }
+            };
+            var combos = new List<string>();
+            SharedGameController.PlayComboEffectOnUnit onCombo = (from, to, combo, fx) => combos.Add(combo.name);
+            SharedGameController.OnPlayComboEffect += onCombo;
+            BattleRig.Run live;
+            try { live = BattleRig.Play(BattleRig.Info(10, Opponent(0, 1, deck), Opponent(1, 2, deck)), BattleRig.Affordable, null, 60, onTick); }
+            finally { SharedGameController.OnPlayComboEffect -= onCombo; }
             Assert.True(live.model.isGameOver);
-            var replay = BattleRig.Play(BattleRig.Info(777, Opponent(0, 1, deck), Opponent(1, 2, deck)), null, live);
+            var replay = BattleRig.Play(BattleRig.Info(10, Opponent(0, 1, deck), Opponent(1, 2, deck)), null, live);
             Assert.Equal(live.Sync, replay.Sync);
             Assert.True(live.model.comboPlayerCards.Count > 0);
+            // every listed combo acts; the heal raises hp on its own side, the poison and the firestorm lower it on the other
+            Assert.Equal(BattleHelper.GetAllCombos().Select(c => c.name).OrderBy(n => n), combos.Distinct().OrderBy(n => n));
+            Assert.All(casts, c => Assert.Equal(0, c.card == 103 ? c.other : c.own));
+            Assert.Contains(casts, c => c.card == 103 && c.hp > 0);
+            Assert.Contains(casts, c => c.card == 105 && c.hp < 0);
+            Assert.Contains(casts, c => c.card == 108 && c.hp < 0);
         }
 
         // ---- the Battle scene on the engine and server stand-ins ----
@@ -77,7 +87,6 @@ namespace Tests
             foreach (var kv in added) TestHost.StartData[kv.Key] = kv.Value;
             try { server = TestHost.Start(); }
             finally { TestHost.StartData["api/character"] = character; foreach (var kv in added) TestHost.StartData.Remove(kv.Key); }
-            SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(GameController), typeof(UIManager), typeof(BattleSceneWiring));
             server.SetResponse("api/battle/find", "{\"opponentHonorAmount\":40,\"opponentCharacterLevel\":3,\"opponentName\":\"Bob\",\"opponentVkId\":\"vk2\",\"_profileId\":\"p2\",\"isBot\":true}");
             server.SetResponse("api/battle/start", "{\"startTs\":" + TestHost.ServerNow + ",\"randomSeed\":4242,\"bobSeed\":99,\"opponent\":" + Opp + ",\"config\":" + Config + "}");
             server.SetResponse("api/battle/round", "{}");
@@ -101,7 +110,7 @@ namespace Tests
         /// Follows a battle through the public events of the rules and the scene: the units spawned
         /// per side and slot, the player's turns (cards enabled) and the battle-over results.
         /// </summary>
-        class Watch : IDisposable
+        public class Watch : IDisposable
         {
             public readonly Dictionary<(PlayerSide, int), UnitModel> units = new Dictionary<(PlayerSide, int), UnitModel>();
             public readonly List<BattleResultInfo> results = new List<BattleResultInfo>();
@@ -172,19 +181,57 @@ namespace Tests
             }, 60), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
         }
 
-        [Fact]
-        public void FindAnOpponentStartAndPlayABattleWithTheServer()
+        /// <summary>
+        /// One battle searched from the portal menu and played to its end, shared by the tests that
+        /// need a finished battle: a replay ends as it did, with the same result and no request.
+        /// </summary>
+        public class FinishedBattle : IDisposable
         {
-            Boot();
-            using (var watch = new Watch())
+            public readonly GameController gc;
+            public readonly Watch watch;
+            /// <summary>What the live battle ended with: the results raised, the field, the winner.</summary>
+            public readonly List<BattleResultInfo> liveResults;
+            public readonly string liveEnd;
+            public readonly bool playerWon;
+
+            public FinishedBattle()
             {
-                var gc = EnterBattle();
-                Assert.Single(TestHost.Requests("/api/battle/find"));
-                Assert.Single(TestHost.Requests("/api/battle/start"));
-                Assert.NotNull(watch.playerCharacter);
-                Assert.Equal(300, watch.enemyCharacter.hpMax);
+                Boot();
+                watch = new Watch();
+                gc = EnterBattle();
                 PlayToTheEnd(gc, watch);
                 TestHost.RunFor(0.3);
+                liveResults = watch.results.ToList();
+                liveEnd = watch.State;
+                playerWon = !watch.playerCharacter.isDead && watch.enemyCharacter.isDead;
+            }
+
+            public void Dispose() { watch.Dispose(); }
+        }
+
+        /// <summary>Runs the test that leaves the shared battle for the camp last.</summary>
+        public class LeavingLast : ITestCaseOrderer
+        {
+            public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
+            {
+                return testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(OnFinishedBattle.FinishShowsTheResultAndGoesBackToCamp));
+            }
+        }
+
+        [Collection("Engine")]
+        [TestCaseOrderer("Tests.BattleSceneTests+LeavingLast", "Tests")]
+        public class OnFinishedBattle : IClassFixture<FinishedBattle>
+        {
+            readonly FinishedBattle battle;
+
+            public OnFinishedBattle(FinishedBattle battle) { this.battle = battle; }
+
+            [Fact]
+            public void FindAnOpponentStartAndPlayABattleWithTheServer()
+            {
+                Assert.Single(TestHost.Requests("/api/battle/find"));
+                Assert.Single(TestHost.Requests("/api/battle/start"));
+                Assert.Equal(300, battle.watch.enemyCharacter.hpMax);
                 // Every finished round is sent (and the last one again at the end), every fifth is
                 // also synced; the end goes to final-sync.
                 int rounds = TestHost.Requests("/api/battle/round").Count - 1;
@@ -193,73 +240,56 @@ namespace Tests
                 var final = Assert.Single(TestHost.Requests("/api/battle/final-sync"));
                 var body = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(final.Body);
                 Assert.Equal(6, ((JsonArray)body["playerSpawnPoints"]).Count);
-                Assert.Equal(!watch.playerCharacter.isDead && watch.enemyCharacter.isDead, (bool)body["playerWon"]);
+                Assert.Equal(battle.playerWon, (bool)body["playerWon"]);
             }
-        }
 
-        [Fact]
-        public void FinishShowsTheResultAndGoesBackToCamp()
-        {
-            Boot();
-            using (var watch = new Watch())
+            [Fact]
+            public void FinishShowsTheResultAndGoesBackToCamp()
             {
-                PlayToTheEnd(EnterBattle(), watch);
-                TestHost.RunFor(0.3);
-                var result = Assert.Single(watch.results);
+                var result = Assert.Single(battle.liveResults);
                 Assert.True(result.playerWon);
                 Assert.Equal(12, result.honorValueChange);
                 Assert.Equal(30, result.stolenGold);
                 Assert.Equal(5, result.bonusGold);
                 Assert.Equal("comn", result.chestType);
+                var dialog = UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog;
+                Assert.True(dialog.gameObject.activeSelf);
+                Assert.Equal("+12", dialog.honor.text);
+                Assert.Equal("+30", dialog.gold.text);
+                Assert.Equal(12, PlayerProfile.Instance.honor);
+                dialog.ToCamp();
+                Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Camp"));
             }
-            var dialog = UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog;
-            Assert.True(dialog.gameObject.activeSelf);
-            Assert.Equal("+12", dialog.honor.text);
-            Assert.Equal("+30", dialog.gold.text);
-            Assert.Equal(12, PlayerProfile.Instance.honor);
-            dialog.ToCamp();
-            Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Camp"));
-        }
 
-        [Fact]
-        public void ReplayEndsTheSameWithNoRequest()
-        {
-            Boot();
-            using (var watch = new Watch())
+            [Fact]
+            public void ReplayEndsTheSameWithNoRequest()
             {
-                var gc = EnterBattle();
-                PlayToTheEnd(gc, watch);
-                TestHost.RunFor(0.3);
-                string liveEnd = watch.State;
+                var watch = battle.watch;
+                int seen = watch.results.Count;
                 int requests = TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle"));
+                watch.units.Clear(); // the replay spawns its own units
                 UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.onBtnWatchReplay();
-                gc.animCardPlayer.Play("Idle");
-                Assert.True(TestHost.RunUntil(() => watch.results.Count > 1, 60));
+                battle.gc.animCardPlayer.Play("Idle");
+                Assert.True(TestHost.RunUntil(() => watch.results.Count > seen, 60));
                 TestHost.RunFor(0.3);
-                Assert.Equal(2, watch.results.Count);
-                Assert.Same(watch.results[0], watch.results[1]);
-                Assert.Equal(liveEnd, watch.State);
+                Assert.Equal(seen + 1, watch.results.Count);
+                Assert.Same(battle.liveResults[0], watch.results[seen]);
+                Assert.Equal(battle.liveEnd, watch.State);
                 Assert.Equal(requests, TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle")));
             }
-        }
 
-        // Fault 7: cancelling a replay raises the battle-over events once, not again on the next tick.
-        [Fact]
-        public void CancelledReplayEndsOnce()
-        {
-            Boot();
-            using (var watch = new Watch())
+            // Fault 7: cancelling a replay raises the battle-over events once, not again on the next tick.
+            [Fact]
+            public void CancelledReplayEndsOnce()
             {
-                var gc = EnterBattle();
-                PlayToTheEnd(gc, watch);
-                TestHost.RunFor(0.3);
+                int seen = battle.watch.results.Count;
                 var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
                 ui.battleOverDialog.onBtnWatchReplay();
-                gc.animCardPlayer.Play("Idle");
-                TestHost.RunFor(0.2);
+                battle.gc.animCardPlayer.Play("Idle");
+                EngineLoop.Step(10);
                 ui.OnBtnCancelReplay();
                 TestHost.RunFor(0.3);
-                Assert.Equal(2, watch.results.Count);
+                Assert.Equal(seen + 1, battle.watch.results.Count);
             }
         }
 
@@ -347,7 +377,7 @@ namespace Tests
             {
                 using (var watch = new Watch())
                 {
-                    new GameObject("inBattle").AddComponent<InBattlePanel>().Show();
+                    UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>(true).Show();
                     Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null, 20));
                     var gc = Gc;
                     gc.animCardPlayer.Play("Idle");

@@ -279,7 +279,7 @@ namespace Tests
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
             gc.OnPointerDown(index);
             Input.touches = new[] { new Touch { position = new Vector2(100, discard ? 100 : 320) } };
-            Input.mousePosition = new Vector3(0, -500, 0);
+            Input.mousePosition = Input.touches[0].position;
             gc.OnPointerUp(index);
         }
 
@@ -294,7 +294,6 @@ namespace Tests
             Tutor.MarkActiveStepAsCompleted(); // the portal's and the search button's targets
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.findEnemy));
             Tutor.MarkActiveStepAsCompleted();
-            SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(GameController), typeof(UIManager), typeof(BattleSceneWiring));
             var results = new List<BattleResultInfo>();
             UnitModel hero = null;
             int turns = 0;
@@ -306,25 +305,13 @@ namespace Tests
             SharedGameController.OnSpawnUnit += onSpawn;
             try
             {
-                new GameObject("inBattle").AddComponent<InBattlePanel>().Show();
+                UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>(true).Show();
                 Assert.True(RunUntil(() => ActiveScene == "Battle" && UnityEngine.Object.FindObjectOfType<GameController>() != null));
                 var gc = UnityEngine.Object.FindObjectOfType<GameController>();
                 gc.animCardPlayer.Play("Idle");
                 Assert.Contains("random seed: 721549904", Debug.logged);
                 var scripted = BattleController._tutorPlayerCards.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
                 Assert.Equal(scripted, gc.playerCards.Take(3).Select(c => c.icon.overrideSprite));
-
-                // the hand is the target of the battle steps; the discard zone lies below it
-                var hand = new GameObject("hand");
-                hand.AddComponent<RectTransform>();
-                foreach (var card in gc.playerCards) card.transform.SetParent(hand.transform, false);
-                hand.AddComponent<TutorialStepUI>().steps = new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll }
-                    .Select(s => new TutorialStepObject { tutorialStep = s }).ToArray();
-                var zone = new GameObject("discard");
-                zone.tag = "DiscardZone";
-                zone.AddComponent<RectTransform>().sizeDelta = new Vector2(2000, 400);
-                zone.transform.position = new Vector3(0, -500, 0);
-                zone.AddComponent<Image>();
 
                 var done = new List<TutorialStep>();
                 int handled = 0, wait = 0;

@@ -1,6 +1,55 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
-/// <summary>The Battle scene's layout.</summary>
+/// <summary>
+/// The Battle scene's layout: what GameController reads that the engine's wiring cannot make up. Six
+/// spawn points per side (each with the point an attacker of that slot stands on), the hand's four
+/// cards under the target of the battle tutorial's steps, the live parent of unit views and texts,
+/// and the discard zone at the bottom of the screen.
+/// </summary>
 public class BattleLayout : MonoBehaviour
 {
+    void Awake()
+    {
+        var gc = FindObjectOfType<GameController>();
+        gc.playerSpawnPoints = SpawnPoints("playerSpawnPoint", -1);
+        gc.enemySpawnPoints = SpawnPoints("enemySpawnPoint", 1);
+        gc.prefabsParent = new GameObject("prefabsParent");
+        gc.prefabsParent.transform.SetParent(transform, false);
+
+        var hand = new GameObject("hand").AddComponent<RectTransform>();
+        hand.SetParent(transform, false);
+        gc.playerCards = Enumerable.Range(0, 4).Select(i =>
+        {
+            var card = new GameObject("card" + i);
+            card.transform.SetParent(hand, false);
+            card.AddComponent<CanvasGroup>();
+            return card.AddComponent<GameCardControl>();
+        }).ToArray();
+        hand.gameObject.AddComponent<TutorialStepUI>().steps = new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll,
+            TutorialStep.comboPickTotemH, TutorialStep.comboPickTotemV, TutorialStep.comboFinalPickTotemH }
+            .Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
+
+        var discardZone = new GameObject("discardZone") { tag = "DiscardZone" };
+        var zone = discardZone.AddComponent<RectTransform>();
+        zone.SetParent(transform, false);
+        zone.pivot = Vector2.zero;
+        zone.sizeDelta = new Vector2(Screen.width, Screen.height / 5f);
+        discardZone.AddComponent<Image>();
+    }
+
+    /// <summary>A side's six spawn points, from the middle outwards; the first child is where an attacker stands.</summary>
+    Transform[] SpawnPoints(string name, int side)
+    {
+        return Enumerable.Range(0, 6).Select(i =>
+        {
+            var point = new GameObject(name + i).transform;
+            point.SetParent(transform, false);
+            point.position = new Vector3(side * (2 + i), 0, 0);
+            new GameObject("attackPoint").transform.SetParent(point, false);
+            point.GetChild(0).localPosition = new Vector3(-side, 0, 0);
+            return point;
+        }).ToArray();
+    }
 }
