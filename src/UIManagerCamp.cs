@@ -348,6 +348,8 @@ public class UIManagerCamp : UIManagerBase
         }
 
         runesUpdateTask = StartCoroutine(UpdateRunesTimer());
+        // The icon follows the subscription too.
+        UpdateRunes();
     }
 
     IEnumerator UpdateRunesTimer()

@@ -109,24 +109,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ServerErrorOpensTheBlockingPanel()
-        {
-            var server = Start();
-            server.SetResponse("api/currency/dust", "{}", 500);
-            NetworkManager.Instance.GetCurrentDust((r, c) => { }, (r, c) => true);
-            var panel = UnityEngine.Object.FindObjectOfType<BlockGamePanel>();
-            Assert.True(RunUntil(() => panel.gameObject.activeSelf && panel.labelInfo.text == I2.Loc.ScriptLocalization.Get("gameError")));
-            // the failure was logged to the server, then the error raised
-            Assert.True(RunUntil(() => Requests("/api/log/event").Count > 0));
-        }
-
-        [Fact]
         public void NeedRestartAndNeedUpdateRepliesOpenTheirPanels()
         {
             var server = Start();
             server.SetResponse("api/currency/dust", "{\"dust\":5}", 200, "X-API-Version: 1.1.0");
             NetworkManager.Instance.GetCurrentDust((r, c) => { }, null);
-            var panel = UnityEngine.Object.FindObjectOfType<UpdateClientPanel>();
+            var panel = UIManagerCamp.Instance.updateClientPanel;
             Assert.True(RunUntil(() => panel.gameObject.activeSelf && panel.label.text == I2.Loc.ScriptLocalization.Get("RestartClient")));
 
             server.SetResponse("api/currency/dust", "{\"code\":612}", 400);
@@ -223,24 +211,10 @@ namespace Tests
             GameConfig.AFKTimerInSeconds = 0.5f;
             try
             {
-                var panel = UnityEngine.Object.FindObjectOfType<BlockGamePanel>();
+                var panel = UIManagerCamp.Instance.blockGamePanel;
                 Assert.True(RunUntil(() => panel.gameObject.activeSelf && panel.labelInfo.text == I2.Loc.ScriptLocalization.Get("gameErrorAfk")));
             }
             finally { GameConfig.AFKTimerInSeconds = afk; }
-        }
-
-        [Fact]
-        public void OptionsShowTheVersionsAndKeepTheVolumes()
-        {
-            Start();
-            var panel = new GameObject("OptionsPanel").AddComponent<OptionsPanel>();
-            panel.SetMusicVolume(0.5f);
-            panel.Show();
-            Assert.Equal(0.5f, panel.musicSlider.value, 2);
-            Assert.EndsWith("client v1.0.0 b1, server v1.0.0 b1", panel.versionLabel.text);
-            panel.sfxSlider.value = 0.25f;
-            panel.Hide();
-            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SfxVolume"), 3);
         }
 
         [Fact]

@@ -26,13 +26,6 @@ namespace Tests
             finally { StartData["api/character"] = character; }
         }
 
-        /// <summary>A dialog is hidden until shown, as in the scene.</summary>
-        static T Hidden<T>(T panel) where T : BasePanel
-        {
-            panel.gameObject.SetActive(false);
-            return panel;
-        }
-
         [Fact]
         public void CampStartsWithTheHudFromTheProfile()
         {
@@ -50,7 +43,7 @@ namespace Tests
         public void DialogShowsAndHidesWithItsEventsAndInitDialogRunsOnce()
         {
             Boot();
-            var panel = Hidden(Camp.blockGamePanel);
+            var panel = Camp.blockGamePanel;
             var events = new List<string>();
             BasePanel.DialogCallback onShow = d => events.Add("show " + d.name), onHide = d => events.Add("hide " + d.name);
             BasePanel.OnDialogShow += onShow;
@@ -86,7 +79,7 @@ namespace Tests
         public void AlertCalledWithOneArgumentShowsOkOnlyAndButtonsRunTheirCallbacks()
         {
             Boot();
-            var alert = Hidden(Camp.alertPanel);
+            var alert = Camp.alertPanel;
             UIManagerCamp.ShowAlert("first");
             Assert.True(alert.gameObject.activeSelf);
             Assert.Equal("first", alert.label.text);
@@ -106,8 +99,7 @@ namespace Tests
         public void HideAllDialogsHidesEveryShownDialogAndTheScreenLockIsCounted()
         {
             Boot();
-            Hidden(Camp.alertPanel);
-            Hidden(Camp.blockGamePanel).ShowAFK();
+            Camp.blockGamePanel.ShowAFK();
             UIManagerCamp.ShowAlert("text");
             Assert.Equal(2, Camp.shownDialogCount);
             Camp.HideAllDialogs();
@@ -134,10 +126,7 @@ namespace Tests
         public void OptionsShowTheVersionsAndStoreTheVolumeSliders()
         {
             Boot();
-            var options = Hidden(new GameObject("OptionsPanel").AddComponent<OptionsPanel>());
-            // the scene's slider wiring
-            options.musicSlider.onValueChanged.AddListener(options.SetMusicVolume);
-            options.sfxSlider.onValueChanged.AddListener(options.SetSfxVolume);
+            var options = Camp.GetComponentInChildren<OptionsPanel>(true);
             options.Show();
             var network = NetworkManager.Instance;
             Assert.Contains("7-1001", options.versionLabel.text);
@@ -160,12 +149,13 @@ namespace Tests
         public void ServerErrorBlocksTheGameUntilTheRestartButtonRestartsIt()
         {
             var server = Boot();
-            var panel = Hidden(Camp.blockGamePanel);
+            var panel = Camp.blockGamePanel;
             server.SetResponse("api/currency/dust", "{}", 500);
             NetworkManager.Instance.GetCurrentDust((r, c) => { }, (r, c) => false);
             Assert.True(RunUntil(() => panel.gameObject.activeSelf));
             Assert.Equal(I2.Loc.ScriptLocalization.Get("gameError"), panel.labelInfo.text);
             Assert.True(panel.buttonClose.gameObject.activeSelf);
+            Assert.True(RunUntil(() => Requests("/api/log/event").Count > 0)); // the failure was logged to the server
 
             // blocked: a later request is not sent
             server.SetResponse("api/currency/dust", "{\"dust\":5}");
@@ -181,6 +171,18 @@ namespace Tests
             answered = false;
             NetworkManager.Instance.GetCurrentDust((r, c) => answered = true, null);
             Assert.True(RunUntil(() => answered));
+        }
+
+        [Fact]
+        public void RunesIconTurnsActiveWhenASubscriptionIsDelivered()
+        {
+            var server = Boot();
+            server.SetResponse("api/shop/purchase", "{\"actualSapphires\":100}");
+            server.SetResponse("api/character/runes-power", "{\"runesPowerTs\":" + ServerNow + "}");
+            Assert.Same(Camp.runesSprites[1], Camp.runesIcon.sprite);
+            Camp.shopLotPanel.Show(GameData.Instance.inAppLots.lots.Find(Camp.shopLotPanel.IsSubscriptionLot));
+            PlatformPlugins.Instance.payment.OnPurchaseInapp(new SimpleJson.JsonObject { { "json", "{}" }, { "signature", "s" } });
+            Assert.True(RunUntil(() => Camp.runesIcon.sprite == Camp.runesSprites[0]));
         }
 
         [Fact]

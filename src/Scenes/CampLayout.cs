@@ -1,3 +1,5 @@
+using System.Linq;
+using Gameplay.Camp.Buildings;
 using UnityEngine;
 
 /// <summary>
@@ -23,10 +25,55 @@ public partial class CampLayout : MonoBehaviour
         ui.friendList.transform.SetParent(friendsPanel.transform, false);
         // the runes icon's two sprites: active, expired
         ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
+        // the dialogs the camp's buttons open that no manager field holds
+        var options = Child<OptionsPanel>(ui.transform);
+        options.musicSlider.onValueChanged.AddListener(options.SetMusicVolume);
+        options.sfxSlider.onValueChanged.AddListener(options.SetSfxVolume);
+        Child<LinkAccountPanel>(ui.transform);
+        var cheats = Child<CheatsPanel>(ui.transform);
+        var addBot = Child<CheatsPanelAddBot>(ui.transform);
+        addBot.cheatsPanel = cheats;
+        addBot.equipmentBox = Children<UIWidgets.Combobox>(addBot, 3);
+        addBot.equipmentLevelInputs = Children<TMPro.TMP_InputField>(addBot, 3);
+        addBot.runesBox = Children<UIWidgets.Combobox>(addBot, 3);
+        addBot.cardBox = Children<UIWidgets.Combobox>(addBot, 6);
+        addBot.cardLevelInputs = Children<TMPro.TMP_InputField>(addBot, 6);
+        // the buildings, each with its AudioSource and a position per level (the level tables hold three)
+        var buildings = new GameObject("buildings");
+        buildings.SetActive(false);
+        buildings.transform.SetParent(transform, false);
+        Building<GoldMine>(buildings).flagPositions = new Vector3[3];
+        Building<GoldSilo>(buildings).sparcePositions = new Vector3[3]; // its flag shows from level 8
+        Building<MasterCardBuilding>(buildings).flagPositions = new Vector3[3];
+        var workshop = Building<WorkshopBuilding>(buildings);
+        workshop.smokePositions = new Vector3[3];
+        workshop.firePositions = new Vector3[3];
+        workshop.glowPositions = new Vector3[3];
         LayoutShopAndCards(ui);
         LayoutClans(ui);
         LayoutItems(ui);
         LayoutBattleEntry(ui);
+        // the scene keeps every dialog inactive until shown
+        foreach (var dialog in root.GetComponentsInChildren<BasePanel>(true).Concat(buildings.GetComponentsInChildren<BasePanel>(true)))
+            dialog.gameObject.SetActive(false);
+        buildings.SetActive(true);
         root.SetActive(true);
+    }
+
+    static T Child<T>(Transform parent) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    static T[] Children<T>(Component parent, int count) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Child<T>(parent.transform)).ToArray();
+
+    static T Building<T>(GameObject parent) where T : CampBuilding
+    {
+        var go = new GameObject(typeof(T).Name, typeof(AudioSource));
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
     }
 }
