@@ -232,7 +232,10 @@ namespace Tests
             try
             {
                 NetworkManager.Instance.FetchMessagesLP((r, c) => { }, (r, c) => true);
-                Assert.True(RunUntil(() => status != null, 30));
+                // the poll's 20 s, cut short on the request it made
+                var poll = (HTTPRequest)typeof(NetworkManager).GetField("_chatRequest", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(NetworkManager.Instance);
+                poll.Timeout = TimeSpan.FromMilliseconds(300);
+                Assert.True(RunUntil(() => status != null));
                 Assert.Equal(-1, status);
                 Assert.Equal(0, reconnects);
                 Assert.Empty(Requests("/api/ping"));

@@ -60,27 +60,59 @@ namespace Tests
             if (bootTo != null)
             {
                 SceneManager.LoadScene(SceneType.SceneLoader.ToString());
-                if (!RunUntil(() => ActiveScene == bootTo)) throw new Exception("start did not reach " + bootTo + ": " + string.Join("\n", UnityEngine.Debug.logged));
+                // in real time: the process's first request takes a while to leave (its code is compiled then)
+                if (!RunUntil(() => { Thread.Sleep(10); return ActiveScene == bootTo; })) throw new Exception("start did not reach " + bootTo + ": " + string.Join("\n", UnityEngine.Debug.logged));
             }
             return Server;
         }
 
         public static string ActiveScene => SceneManager.GetActiveScene().name;
 
-        /// <summary>Steps frames until done, for at most the given real seconds (replies come from another thread).</summary>
+        /// <summary>HTTP requests on their way, but the chat's long poll, which the server holds open.</summary>
+        static int awaited;
+
+        static TestHost()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(l =>
+            {
+                if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                {
+                    var request = e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) as System.Net.Http.HttpRequestMessage;
+                    if (request == null || request.RequestUri.AbsolutePath.EndsWith("chat/poll")) return;
+                    if (e.Key.EndsWith("HttpRequestOut.Start")) Interlocked.Increment(ref awaited);
+                    else if (e.Key.EndsWith("HttpRequestOut.Stop")) Interlocked.Decrement(ref awaited);
+                }));
+            }));
+        }
+
+        class Observer<T> : IObserver<T>
+        {
+            readonly Action<T> next;
+            public Observer(Action<T> next) { this.next = next; }
+            public void OnNext(T value) => next(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
+        }
+
+        /// <summary>
+        /// Steps frames until done, for at most the given game seconds (so the 28 s live updates stay out of a
+        /// test): about real time while a reply is awaited (replies come from another thread), else at most 20
+        /// times real time (a request just sent is seen only once its worker thread has started it).
+        /// </summary>
         public static bool RunUntil(Func<bool> done, double seconds = 10)
         {
             var sw = Stopwatch.StartNew();
-            while (sw.Elapsed.TotalSeconds < seconds)
+            for (double t = 0; t < seconds; t += EngineLoop.frameTime)
             {
                 EngineLoop.Step();
                 if (done()) return true;
-                Thread.Sleep(10); // about real time, so the 28 s live updates stay out of a test
+                if (awaited > 0) Thread.Sleep(10);
+                else if (sw.Elapsed.TotalSeconds * 20 < t) Thread.Sleep(1);
             }
             return false;
         }
 
-        /// <summary>Steps frames for the given real seconds.</summary>
+        /// <summary>Steps frames for the given game seconds.</summary>
         public static void RunFor(double seconds) => RunUntil(() => false, seconds);
 
         public static List<StubServer.Request> Requests(string path) => Server.Requests.FindAll(r => r.Path == path);
