@@ -77,6 +77,14 @@ namespace Tests
 
         static T New<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
+        /// <summary>Taps the camp's building.</summary>
+        static T Tap<T>() where T : CampBuilding
+        {
+            var building = UnityEngine.Object.FindObjectOfType<T>();
+            building.OnPointerClick(null);
+            return building;
+        }
+
         static ChestSlotControl SlotControl(int slot)
         {
             var control = New<ChestSlotControl>();
@@ -95,7 +103,7 @@ namespace Tests
             double silo = Money.siloGoldAmount, mine = Money.GetGoldMineGoldAmount();
             Assert.True(mine > 0);
 
-            New<GoldMine>().OnPointerClick(null);
+            UnityEngine.Object.FindObjectOfType<GoldMine>().OnPointerClick(null);
 
             Assert.Equal(silo + mine, Money.siloGoldAmount);
             Assert.True(Sent("/api/gold-mine/move-to-silo"));
@@ -111,25 +119,26 @@ namespace Tests
         public void BuildingUpgradeStartSpeedUpFinish(BuildingUIType type, string path)
         {
             Boot();
-            var panel = New<CampBuildingPanel>();
+            CampBuildingPanel panel = null;
             Func<int> level = null;
             Func<bool> onUpgrade = null, upgraded = null;
             switch (type)
             {
                 case BuildingUIType.GoldMine:
-                    panel.Show(Money.goldMine);
+                    panel = UnityEngine.Object.FindObjectOfType<GoldMine>().dialog;
+                    panel.Show(Money.goldMine); // a tap collects the mine's gold instead
                     level = () => Money.goldMine.levelNum; onUpgrade = Money.IsGoldMineOnUpgrade; upgraded = Money.IsGoldMineUpgraded;
                     break;
                 case BuildingUIType.GoldSilo:
-                    panel.Show(Money.goldSilo);
+                    panel = Tap<Gameplay.Camp.Buildings.GoldSilo>().dialog;
                     level = () => Money.goldSilo.levelNum; onUpgrade = Money.IsGoldSiloOnUpgrade; upgraded = Money.IsGoldSiloUpgraded;
                     break;
                 case BuildingUIType.MasterCard:
-                    panel.Show(Master.levelInfo);
+                    panel = Tap<Gameplay.Camp.Buildings.MasterCardBuilding>().dialog;
                     level = () => Master.levelInfo.levelNum; onUpgrade = Master.IsOnUpgrade; upgraded = Master.IsUpgraded;
                     break;
                 default:
-                    panel.Show(Workshop.Instance.levelInfo);
+                    panel = Tap<Gameplay.Camp.Buildings.WorkshopBuilding>().dialog;
                     level = () => Workshop.Instance.levelInfo.levelNum; onUpgrade = Workshop.Instance.IsOnUpgrade; upgraded = Workshop.Instance.IsUpgraded;
                     break;
             }

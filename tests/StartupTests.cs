@@ -56,7 +56,7 @@ namespace Tests
             Assert.True(RunUntil(() => Requests(Dust).Count == before + 1));
             var parkedAt = ServerTime.Instance.Now();
             server.SetResponse("api/currency/dust", "{\"dust\":5}");
-            Assert.True(RunUntil(() => got != null));
+            Assert.True(RunUntil(() => got != null, 60)); // the repeat waits on the real clock, not on a reply
             Assert.True((ServerTime.Instance.Now() - parkedAt).TotalMilliseconds >= 400);
             var sent = Requests(Dust).Skip(before).ToList();
             Assert.Equal(2, sent.Count);
