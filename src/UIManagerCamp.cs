@@ -349,6 +349,8 @@ public class UIManagerCamp : UIManagerBase
         }
 
         runesUpdateTask = StartCoroutine(UpdateRunesTimer());
+        // The icon follows the subscription too.
+        UpdateRunes();
     }
 
     IEnumerator UpdateRunesTimer()

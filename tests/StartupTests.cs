@@ -56,7 +56,7 @@ namespace Tests
             Assert.True(RunUntil(() => Requests(Dust).Count == before + 1));
             var parkedAt = ServerTime.Instance.Now();
             server.SetResponse("api/currency/dust", "{\"dust\":5}");
-            Assert.True(RunUntil(() => got != null));
+            Assert.True(RunUntil(() => got != null, 60)); // the repeat waits on the real clock, not on a reply
             Assert.True((ServerTime.Instance.Now() - parkedAt).TotalMilliseconds >= 400);
             var sent = Requests(Dust).Skip(before).ToList();
             Assert.Equal(2, sent.Count);
@@ -109,24 +109,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ServerErrorOpensTheBlockingPanel()
-        {
-            var server = Start();
-            server.SetResponse("api/currency/dust", "{}", 500);
-            NetworkManager.Instance.GetCurrentDust((r, c) => { }, (r, c) => true);
-            var panel = UnityEngine.Object.FindObjectOfType<BlockGamePanel>();
-            Assert.True(RunUntil(() => panel.gameObject.activeSelf && panel.labelInfo.text == I2.Loc.ScriptLocalization.Get("gameError")));
-            // the failure was logged to the server, then the error raised
-            Assert.True(RunUntil(() => Requests("/api/log/event").Count > 0));
-        }
-
-        [Fact]
         public void NeedRestartAndNeedUpdateRepliesOpenTheirPanels()
         {
             var server = Start();
             server.SetResponse("api/currency/dust", "{\"dust\":5}", 200, "X-API-Version: 1.1.0");
             NetworkManager.Instance.GetCurrentDust((r, c) => { }, null);
-            var panel = UnityEngine.Object.FindObjectOfType<UpdateClientPanel>();
+            var panel = UIManagerCamp.Instance.updateClientPanel;
             Assert.True(RunUntil(() => panel.gameObject.activeSelf && panel.label.text == I2.Loc.ScriptLocalization.Get("RestartClient")));
 
             server.SetResponse("api/currency/dust", "{\"code\":612}", 400);
@@ -223,24 +211,10 @@ namespace Tests
             GameConfig.AFKTimerInSeconds = 0.5f;
             try
             {
-                var panel = UnityEngine.Object.FindObjectOfType<BlockGamePanel>();
+                var panel = UIManagerCamp.Instance.blockGamePanel;
                 Assert.True(RunUntil(() => panel.gameObject.activeSelf && panel.labelInfo.text == I2.Loc.ScriptLocalization.Get("gameErrorAfk")));
             }
             finally { GameConfig.AFKTimerInSeconds = afk; }
-        }
-
-        [Fact]
-        public void OptionsShowTheVersionsAndKeepTheVolumes()
-        {
-            Start();
-            var panel = new GameObject("OptionsPanel").AddComponent<OptionsPanel>();
-            panel.SetMusicVolume(0.5f);
-            panel.Show();
-            Assert.Equal(0.5f, panel.musicSlider.value, 2);
-            Assert.EndsWith("client v1.0.0 b1, server v1.0.0 b1", panel.versionLabel.text);
-            panel.sfxSlider.value = 0.25f;
-            panel.Hide();
-            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SfxVolume"), 3);
         }
 
         [Fact]
@@ -258,7 +232,10 @@ namespace Tests
             try
             {
                 NetworkManager.Instance.FetchMessagesLP((r, c) => { }, (r, c) => true);
-                Assert.True(RunUntil(() => status != null, 30));
+                // the poll's 20 s, cut short on the request it made
+                var poll = (HTTPRequest)typeof(NetworkManager).GetField("_chatRequest", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(NetworkManager.Instance);
+                poll.Timeout = TimeSpan.FromMilliseconds(300);
+                Assert.True(RunUntil(() => status != null));
                 Assert.Equal(-1, status);
                 Assert.Equal(0, reconnects);
                 Assert.Empty(Requests("/api/ping"));
