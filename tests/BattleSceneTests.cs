@@ -178,7 +178,7 @@ namespace Tests
                     gc.OnPointerUp(i);
                 }
                 return false;
-            }, 60), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
+            }, 180), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using BestHTTP;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -49,6 +50,7 @@ namespace Tests
         {
             Server?.Stop();
             EngineLoop.Reset();
+            HTTPManager.Pending.Clear();
             SceneLoader.ResetSession();
             var dir = Path.Combine(Path.GetTempPath(), "gameserver-" + Guid.NewGuid().ToString("N"));
             Server = new StubServer(dir) { LogToConsole = false };
@@ -60,44 +62,17 @@ namespace Tests
             if (bootTo != null)
             {
                 SceneManager.LoadScene(SceneType.SceneLoader.ToString());
-                // in real time: the process's first request takes a while to leave (its code is compiled then)
-                if (!RunUntil(() => { Thread.Sleep(10); return ActiveScene == bootTo; })) throw new Exception("start did not reach " + bootTo + ": " + string.Join("\n", UnityEngine.Debug.logged));
+                if (!RunUntil(() => ActiveScene == bootTo)) throw new Exception("start did not reach " + bootTo + ": " + string.Join("\n", UnityEngine.Debug.logged));
             }
             return Server;
         }
 
         public static string ActiveScene => SceneManager.GetActiveScene().name;
 
-        /// <summary>HTTP requests on their way, but the chat's long poll, which the server holds open.</summary>
-        static int awaited;
-
-        static TestHost()
-        {
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(l =>
-            {
-                if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    var request = e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) as System.Net.Http.HttpRequestMessage;
-                    if (request == null || request.RequestUri.AbsolutePath.EndsWith("chat/poll")) return;
-                    if (e.Key.EndsWith("HttpRequestOut.Start")) Interlocked.Increment(ref awaited);
-                    else if (e.Key.EndsWith("HttpRequestOut.Stop")) Interlocked.Decrement(ref awaited);
-                }));
-            }));
-        }
-
-        class Observer<T> : IObserver<T>
-        {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnNext(T value) => next(value);
-            public void OnError(Exception error) { }
-            public void OnCompleted() { }
-        }
-
         /// <summary>
         /// Steps frames until done, for at most the given game seconds (so the 28 s live updates stay out of a
-        /// test): about real time while a reply is awaited (replies come from another thread), else at most 20
-        /// times real time (a request just sent is seen only once its worker thread has started it).
+        /// test): about real time while a reply is awaited (replies come from another thread; the chat's long poll,
+        /// which the server holds open, aside), else at most 20 times real time (server time follows the real clock).
         /// </summary>
         public static bool RunUntil(Func<bool> done, double seconds = 10)
         {
@@ -106,7 +81,7 @@ namespace Tests
             {
                 EngineLoop.Step();
                 if (done()) return true;
-                if (awaited > 0) Thread.Sleep(10);
+                if (HTTPManager.Pending.Exists(r => !r.Uri.AbsolutePath.EndsWith("chat/poll"))) Thread.Sleep(10);
                 else if (sw.Elapsed.TotalSeconds * 20 < t) Thread.Sleep(1);
             }
             return false;

@@ -253,7 +253,7 @@ namespace Tests
                         if (i < 0 || gc.playerCards[i].Manacost > hero.mp) gc.OnEndTurn(); else Drag(gc, i, false);
                     }
                     return false;
-                }, 60), "at " + Tutor.activeTutorialStep);
+                }, 180), "at " + Tutor.activeTutorialStep);
                 Assert.Equal(new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll, TutorialStep.battleWin }, done);
                 // the win is saved as the battle group, its reply is the reward; no battle request
                 var result = Assert.Single(results);

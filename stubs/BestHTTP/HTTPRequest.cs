@@ -24,6 +24,8 @@ namespace BestHTTP
         /// <summary>Defaults given to every new request.</summary>
         public static TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
         public static TimeSpan RequestTimeout = TimeSpan.FromSeconds(60);
+        /// <summary>Requests sent whose callback has not run yet, for a host that steps frames faster than real time.</summary>
+        public static readonly List<HTTPRequest> Pending = new List<HTTPRequest>();
 
         internal static readonly HttpRequestOptionsKey<HTTPRequest> RequestKey = new HttpRequestOptionsKey<HTTPRequest>("BestHTTP.Request");
 
@@ -96,6 +98,7 @@ namespace BestHTTP
         {
             if (aborted) return this;
             State = HTTPRequestStates.Queued;
+            HTTPManager.Pending.Add(this);
             cts = new CancellationTokenSource();
             // Bounds the whole exchange until the connection is made; then the read timer takes over.
             cts.CancelAfter(ConnectTimeout + Timeout);
@@ -161,6 +164,7 @@ namespace BestHTTP
             UnityEngine.EngineLoop.Post(() =>
             {
                 if (aborted) { state = HTTPRequestStates.Aborted; response = null; }
+                HTTPManager.Pending.Remove(this);
                 State = state;
                 Response = response;
                 Exception = error;
