@@ -1,4 +1,4 @@
-// Stand-in for UIWidgets' list views (ListViewItem, ListViewCustom, TileView, ListView of strings): one item component per data entry, filled through SetData.
+// Stand-in for UIWidgets' list views (ListViewItem, ListViewCustom, TileView, ListView of strings): one item component per data entry (a copy of the DefaultItem prefab), filled through SetData.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +25,8 @@ namespace UIWidgets
         public Color HighlightedBackgroundColor = new Color(0.8f, 0.8f, 0.8f, 1f);
         public Color SelectedBackgroundColor = new Color(0.6f, 0.8f, 1f, 1f);
         public int SelectedIndex = -1;
+        /// <summary>The item prefab the scene gives the list: each new item is a copy of it (without one, a blank item). A property, so the engine's wiring leaves it to the scene.</summary>
+        public TComponent DefaultItem { get; set; }
 
         protected readonly List<TComponent> components = new List<TComponent>();
         ObservableList<TItem> dataSource;
@@ -57,6 +59,7 @@ namespace UIWidgets
                 if (sortFunc != null) dataSource.Reorder(sortFunc(dataSource));
                 while (components.Count < dataSource.Count)
                 {
+                    if (DefaultItem != null) { components.Add(Instantiate(DefaultItem, transform)); continue; }
                     var go = new GameObject(typeof(TComponent).Name);
                     go.transform.SetParent(transform, false);
                     components.Add(go.AddComponent<TComponent>());
