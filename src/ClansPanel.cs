@@ -56,6 +56,7 @@ public class ClansPanel : BasePanel
     [Header("Информация по чатам")]
     [SerializeField] private TMP_Text _timerLabel;
     [SerializeField] private Button _requestButton;
+    [SerializeField] private ListView _requestCardsList;
     [SerializeField] private InputField _messageInputField;
     [SerializeField] private ScrollRect _chatScrollRect;
     [SerializeField] private Button _sendButton;
@@ -69,6 +70,7 @@ public class ClansPanel : BasePanel
 
     private bool _clanIsDissolved;
     private List<MemberEntry> _prospects;
+    private List<Card> _requestCards;
 
     protected override void OnShow()
     {
@@ -152,7 +154,7 @@ public class ClansPanel : BasePanel
         {
             _tabsPanels[i].SetActive(false);
         }
-        // This assumes _tabsPanels has at least three entries, since index 2 is used for members.
+        // This assumes _tabsPanels has at least three entries, since index 2 is used for the chat.
         _tabsPanels[_lastOpenedTab].SetActive(true);
 
         _tabsControl.UpdateTabs(_lastOpenedTab);
@@ -563,6 +565,26 @@ public class ClansPanel : BasePanel
     {
         Clans.Instance.alms.Remove(alm);
         _chatListView.Remove(alm);
+    }
+
+    /// <summary>
+    /// The request button: lists the player's cards by name; the one picked in the list is asked
+    /// for (OnRequestCardSelected).
+    /// </summary>
+    public void RequestCards()
+    {
+        _requestCards = new List<Card>(MasterCard.Instance.collection);
+        _requestCardsList.DataSource = _requestCards.ConvertAll(card => ScriptLocalization.Get(card.data.name)).ToObservableList();
+        _requestCardsList.gameObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// The card list's selection: asks the clan for the picked card.
+    /// </summary>
+    public void OnRequestCardSelected(int index, string cardName)
+    {
+        _requestCardsList.gameObject.SetActive(false);
+        Clans.Instance.MakeAlms(_requestCards[index].GetId());
     }
 
     public void StartRequestCoroutine(DateTime createTime)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using SimpleJson;
-using UI.Leaderboards;
 using UnityEngine;
 using Xunit;
 using static Tests.ClansTests;
@@ -29,14 +28,8 @@ namespace Tests
             ClansTests.Boot();
         }
 
-        /// <summary>A dialog as the scene holds it: hidden, its prefab arrays filled.</summary>
-        static P Panel<P>() where P : BasePanel
-        {
-            var panel = new GameObject(typeof(P).Name).AddComponent<P>();
-            panel.gameObject.SetActive(false);
-            Wire(panel);
-            return panel;
-        }
+        /// <summary>A dialog the camp holds and no UIManagerCamp field does, as a camp button reaches it.</summary>
+        static P Panel<P>() where P : BasePanel => Camp.GetComponentInChildren<P>(true);
 
         static string Row(int pos, string id, int clid = 0) =>
             $"{{\"position\":{pos},\"name\":\"p{id}\",\"level\":3,\"honor\":{1000 - pos},\"dynamics\":{pos % 3 - 1},\"profileId\":\"{id}\",\"clid\":{clid},\"clanIc\":2,\"clanNm\":\"Wolves\"}}";
@@ -47,7 +40,6 @@ namespace Tests
         {
             Start();
             var panel = Panel<LeaderboardsPanel>();
-            ClansTests.Rows<LeaderboardListItem>(panel.listView, 25);
             Server.SetResponse("api/leaderboard/all", Rows(1, 20));
             panel.Show();
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 20));
@@ -118,7 +110,6 @@ namespace Tests
             Server.SetResponse("api/journal/list", "[" + Battle("1001", "7", 1, 60000) + "," + Battle("7", "1001", 1, 120000) + ","
                 + Battle("8", "1001", 0, 180000) + "," + Battle("9", "1001", 1, 240000) + "]");
             var panel = Panel<BattleJournalPanel>();
-            ClansTests.Rows<BattleJournalView.JournalEntryComponent>(panel.listView, 4);
             panel.Show();
             Assert.True(RunUntil(() => panel.info.activeSelf));
             var attacks = BattleJournal.Instance.journalAttack;

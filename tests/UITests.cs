@@ -187,10 +187,9 @@ namespace Tests
         public void TabsTellTheirPanelsPrivateHandlerOnlyOnAChangeUnlessForced()
         {
             Boot();
-            var journal = new GameObject("BattleJournalPanel").AddComponent<BattleJournalPanel>();
+            var journal = Camp.GetComponentInChildren<BattleJournalPanel>(true);
+            journal.Show();
             var tabs = journal.tabsControl;
-            tabs.tabsActive.AddRange(new[] { Tab(tabs, "attackOn"), Tab(tabs, "defendOn") });
-            tabs.tabsNotActive.AddRange(new[] { Tab(tabs, "attackOff"), Tab(tabs, "defendOff") });
             tabs.SelectTab(0);
             var attack = journal.listView.DataSource;
 
@@ -208,13 +207,6 @@ namespace Tests
             Assert.Same(defend, journal.listView.DataSource);
             tabs.SelectTab(0);
             Assert.Same(attack, journal.listView.DataSource);
-        }
-
-        static TabItemControl Tab(TabsControl tabs, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(tabs.transform, false);
-            return go.AddComponent<TabItemControl>();
         }
 
         [Fact]
