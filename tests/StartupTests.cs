@@ -258,6 +258,7 @@ namespace Tests
             try
             {
                 NetworkManager.Instance.FetchMessagesLP((r, c) => { }, (r, c) => true);
+                ClansTests.Field<HTTPRequest>(NetworkManager.Instance, "_chatRequest").Timeout = TimeSpan.FromMilliseconds(300); // the poll's own timeout, short
                 Assert.True(RunUntil(() => status != null, 30));
                 Assert.Equal(-1, status);
                 Assert.Equal(0, reconnects);
