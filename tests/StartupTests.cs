@@ -232,10 +232,8 @@ namespace Tests
             try
             {
                 NetworkManager.Instance.FetchMessagesLP((r, c) => { }, (r, c) => true);
-                // the poll's 20 s, cut short on the request it made
-                var poll = (HTTPRequest)typeof(NetworkManager).GetField("_chatRequest", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(NetworkManager.Instance);
-                poll.Timeout = TimeSpan.FromMilliseconds(300);
-                Assert.True(RunUntil(() => status != null));
+                ClansTests.Field<HTTPRequest>(NetworkManager.Instance, "_chatRequest").Timeout = TimeSpan.FromMilliseconds(300); // the poll's own timeout, short
+                Assert.True(RunUntil(() => status != null, 30));
                 Assert.Equal(-1, status);
                 Assert.Equal(0, reconnects);
                 Assert.Empty(Requests("/api/ping"));
