@@ -355,7 +355,6 @@ namespace Tests
             Assert.Equal(0.3f, view.BulletFlight, 3);
         }
 
-        // Fault 26: the equipment tool's status starts transparent and then fades in.
         [Fact]
         public void EquipmentToolStatusFadesIn()
         {

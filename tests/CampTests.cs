@@ -75,8 +75,6 @@ namespace Tests
             Server.SetResponse("api/chests/decrypt", "{\"cardsChestData\":" + Chest(1, "comn", ServerNow) + "}");
         }
 
-        static T New<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
-
         /// <summary>Taps the camp's building.</summary>
         static T Tap<T>() where T : CampBuilding
         {
@@ -472,7 +470,7 @@ namespace Tests
         public void PortalTimerFollowsTheChestThatStartedLast()
         {
             Boot(Chest(2), Chest(1, "comn", ServerNow));
-            var portal = New<PortalBuilding>();
+            var portal = UnityEngine.Object.FindObjectOfType<PortalBuilding>();
             RunFor(0.1);
             var first = Master.chestsSlots[1].chest;
             Assert.NotEqual(string.Empty, portal.chestTimer.timerLabel.text);

@@ -175,14 +175,13 @@ namespace Tests
             ItemsTests.Start();
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":100}");
             Server.SetResponse("api/character/runes-power", "{\"runesPowerTs\":" + ServerNow + "}");
-            var workshop = new GameObject("workshop").AddComponent<Gameplay.Camp.Buildings.WorkshopBuilding>();
             var rune = PlayerItemsManager.Instance.inventory.First(i => i.dbId == 12);
             PlayerItemsManager.Instance.HoldItemForUpgradeOrCharge(rune);
             PlayerItemsManager.Instance.StartUpgradeOrChargeCurrentItem();
             Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
 
-            var lot = new InAppLots.Lot();
-            lot.Init(new JsonObject { { "itemId", GameData.Instance.subscribeLots.itemId }, { "name", "runesPower" }, { "type", "NonConsumable" } });
+            var lot = GameData.Instance.inAppLots.lots.Find(l => l.itemId == GameData.Instance.subscribeLots.itemId);
+            Assert.Same(Camp.runesSprites[1], Camp.runesIcon.sprite); // expired
             bool subscribed = false;
             ShopLotPanel.Callback onSubscribe = () => subscribed = true;
             ShopLotPanel.OnSubscribe += onSubscribe;
@@ -196,8 +195,8 @@ namespace Tests
             Assert.Equal(GameHelper.ParseDateTime(ServerNow), PlayerProfile.Instance.RunesPowerTs);
             Assert.Equal(PlayerItemState.Upgraded, rune.state);
             Assert.True(RunUntil(() => !string.IsNullOrEmpty(Camp.runesTimerLabel.text)));
+            Assert.Same(Camp.runesSprites[0], Camp.runesIcon.sprite); // the icon follows the subscription
             Assert.False(Camp.shopLotPanel.gameObject.activeSelf);
-            UnityEngine.Object.Destroy(workshop.gameObject);
         }
 
         [Fact]

@@ -254,9 +254,10 @@ namespace Tests
             Start();
             var bots = Panel<CheatsPanelAddBot>();
             bots.Show();
-            bots.OnWeaponSelect(0, "1 rune");
-            bots.OnShieldSelect(0, "2 rune");
-            bots.OnArmorSelect(0, "1 rune");
+            // the tool's own lists: one weapon, shield and armour each
+            bots.OnWeaponSelect(0, bots.equipmentBox[0].ListView.DataSource.Single());
+            bots.OnShieldSelect(0, bots.equipmentBox[1].ListView.DataSource.Single());
+            bots.OnArmorSelect(0, bots.equipmentBox[2].ListView.DataSource.Single());
             bots.levelInput.text = "6";
             bots.OnUpdateInputFields("6");
             bots.howMuchBotsInput.text = "3";

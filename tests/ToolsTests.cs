@@ -44,6 +44,9 @@ namespace Tests
                 unit.spriteWeapon.transform.localPosition = new Vector3(0.5f, 0.7f, 0); // moved in the editor
                 tool.DumpPositions();
                 Assert.Equal("config updated", tool.statusLabel.text);
+                Assert.Equal(0f, tool.statusLabel.alpha); // fault 26: the status fades in
+                EngineLoop.Step(20);
+                Assert.True(tool.statusLabel.alpha > 0.5f);
                 var json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(config));
                 var dagger = (JsonObject)json["dagger_01_hero_male"];
                 Assert.Equal(0.5f, dagger.Get<float>("p_x"), 3);

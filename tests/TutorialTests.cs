@@ -173,12 +173,7 @@ namespace Tests
             RunFor(0.2);
             Assert.Equal(TutorialGroup.none, Tutor.activeTutorialGroup); // the main tutorial is done
             Assert.False(Tutor.IsTutorGoldMineCompleted());
-            var go = new GameObject("GoldMine");
-            go.AddComponent<BoxCollider2D>();
-            var target = go.AddComponent<TutorialStepScene>();
-            target.steps = new[] { new TutorialStepObject { tutorialStep = TutorialStep.upgradeGoldMine, arrowType = TutorialHintArrow.TopCenter } };
-            var mine = go.AddComponent<GoldMine>();
-            mine.dialog.gameObject.SetActive(false);
+            var mine = UnityEngine.Object.FindObjectOfType<GoldMine>();
             double silo = PlayerCurrencyManager.Instance.siloGoldAmount;
 
             mine.OnPointerClick(null); // the first collection starts the gold mine group instead
@@ -211,13 +206,11 @@ namespace Tests
         public void TutorialBattleRunsItsScriptedDecksAndSavesTheWin()
         {
             Boot(1);
-            Tutor.hint.transform.SetParent(Tutor.transform, false); // the hint stays with the manager across scenes
             Server.SetResponse("api/character/tutorial", "{\"receivedHonor\":10,\"receivedGold\":25}");
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.openPortal));
             Assert.True(Tutor.firstTutorBattle);
-            Tutor.MarkActiveStepAsCompleted(); // the portal's and the search button's targets
+            UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null); // the portal's target opens its menu
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.findEnemy));
-            Tutor.MarkActiveStepAsCompleted();
             var results = new List<BattleResultInfo>();
             UnitModel hero = null;
             int turns = 0;
@@ -229,7 +222,7 @@ namespace Tests
             SharedGameController.OnSpawnUnit += onSpawn;
             try
             {
-                UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>(true).Show();
+                UIManagerCamp.Instance.magicMirror.searchButton.onClick.Invoke(); // the search button's target opens the in-battle panel
                 Assert.True(RunUntil(() => ActiveScene == "Battle" && UnityEngine.Object.FindObjectOfType<GameController>() != null));
                 var gc = UnityEngine.Object.FindObjectOfType<GameController>();
                 gc.animCardPlayer.Play("Idle");

@@ -174,18 +174,6 @@ namespace Tests
         }
 
         [Fact]
-        public void RunesIconTurnsActiveWhenASubscriptionIsDelivered()
-        {
-            var server = Boot();
-            server.SetResponse("api/shop/purchase", "{\"actualSapphires\":100}");
-            server.SetResponse("api/character/runes-power", "{\"runesPowerTs\":" + ServerNow + "}");
-            Assert.Same(Camp.runesSprites[1], Camp.runesIcon.sprite);
-            Camp.shopLotPanel.Show(GameData.Instance.inAppLots.lots.Find(l => l.itemId == GameData.Instance.subscribeLots.itemId));
-            PlatformPlugins.Instance.payment.OnPurchaseInapp(new SimpleJson.JsonObject { { "json", "{}" }, { "signature", "s" } });
-            Assert.True(RunUntil(() => Camp.runesIcon.sprite == Camp.runesSprites[0]));
-        }
-
-        [Fact]
         public void TabsTellTheirPanelsPrivateHandlerOnlyOnAChangeUnlessForced()
         {
             Boot();
@@ -236,7 +224,7 @@ namespace Tests
         public void ButtonPricesAreColouredByWhatThePlayerCanPay()
         {
             Boot();
-            var button = new GameObject("UIButton").AddComponent<UIButton>();
+            var button = Camp.workshopPanel.btnUpgrade;
             double sapphires = PlayerCurrencyManager.Instance.sapphiresAmount;
             button.SetMode(UIButtonMode.LabelPrice);
             button.SetLabelText("Buy");

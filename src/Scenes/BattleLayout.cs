@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The Battle scene's layout: what GameController reads that the engine's wiring cannot make up. Six
+/// The Battle scene's layout: GameController with what it reads that the engine's wiring cannot make up. Six
 /// spawn points per side (each with the point an attacker of that slot stands on), the hand's four
 /// cards under the target of the battle tutorial's steps, the live parent of unit views and texts,
 /// and the discard zone at the bottom of the screen.
@@ -12,7 +12,10 @@ public class BattleLayout : MonoBehaviour
 {
     void Awake()
     {
-        var gc = FindObjectOfType<GameController>();
+        // GameController wakes once its scene objects are set (its Awake fills the text pool under prefabsParent)
+        var root = new GameObject("GameController");
+        root.SetActive(false);
+        var gc = root.AddComponent<GameController>();
         gc.playerSpawnPoints = SpawnPoints("playerSpawnPoint", -1);
         gc.enemySpawnPoints = SpawnPoints("enemySpawnPoint", 1);
         gc.prefabsParent = new GameObject("prefabsParent");
@@ -37,6 +40,7 @@ public class BattleLayout : MonoBehaviour
         zone.pivot = Vector2.zero;
         zone.sizeDelta = new Vector2(Screen.width, Screen.height / 5f);
         discardZone.AddComponent<Image>();
+        root.SetActive(true);
     }
 
     /// <summary>A side's six spawn points, from the middle outwards; the first child is where an attacker stands.</summary>

@@ -55,6 +55,7 @@ public partial class CampLayout
         Rows(workshop.listView);
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
         workshop.btnUpgrade.button.onClick.AddListener(workshop.OnButtonUpgrade);
+        Target<TutorialStepUI>(workshop.btnUpgrade.gameObject, TutorialStep.instUpgradeItem); // the workshop completes it
         workshop.btnCancel.button.onClick.AddListener(workshop.OnButtonCancelUpgrade);
         workshop.btnDisenchant.button.onClick.AddListener(workshop.OnButtonDisenchant);
 

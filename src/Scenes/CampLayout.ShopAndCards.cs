@@ -50,9 +50,9 @@ public partial class CampLayout
     }
 
     /// <summary>Makes the object the target of these tutorial steps.</summary>
-    static TutorialStepUI Target(GameObject go, params TutorialStep[] steps)
+    static T Target<T>(GameObject go, params TutorialStep[] steps) where T : TutorialStepBase
     {
-        var target = go.AddComponent<TutorialStepUI>();
+        var target = go.AddComponent<T>();
         target.steps = steps.Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
         return target;
     }
@@ -61,7 +61,7 @@ public partial class CampLayout
     static void Bind(Button button, UnityAction onClick, params TutorialStep[] steps)
     {
         if (steps.Length > 0)
-            button.onClick.AddListener(Target(button.gameObject, steps).MarkAsCompleted);
+            button.onClick.AddListener(Target<TutorialStepUI>(button.gameObject, steps).MarkAsCompleted);
         button.onClick.AddListener(onClick);
     }
 
@@ -74,7 +74,7 @@ public partial class CampLayout
         foreach (var target in tile.buttons.Append(tile.border.gameObject))
         {
             target.AddComponent<Button>();
-            Target(target);
+            Target<TutorialStepUI>(target);
         }
         if (bound)
             tile.gameObject.AddComponent<CardTileButtons>();
@@ -128,7 +128,7 @@ public partial class CampLayout
         var chests = ui.shopChests;
         chests.commonChestObj.AddComponent<ChestListener>();
         chests.wildChestObj.AddComponent<ChestListener>();
-        Target(chests.skipCardButton.gameObject, TutorialStep.watchCards);
+        Target<TutorialStepUI>(chests.skipCardButton.gameObject, TutorialStep.watchCards);
         chests.skipCardButton.onClick.AddListener(chests.HideChestCard);
 
         // the HUD buttons opening the deck panel and the shop

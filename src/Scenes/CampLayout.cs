@@ -42,13 +42,15 @@ public partial class CampLayout : MonoBehaviour
         var buildings = new GameObject("buildings");
         buildings.SetActive(false);
         buildings.transform.SetParent(transform, false);
-        Building<GoldMine>(buildings).flagPositions = new Vector3[3];
+        // the gold mine, the workshop and the portal are tutorial targets (a tap on the building)
+        Building<GoldMine>(buildings, TutorialStep.upgradeGoldMine).flagPositions = new Vector3[3];
         Building<GoldSilo>(buildings).sparcePositions = new Vector3[3]; // its flag shows from level 8
         Building<MasterCardBuilding>(buildings).flagPositions = new Vector3[3];
-        var workshop = Building<WorkshopBuilding>(buildings);
+        var workshop = Building<WorkshopBuilding>(buildings, TutorialStep.openWorkshop);
         workshop.smokePositions = new Vector3[3];
         workshop.firePositions = new Vector3[3];
         workshop.glowPositions = new Vector3[3];
+        Building<Gameplay.Camp.PortalBuilding>(buildings, TutorialStep.openPortal).dialog = ui.magicMirror;
         LayoutShopAndCards(ui);
         LayoutClans(ui);
         LayoutItems(ui);
@@ -70,10 +72,12 @@ public partial class CampLayout : MonoBehaviour
     static T[] Children<T>(Component parent, int count) where T : Component =>
         Enumerable.Range(0, count).Select(i => Child<T>(parent.transform)).ToArray();
 
-    static T Building<T>(GameObject parent) where T : CampBuilding
+    static T Building<T>(GameObject parent, params TutorialStep[] steps) where T : CampBuilding
     {
-        var go = new GameObject(typeof(T).Name, typeof(AudioSource));
+        var go = new GameObject(typeof(T).Name, typeof(AudioSource), typeof(BoxCollider2D));
         go.transform.SetParent(parent.transform, false);
+        if (steps.Length > 0)
+            Target<TutorialStepScene>(go, steps);
         return go.AddComponent<T>();
     }
 }
