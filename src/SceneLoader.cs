@@ -19,8 +19,14 @@ public class SceneLoader : MonoBehaviour
 	private static bool configLoaded;
 	private static Coroutine liveUpdates;
 
+	/// <summary>
+	/// Back from a battle, the chest listing is asked for again: a chest the battle won is in the
+	/// server's listing only.
+	/// </summary>
 	public static void LoadScene(SceneType scene)
 	{
+		if (scene == SceneType.Camp && SceneManager.GetActiveScene().name == SceneType.Battle.ToString())
+			MasterCard.Instance.GetChestsInfo();
 		SceneManager.LoadScene(scene.ToString());
 	}
 

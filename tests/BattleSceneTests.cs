@@ -257,8 +257,10 @@ namespace Tests
                 Assert.Equal("+12", dialog.honor.text);
                 Assert.Equal("+30", dialog.gold.text);
                 Assert.Equal(12, PlayerProfile.Instance.honor);
+                TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
                 dialog.ToCamp();
                 Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Camp"));
+                Assert.True(TestHost.RunUntil(() => MasterCard.Instance.chestsSlots[0].chest?.chestType == "comn")); // the won chest, from the listing
             }
 
             [Fact]

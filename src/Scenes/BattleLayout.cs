@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// The Battle scene's layout: GameController with what it reads that the engine's wiring cannot make up. Six
 /// spawn points per side (each with the point an attacker of that slot stands on), the hand's four
 /// cards under the target of the battle tutorial's steps, the live parent of unit views and texts,
-/// and the discard zone at the bottom of the screen.
+/// the discard zone at the bottom of the screen, and the battle-over chests' animation event.
 /// </summary>
 public class BattleLayout : MonoBehaviour
 {
@@ -40,6 +40,10 @@ public class BattleLayout : MonoBehaviour
         zone.pivot = Vector2.zero;
         zone.sizeDelta = new Vector2(Screen.width, Screen.height / 5f);
         discardZone.AddComponent<Image>();
+        // the battle-over chests' clips end in ChestAnimation.OnAnimationEnd (the tutorial's battleWin, the stash alert)
+        var over = FindObjectOfType<UIManager>().battleOverDialog;
+        foreach (var animator in new[] { over.chestCommonAnimator, over.chestMagicAnimator, over.battleChestsAnimator })
+            animator.gameObject.AddComponent<ChestAnimation>();
         root.SetActive(true);
     }
 

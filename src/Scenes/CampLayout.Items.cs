@@ -11,13 +11,6 @@ public partial class CampLayout
 {
     partial void LayoutItems(UIManagerCamp ui)
     {
-        GameObject Child(Transform parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go;
-        }
-
         // the nine stat rows (damage, dodge, crit chance, crit factor, max HP, HP regen, max mana, mana regen, start mana)
         ShopLotPanel.ItemStat[] StatRows(Transform panel) => Enumerable.Range(0, 9).Select(i =>
         {
@@ -50,6 +43,7 @@ public partial class CampLayout
 
         // the workshop: stat rows of the selected item and of its next level; its slot above the list
         var workshop = ui.workshopPanel;
+        Bind(Child(ui.transform, "workshopButton").AddComponent<Button>(), workshop.Show, TutorialStep.openWorkshop);
         workshop.itemStats = StatRows(workshop.transform);
         workshop.itemUpStats = StatRows(workshop.transform);
         Rows(workshop.listView);

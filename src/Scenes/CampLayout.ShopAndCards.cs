@@ -42,9 +42,10 @@ public partial class CampLayout
         }
     }
 
+    /// <summary>A UI object under the parent (a rect, as under the camp's canvas).</summary>
     static GameObject Child(Transform parent, string name)
     {
-        var go = new GameObject(name);
+        var go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent, false);
         return go;
     }

@@ -42,11 +42,11 @@ public partial class CampLayout : MonoBehaviour
         var buildings = new GameObject("buildings");
         buildings.SetActive(false);
         buildings.transform.SetParent(transform, false);
-        // the gold mine, the workshop and the portal are tutorial targets (a tap on the building)
+        // the gold mine and the portal are tutorial targets (a tap on the building)
         Building<GoldMine>(buildings, TutorialStep.upgradeGoldMine).flagPositions = new Vector3[3];
         Building<GoldSilo>(buildings).sparcePositions = new Vector3[3]; // its flag shows from level 8
         Building<MasterCardBuilding>(buildings).flagPositions = new Vector3[3];
-        var workshop = Building<WorkshopBuilding>(buildings, TutorialStep.openWorkshop);
+        var workshop = Building<WorkshopBuilding>(buildings);
         workshop.smokePositions = new Vector3[3];
         workshop.firePositions = new Vector3[3];
         workshop.glowPositions = new Vector3[3];
