@@ -12,6 +12,14 @@ using UnityEngine.UI;
 /// </summary>
 public partial class CampLayout
 {
+    /// <summary>A tab row's tabs: each tab's selected and not-selected copy.</summary>
+    static void Tabs(TabsControl tabs, int count)
+    {
+        for (int i = 0; i < count; i++)
+            foreach (var list in new[] { tabs.tabsActive, tabs.tabsNotActive })
+                list.Add(Child(tabs.transform, "tab" + i).AddComponent<TabItemControl>());
+    }
+
     partial void LayoutClans(UIManagerCamp ui)
     {
         // the serialized fields the scene fills, by name as the scene file holds them
@@ -29,16 +37,6 @@ public partial class CampLayout
                 objects.SetValue(type == typeof(GameObject) ? go : (object)go.AddComponent(type), i);
             }
             field.SetValue(owner, objects);
-        }
-        void Tabs(TabsControl tabs, int count)
-        {
-            for (int i = 0; i < count; i++)
-                foreach (var list in new[] { tabs.tabsActive, tabs.tabsNotActive })
-                {
-                    var tab = new GameObject("tab" + i);
-                    tab.transform.SetParent(tabs.transform, false);
-                    list.Add(tab.AddComponent<TabItemControl>());
-                }
         }
         // a list view's item prefab, which its rows are copies of
         TItem Row<TItem, TEntry>(ListViewCustom<TItem, TEntry> view) where TItem : ListViewItem

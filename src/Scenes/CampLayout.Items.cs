@@ -47,6 +47,7 @@ public partial class CampLayout
         workshop.itemStats = StatRows(workshop.transform);
         workshop.itemUpStats = StatRows(workshop.transform);
         Rows(workshop.listView);
+        Tabs(workshop.GetComponent<TabsControl>(), 2); // items, runes
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
         workshop.btnUpgrade.button.onClick.AddListener(workshop.OnButtonUpgrade);
         Target<TutorialStepUI>(workshop.btnUpgrade.gameObject, TutorialStep.instUpgradeItem); // the workshop completes it
@@ -62,6 +63,7 @@ public partial class CampLayout
         var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
         character.itemStats = StatRows(character.transform);
         Rows(character.listView);
+        Tabs(character.GetComponent<TabsControl>(), 2);
         character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
         character.runeSlots = Enumerable.Range(3, 3).Select(i => Slot(character.transform, ItemType.Rune, i)).ToArray();
         character.runeSlotLocks = character.runeSlots.Select(slot => Child(slot.transform, "lock")).ToArray();
