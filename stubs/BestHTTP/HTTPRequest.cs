@@ -63,7 +63,8 @@ namespace BestHTTP
         public HTTPMethods MethodType { get; set; }
         public OnRequestFinishedDelegate Callback { get; set; }
         public byte[] RawData { get; set; }
-        public TimeSpan Timeout { get; set; } = HTTPManager.RequestTimeout;
+        /// <summary>The reply's limit from the connection on; a new value set while the request runs counts from then.</summary>
+        public TimeSpan Timeout { get => timeout; set { lock (this) { timeout = value; if (readTimerStarted) StartReadTimer(); } } }
         public TimeSpan ConnectTimeout { get; set; } = HTTPManager.ConnectTimeout;
         public HTTPRequestStates State { get; internal set; }
         public Exception Exception { get; internal set; }
@@ -71,6 +72,8 @@ namespace BestHTTP
 
         readonly Dictionary<string, List<string>> headers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
         CancellationTokenSource cts;
+        TimeSpan timeout = HTTPManager.RequestTimeout;
+        bool readTimerStarted;
         internal volatile bool connectTimedOut;
         volatile bool readTimedOut, aborted;
 
@@ -108,7 +111,11 @@ namespace BestHTTP
 
         internal void StartReadTimer()
         {
-            try { cts.CancelAfter(Timeout); } catch (ObjectDisposedException) { }
+            lock (this)
+            {
+                readTimerStarted = true;
+                try { cts.CancelAfter(timeout); } catch (ObjectDisposedException) { }
+            }
         }
 
         /// <summary>The callback runs on the next frame with state Aborted and no response.</summary>
