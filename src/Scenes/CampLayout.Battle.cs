@@ -6,9 +6,7 @@ public partial class CampLayout
 {
     partial void LayoutBattleEntry(UIManagerCamp ui)
     {
-        var inBattle = new GameObject("inBattlePanel");
-        inBattle.transform.SetParent(ui.transform, false);
-        var panel = inBattle.AddComponent<InBattlePanel>();
+        var panel = Child<InBattlePanel>(ui.transform);
         // the portal menu's search button opens it; it is the tutorial's findEnemy target
         Bind(ui.magicMirror.searchButton, panel.Show, TutorialStep.findEnemy);
     }

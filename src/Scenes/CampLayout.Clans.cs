@@ -32,8 +32,7 @@ public partial class CampLayout
             var objects = Array.CreateInstance(type, count);
             for (int i = 0; i < count; i++)
             {
-                var go = new GameObject(name + i);
-                go.transform.SetParent(owner.transform, false);
+                var go = Child(owner.transform, name + i);
                 objects.SetValue(type == typeof(GameObject) ? go : (object)go.AddComponent(type), i);
             }
             field.SetValue(owner, objects);
@@ -41,16 +40,9 @@ public partial class CampLayout
         // a list view's item prefab, which its rows are copies of
         TItem Row<TItem, TEntry>(ListViewCustom<TItem, TEntry> view) where TItem : ListViewItem
         {
-            var row = new GameObject(typeof(TItem).Name);
+            var row = Child(view.transform, typeof(TItem).Name);
             row.SetActive(false);
-            row.transform.SetParent(view.transform, false);
             return view.DefaultItem = row.AddComponent<TItem>();
-        }
-        T Panel<T>() where T : BasePanel
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(ui.transform, false);
-            return go.AddComponent<T>();
         }
 
         // the clans panel: ranking, clan info and members, chat
@@ -69,18 +61,17 @@ public partial class CampLayout
         requestCards.gameObject.SetActive(false);
 
         // the blazons a new clan picks from, in a grid: a blazon's sibling index is its number
-        var blazons = new GameObject("blazons");
-        blazons.transform.SetParent(Panel<BlazonsPanel>().transform, false);
+        var blazons = Child(Child<BlazonsPanel>(ui.transform).transform, "blazons");
         for (int i = 0; i < 3; i++)
-            new GameObject("blazon" + i, typeof(Image)).transform.SetParent(blazons.transform, false);
+            Child(blazons.transform, "blazon" + i).AddComponent<Image>();
 
         // the leaderboards (all, friends): a row's name label without and with a clan
-        var leaderboards = Panel<LeaderboardsPanel>();
+        var leaderboards = Child<LeaderboardsPanel>(ui.transform);
         Tabs(leaderboards.tabsControl, 2);
         Objects(Row(leaderboards.listView), "characterName", 2);
 
         // the battle journal (attacks, defences): a row shows both sides' six cards
-        var journal = Panel<BattleJournalPanel>();
+        var journal = Child<BattleJournalPanel>(ui.transform);
         Tabs(journal.tabsControl, 2);
         var journalRow = Row(journal.listView);
         Objects(journalRow, "leftCards", 6);

@@ -62,12 +62,7 @@ public partial class CampLayout : MonoBehaviour
         root.SetActive(true);
     }
 
-    static T Child<T>(Transform parent) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
+    static T Child<T>(Transform parent) where T : Component => Child(parent, typeof(T).Name).AddComponent<T>();
 
     static T[] Children<T>(Component parent, int count) where T : Component =>
         Enumerable.Range(0, count).Select(i => Child<T>(parent.transform)).ToArray();
