@@ -12,14 +12,6 @@ using UnityEngine.UI;
 /// </summary>
 public partial class CampLayout
 {
-    /// <summary>A tab row's tabs: each tab's selected and not-selected copy.</summary>
-    static void Tabs(TabsControl tabs, int count)
-    {
-        for (int i = 0; i < count; i++)
-            foreach (var list in new[] { tabs.tabsActive, tabs.tabsNotActive })
-                list.Add(Child(tabs.transform, "tab" + i).AddComponent<TabItemControl>());
-    }
-
     partial void LayoutClans(UIManagerCamp ui)
     {
         // the serialized fields the scene fills, by name as the scene file holds them

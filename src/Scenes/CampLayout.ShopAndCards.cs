@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -40,30 +39,6 @@ public partial class CampLayout
             var row = GetComponent<ShopSlotControl>();
             row.slotImage.GetComponent<Button>().onClick.AddListener(row.OnClickLot);
         }
-    }
-
-    /// <summary>A UI object under the parent (a rect, as under the camp's canvas).</summary>
-    static GameObject Child(Transform parent, string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    /// <summary>Makes the object the target of these tutorial steps.</summary>
-    static T Target<T>(GameObject go, params TutorialStep[] steps) where T : TutorialStepBase
-    {
-        var target = go.AddComponent<T>();
-        target.steps = steps.Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
-        return target;
-    }
-
-    /// <summary>A button whose tap completes its tutorial steps, if any, and runs its handler.</summary>
-    static void Bind(Button button, UnityAction onClick, params TutorialStep[] steps)
-    {
-        if (steps.Length > 0)
-            button.onClick.AddListener(Target<TutorialStepUI>(button.gameObject, steps).MarkAsCompleted);
-        button.onClick.AddListener(onClick);
     }
 
     /// <summary>A card tile: two buttons with image and label; the border and the buttons are tutorial targets (CardsPanel sets their steps).</summary>

@@ -1,6 +1,8 @@
 using System.Linq;
 using Gameplay.Camp.Buildings;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 /// <summary>
 /// The Camp scene's layout: UIManagerCamp with what the scene and its prefabs hold that the code reads.
@@ -60,6 +62,38 @@ public partial class CampLayout : MonoBehaviour
             dialog.gameObject.SetActive(false);
         buildings.SetActive(true);
         root.SetActive(true);
+    }
+
+    /// <summary>A UI object under the parent (a rect, as under the camp's canvas).</summary>
+    static GameObject Child(Transform parent, string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    /// <summary>Makes the object the target of these tutorial steps.</summary>
+    static T Target<T>(GameObject go, params TutorialStep[] steps) where T : TutorialStepBase
+    {
+        var target = go.AddComponent<T>();
+        target.steps = steps.Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
+        return target;
+    }
+
+    /// <summary>A button whose tap completes its tutorial steps, if any, and runs its handler.</summary>
+    static void Bind(Button button, UnityAction onClick, params TutorialStep[] steps)
+    {
+        if (steps.Length > 0)
+            button.onClick.AddListener(Target<TutorialStepUI>(button.gameObject, steps).MarkAsCompleted);
+        button.onClick.AddListener(onClick);
+    }
+
+    /// <summary>A tab row's tabs: each tab's selected and not-selected copy.</summary>
+    static void Tabs(TabsControl tabs, int count)
+    {
+        for (int i = 0; i < count; i++)
+            foreach (var list in new[] { tabs.tabsActive, tabs.tabsNotActive })
+                list.Add(Child(tabs.transform, "tab" + i).AddComponent<TabItemControl>());
     }
 
     static T Child<T>(Transform parent) where T : Component => Child(parent, typeof(T).Name).AddComponent<T>();
