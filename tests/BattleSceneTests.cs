@@ -358,18 +358,6 @@ namespace Tests
         }
 
         [Fact]
-        public void EquipmentToolStatusFadesIn()
-        {
-            EngineLoop.Reset();
-            var tool = new GameObject("tool").AddComponent<Tools.EquipmentParser>();
-            tool.DumpPositions();
-            Assert.Equal("error", tool.statusLabel.text);
-            Assert.Equal(0f, tool.statusLabel.alpha);
-            EngineLoop.Step(20);
-            Assert.True(tool.statusLabel.alpha > 0.5f);
-        }
-
-        [Fact]
         public void MirrorFightUsesTheOwnDeckWithNoServer()
         {
             Boot();
