@@ -150,7 +150,7 @@ namespace Tests
         /// <summary>Search from the portal menu and wait for the Battle scene; then let the deck intro end.</summary>
         static GameController EnterBattle()
         {
-            Menu().OnBtnSearch();
+            Menu().searchButton.onClick.Invoke();
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
             gc.animCardPlayer.Play("Idle");
@@ -301,11 +301,15 @@ namespace Tests
             var server = Boot();
             server.SetResponse("api/battle/find", "{\"code\":-1}", 404);
             var menu = Menu();
-            menu.OnBtnSearch();
-            Assert.True(TestHost.RunUntil(() => menu.status.text == I2.Loc.ScriptLocalization.Get("labelNoEnemy")));
-            Assert.True(menu.searchButton.interactable);
+            MasterCard.Instance.PutChestInStash(new ChestInfo("comn"));
+            menu.searchButton.onClick.Invoke();
+            Assert.Null(MasterCard.Instance.chestInStash); // searching throws away any stashed chest
+            var panel = UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>();
+            Assert.True(TestHost.RunUntil(() => panel.statusLabel.text == I2.Loc.ScriptLocalization.Get("labelNoEnemy")));
             Assert.Equal("Camp", TestHost.ActiveScene);
             Assert.Empty(TestHost.Requests("/api/battle/start"));
+            panel.closeButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); // the player leaves the panel
+            Assert.False(panel.gameObject.activeSelf);
             menu.Hide();
         }
 

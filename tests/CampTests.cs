@@ -254,7 +254,7 @@ namespace Tests
             int exp = PlayerProfile.Instance.Experience;
             Camp.cardInfoPanel.Show(card);
 
-            Camp.cardInfoPanel.UpgradeCurrentCard();
+            Camp.cardInfoPanel.btnUpgrade.button.onClick.Invoke();
 
             Assert.Equal(1, card.level);
             Assert.Equal(1, card.count);
@@ -271,7 +271,7 @@ namespace Tests
             var panel = DeckPanel();
             var tile = panel.deckControls[0];
             Camp.cardInfoPanel.Show(CardOf(tile));
-            Camp.cardInfoPanel.UpgradeCurrentCard();
+            Camp.cardInfoPanel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(1, CardOf(tile).level);
 
             Assert.True(tile.isDeckControl);
@@ -338,24 +338,24 @@ namespace Tests
             Server.SetResponse("api/chests/open", "{\"cards\":{\"101\":2,\"109\":1},\"gotGold\":30,\"newDust\":5,\"items\":{\"50\":101}}");
 
             // buy the slot for sale: 100 sapphires
-            SlotControl(2).OnClick();
+            SlotControl(2).button.onClick.Invoke();
             Assert.Equal(ChestSlotStatus.Empty, Master.chestsSlots[2].status);
             Assert.Equal(100, Money.sapphiresAmount);
             Assert.True(Sent("/api/chests/buy-slot"));
 
             // decrypt chest 1; chest 2 must wait
             var first = SlotControl(0);
-            first.OnClick();
+            first.button.onClick.Invoke();
             var chest = Master.chestsSlots[0].chest;
             Assert.Equal(ChestStatus.Decrypting, chest.GetStatus());
             Assert.True(Sent("/api/chests/decrypt", "?id=1"));
             Assert.True(RunUntil(() => chest.beginDecryptTs == GameHelper.ParseDateTime(ServerNow)));
-            SlotControl(1).OnClick();
+            SlotControl(1).button.onClick.Invoke();
             Assert.Equal(ChestStatus.Encrypted, Master.chestsSlots[1].chest.GetStatus());
             Assert.DoesNotContain(Requests("/api/chests/decrypt"), r => r.Query == "?id=2");
 
             // speed up: a common chest costs 2 sapphires an hour
-            first.OnClick();
+            first.button.onClick.Invoke();
             Assert.Equal(ChestStatus.Decrypted, chest.GetStatus());
             Assert.Equal(98, Money.sapphiresAmount);
             Assert.True(Sent("/api/chests/decrypt-instantly", "?id=1"));
@@ -363,7 +363,7 @@ namespace Tests
             // open and reveal: cards, the item, gold, exp, summary, close
             double gold = Money.siloGoldAmount, dust = Money.Dust;
             int exp = PlayerProfile.Instance.Experience, copies = Master.GetCardInfoById(101).count;
-            first.OnClick();
+            first.button.onClick.Invoke();
             Assert.Equal(ChestSlotStatus.Empty, Master.chestsSlots[0].status);
             var panel = Camp.shopChests;
             Assert.True(Sent("/api/chests/open", "?id=1"));
@@ -373,11 +373,15 @@ namespace Tests
             Assert.Equal(dust + 5, Money.Dust);
             Assert.Contains(PlayerItemsManager.Instance.inventory, i => i.dbId == 50);
 
+            // the first chest after the start shows only its own model; the summary shows its cards and item
+            Assert.False(panel.shopChest.gameObject.activeSelf || panel.wildChestObj.activeSelf);
             var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
-                panel.HideChestCard();
+                panel.skipCardButton.onClick.Invoke();
             Assert.True(panel.summuryObj.activeSelf);
+            Assert.Equal(2, panel.sumCards.Count(v => v.gameObject.activeSelf));
+            Assert.Single(panel.sumItems, v => v.gameObject.activeSelf);
             listener.OnChestClosed();
             Assert.Equal(exp + 2 * 1 + 1, PlayerProfile.Instance.Experience);
             Assert.False(panel.gameObject.activeSelf);
@@ -394,7 +398,7 @@ namespace Tests
             ChestInfo opened = null;
             ChestSlotControl.ChestStatusCallback onOpen = c => opened = c;
             ChestSlotControl.OnChestOpen += onOpen;
-            try { SlotControl(0).OnClick(); }
+            try { SlotControl(0).button.onClick.Invoke(); }
             finally { ChestSlotControl.OnChestOpen -= onOpen; }
             Assert.Same(chest, opened);
         }
@@ -409,7 +413,7 @@ namespace Tests
             double sapphires = Money.sapphiresAmount;
             int copies = Master.GetCardInfoById(102).count, exp = PlayerProfile.Instance.Experience;
 
-            panel.OpenDailyChest();
+            ItemsTests.TapHud("dailyChestButton");
             Assert.True(Sent("/api/chests/open-daily"));
             Assert.True(RunUntil(() => Money.siloGoldAmount == 210));
             Assert.Equal(sapphires + 4, Money.sapphiresAmount);
@@ -418,20 +422,20 @@ namespace Tests
             var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
-                panel.HideChestCard();
+                panel.skipCardButton.onClick.Invoke();
             listener.OnChestClosed();
             Assert.Equal(exp + 3, PlayerProfile.Instance.Experience);
             Assert.False(panel.gameObject.activeSelf);
 
-            panel.OpenKingChest();
+            ItemsTests.TapHud("kingChestButton");
             Assert.True(Sent("/api/chests/open-king"));
             Assert.True(RunUntil(() => Master.IsCardInCollectionNow(108)));
             Assert.Equal(220, Money.siloGoldAmount);
             Assert.Equal(GameHelper.ParseDateTime(ServerNow + 1000), PlayerProfile.Instance.KingChestReloadingStart);
             panel.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
-                panel.HideChestCard();
-            panel.HideChestCard();
+                panel.skipCardButton.onClick.Invoke();
+            panel.skipCardButton.onClick.Invoke();
             panel.shopChest.OnChestClosed();
             Assert.Equal(exp + 3 + 20, PlayerProfile.Instance.Experience);
         }
@@ -451,7 +455,7 @@ namespace Tests
             try
             {
                 Money.UpdateActualSapphires(100);
-                SlotControl(2).OnClick();
+                SlotControl(2).button.onClick.Invoke();
                 Assert.True(Sent("/api/chests/unstash"));
                 Assert.True(RunUntil(() => unstashed));
             }
@@ -459,6 +463,11 @@ namespace Tests
             Assert.Null(Master.chestInStash);
             Assert.Equal(ChestSlotStatus.Occupied, Master.chestsSlots[2].status);
             Assert.Equal(9, Master.chestsSlots[2].chest.dbId);
+
+            // closing the portal throws away a stashed chest
+            Master.PutChestInStash(new ChestInfo("comn"));
+            Camp.magicMirror.portalCloseButton.onClick.Invoke();
+            Assert.Null(Master.chestInStash);
         }
 
         /// <summary>
@@ -478,7 +487,7 @@ namespace Tests
             // the first chest's time runs out, and before its loop sees it the next chest starts
             first.beginDecryptTs = ServerTime.Instance.Now().Subtract(first.decryptETA);
             Server.SetResponse("api/chests/decrypt", "{\"cardsChestData\":" + Chest(2, "comn", (long)GameHelper.DateTimeToTimestamp(ServerTime.Instance.Now())) + "}");
-            SlotControl(0).OnClick();
+            SlotControl(0).button.onClick.Invoke();
             Assert.Equal(ChestStatus.Decrypting, Master.chestsSlots[0].chest.GetStatus());
             RunFor(1.5);
             Assert.NotEqual(string.Empty, portal.chestTimer.timerLabel.text);

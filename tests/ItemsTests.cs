@@ -28,9 +28,8 @@ namespace Tests
 
         static WorkShopPanel OpenWorkshop()
         {
-            var panel = UIManagerCamp.Instance.workshopPanel;
-            panel.Show();
-            return panel;
+            TapHud("workshopButton");
+            return UIManagerCamp.Instance.workshopPanel;
         }
 
         /// <summary>The slot of the screen's list that shows the item.</summary>
@@ -46,13 +45,15 @@ namespace Tests
             Assert.Same(item, Items.GetWorkshopWaitItem());
         }
 
-        /// <summary>The equipment screen, shown as the camp's character button shows it.</summary>
+        /// <summary>The equipment screen, shown by the camp's character button.</summary>
         static CharacterPanel CharacterScreen()
         {
-            var panel = UIManagerCamp.Instance.GetComponentInChildren<CharacterPanel>(true);
-            panel.Show();
-            return panel;
+            TapHud("characterButton");
+            return UIManagerCamp.Instance.GetComponentInChildren<CharacterPanel>();
         }
+
+        /// <summary>Taps the camp's HUD button.</summary>
+        internal static void TapHud(string name) => UIManagerCamp.Instance.transform.Find(name).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
         static int Sent(string path) => Requests(path).Count;
 
@@ -100,19 +101,19 @@ namespace Tests
             DropInWorkshop(panel, item);
             Assert.DoesNotContain(item, Items.GetInventoryItemsEquipment(true));
 
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
             Assert.Equal(dust - item.UpgradeDust, Money.Dust);
             Assert.True(RunUntil(() => Sent("/api/items/upgrade") == 1));
             Assert.Equal("?id=2", Requests("/api/items/upgrade")[0].Query);
 
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(PlayerItemState.Upgraded, item.state);
             Assert.True(Money.sapphiresAmount < sapphires);
             Assert.True(RunUntil(() => Sent("/api/items/upgrade-instantly") == 1));
 
             int exp = PlayerProfile.Instance.Experience;
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(1, item.level);
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
@@ -128,10 +129,10 @@ namespace Tests
             var panel = OpenWorkshop();
             var item = ById(2);
             DropInWorkshop(panel, item);
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
 
-            panel.OnButtonCancelUpgrade();
+            panel.btnCancel.button.onClick.Invoke();
             UIManagerCamp.Instance.alertPanel.OnButtonOk();
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
@@ -144,18 +145,18 @@ namespace Tests
         {
             Start();
             var panel = OpenWorkshop();
-            panel.OnTabSelected((int)InventoryScrollTab.Runes);
+            panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             var rune = ById(12);
             Assert.True(rune.CanUpgradeOrCharge());
             DropInWorkshop(panel, rune);
 
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
             Assert.True(Items.IsRune());
             Assert.True(RunUntil(() => Sent("/api/runes/charge") == 1));
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.True(RunUntil(() => Sent("/api/runes/charge-instantly") == 1));
-            panel.OnButtonUpgrade();
+            panel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(PlayerItemState.RuneCharged, rune.state);
             Assert.True(RunUntil(() => Sent("/api/runes/take-charged") == 1));
             Assert.Contains(rune, Items.GetInventoryItems(ItemType.Rune));
@@ -171,7 +172,7 @@ namespace Tests
             int gain = Mathf.CeilToInt(item.UpgradeDust * 0.2f);
             DropInWorkshop(panel, item);
 
-            panel.OnButtonDisenchant();
+            panel.btnDisenchant.button.onClick.Invoke();
             Assert.True(RunUntil(() => !Items.inventory.Contains(item)));
             Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
             Assert.Equal(dust + gain, Money.Dust);

@@ -27,7 +27,7 @@ namespace Tests
             var shop = Camp.shopPanel;
             shop.ShowCategory(category);
             var row = shop.shopListView.GetVisibleComponents().First(isLot);
-            row.OnClickLot();
+            row.slotImage.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             return row;
         }
 
@@ -40,7 +40,7 @@ namespace Tests
             Assert.True(Camp.shopLotPanel.gameObject.activeSelf);
             Assert.Same(row.shopData, ShopPanel.selectedItemSlot);
 
-            Camp.shopLotPanel.OnButtonBuy();
+            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
             Assert.Equal("?id=2", Requests("/api/shop/buy-slot")[0].Query);
             Assert.Equal(50, Money.sapphiresAmount);
@@ -55,7 +55,7 @@ namespace Tests
             Money.AddGold(300);
             Server.SetResponse("api/shop/buy-slot", "{\"items\":{\"22\":101}}");
             TapLot(0, r => r.shopData != null && r.shopData.GetId() == 1);
-            Camp.shopLotPanel.OnButtonBuy();
+            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
             Assert.False(Camp.shopPanel.shopListView.DataSource.Any(i => i is ShopSlotData slot && slot.GetId() == 1));
             Assert.Contains(Camp.shopPanel.shopListView.DataSource, i => i is ShopSlotData slot && slot.GetId() == 2);
@@ -79,7 +79,7 @@ namespace Tests
             Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
             var chestLot = GameData.Instance.ChestShopLotsData.lots[0];
             Camp.shopLotPanel.Show(chestLot);
-            Camp.shopLotPanel.OnButtonBuy();
+            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
@@ -88,7 +88,7 @@ namespace Tests
             var epicLot = GameData.Instance.epicChestShopLotData.epicLots[0];
             Money.UpdateActualSapphires(epicLot.PriceGems);
             Camp.shopLotPanel.Show(epicLot, true);
-            Camp.shopLotPanel.OnButtonBuy();
+            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.True(RunUntil(() => Requests("/api/chests/epic/buy").Count == 1));
             Assert.True(RunUntil(() => Money.sapphiresAmount == 5));
         }
@@ -98,7 +98,7 @@ namespace Tests
         {
             ItemsTests.Start();
             Camp.shopLotPanel.Show(GameData.Instance.epicChestShopLotData.epicLots[0], true);
-            Camp.shopLotPanel.OnButtonBuy();
+            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.True(Camp.shopPanel.gameObject.activeSelf);
             RunFor(0.2);
             Assert.Empty(Requests("/api/chests/epic/buy"));
@@ -115,7 +115,7 @@ namespace Tests
             try
             {
                 TapLot(1, r => r.inAppData != null && r.inAppData.itemId == "sapphires_small");
-                Camp.shopLotPanel.OnButtonBuy();
+                Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             }
             finally { PaymentBase.OnBuyInAppFail -= onFail; }
             Assert.True(failed);
@@ -218,12 +218,12 @@ namespace Tests
             ItemsTests.Start();
             Server.SetResponse("api/chests/open-king", "{\"cards\":{\"109\":1,\"101\":1},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{},\"now\":" + ServerNow + "}");
             var chests = Camp.shopChests;
-            chests.OpenKingChest();
+            ItemsTests.TapHud("kingChestButton");
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
-                chests.HideChestCard();
-            chests.HideChestCard();
+                chests.skipCardButton.onClick.Invoke();
+            chests.skipCardButton.onClick.Invoke();
             chests.shopChest.OnChestClosed();
             Assert.True(Camp.sharingPanel.gameObject.activeSelf);
             var post = GameData.Instance.SocialSharing.GetPostData("new_card109");

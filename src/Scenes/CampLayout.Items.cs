@@ -41,13 +41,21 @@ public partial class CampLayout
             list.DefaultItem = row;
         }
 
+        // a screen's two tabs (items, runes); a tab not selected is a button, as the shop's
+        void TabRow(TabsControl tabs)
+        {
+            Tabs(tabs, 2);
+            foreach (var tab in tabs.tabsNotActive)
+                tab.gameObject.AddComponent<Button>().onClick.AddListener(tab.OnClick);
+        }
+
         // the workshop: stat rows of the selected item and of its next level; its slot above the list
         var workshop = ui.workshopPanel;
         Bind(Child(ui.transform, "workshopButton").AddComponent<Button>(), workshop.Show, TutorialStep.openWorkshop);
         workshop.itemStats = StatRows(workshop.transform);
         workshop.itemUpStats = StatRows(workshop.transform);
         Rows(workshop.listView);
-        Tabs(workshop.GetComponent<TabsControl>(), 2); // items, runes
+        TabRow(workshop.GetComponent<TabsControl>());
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
         workshop.btnUpgrade.button.onClick.AddListener(workshop.OnButtonUpgrade);
         Target<TutorialStepUI>(workshop.btnUpgrade.gameObject, TutorialStep.instUpgradeItem); // the workshop completes it
@@ -59,11 +67,12 @@ public partial class CampLayout
 
         ui.shopLotPanel.itemStats = StatRows(ui.shopLotPanel.transform);
 
-        // the equipment screen: weapon, shield and armour slots, then the three rune slots with their locks, side by side
+        // the equipment screen, which the camp's character button shows: weapon, shield and armour slots, then the three rune slots with their locks, side by side
         var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
+        Bind(Child(ui.transform, "characterButton").AddComponent<Button>(), character.Show);
         character.itemStats = StatRows(character.transform);
         Rows(character.listView);
-        Tabs(character.GetComponent<TabsControl>(), 2);
+        TabRow(character.GetComponent<TabsControl>());
         character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
         character.runeSlots = Enumerable.Range(3, 3).Select(i => Slot(character.transform, ItemType.Rune, i)).ToArray();
         character.runeSlotLocks = character.runeSlots.Select(slot => Child(slot.transform, "lock")).ToArray();

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The Camp layout's shop and cards: the shop's tab prefabs and cards on sale, the deck panel's tiles
-/// and deck buttons, the card info, the chest slots and the chest panel, the HUD buttons of the cards
-/// and the shop, and the tutorial's targets and hint.
+/// and deck buttons, the card info, the chest slots and the chest panel, the HUD buttons of the cards,
+/// the shop and the daily and king chests, and the tutorial's targets and hint.
 /// </summary>
 public partial class CampLayout
 {
@@ -61,7 +61,7 @@ public partial class CampLayout
 
     partial void LayoutShopAndCards(UIManagerCamp ui)
     {
-        // the shop: its tab prefabs (a tab not selected is a button), its list's row and the three cards on sale
+        // the shop: its tab prefabs (a tab not selected is a button), its list's row, the three cards on sale; the lot's buy button
         foreach (var prefab in new[] { ui.shopPanel.tabActivePrefab, ui.shopPanel.tabNotActivePrefab })
             prefab.AddComponent<TabItemControl>();
         ui.shopPanel.tabNotActivePrefab.AddComponent<Button>();
@@ -72,6 +72,7 @@ public partial class CampLayout
         shopRow.gameObject.SetActive(false);
         ui.shopPanel.shopListView.DefaultItem = shopRow;
         ui.shopPanel.cardsForSale = Enumerable.Range(0, 3).Select(i => NewTile(ui.shopPanel.cardsGroup.transform, "cardForSale" + i)).ToArray();
+        Bind(ui.shopLotPanel.buyButton.button, ui.shopLotPanel.OnButtonBuy);
 
         // the deck panel: six deck tiles, the three deck buttons, the collection tile prefab
         var cards = ui.masterCardPanel;
@@ -84,9 +85,10 @@ public partial class CampLayout
         }).ToArray();
         Tile(cards.controlPrefab.AddComponent<CardControl>());
 
-        // the card info: its creature block is a UI rect, its preview a card tile
+        // the card info: its creature block is a UI rect, its preview a card tile; its upgrade button
         ui.cardInfoPanel.creatureInfo.AddComponent<RectTransform>();
         Tile(ui.cardInfoPanel.cardPreview, false);
+        Bind(ui.cardInfoPanel.btnUpgrade.button, ui.cardInfoPanel.UpgradeCurrentCard);
 
         // the magic mirror's three chest slots; the first is the tutorial chests' target
         var chestSteps = new[] { TutorialStep.decryptChest, TutorialStep.decryptChestInstantly, TutorialStep.openChest,
@@ -99,17 +101,24 @@ public partial class CampLayout
             return slot;
         }).ToArray();
 
-        // the chest panel: the battle chests' animation events reach their listeners; the skip button
-        // (the panel completes its step when the reveal ends)
+        // the chest panel: the three chest models start hidden (an opening shows its own); the battle chests'
+        // animation events reach their listeners; the summary's views, one per card and per item of the
+        // balance; the skip button (the panel completes its step when the reveal ends)
         var chests = ui.shopChests;
+        foreach (var model in new[] { chests.shopChest.gameObject, chests.commonChestObj, chests.wildChestObj })
+            model.SetActive(false);
         chests.commonChestObj.AddComponent<ChestListener>();
         chests.wildChestObj.AddComponent<ChestListener>();
+        chests.sumCards = Children<ChestCardView>(chests.summuryObj.transform, 9);
+        chests.sumItems = Children<ChestItemView>(chests.summuryObj.transform, 4);
         Target<TutorialStepUI>(chests.skipCardButton.gameObject, TutorialStep.watchCards);
         chests.skipCardButton.onClick.AddListener(chests.HideChestCard);
 
-        // the HUD buttons opening the deck panel and the shop
+        // the HUD buttons opening the deck panel, the shop and the daily and king chests
         Bind(Child(ui.transform, "cardsButton").AddComponent<Button>(), cards.Show, TutorialStep.masterCardIntro);
         Bind(Child(ui.transform, "shopButton").AddComponent<Button>(), ui.shopPanel.Show, TutorialStep.openShop);
+        Bind(Child(ui.transform, "dailyChestButton").AddComponent<Button>(), chests.OpenDailyChest);
+        Bind(Child(ui.transform, "kingChestButton").AddComponent<Button>(), chests.OpenKingChest);
 
         // the tutorial hint, kept with the manager: a 200 x 100 box with one arrow per TutorialHintArrow, its tip on the box's edge
         var hint = TutorialManager.Instance.hint;
