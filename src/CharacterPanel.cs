@@ -36,8 +36,10 @@ public class CharacterPanel : InventoryScreen
         PlayerItemsManager.OnEquipmentChanged -= OnEquipmentChanged;
     }
 
+    /// <summary>The reload reuses the list's slots, so the selection is cleared for a press on one to show its new item.</summary>
     private void OnEquipmentChanged()
     {
+        prevSelectedSlot = null;
         ReloadItemsTab();
         ReloadRunesTab();
         UpdateEquipment();

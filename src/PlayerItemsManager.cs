@@ -386,12 +386,14 @@ public class PlayerItemsManager
 
     /// <summary>
     /// Puts a rune that can be equipped into an opened slot (swapping out the one there). A charged
-    /// rune starts to decay; the reply's decay snapshot, when present, is applied.
+    /// rune starts to decay; the reply's decay snapshot, when present, is applied. A rune of an item
+    /// already equipped in another slot is refused: the battle keys equipment by item id.
     /// </summary>
     public bool EquipRune(PlayerItem rune, int slot)
     {
         if (rune == null || rune.runeData == null || !IsRuneSlotOpened(slot) || !inventory.Contains(rune)
-            || IsInWorkshop(rune) || !rune.IsAvailableForEquip())
+            || IsInWorkshop(rune) || !rune.IsAvailableForEquip()
+            || equipmentRunes.Exists(r => r.itemId == rune.itemId && r.slotId != slot))
         {
             return false;
         }

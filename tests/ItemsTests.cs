@@ -273,5 +273,42 @@ namespace Tests
             Assert.Same(ById(30), weaponSlot.playerItem);
             Assert.Contains(ById(1), Items.GetInventoryItemsEquipment(true));
         }
+
+        /// <summary>Drags the list slot holding the item onto the target slot, as the player's finger ends a drag there.</summary>
+        static void Drag(InventoryScreen panel, PlayerItem item, InventorySlotControl target)
+        {
+            var p = target.rectTransform.position;
+            ListSlot(panel, item).OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(p.x, p.y) });
+        }
+
+        /// <summary>Issue 29: a rune of an item already equipped (rune 11, item 1, in slot 0) is refused in another slot.</summary>
+        [Fact]
+        public void RuneOfAnEquippedItemIsRefusedInAnotherSlot()
+        {
+            Start();
+            Items.BuyRuneSlot(1);
+            Items.AddItemToInventory(1, 13, 0);
+            var panel = CharacterScreen();
+            panel.SelectTab((int)InventoryScrollTab.Runes);
+            Drag(panel, ById(13), panel.runeSlots[1]);
+            Assert.Null(Items.GetRuneInSlot(1));
+            BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now());
+        }
+
+        /// <summary>Issue 29: after an equip, the list slot that now holds another item shows it when pressed.</summary>
+        [Fact]
+        public void PressAfterAnEquipShowsTheSlotsNewItem()
+        {
+            Start();
+            Items.AddItemToInventory(103, 30, 0); // a robe after the shield
+            var panel = CharacterScreen();
+            var slot = ListSlot(panel, ById(2));
+            slot.OnPointerDown(null);
+            Assert.Contains("Oak Shield", panel.itemName.text);
+            Drag(panel, ById(2), panel.equipSlots.Single(s => s.slotType == ItemType.Shield));
+            Assert.Same(ById(30), slot.playerItem);
+            slot.OnPointerDown(null);
+            Assert.Contains("Robe", panel.itemName.text);
+        }
     }
 }
