@@ -16,7 +16,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-if (args.Length > 0 && args[0] == "tool") return EquipmentTool(args.Skip(1).ToArray());
+// An unknown name or a number that does not parse ends the tool with its message.
+if (args.Length > 0 && args[0] == "tool")
+    try { return EquipmentTool(args.Skip(1).ToArray()); }
+    catch (Exception e) when (e is ArgumentException || e is FormatException) { Console.Error.WriteLine(e.Message); return 1; }
 if (args.Length > 0) BuildConfig.Instance.SetServerUrl(args[0]);
 var seconds = args.Length > 1 ? double.Parse(args[1]) : 20;
 Console.WriteLine("Server: " + BuildConfig.Instance.GetServerUrl());
