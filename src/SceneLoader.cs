@@ -168,6 +168,7 @@ public class SceneLoader : MonoBehaviour
 		PlayerProfile.Instance.LoadCharacter(json, () =>
 		{
 			PlatformPlugins.Instance.payment.LoadStore();
+			ShopChestsPanel.ReloadEpicChestLot();
 			// An item on upgrade needs the workshop's level. A failed request has already raised
 			// OnServerError, which shows the blocking panel.
 			Workshop.Instance.Load(workshopOk =>

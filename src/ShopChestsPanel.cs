@@ -543,29 +543,46 @@ public class ShopChestsPanel : BasePanel
         });
     }
 
+    /// <summary>
+    /// Asks whether the epic chest lot is available and for its guaranteed card, which the lot's
+    /// description names (the reply: "cardId" and the "endTimestamp" it holds until). The start asks,
+    /// and so does a bought epic chest's content.
+    /// </summary>
+    public static void ReloadEpicChestLot()
+    {
+        // The availability request is sent only when the stored reload end is already past the
+        // server time.
+        if (GameData.Instance.epicChestShopLotData.endReloading.CompareTo(ServerTime.Instance.Now()) < 0)
+        {
+            NetworkManager.Instance.getDailyEpicChestIsAvailable((string response, int code) => {
+                JsonObject rv = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
+                var now = rv.Get<double>("now");
+                var start = rv.Get<double>("reloadingStart");
+                var now_date = GameHelper.ParseDateTime(now.ToString());
+                // Reload end is the server's reloading start plus the first epic lot's reload
+                // period.
+                GameData.Instance.epicChestShopLotData.endReloading = GameHelper.ParseDateTime(start)
+                    .AddMilliseconds(GameData.Instance.epicChestShopLotData.epicLots[0].AvailabilityReloadingMs);
+                GameData.Instance.epicChestShopLotData.IsAvailable =
+                    GameData.Instance.epicChestShopLotData.endReloading.CompareTo(now_date) < 0;
+            }, (string response, int code) => {
+                return false;
+            });
+        }
+        EpicChestShopLots.Lot lot = GameData.Instance.epicChestShopLotData.epicLots[0];
+        NetworkManager.Instance.GetDailyEpicChestGuaranteedCard(lot.Id, (string response, int code) => {
+            JsonObject rv = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
+            lot.SetCardAndTime(GameHelper.ParseDateTime(rv.Get<double>("endTimestamp")), CardsDataStorage.Instance.GetById(rv.Get<int>("cardId")));
+        }, (string response, int code) => {
+            return false;
+        });
+    }
+
     private void OnGotChestContent(ShopChestContent chest, bool isEpic)
     {
         if (isEpic)
         {
-            // The availability request is sent only when the stored reload end is already past the
-            // server time.
-            if (GameData.Instance.epicChestShopLotData.endReloading.CompareTo(ServerTime.Instance.Now()) < 0)
-            {
-                NetworkManager.Instance.getDailyEpicChestIsAvailable((string response, int code) => {
-                    JsonObject rv = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
-                    var now = rv.Get<double>("now");
-                    var start = rv.Get<double>("reloadingStart");
-                    var now_date = GameHelper.ParseDateTime(now.ToString());
-                    // Reload end is the server's reloading start plus the first epic lot's reload
-                    // period.
-                    GameData.Instance.epicChestShopLotData.endReloading = GameHelper.ParseDateTime(start)
-                        .AddMilliseconds(GameData.Instance.epicChestShopLotData.epicLots[0].AvailabilityReloadingMs);
-                    GameData.Instance.epicChestShopLotData.IsAvailable =
-                        GameData.Instance.epicChestShopLotData.endReloading.CompareTo(now_date) < 0;
-                }, (string response, int code) => {
-                    return false;
-                });
-            }
+            ReloadEpicChestLot();
         }
         
         // Summary labels are set here from the full totals, before TryShowContent zeroes gold,

@@ -72,24 +72,28 @@ namespace Tests
         }
 
         [Fact]
-        public void BuyChestLotAndEpicChestLot()
+        public void BuyChestLot()
         {
             ItemsTests.Start();
             Server.SetResponse("api/chests/buy-instant", "{\"cards\":{\"101\":2},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
-            Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
             var chestLot = GameData.Instance.ChestShopLotsData.lots[0];
             Camp.shopLotPanel.Show(chestLot);
             Camp.shopLotPanel.OnButtonBuy();
             Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
-            Camp.shopChests.Hide(); // the chest panel is modal: the player closes the first chest before buying the next
+        }
 
-            var epicLot = GameData.Instance.epicChestShopLotData.epicLots[0];
-            Money.UpdateActualSapphires(epicLot.PriceGems);
-            Camp.shopLotPanel.Show(epicLot, true);
+        /// <summary>Issue 28: from the start the chests tab lists the epic lot, whose panel names its guaranteed card and buys it.</summary>
+        [Fact]
+        public void EpicChestLotFromTheStart()
+        {
+            ItemsTests.Start();
+            Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
+            Money.UpdateActualSapphires(300);
+            TapLot(4, r => r.EpicChestData != null);
+            Assert.Equal("Holds 1 copies of Skeleton Lord.", Camp.shopLotPanel.lotDescription.text);
             Camp.shopLotPanel.OnButtonBuy();
-            Assert.True(RunUntil(() => Requests("/api/chests/epic/buy").Count == 1));
             Assert.True(RunUntil(() => Money.sapphiresAmount == 5));
         }
 

@@ -35,6 +35,8 @@ namespace Tests
             ["api/currency/sapphires"] = "{\"sapphires\":100}",
             ["api/master-card/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"chestsCapacity\":3}",
             ["api/chests/info"] = "{\"cardsChestListing\":[]}",
+            ["api/chests/epic/available"] = "{\"now\":" + ServerNow + ",\"reloadingStart\":" + (ServerNow - 86400000) + "}",
+            ["api/chests/epic/guaranteed-card"] = "{\"cardId\":107,\"endTimestamp\":" + (ServerNow + 86400000) + "}",
             ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},"
                 + "{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}],\"workshopItem\":null}",
             ["api/runes/list"] = "{\"runes\":[{\"dbId\":11,\"itemId\":1,\"slotNum\":0,\"decayLastSnapshotTs\":0,\"decayLastSnapshotValue\":-1},"
