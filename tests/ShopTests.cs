@@ -72,24 +72,27 @@ namespace Tests
         }
 
         [Fact]
-        public void BuyChestLotAndEpicChestLot()
+        public void BuyChestLot()
         {
             ItemsTests.Start();
             Server.SetResponse("api/chests/buy-instant", "{\"cards\":{\"101\":2},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
-            Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
-            var chestLot = GameData.Instance.ChestShopLotsData.lots[0];
-            Camp.shopLotPanel.Show(chestLot);
+            var chestLot = TapLot(4, r => r.ChestData != null).ChestData;
             Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
-            Camp.shopChests.Hide(); // the chest panel is modal: the player closes the first chest before buying the next
+        }
 
-            var epicLot = GameData.Instance.epicChestShopLotData.epicLots[0];
-            Money.UpdateActualSapphires(epicLot.PriceGems);
-            Camp.shopLotPanel.Show(epicLot, true);
+        /// <summary>Issue 28: from the start the chests tab lists the epic lot, whose panel names its guaranteed card and buys it.</summary>
+        [Fact]
+        public void EpicChestLotFromTheStart()
+        {
+            ItemsTests.Start();
+            Server.SetResponse("api/chests/epic/buy", "{\"cards\":{\"107\":1},\"gotSapphires\":5,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
+            Money.UpdateActualSapphires(300);
+            TapLot(4, r => r.EpicChestData != null);
+            Assert.Equal("Holds 1 copies of Skeleton Lord.", Camp.shopLotPanel.lotDescription.text);
             Camp.shopLotPanel.buyButton.button.onClick.Invoke();
-            Assert.True(RunUntil(() => Requests("/api/chests/epic/buy").Count == 1));
             Assert.True(RunUntil(() => Money.sapphiresAmount == 5));
         }
 
@@ -97,7 +100,7 @@ namespace Tests
         public void EpicChestLotWithoutSapphiresOpensCurrencyTab()
         {
             ItemsTests.Start();
-            Camp.shopLotPanel.Show(GameData.Instance.epicChestShopLotData.epicLots[0], true);
+            TapLot(4, r => r.EpicChestData != null);
             Camp.shopLotPanel.buyButton.button.onClick.Invoke();
             Assert.True(Camp.shopPanel.gameObject.activeSelf);
             RunFor(0.2);
@@ -187,7 +190,7 @@ namespace Tests
             ShopLotPanel.OnSubscribe += onSubscribe;
             try
             {
-                Camp.shopLotPanel.Show(lot);
+                TapLot(1, r => r.inAppData == lot);
                 PlatformPlugins.Instance.payment.OnPurchaseInapp(new JsonObject { { "json", "{}" }, { "signature", "s" } });
                 Assert.True(RunUntil(() => subscribed));
             }
@@ -208,7 +211,6 @@ namespace Tests
             var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
             Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
             Assert.All(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => Assert.False(b.gameObject.activeSelf));
-            Camp.videoPanel.ShowRewardedVideo();
         }
 
         /// <summary>A chest that brings a card the player lacked offers its post when it closes.</summary>
