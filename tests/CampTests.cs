@@ -126,6 +126,7 @@ namespace Tests
                 case BuildingUIType.GoldMine:
                     panel = UnityEngine.Object.FindObjectOfType<GoldMine>().dialog;
                     panel.Show(Money.goldMine); // a tap collects the mine's gold instead
+                    Assert.False(panel.goldsiloFullText.gameObject.activeSelf); // the silo has room
                     level = () => Money.goldMine.levelNum; onUpgrade = Money.IsGoldMineOnUpgrade; upgraded = Money.IsGoldMineUpgraded;
                     break;
                 case BuildingUIType.GoldSilo:
@@ -145,18 +146,18 @@ namespace Tests
             double gold = Gold;
             int exp = PlayerProfile.Instance.Experience;
 
-            panel.OnButtonClick();   // start: 100 gold, 1 minute
+            panel.button.button.onClick.Invoke();   // start: 100 gold, 1 minute
             Assert.True(onUpgrade());
             GoldIs(gold - 100);
             Assert.True(Sent("/api/" + path + "/upgrade"));
 
-            panel.OnButtonClick();   // speed up: 10 sapphires for the whole minute
+            panel.button.button.onClick.Invoke();   // speed up: 10 sapphires for the whole minute
             Assert.False(onUpgrade());
             Assert.False(upgraded());
             Assert.Equal(90, Money.sapphiresAmount);
             Assert.True(Sent("/api/" + path + "/upgrade-instantly"));
 
-            panel.OnButtonClick();   // collect
+            panel.button.button.onClick.Invoke();   // collect
             Assert.True(upgraded());
             Assert.Equal(2, level());
             Assert.Equal(exp + 20, PlayerProfile.Instance.Experience);

@@ -124,7 +124,7 @@ namespace Tests
             Assert.Equal("2", panel.levelNum.text);
             Assert.Equal("+10", panel.sapphiresReward.text);
 
-            panel.CloseDialog();
+            panel.buttonClose.onClick.Invoke();
             Assert.Equal(110, PlayerCurrencyManager.Instance.sapphiresAmount);
         }
 

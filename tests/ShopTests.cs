@@ -204,11 +204,11 @@ namespace Tests
         {
             ItemsTests.Start();
             Server.SetResponse("api/chests/daily-acceleration", "{\"aval\":3}");
-            Camp.videoPanel.Show();
+            Tap(Camp, "videoButton");
             var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
             Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
             Assert.All(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => Assert.False(b.gameObject.activeSelf));
-            Camp.videoPanel.ShowRewardedVideo();
+            Camp.videoPanel.GetComponentInChildren<UnityEngine.UI.Button>(true).onClick.Invoke();
         }
 
         /// <summary>A chest that brings a card the player lacked offers its post when it closes.</summary>
@@ -246,9 +246,9 @@ namespace Tests
             }
             Assert.True(RateGamePanel.NeedToRate);
             Camp.levelUpPanel.ShowWithLevel(2);
-            Camp.levelUpPanel.CloseDialog();
+            Camp.levelUpPanel.buttonClose.onClick.Invoke();
             Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
-            Camp.rateGamePanel.OnButtonLater();
+            Tap(Camp.rateGamePanel, "OnButtonLater");
             Assert.False(RateGamePanel.NeedToRate);
             Assert.False(Camp.rateGamePanel.gameObject.activeSelf);
         }

@@ -143,37 +143,38 @@ namespace Tests
             Start();
             var panel = Panel<LinkAccountPanel>();
             Server.SetResponse("api/account/link-data", "{}");
-            panel.Show();
+            Panel<OptionsPanel>().btnLinkAccount.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(RunUntil(() => panel.groupChoseLinkType.activeSelf));
             Server.SetResponse("api/account/link-code", "{\"theCode\":\"ab12c\",\"until\":" + (ServerNow / 1000 + 120) + "}");
-            panel.GenerateLinkCode();
+            Tap(panel.groupChoseLinkType.transform, "GenerateLinkCode");
             Assert.True(RunUntil(() => panel.groupViewCode.activeSelf));
             Assert.Equal("AB12C", panel.viewCodeLabel.text);
             Assert.Contains(panel.viewCodeTimerLabel.text, new[] { 120, 119, 118 }.Select(t => GameHelper.TimeSpanToString(TimeSpan.FromSeconds(t))));
             Server.SetResponse("api/account/link-code", "{\"code\":234}", 400);
-            panel.GenerateLinkCode();
+            Tap(panel.groupChoseLinkType.transform, "GenerateLinkCode");
             Assert.True(RunUntil(() => panel.infoLabel.text == T("accountLinked")));
 
             foreach (var (status, code, term) in new[] { (400, 968, "accountLinkErrorYourself"), (400, 983, "accountLinkErrorSamePlatform"),
                 (400, 1, "accountLinkError"), (503, 0, "gameFeatureUnavailable") })
             {
                 Server.SetResponse("api/account/link", "{\"code\":" + code + "}", status);
-                panel.DisplayEnterCode();
+                Tap(panel.groupChoseLinkType.transform, "DisplayEnterCode");
                 panel.enterCodeLabel.text = "Xy9Z";
-                panel.OnBtnEnterCode();
+                Assert.True(panel.btnLinkCode.interactable);
+                panel.btnLinkCode.onClick.Invoke();
                 Assert.True(RunUntil(() => panel.infoLabel.gameObject.activeSelf && panel.infoLabel.text == T(term)), term);
             }
             Assert.Equal("?code=xy9z", Requests("/api/account/link")[0].Query);
             Server.SetResponse("api/account/link", "{}");
-            panel.DisplayEnterCode();
+            Tap(panel.groupChoseLinkType.transform, "DisplayEnterCode");
             panel.enterCodeLabel.text = "Xy9Z";
-            panel.OnBtnEnterCode();
+            panel.btnLinkCode.onClick.Invoke();
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
             Assert.True(RunUntil(() => ActiveScene == "Camp" && UIManagerCamp.Instance != null));
 
             Server.SetResponse("api/account/unlink", "{}");
             UnityEngine.Debug.logged.Clear();
-            Panel<CheatsPanel>().UnlinkDevice();
+            Tap(Panel<CheatsPanel>(), "UnlinkDevice");
             Assert.True(Sent("account/unlink"));
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
         }
@@ -188,19 +189,20 @@ namespace Tests
                 Server.SetResponse("api/cheats/" + p, "{}");
             var cheats = Panel<CheatsPanel>();
             Cheats.IsMirrorFight = true;
-            cheats.Show();
+            Camp.cheatsButtonWeb.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.False(cheats.gameObject.activeSelf); // closes itself on show
+            Assert.Single(Camp.GetComponentsInChildren<CheatsPanel>(true));
             Assert.False(Cheats.IsMirrorFight);
 
             var money = PlayerCurrencyManager.Instance;
             money.SpendGold(500); // room in the silo
             double silo = money.siloGoldAmount, dust = money.Dust, sapphires = money.sapphiresAmount;
             cheats.goldValue.text = "100";
-            cheats.AddGold();
+            Tap(cheats, "AddGold");
             cheats.dustValue.text = "7";
-            cheats.AddDust();
+            Tap(cheats, "AddDust");
             cheats.sapphiresValue.text = "5";
-            cheats.AddSapphires();
+            Tap(cheats, "AddSapphires");
             Assert.True(Sent("cheats/sapphires", "amount=5"));
             Assert.Equal("?amount=100", Requests("/api/cheats/gold")[0].Query);
             Assert.Equal("?amount=7", Requests("/api/cheats/dust")[0].Query);
@@ -208,16 +210,16 @@ namespace Tests
             Assert.Equal(dust + 7, money.Dust);
             Assert.Equal(sapphires + 5, money.sapphiresAmount);
 
-            cheats.ComboboxOnSelect(0, "103 Healing rain");
+            cheats.combobox.ListView.Select(cheats.combobox.ListView.DataSource.FindIndex(card => card.StartsWith("103 ")));
             cheats.inputFieldCardCount.text = "2";
-            cheats.AddCards();
+            Tap(cheats, "AddCards");
             Assert.True(RunUntil(() => cheats.status.text == "> cards added!"));
             Assert.Equal("{\"103\":2}", Requests("/api/cheats/add-cards")[0].Body);
             Assert.Contains(MasterCard.Instance.collection, c => c.GetId() == 103);
 
-            cheats.DeactivateAllBots();
+            Tap(cheats.botsButtonsGroup.transform, "DeactivateAllBots");
             Assert.True(RunUntil(() => cheats.status.text == "> bots deactivated"));
-            cheats.AddBotsFromFiles();
+            Tap(cheats.botsButtonsGroup.transform, "AddBotsFromFiles");
             Assert.Equal("> Error: not implemented", cheats.status.text);
 
             Cheats.EnableInfinityGold(true);
@@ -242,7 +244,7 @@ namespace Tests
 
             GameConfig.IsTutorialEnabled = false;
             UnityEngine.Debug.logged.Clear();
-            cheats.ResetProfile();
+            Tap(cheats, "ResetProfile");
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
             Assert.Single(Requests("/api/cheats/drop-profile"));
             Assert.Single(Requests("/api/cheats/drop-tutorial"));
@@ -253,20 +255,19 @@ namespace Tests
         {
             Start();
             var bots = Panel<CheatsPanelAddBot>();
-            bots.Show();
+            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton");
             // the tool's own lists: one weapon, shield and armour each
-            bots.OnWeaponSelect(0, bots.equipmentBox[0].ListView.DataSource.Single());
-            bots.OnShieldSelect(0, bots.equipmentBox[1].ListView.DataSource.Single());
-            bots.OnArmorSelect(0, bots.equipmentBox[2].ListView.DataSource.Single());
+            foreach (var box in bots.equipmentBox)
+                box.ListView.Select(0);
             bots.levelInput.text = "6";
-            bots.OnUpdateInputFields("6");
+            bots.levelInput.onEndEdit.Invoke("6");
             bots.howMuchBotsInput.text = "3";
-            bots.OnUpdateHowMuchField("3");
+            bots.howMuchBotsInput.onEndEdit.Invoke("3");
             var dir = Path.Combine(Path.GetTempPath(), "botdump-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "a", "Assets"));
             var cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = Path.Combine(dir, "a");
-            try { bots.DumpBotInfo(); }
+            try { Tap(bots, "DumpBotInfo"); }
             finally { Environment.CurrentDirectory = cwd; }
             Assert.Equal("> bot config dump success", bots.cheatsPanel.status.text);
             var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_6")).OrderBy(f => f).ToArray();

@@ -121,6 +121,8 @@ namespace Tests
             Debug.logged.Clear();
             NetworkManager.Instance.GetCurrentDust((r, c) => { }, null);
             Assert.True(RunUntil(() => Debug.logged.Any(l => l.Contains("ShowUpdateAlert"))));
+            panel.button.button.onClick.Invoke(); // the restart panel's button
+            Assert.Contains("Restart game", Debug.logged);
         }
 
         [Fact]

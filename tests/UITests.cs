@@ -84,13 +84,13 @@ namespace Tests
             Assert.True(alert.gameObject.activeSelf);
             Assert.Equal("first", alert.label.text);
             Assert.False(alert.buttonCancel.activeSelf);
-            alert.OnButtonOk();
+            Tap(alert, "OnButtonOk");
             Assert.False(alert.gameObject.activeSelf);
 
             int ok = 0, cancel = 0;
             UIManagerCamp.ShowAlert("sure?", () => ok++, () => cancel++, ButtonsType.OkCancel);
             Assert.True(alert.buttonCancel.activeSelf);
-            alert.OnButtonCancel();
+            alert.buttonCancel.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Equal((0, 1), (ok, cancel));
             Assert.Equal(0, Camp.shownDialogCount);
         }
@@ -127,7 +127,7 @@ namespace Tests
         {
             Boot();
             var options = Camp.GetComponentInChildren<OptionsPanel>(true);
-            options.Show();
+            Tap(Camp, "optionsButton");
             var network = NetworkManager.Instance;
             Assert.Contains("7-1001", options.versionLabel.text);
             Assert.Contains("client v" + BuildConfig.Instance.GetVersion() + " b" + network.ResourcesVersionClient, options.versionLabel.text);
@@ -140,7 +140,7 @@ namespace Tests
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("MusicVolume"));
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("SfxVolume"));
             // the mixer kept the volume: the slider shows it again
-            options.Show();
+            Tap(Camp, "optionsButton");
             Assert.Equal(0.5f, options.musicSlider.value, 3);
             Assert.Equal(0.25f, options.sfxSlider.value, 3);
         }
@@ -166,7 +166,7 @@ namespace Tests
             Assert.False(answered);
             Assert.Equal(sent, Requests("/api/currency/dust").Count);
 
-            panel.OnButtonRestart();
+            panel.buttonClose.button.onClick.Invoke();
             Assert.True(RunUntil(() => Requests("/api/profile/android").Count == 2 && ActiveScene == SceneType.Camp.ToString()));
             answered = false;
             NetworkManager.Instance.GetCurrentDust((r, c) => answered = true, null);
@@ -232,11 +232,11 @@ namespace Tests
             button.SetSecondPrice(sapphires + 1, CurrencyType.Sapphires, true);
             Assert.True(button.priceGroup.activeSelf && button.secondPriceGroup.activeSelf);
             Assert.Equal(sapphires.ToString("F0"), button.priceLabel.text); // rounded up
-            Assert.Equal(GameConfig.enoughCurrencyPriceLabelColor, button.priceLabel.color);
-            Assert.Equal(GameConfig.notEnoughCurrencyPriceLabelColor, button.secondPriceLabel.color);
+            Assert.Equal(Color.white, button.priceLabel.color);
+            Assert.Equal(Color.red, button.secondPriceLabel.color);
 
             button.SetPrice(sapphires + 1, CurrencyType.Sapphires, false); // not checked
-            Assert.Equal(GameConfig.enoughCurrencyPriceLabelColor, button.priceLabel.color);
+            Assert.Equal(Color.white, button.priceLabel.color);
 
             button.SetMode(UIButtonMode.Label);
             Assert.False(button.priceGroup.activeSelf || button.secondPriceGroup.activeSelf);

@@ -27,19 +27,65 @@ public partial class CampLayout : MonoBehaviour
         ui.friendList.transform.SetParent(friendsPanel.transform, false);
         // the runes icon's two sprites: active, expired
         ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
-        // the dialogs the camp's buttons open that no manager field holds
+        // the price labels' colours: enough currency, not enough
+        ui.buyEnoughCurrencyColor = Color.white;
+        ui.buyNotEnoughCurrencyColor = Color.red;
+        // every alert's OK (its own button) and Cancel
+        foreach (var alert in new GameAlert[] { ui.alertPanel, ui.magicMirror.chestAlert })
+        {
+            Buttons(alert.transform, alert.OnButtonOk);
+            Bind(alert.buttonCancel.AddComponent<Button>(), alert.OnButtonCancel);
+        }
+        Buttons(ui.rateGamePanel.transform, ui.rateGamePanel.OnButtonRate, ui.rateGamePanel.OnButtonLater, ui.rateGamePanel.OnButtonNever);
+        Bind(ui.levelUpPanel.buttonClose, ui.levelUpPanel.CloseDialog);
+        Bind(Child(ui.transform, "videoButton").AddComponent<Button>(), ui.videoPanel.Show);
+        Bind(ui.videoPanel.GetComponentInChildren<Button>(true), ui.videoPanel.ShowRewardedVideo);
+        // the dialogs the camp's buttons open that no manager field holds, with their controls
         var options = Child<OptionsPanel>(ui.transform);
+        Bind(Child(ui.transform, "optionsButton").AddComponent<Button>(), options.Show);
         options.musicSlider.onValueChanged.AddListener(options.SetMusicVolume);
         options.sfxSlider.onValueChanged.AddListener(options.SetSfxVolume);
-        Child<LinkAccountPanel>(ui.transform);
+        var link = Child<LinkAccountPanel>(ui.transform);
+        Bind(options.btnLinkAccount.AddComponent<Button>(), link.Show);
+        Buttons(link.groupChoseLinkType.transform, link.GenerateLinkCode, link.DisplayEnterCode, link.OnBtnOldDevice);
+        Bind(link.labelDeviceType.gameObject.AddComponent<Button>(), link.OnBtnLinkTypedDevice); // the label is the button's
+        link.enterCodeLabel.onValueChanged.AddListener(link.CheckEnterCode);
+        Bind(link.btnLinkCode, link.OnBtnEnterCode);
+        // the cheats (their HUD buttons stay hidden, as UpdateDebugStats has it); the add-bot panel opens from the bots' buttons
         var cheats = Child<CheatsPanel>(ui.transform);
+        Bind(ui.cheatsButtonWeb.AddComponent<Button>(), cheats.Show);
+        ui.mirrorFightButtonWeb.AddComponent<UIWidgets.Switch>().OnValueChanged.AddListener(cheats.OnSwitchMirrorFight);
+        cheats.combobox.OnSelect.AddListener(cheats.ComboboxOnSelect);
+        Buttons(cheats.transform, cheats.AddDust, cheats.AddGold, cheats.AddSapphires, cheats.AddCards, cheats.ResetProfile,
+            cheats.DropAndroidProfile, cheats.LogoutAndroid, cheats.UnlinkDevice);
+        Bind(cheats.labelTutorButton.gameObject.AddComponent<Button>(), cheats.OnSwitchTutorialState); // the label is the button's
+        Buttons(cheats.botsButtonsGroup.transform, cheats.DeactivateAllBots, cheats.AddBotsFromFiles, cheats.DeactivateBots);
         var addBot = Child<CheatsPanelAddBot>(ui.transform);
+        Bind(Child(cheats.botsButtonsGroup.transform, "addBotButton").AddComponent<Button>(), addBot.Show);
+        Destroy(addBot.cheatsPanel.gameObject); // the one the engine made up: the panel logs to the camp's
         addBot.cheatsPanel = cheats;
         addBot.equipmentBox = Children<UIWidgets.Combobox>(addBot, 3);
         addBot.equipmentLevelInputs = Children<TMPro.TMP_InputField>(addBot, 3);
         addBot.runesBox = Children<UIWidgets.Combobox>(addBot, 3);
         addBot.cardBox = Children<UIWidgets.Combobox>(addBot, 6);
         addBot.cardLevelInputs = Children<TMPro.TMP_InputField>(addBot, 6);
+        addBot.equipmentBox[0].OnSelect.AddListener(addBot.OnWeaponSelect);
+        addBot.equipmentBox[1].OnSelect.AddListener(addBot.OnShieldSelect);
+        addBot.equipmentBox[2].OnSelect.AddListener(addBot.OnArmorSelect);
+        foreach (var box in addBot.runesBox)
+            box.OnSelect.AddListener(addBot.OnRuneSelect);
+        foreach (var box in addBot.cardBox)
+            box.OnSelect.AddListener(addBot.OnCardSelect);
+        foreach (var input in addBot.equipmentLevelInputs)
+            input.onEndEdit.AddListener(addBot.OnUpdateEquipLevelInputField);
+        foreach (var input in addBot.cardLevelInputs)
+            input.onEndEdit.AddListener(addBot.OnUpdateCardLeveInputField);
+        addBot.howMuchBotsInput.onEndEdit.AddListener(addBot.OnUpdateHowMuchField);
+        foreach (var input in new[] { addBot.workshopLevelInput, addBot.mastercardLevelInput, addBot.goldMineLevelInput, addBot.goldSiloLevelInput })
+            input.onEndEdit.AddListener(addBot.OnUpdateCampBuildingLevelField);
+        foreach (var input in new[] { addBot.levelInput, addBot.charIdInput, addBot.winsCountInput, addBot.honorInput, addBot.battlesCountInput })
+            input.onEndEdit.AddListener(addBot.OnUpdateInputFields);
+        Buttons(addBot.transform, addBot.DumpBotInfo, addBot.AddBot);
         // the buildings, each with its AudioSource and a position per level (the level tables hold three)
         var buildings = new GameObject("buildings");
         buildings.SetActive(false);
@@ -53,6 +99,12 @@ public partial class CampLayout : MonoBehaviour
         workshop.firePositions = new Vector3[3];
         workshop.glowPositions = new Vector3[3];
         Building<Gameplay.Camp.PortalBuilding>(buildings, TutorialStep.openPortal).dialog = ui.magicMirror;
+        // each building's dialog: its action button; the silo-full text shows only when the mine's gold finds the silo full
+        foreach (var dialog in buildings.GetComponentsInChildren<CampBuildingPanel>(true))
+        {
+            Bind(dialog.button.button, dialog.OnButtonClick);
+            dialog.goldsiloFullText.gameObject.SetActive(false);
+        }
         LayoutShopAndCards(ui);
         LayoutClans(ui);
         LayoutItems(ui);
@@ -86,6 +138,13 @@ public partial class CampLayout : MonoBehaviour
         if (steps.Length > 0)
             button.onClick.AddListener(Target<TutorialStepUI>(button.gameObject, steps).MarkAsCompleted);
         button.onClick.AddListener(onClick);
+    }
+
+    /// <summary>A button for each handler, under the parent and named after its handler.</summary>
+    static void Buttons(Transform parent, params UnityAction[] handlers)
+    {
+        foreach (var handler in handlers)
+            Bind(Child(parent, handler.Method.Name).AddComponent<Button>(), handler);
     }
 
     /// <summary>A tab row's tabs: each tab's selected and not-selected copy.</summary>

@@ -9,9 +9,9 @@ public static class GameScenes
 {
     public static void Register()
     {
-        SceneManager.RegisterScene(SceneType.SceneLoader.ToString(), typeof(SceneLoader), typeof(UIManagerBase));
-        SceneManager.RegisterScene(SceneType.CreateCharacter.ToString(), typeof(CreateCharacterScene), typeof(UIManagerBase), typeof(CreateCharacterLayout));
-        SceneManager.RegisterScene(SceneType.Camp.ToString(), typeof(CampLayout));
+        SceneManager.RegisterScene(SceneType.SceneLoader.ToString(), typeof(SceneLoader), typeof(UIManagerBase), typeof(BaseDialogsLayout));
+        SceneManager.RegisterScene(SceneType.CreateCharacter.ToString(), typeof(CreateCharacterScene), typeof(UIManagerBase), typeof(CreateCharacterLayout), typeof(BaseDialogsLayout));
+        SceneManager.RegisterScene(SceneType.Camp.ToString(), typeof(CampLayout), typeof(BaseDialogsLayout));
         SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(UIManager), typeof(BattleLayout));
         SceneManager.RegisterScene("EquipmentTool", typeof(EquipmentToolLayout)); // the equipment positions tool's scene (editor only)
     }

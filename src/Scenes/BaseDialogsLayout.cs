@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>What each scene with a UIManagerBase holds for its dialogs: the block and update panels' buttons restart the game.</summary>
+public class BaseDialogsLayout : MonoBehaviour
+{
+    void Awake()
+    {
+        var ui = FindObjectOfType<UIManagerBase>();
+        ui.blockGamePanel.buttonClose.button.onClick.AddListener(ui.blockGamePanel.OnButtonRestart);
+        ui.updateClientPanel.button.button.onClick.AddListener(ui.updateClientPanel.OnButtonRestart);
+    }
+}
