@@ -132,7 +132,7 @@ namespace Tests
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
 
             panel.OnButtonCancelUpgrade();
-            Tap(UIManagerCamp.Instance.alertPanel, "OnButtonOk");
+            UIManagerCamp.Instance.alertPanel.OnButtonOk();
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
             Assert.Same(item, Items.GetWorkshopWaitItem());
