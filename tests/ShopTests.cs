@@ -207,7 +207,7 @@ namespace Tests
         {
             ItemsTests.Start();
             Server.SetResponse("api/chests/daily-acceleration", "{\"aval\":3}");
-            Camp.videoPanel.Show();
+            Tap(Camp, "videoButton");
             var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
             Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
             Assert.All(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => Assert.False(b.gameObject.activeSelf));
@@ -248,9 +248,9 @@ namespace Tests
             }
             Assert.True(RateGamePanel.NeedToRate);
             Camp.levelUpPanel.ShowWithLevel(2);
-            Camp.levelUpPanel.CloseDialog();
+            Camp.levelUpPanel.buttonClose.onClick.Invoke();
             Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
-            Camp.rateGamePanel.OnButtonLater();
+            Tap(Camp.rateGamePanel, "OnButtonLater");
             Assert.False(RateGamePanel.NeedToRate);
             Assert.False(Camp.rateGamePanel.gameObject.activeSelf);
         }
