@@ -133,7 +133,7 @@ namespace Tests
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
 
             panel.btnCancel.button.onClick.Invoke();
-            UIManagerCamp.Instance.alertPanel.OnButtonOk();
+            Tap(UIManagerCamp.Instance.alertPanel, "OnButtonOk");
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
             Assert.Same(item, Items.GetWorkshopWaitItem());
