@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -153,6 +155,7 @@ namespace Tests
             Menu().OnBtnSearch();
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
+            Assert.False(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.gameObject.activeSelf); // hidden until the battle is over
             gc.animCardPlayer.Play("Idle");
             return gc;
         }
@@ -171,15 +174,25 @@ namespace Tests
                 {
                     handled = watch.turns; wait = 0;
                     int i = Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= watch.playerCharacter.mp, -1);
-                    if (i < 0) { gc.OnEndTurn(); return false; }
+                    if (i < 0) { EndTurn(); return false; }
                     Input.touches = new[] { new Touch { position = new Vector2(100, 0) } };
-                    gc.OnPointerDown(i);
+                    Press(gc, i);
                     Input.touches = new[] { new Touch { position = new Vector2(100, 20) } };
-                    gc.OnPointerUp(i);
+                    Release(gc, i);
                 }
                 return false;
             }, 180), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
         }
+
+        /// <summary>The battle's end-turn button, tapped.</summary>
+        internal static void EndTurn() => GameObject.Find("endTurnButton").GetComponent<Button>().onClick.Invoke();
+
+        /// <summary>A hand card pressed and released, as the event system delivers the pointer to it.</summary>
+        internal static void Press(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerDownHandler>().OnPointerDown(null);
+        internal static void Release(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerUpHandler>().OnPointerUp(null);
+
+        /// <summary>A button of the battle-over dialog, tapped.</summary>
+        static void Tap(BattleOverDialog dialog, string button) => dialog.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
         /// <summary>
         /// One battle searched from the portal menu and played to its end, shared by the tests that
@@ -256,9 +269,10 @@ namespace Tests
                 Assert.True(dialog.gameObject.activeSelf);
                 Assert.Equal("+12", dialog.honor.text);
                 Assert.Equal("+30", dialog.gold.text);
+                Assert.False(dialog.chestAlert.activeSelf); // no chest waits in the stash
                 Assert.Equal(12, PlayerProfile.Instance.honor);
                 TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
-                dialog.ToCamp();
+                Tap(dialog, "toCampButton");
                 Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Camp"));
                 Assert.True(TestHost.RunUntil(() => MasterCard.Instance.chestsSlots[0].chest?.chestType == "comn")); // the won chest, from the listing
             }
@@ -270,7 +284,7 @@ namespace Tests
                 int seen = watch.results.Count;
                 int requests = TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle"));
                 watch.units.Clear(); // the replay spawns its own units
-                UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.onBtnWatchReplay();
+                Tap(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 Assert.True(TestHost.RunUntil(() => watch.results.Count > seen, 60));
                 TestHost.RunFor(0.3);
@@ -286,7 +300,7 @@ namespace Tests
             {
                 int seen = battle.watch.results.Count;
                 var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
-                ui.battleOverDialog.onBtnWatchReplay();
+                Tap(ui.battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 EngineLoop.Step(10);
                 ui.OnBtnCancelReplay();
@@ -323,11 +337,11 @@ namespace Tests
             var card = gc.playerCards[0].transform;
             var home = card.position = new Vector3(3, -2, 0);
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
-            gc.OnPointerDown(0);
+            Press(gc, 0);
             TestHost.RunFor(0.05);
             Input.touches = new[] { new Touch { position = new Vector2(100, 100) } };
             Input.mousePosition = new Vector3(5000, 5000, 0);
-            gc.OnPointerUp(0);
+            Release(gc, 0);
             Assert.Null(gc.CardTransform);
             Assert.Equal(home, card.position);
         }

@@ -25,7 +25,7 @@ namespace Tests
 
             // Too short: the hint shows and nothing is sent.
             scene.nameField.text = "A";
-            scene.OnButtonStartGame();
+            scene.startButton.onClick.Invoke();
             Assert.True(scene.tooltip.gameObject.activeSelf);
             TestHost.RunFor(0.2);
             Assert.Empty(TestHost.Requests("/api/character/add"));
@@ -33,15 +33,16 @@ namespace Tests
             // 403: the name is taken; the controls come back.
             server.SetResponse("api/character/add", "{\"code\":1}", 403);
             scene.nameField.text = "Aria";
-            scene.OnButtonStartGame();
+            scene.startButton.onClick.Invoke();
             Assert.False(scene.startButton.interactable);
             Assert.True(TestHost.RunUntil(() => scene.nameWarningLabel.gameObject.activeSelf));
             Assert.True(scene.startButton.interactable);
 
             // The woman this time; the camp opens only once the character's state is loaded, as from the start.
             server.SetResponse("api/character/add", TestHost.StartData["api/character"]);
-            scene.OnSelectCharacter(scene.characterWomanButton);
-            scene.OnButtonStartGame();
+            scene.characterWomanButton.button.onClick.Invoke();
+            Assert.Same(SpritesConfig.Instance.characterAvatars.female, scene.photo.photo.overrideSprite);
+            scene.startButton.onClick.Invoke();
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.Camp.ToString()));
             var bodies = TestHost.Requests("/api/character/add").Select(r => SimpleJson.SimpleJson.DeserializeObject<JsonObject>(r.Body)).ToList();
             Assert.Equal("Aria", bodies.Last().Get<string>("characterName"));

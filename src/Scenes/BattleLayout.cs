@@ -1,15 +1,26 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
 /// The Battle scene's layout: GameController with what it reads that the engine's wiring cannot make up. Six
 /// spawn points per side (each with the point an attacker of that slot stands on), the hand's four
 /// cards under the target of the battle tutorial's steps, the live parent of unit views and texts,
-/// the discard zone at the bottom of the screen, and the battle-over chests' animation event.
+/// the discard zone at the bottom of the screen, the battle-over chests' animation event, and the controls'
+/// handlers: the end-turn button, each hand card's press and release, the battle-over dialog's buttons.
 /// </summary>
 public class BattleLayout : MonoBehaviour
 {
+    /// <summary>A hand card's press and release run GameController's handlers with the card's index, as its event trigger does.</summary>
+    class HandCard : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+    {
+        internal GameController gc;
+        internal int index;
+        public void OnPointerDown(PointerEventData eventData) { gc.OnPointerDown(index); }
+        public void OnPointerUp(PointerEventData eventData) { gc.OnPointerUp(index); }
+    }
+
     void Awake()
     {
         // GameController wakes once its scene objects are set (its Awake fills the text pool under prefabsParent)
@@ -28,6 +39,9 @@ public class BattleLayout : MonoBehaviour
             var card = new GameObject("card" + i);
             card.transform.SetParent(hand, false);
             card.AddComponent<CanvasGroup>();
+            var pointer = card.AddComponent<HandCard>();
+            pointer.gc = gc;
+            pointer.index = i;
             return card.AddComponent<GameCardControl>();
         }).ToArray();
         hand.gameObject.AddComponent<TutorialStepUI>().steps = new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll,
@@ -40,11 +54,24 @@ public class BattleLayout : MonoBehaviour
         zone.pivot = Vector2.zero;
         zone.sizeDelta = new Vector2(Screen.width, Screen.height / 5f);
         discardZone.AddComponent<Image>();
+        NewButton("endTurnButton", transform).onClick.AddListener(gc.OnEndTurn);
         // the battle-over chests' clips end in ChestAnimation.OnAnimationEnd (the tutorial's battleWin, the stash alert)
         var over = FindObjectOfType<UIManager>().battleOverDialog;
         foreach (var animator in new[] { over.chestCommonAnimator, over.chestMagicAnimator, over.battleChestsAnimator })
             animator.gameObject.AddComponent<ChestAnimation>();
+        NewButton("toCampButton", over.transform).onClick.AddListener(over.ToCamp);
+        NewButton("replayButton", over.transform).onClick.AddListener(over.onBtnWatchReplay);
+        // the dialog and its "no free slot" alert are hidden until the battle is over
+        over.chestAlert.SetActive(false);
+        over.gameObject.SetActive(false);
         root.SetActive(true);
+    }
+
+    static Button NewButton(string name, Transform parent)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<Button>();
     }
 
     /// <summary>A side's six spawn points, from the middle outwards; the first child is where an attacker stands.</summary>

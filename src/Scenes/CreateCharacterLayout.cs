@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>The CreateCharacter scene's layout: the two skin buttons' character ids.</summary>
+/// <summary>The CreateCharacter scene's layout: the two skin buttons' character ids, the buttons' handlers, and the photo's default avatar.</summary>
 public class CreateCharacterLayout : MonoBehaviour
 {
     void Awake()
@@ -8,5 +8,10 @@ public class CreateCharacterLayout : MonoBehaviour
         var scene = FindObjectOfType<CreateCharacterScene>();
         scene.characterManButton.id = 0;
         scene.characterWomanButton.id = AvatarImage.FemaleCharacterId;
+        scene.startButton.onClick.AddListener(scene.OnButtonStartGame);
+        foreach (var skin in new[] { scene.characterManButton, scene.characterWomanButton })
+            skin.button.onClick.AddListener(() => scene.OnSelectCharacter(skin));
+        // the photo shows the man's avatar until a social photo loads, so a skin's choice can swap it
+        scene.photo.SetDefaultAvatar(scene.characterManButton.id);
     }
 }
