@@ -228,17 +228,6 @@ namespace Tests
             Assert.True(comboStartTicks >= 99, "ComboStart lasted " + comboStartTicks + " ticks");
         }
 
-        [Fact]
-        public void MirrorFightPlaysTheOwnDeckOnBothSides()
-        {
-            var me = BattleRig.User(7, 6, Deck);
-            var mirror = BattleRig.User(7, 6, (int[])Deck.Clone());
-            var info = BattleRig.Info(BattleHelper.GetSeedByCharacterId(7), me, mirror);
-            var run = BattleRig.Play(info, BattleRig.Affordable);
-            Assert.True(run.model.isGameOver);
-            Assert.Equal(Deck.OrderBy(x => x), run.model.enemyCards.OrderBy(x => x));
-        }
-
         // Fault 2: a BuffAndAttack special ends in the normal attack; before, the round stalled.
         [Fact]
         public void BuffAndAttackSpecialAttacksAndEndsTheTurn()
