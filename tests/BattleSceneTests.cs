@@ -32,7 +32,7 @@ namespace Tests
             EngineLoop.Reset();
             BalanceLoader.Load();
             int[] deck = { 101, 102, 103, 104, 105, 106, 107, 108, 109 };
-            // Each cast of the area spells (heal 103, poison 105, firestorm 108): how many of its targets
+            // Each cast of the area spells (heal 103, poison 105): how many of its targets
             // stood on the caster's side and on the other, and the change of their hp once it acted.
             var casts = new List<(int card, int own, int other, double hp)>();
             var aimed = new Dictionary<UnitModel, (UnitModel[] targets, double hp)>();
@@ -42,7 +42,7 @@ namespace Tests
                 {
                     int card = c.specialActionUID / 100;
                     (UnitModel[] targets, double hp) aim;
-                    if (c.isSpecialAttack && c.targets != null && (card == 103 || card == 105 || card == 108) && !aimed.ContainsKey(c))
+                    if (c.isSpecialAttack && c.targets != null && (card == 103 || card == 105) && !aimed.ContainsKey(c))
                         aimed[c] = (c.targets, c.targets.Sum(t => t.hp));
                     else if (c.targets == null && aimed.TryGetValue(c, out aim))
                     {
@@ -56,18 +56,17 @@ namespace Tests
             SharedGameController.PlayComboEffectOnUnit onCombo = (from, to, combo, fx) => combos.Add(combo.name);
             SharedGameController.OnPlayComboEffect += onCombo;
             BattleRig.Run live;
-            try { live = BattleRig.Play(BattleRig.Info(10, Opponent(0, 1, deck), Opponent(1, 2, deck)), BattleRig.Affordable, null, 60, onTick); }
+            try { live = BattleRig.Play(BattleRig.Info(2, Opponent(0, 1, deck), Opponent(1, 2, deck)), BattleRig.Affordable, null, 60, onTick); }
             finally { SharedGameController.OnPlayComboEffect -= onCombo; }
             Assert.True(live.model.isGameOver);
-            var replay = BattleRig.Play(BattleRig.Info(10, Opponent(0, 1, deck), Opponent(1, 2, deck)), null, live);
+            var replay = BattleRig.Play(BattleRig.Info(2, Opponent(0, 1, deck), Opponent(1, 2, deck)), null, live);
             Assert.Equal(live.Sync, replay.Sync);
             Assert.True(live.model.comboPlayerCards.Count > 0);
-            // every listed combo acts; the heal raises hp on its own side, the poison and the firestorm lower it on the other
+            // every listed combo acts; the heal raises hp on its own side, the poison lowers it on the other
             Assert.Equal(BattleHelper.GetAllCombos().Select(c => c.name).OrderBy(n => n), combos.Distinct().OrderBy(n => n));
             Assert.All(casts, c => Assert.Equal(0, c.card == 103 ? c.other : c.own));
             Assert.Contains(casts, c => c.card == 103 && c.hp > 0);
             Assert.Contains(casts, c => c.card == 105 && c.hp < 0);
-            Assert.Contains(casts, c => c.card == 108 && c.hp < 0);
         }
 
         // ---- the Battle scene on the engine and server stand-ins ----

@@ -202,24 +202,36 @@ namespace Tests
             BattleSceneTests.Release(gc, index);
         }
 
-        [Fact]
-        public void TutorialBattleRunsItsScriptedDecksAndSavesTheWin()
+        /// <summary>
+        /// A tutorial battle from the camp, each step done on its target, passing rounds with the end-turn button when
+        /// short of mana: the first (stage 1) or the combo battle (stage 3), whose last totem makes the TotemPower combo.
+        /// </summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void TutorialBattleRunsItsScriptedDecksAndSavesTheWin(int stage)
         {
-            Boot(1);
+            bool first = stage == 1;
+            Boot(stage);
             Server.SetResponse("api/character/tutorial", "{\"receivedHonor\":10,\"receivedGold\":25}");
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.openPortal));
-            Assert.True(Tutor.firstTutorBattle);
+            Assert.Equal(first, Tutor.firstTutorBattle);
             UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null); // the portal's target opens its menu
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.findEnemy));
             var results = new List<BattleResultInfo>();
+            var combos = new List<string>();
             UnitModel hero = null;
-            int turns = 0;
+            int turns = 0, round = 0;
+            SharedGameController.NewRound onRound = r => round = r;
             GameController.BattleOver onOver = results.Add;
             SharedGameController.CallbackBool onCards = on => { if (on) turns++; };
             SharedGameController.SpawnNewUnit onSpawn = (u, prefab) => { if (u.slotId == 0 && u.side == PlayerSide.Player) hero = u; };
+            SharedGameController.PlayComboEffectOnUnit onCombo = (from, to, combo, fx) => combos.Add(combo.name + " " + fx + " " + to[0].side + to[0].slotId);
             GameController.OnBattleOverEvent += onOver;
             SharedGameController.OnEnablePlayerCardEvent += onCards;
             SharedGameController.OnSpawnUnit += onSpawn;
+            SharedGameController.OnPlayComboEffect += onCombo;
+            SharedGameController.OnNewRoundEvent += onRound;
             try
             {
                 UIManagerCamp.Instance.magicMirror.searchButton.onClick.Invoke(); // the search button's target opens the in-battle panel
@@ -227,7 +239,8 @@ namespace Tests
                 var gc = UnityEngine.Object.FindObjectOfType<GameController>();
                 gc.animCardPlayer.Play("Idle");
                 Assert.Contains("random seed: 721549904", Debug.logged);
-                var scripted = BattleController._tutorPlayerCards.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
+                var deck = first ? BattleController._tutorPlayerCards : BattleController._tutorSecondPlayerCards;
+                var scripted = deck.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
                 Assert.Equal(scripted, gc.playerCards.Take(3).Select(c => c.icon.overrideSprite));
 
                 var done = new List<TutorialStep>();
@@ -247,21 +260,36 @@ namespace Tests
                     }
                     return false;
                 }, 180), "at " + Tutor.activeTutorialStep);
-                Assert.Equal(new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll, TutorialStep.battleWin }, done);
-                // the win is saved as the battle group, its reply is the reward; no battle request
+                Assert.Equal(first ? new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll, TutorialStep.battleWin }
+                    : new[] { TutorialStep.comboPickTotemH, TutorialStep.comboPickTotemV, TutorialStep.comboFinalPickTotemH, TutorialStep.battleWin }, done);
+                // the last totem charges the other two and shoots the enemy hero; the battle is won before sudden death (after round 10)
+                if (!first)
+                {
+                    Assert.Equal(new[] { "TotemPower charge Player3", "TotemPower shoot Enemy0" }, combos.Take(2));
+                    Assert.InRange(round, 3, 10);
+                }
+                // the win is saved as the battle's group, its reply is the reward; no battle request
                 var result = Assert.Single(results);
                 Assert.True(result.playerWon);
                 Assert.Equal(25, result.stolenGold);
-                Assert.Equal("?group=battle", Assert.Single(Requests("/api/character/tutorial")).Query);
-                Assert.Equal(2, PlayerProfile.Instance.tutorialStage);
+                Assert.Equal(first ? "?group=battle" : "?group=comboBattle", Assert.Single(Requests("/api/character/tutorial")).Query);
+                Assert.Equal(stage + 1, PlayerProfile.Instance.tutorialStage);
                 Assert.Equal(10, PlayerProfile.Instance.honor);
                 Assert.DoesNotContain(Server.Requests, r => r.Path.StartsWith("/api/battle"));
+                // the chest's clip ends (battleWin); back in the camp the tutorial goes on with the next group
+                var dialog = UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog;
+                dialog.GetComponentInChildren<ChestAnimation>(true).OnAnimationEnd();
+                RunFor(0.1);
+                dialog.transform.Find("toCampButton").GetComponent<Button>().onClick.Invoke();
+                Assert.True(RunUntil(() => ActiveScene == "Camp" && Tutor.activeTutorialGroup == (TutorialGroup)(stage + 2)));
             }
             finally
             {
                 GameController.OnBattleOverEvent -= onOver;
                 SharedGameController.OnEnablePlayerCardEvent -= onCards;
                 SharedGameController.OnSpawnUnit -= onSpawn;
+                SharedGameController.OnPlayComboEffect -= onCombo;
+                SharedGameController.OnNewRoundEvent -= onRound;
             }
         }
     }
