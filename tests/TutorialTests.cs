@@ -205,6 +205,7 @@ namespace Tests
         /// <summary>
         /// A tutorial battle from the camp, each step done on its target, passing rounds with the end-turn button when
         /// short of mana: the first (stage 1) or the combo battle (stage 3), whose last totem makes the TotemPower combo.
+        /// Then the chest group after it opens the won chest, and the group after that starts.
         /// </summary>
         [Theory]
         [InlineData(1)]
@@ -276,12 +277,41 @@ namespace Tests
                 Assert.Equal(stage + 1, PlayerProfile.Instance.tutorialStage);
                 Assert.Equal(10, PlayerProfile.Instance.honor);
                 Assert.DoesNotContain(Server.Requests, r => r.Path.StartsWith("/api/battle"));
-                // the chest's clip ends (battleWin); back in the camp the tutorial goes on with the next group
+                // the chest's clip ends (battleWin); back in the camp the next group opens the won chest, step by step on its targets
                 var dialog = UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog;
                 dialog.GetComponentInChildren<ChestAnimation>(true).OnAnimationEnd();
                 RunFor(0.1);
+                Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
+                foreach (var path in new[] { "decrypt", "decrypt-instantly" })
+                    Server.SetResponse("api/chests/" + path, "{}");
+                Server.SetResponse("api/chests/open", "{\"cards\":{\"101\":2}}");
                 dialog.transform.Find("toCampButton").GetComponent<Button>().onClick.Invoke();
                 Assert.True(RunUntil(() => ActiveScene == "Camp" && Tutor.activeTutorialGroup == (TutorialGroup)(stage + 2)));
+                StepIs(TutorialStep.openPortal);
+                UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null);
+                int copies = MasterCard.Instance.GetCardInfoById(101).count;
+                foreach (var step in first ? new[] { TutorialStep.decryptChest, TutorialStep.decryptChestInstantly, TutorialStep.openChest }
+                    : new[] { TutorialStep.decryptSecondChest, TutorialStep.decryptSecondChestInst, TutorialStep.secondChestOpen })
+                {
+                    StepIs(step);
+                    UIManagerCamp.Instance.magicMirror.chestsSlots[0].button.onClick.Invoke();
+                }
+                Assert.True(RunUntil(() => MasterCard.Instance.GetCardInfoById(101).count == copies + 2)); // the opened chest's cards
+                var chests = UIManagerCamp.Instance.shopChests;
+                chests.commonChestObj.GetComponent<ChestListener>().OnChestOpened(); // the chest's clip
+                StepIs(TutorialStep.watchCards);
+                // the group was saved as the chest opened; the player taps through the cards to the summary and ends the reveal
+                Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 2));
+                Assert.Equal(first ? "?group=chest" : "?group=secondChest", Requests("/api/character/tutorial")[1].Query);
+                Assert.Equal(stage + 2, PlayerProfile.Instance.tutorialStage);
+                for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
+                    Tap(chests.skipCardButton.gameObject);
+                Tap(chests.skipCardButton.gameObject);
+                chests.commonChestObj.GetComponent<ChestListener>().OnChestClosed(); // the closing clip; the portal menu comes back
+                Assert.False(chests.gameObject.activeSelf);
+                UIManagerCamp.Instance.magicMirror.Hide();
+                // the next group starts: the combo battle after the first chest, the shop after the second (its groups have their tests)
+                Assert.True(RunUntil(() => Tutor.activeTutorialGroup == (TutorialGroup)(stage + 3)));
             }
             finally
             {
