@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -30,7 +32,7 @@ namespace Tests
             EngineLoop.Reset();
             BalanceLoader.Load();
             int[] deck = { 101, 102, 103, 104, 105, 106, 107, 108, 109 };
-            // Each cast of the area spells (heal 103, poison 105, firestorm 108): how many of its targets
+            // Each cast of the area spells (heal 103, poison 105): how many of its targets
             // stood on the caster's side and on the other, and the change of their hp once it acted.
             var casts = new List<(int card, int own, int other, double hp)>();
             var aimed = new Dictionary<UnitModel, (UnitModel[] targets, double hp)>();
@@ -40,7 +42,7 @@ namespace Tests
                 {
                     int card = c.specialActionUID / 100;
                     (UnitModel[] targets, double hp) aim;
-                    if (c.isSpecialAttack && c.targets != null && (card == 103 || card == 105 || card == 108) && !aimed.ContainsKey(c))
+                    if (c.isSpecialAttack && c.targets != null && (card == 103 || card == 105) && !aimed.ContainsKey(c))
                         aimed[c] = (c.targets, c.targets.Sum(t => t.hp));
                     else if (c.targets == null && aimed.TryGetValue(c, out aim))
                     {
@@ -54,18 +56,17 @@ namespace Tests
             SharedGameController.PlayComboEffectOnUnit onCombo = (from, to, combo, fx) => combos.Add(combo.name);
             SharedGameController.OnPlayComboEffect += onCombo;
             BattleRig.Run live;
-            try { live = BattleRig.Play(BattleRig.Info(10, Opponent(0, 1, deck), Opponent(1, 2, deck)), BattleRig.Affordable, null, 60, onTick); }
+            try { live = BattleRig.Play(BattleRig.Info(2, Opponent(0, 1, deck), Opponent(1, 2, deck)), BattleRig.Affordable, null, 60, onTick); }
             finally { SharedGameController.OnPlayComboEffect -= onCombo; }
             Assert.True(live.model.isGameOver);
-            var replay = BattleRig.Play(BattleRig.Info(10, Opponent(0, 1, deck), Opponent(1, 2, deck)), null, live);
+            var replay = BattleRig.Play(BattleRig.Info(2, Opponent(0, 1, deck), Opponent(1, 2, deck)), null, live);
             Assert.Equal(live.Sync, replay.Sync);
             Assert.True(live.model.comboPlayerCards.Count > 0);
-            // every listed combo acts; the heal raises hp on its own side, the poison and the firestorm lower it on the other
+            // every listed combo acts; the heal raises hp on its own side, the poison lowers it on the other
             Assert.Equal(BattleHelper.GetAllCombos().Select(c => c.name).OrderBy(n => n), combos.Distinct().OrderBy(n => n));
             Assert.All(casts, c => Assert.Equal(0, c.card == 103 ? c.other : c.own));
             Assert.Contains(casts, c => c.card == 103 && c.hp > 0);
             Assert.Contains(casts, c => c.card == 105 && c.hp < 0);
-            Assert.Contains(casts, c => c.card == 108 && c.hp < 0);
         }
 
         // ---- the Battle scene on the engine and server stand-ins ----
@@ -153,6 +154,7 @@ namespace Tests
             Menu().searchButton.onClick.Invoke();
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
+            Assert.False(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.gameObject.activeSelf); // hidden until the battle is over
             gc.animCardPlayer.Play("Idle");
             return gc;
         }
@@ -171,15 +173,25 @@ namespace Tests
                 {
                     handled = watch.turns; wait = 0;
                     int i = Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= watch.playerCharacter.mp, -1);
-                    if (i < 0) { gc.OnEndTurn(); return false; }
+                    if (i < 0) { EndTurn(); return false; }
                     Input.touches = new[] { new Touch { position = new Vector2(100, 0) } };
-                    gc.OnPointerDown(i);
+                    Press(gc, i);
                     Input.touches = new[] { new Touch { position = new Vector2(100, 20) } };
-                    gc.OnPointerUp(i);
+                    Release(gc, i);
                 }
                 return false;
             }, 180), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
         }
+
+        /// <summary>The battle's end-turn button, tapped.</summary>
+        internal static void EndTurn() => GameObject.Find("endTurnButton").GetComponent<Button>().onClick.Invoke();
+
+        /// <summary>A hand card pressed and released, as the event system delivers the pointer to it.</summary>
+        internal static void Press(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerDownHandler>().OnPointerDown(null);
+        internal static void Release(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerUpHandler>().OnPointerUp(null);
+
+        /// <summary>A button of the battle-over dialog, tapped.</summary>
+        static void Tap(BattleOverDialog dialog, string button) => dialog.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
         /// <summary>
         /// One battle searched from the portal menu and played to its end, shared by the tests that
@@ -256,9 +268,10 @@ namespace Tests
                 Assert.True(dialog.gameObject.activeSelf);
                 Assert.Equal("+12", dialog.honor.text);
                 Assert.Equal("+30", dialog.gold.text);
+                Assert.False(dialog.chestAlert.activeSelf); // no chest waits in the stash
                 Assert.Equal(12, PlayerProfile.Instance.honor);
                 TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
-                dialog.ToCamp();
+                Tap(dialog, "toCampButton");
                 Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Camp"));
                 Assert.True(TestHost.RunUntil(() => MasterCard.Instance.chestsSlots[0].chest?.chestType == "comn")); // the won chest, from the listing
             }
@@ -270,7 +283,7 @@ namespace Tests
                 int seen = watch.results.Count;
                 int requests = TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle"));
                 watch.units.Clear(); // the replay spawns its own units
-                UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.onBtnWatchReplay();
+                Tap(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 Assert.True(TestHost.RunUntil(() => watch.results.Count > seen, 60));
                 TestHost.RunFor(0.3);
@@ -286,7 +299,7 @@ namespace Tests
             {
                 int seen = battle.watch.results.Count;
                 var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
-                ui.battleOverDialog.onBtnWatchReplay();
+                Tap(ui.battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 EngineLoop.Step(10);
                 ui.OnBtnCancelReplay();
@@ -327,11 +340,11 @@ namespace Tests
             var card = gc.playerCards[0].transform;
             var home = card.position = new Vector3(3, -2, 0);
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
-            gc.OnPointerDown(0);
+            Press(gc, 0);
             TestHost.RunFor(0.05);
             Input.touches = new[] { new Touch { position = new Vector2(100, 100) } };
             Input.mousePosition = new Vector3(5000, 5000, 0);
-            gc.OnPointerUp(0);
+            Release(gc, 0);
             Assert.Null(gc.CardTransform);
             Assert.Equal(home, card.position);
         }

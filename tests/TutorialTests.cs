@@ -196,30 +196,43 @@ namespace Tests
         static void Drag(GameController gc, int index, bool discard)
         {
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
-            gc.OnPointerDown(index);
+            BattleSceneTests.Press(gc, index);
             Input.touches = new[] { new Touch { position = new Vector2(100, discard ? 100 : 320) } };
             Input.mousePosition = Input.touches[0].position;
-            gc.OnPointerUp(index);
+            BattleSceneTests.Release(gc, index);
         }
 
-        [Fact]
-        public void TutorialBattleRunsItsScriptedDecksAndSavesTheWin()
+        /// <summary>
+        /// A tutorial battle from the camp, each step done on its target, passing rounds with the end-turn button when
+        /// short of mana: the first (stage 1) or the combo battle (stage 3), whose last totem makes the TotemPower combo.
+        /// Then the chest group after it opens the won chest, and the group after that starts.
+        /// </summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void TutorialBattleRunsItsScriptedDecksAndSavesTheWin(int stage)
         {
-            Boot(1);
+            bool first = stage == 1;
+            Boot(stage);
             Server.SetResponse("api/character/tutorial", "{\"receivedHonor\":10,\"receivedGold\":25}");
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.openPortal));
-            Assert.True(Tutor.firstTutorBattle);
+            Assert.Equal(first, Tutor.firstTutorBattle);
             UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null); // the portal's target opens its menu
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.findEnemy));
             var results = new List<BattleResultInfo>();
+            var combos = new List<string>();
             UnitModel hero = null;
-            int turns = 0;
+            int turns = 0, round = 0;
+            SharedGameController.NewRound onRound = r => round = r;
             GameController.BattleOver onOver = results.Add;
             SharedGameController.CallbackBool onCards = on => { if (on) turns++; };
             SharedGameController.SpawnNewUnit onSpawn = (u, prefab) => { if (u.slotId == 0 && u.side == PlayerSide.Player) hero = u; };
+            SharedGameController.PlayComboEffectOnUnit onCombo = (from, to, combo, fx) => combos.Add(combo.name + " " + fx + " " + to[0].side + to[0].slotId);
             GameController.OnBattleOverEvent += onOver;
             SharedGameController.OnEnablePlayerCardEvent += onCards;
             SharedGameController.OnSpawnUnit += onSpawn;
+            SharedGameController.OnPlayComboEffect += onCombo;
+            SharedGameController.OnNewRoundEvent += onRound;
             try
             {
                 UIManagerCamp.Instance.magicMirror.searchButton.onClick.Invoke(); // the search button's target opens the in-battle panel
@@ -227,7 +240,8 @@ namespace Tests
                 var gc = UnityEngine.Object.FindObjectOfType<GameController>();
                 gc.animCardPlayer.Play("Idle");
                 Assert.Contains("random seed: 721549904", Debug.logged);
-                var scripted = BattleController._tutorPlayerCards.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
+                var deck = first ? BattleController._tutorPlayerCards : BattleController._tutorSecondPlayerCards;
+                var scripted = deck.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
                 Assert.Equal(scripted, gc.playerCards.Take(3).Select(c => c.icon.overrideSprite));
 
                 var done = new List<TutorialStep>();
@@ -243,25 +257,69 @@ namespace Tests
                         if (step == TutorialStep.battleDiscardTroll) { Drag(gc, 0, true); return false; }
                         handled = turns;
                         int i = step == TutorialStep.battleWin ? Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= hero.mp, -1) : 0;
-                        if (i < 0 || gc.playerCards[i].Manacost > hero.mp) gc.OnEndTurn(); else Drag(gc, i, false);
+                        if (i < 0 || gc.playerCards[i].Manacost > hero.mp) BattleSceneTests.EndTurn(); else Drag(gc, i, false);
                     }
                     return false;
                 }, 180), "at " + Tutor.activeTutorialStep);
-                Assert.Equal(new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll, TutorialStep.battleWin }, done);
-                // the win is saved as the battle group, its reply is the reward; no battle request
+                Assert.Equal(first ? new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll, TutorialStep.battleWin }
+                    : new[] { TutorialStep.comboPickTotemH, TutorialStep.comboPickTotemV, TutorialStep.comboFinalPickTotemH, TutorialStep.battleWin }, done);
+                // the last totem charges the other two and shoots the enemy hero; the battle is won before sudden death (after round 10)
+                if (!first)
+                {
+                    Assert.Equal(new[] { "TotemPower charge Player3", "TotemPower shoot Enemy0" }, combos.Take(2));
+                    Assert.InRange(round, 3, 10);
+                }
+                // the win is saved as the battle's group, its reply is the reward; no battle request
                 var result = Assert.Single(results);
                 Assert.True(result.playerWon);
                 Assert.Equal(25, result.stolenGold);
-                Assert.Equal("?group=battle", Assert.Single(Requests("/api/character/tutorial")).Query);
-                Assert.Equal(2, PlayerProfile.Instance.tutorialStage);
+                Assert.Equal(first ? "?group=battle" : "?group=comboBattle", Assert.Single(Requests("/api/character/tutorial")).Query);
+                Assert.Equal(stage + 1, PlayerProfile.Instance.tutorialStage);
                 Assert.Equal(10, PlayerProfile.Instance.honor);
                 Assert.DoesNotContain(Server.Requests, r => r.Path.StartsWith("/api/battle"));
+                // the chest's clip ends (battleWin); back in the camp the next group opens the won chest, step by step on its targets
+                var dialog = UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog;
+                dialog.GetComponentInChildren<ChestAnimation>(true).OnAnimationEnd();
+                RunFor(0.1);
+                Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
+                foreach (var path in new[] { "decrypt", "decrypt-instantly" })
+                    Server.SetResponse("api/chests/" + path, "{}");
+                Server.SetResponse("api/chests/open", "{\"cards\":{\"101\":2}}");
+                dialog.transform.Find("toCampButton").GetComponent<Button>().onClick.Invoke();
+                Assert.True(RunUntil(() => ActiveScene == "Camp" && Tutor.activeTutorialGroup == (TutorialGroup)(stage + 2)));
+                StepIs(TutorialStep.openPortal);
+                UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null);
+                int copies = MasterCard.Instance.GetCardInfoById(101).count;
+                foreach (var step in first ? new[] { TutorialStep.decryptChest, TutorialStep.decryptChestInstantly, TutorialStep.openChest }
+                    : new[] { TutorialStep.decryptSecondChest, TutorialStep.decryptSecondChestInst, TutorialStep.secondChestOpen })
+                {
+                    StepIs(step);
+                    UIManagerCamp.Instance.magicMirror.chestsSlots[0].button.onClick.Invoke();
+                }
+                Assert.True(RunUntil(() => MasterCard.Instance.GetCardInfoById(101).count == copies + 2)); // the opened chest's cards
+                var chests = UIManagerCamp.Instance.shopChests;
+                chests.commonChestObj.GetComponent<ChestListener>().OnChestOpened(); // the chest's clip
+                StepIs(TutorialStep.watchCards);
+                // the group was saved as the chest opened; the player taps through the cards to the summary and ends the reveal
+                Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 2));
+                Assert.Equal(first ? "?group=chest" : "?group=secondChest", Requests("/api/character/tutorial")[1].Query);
+                Assert.Equal(stage + 2, PlayerProfile.Instance.tutorialStage);
+                for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
+                    Tap(chests.skipCardButton.gameObject);
+                Tap(chests.skipCardButton.gameObject);
+                chests.commonChestObj.GetComponent<ChestListener>().OnChestClosed(); // the closing clip; the portal menu comes back
+                Assert.False(chests.gameObject.activeSelf);
+                UIManagerCamp.Instance.magicMirror.Hide();
+                // the next group starts: the combo battle after the first chest, the shop after the second (its groups have their tests)
+                Assert.True(RunUntil(() => Tutor.activeTutorialGroup == (TutorialGroup)(stage + 3)));
             }
             finally
             {
                 GameController.OnBattleOverEvent -= onOver;
                 SharedGameController.OnEnablePlayerCardEvent -= onCards;
                 SharedGameController.OnSpawnUnit -= onSpawn;
+                SharedGameController.OnPlayComboEffect -= onCombo;
+                SharedGameController.OnNewRoundEvent -= onRound;
             }
         }
     }
