@@ -302,7 +302,7 @@ namespace Tests
                 Tap(ui.battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 EngineLoop.Step(10);
-                ui.OnBtnCancelReplay();
+                TestHost.Tap(UnityEngine.Object.FindObjectOfType<BattleLayout>(), "cancelReplayButton");
                 TestHost.RunFor(0.3);
                 Assert.Equal(seen + 1, battle.watch.results.Count);
             }

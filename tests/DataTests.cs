@@ -1,8 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using SimpleJson;
 using UnityEngine;
 using Xunit;
 
@@ -73,36 +69,6 @@ namespace Tests
             Assert.Equal("Summons a golem whose venom dagger hits with 90% precision.",
                 CardsDataStorage.Instance.GetById(104).GetInfoByLevel(0).GetDescription());
             Assert.Equal("Deals 20 damage to an enemy.", CardsDataStorage.Instance.GetById(102).GetInfoByLevel(0).GetDescription());
-        }
-    
-        /// <summary>Issue 29.5: the add-bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
-        [Fact]
-        public void BotFormTakesLevelTenBuildingsAndCards()
-        {
-            TestHost.Start();
-            var bots = UIManagerCamp.Instance.GetComponentInChildren<CheatsPanelAddBot>(true);
-            bots.Show();
-            bots.OnWeaponSelect(0, bots.equipmentBox[0].ListView.DataSource.Single());
-            bots.OnShieldSelect(0, bots.equipmentBox[1].ListView.DataSource.Single());
-            bots.OnArmorSelect(0, bots.equipmentBox[2].ListView.DataSource.Single());
-            bots.levelInput.text = "10";
-            bots.OnUpdateInputFields("10");
-            bots.goldMineLevelInput.text = "10";
-            bots.goldSiloLevelInput.text = "12"; // clamped to 10
-            bots.OnUpdateCampBuildingLevelField("12");
-            bots.cardLevelInputs[0].text = "10";
-            bots.OnUpdateCardLeveInputField("10");
-            var dir = Path.Combine(Path.GetTempPath(), "botdump-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "a", "Assets"));
-            var cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Path.Combine(dir, "a");
-            try { bots.DumpBotInfo(); }
-            finally { Environment.CurrentDirectory = cwd; }
-            var bot = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(Path.Combine(dir, "ExportedBotsConfigs", "Level_10", "BotConfig00.json")));
-            var camp = bot.Get<JsonObject>("base");
-            Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));
-            // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
-            Assert.All(bot.Get<JsonArray>("cards").Cast<JsonObject>(), c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
         }
     }
 }

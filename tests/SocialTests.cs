@@ -263,12 +263,7 @@ namespace Tests
             bots.levelInput.onEndEdit.Invoke("6");
             bots.howMuchBotsInput.text = "3";
             bots.howMuchBotsInput.onEndEdit.Invoke("3");
-            var dir = Path.Combine(Path.GetTempPath(), "botdump-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "a", "Assets"));
-            var cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Path.Combine(dir, "a");
-            try { Tap(bots, "DumpBotInfo"); }
-            finally { Environment.CurrentDirectory = cwd; }
+            var dir = Dump(bots);
             Assert.Equal("> bot config dump success", bots.cheatsPanel.status.text);
             var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_6")).OrderBy(f => f).ToArray();
             Assert.Equal(3, files.Length);
@@ -281,6 +276,39 @@ namespace Tests
                 Assert.Equal(average, bot.Get<int>("cardsCoefficient")); // fault 25: this deck's, not the previous one
                 Assert.Equal(6, bot.Get<int>("levelCounter"));
             }
+        }
+
+        /// <summary>Taps the bot form's dump button in a folder standing for the Unity project; the folder the dump went to.</summary>
+        static string Dump(CheatsPanelAddBot bots)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "botdump-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "a", "Assets"));
+            var cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.Combine(dir, "a");
+            try { Tap(bots, "DumpBotInfo"); }
+            finally { Environment.CurrentDirectory = cwd; }
+            return dir;
+        }
+
+        /// <summary>Issue 29.5: the bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
+        [Fact]
+        public void BotFormTakesLevelTenBuildingsAndCards()
+        {
+            Start();
+            var bots = Panel<CheatsPanelAddBot>();
+            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton");
+            foreach (var box in bots.equipmentBox)
+                box.ListView.Select(0);
+            foreach (var (input, value) in new[] { (bots.levelInput, "10"), (bots.goldMineLevelInput, "10"), (bots.goldSiloLevelInput, "12"), (bots.cardLevelInputs[0], "10") })
+            {
+                input.text = value; // the silo's 12 is clamped to 10
+                input.onEndEdit.Invoke(value);
+            }
+            var bot = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(Path.Combine(Dump(bots), "ExportedBotsConfigs", "Level_10", "BotConfig00.json")));
+            var camp = bot.Get<JsonObject>("base");
+            Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));
+            // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
+            Assert.All(bot.Get<JsonArray>("cards").Cast<JsonObject>(), c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
         }
     }
 }

@@ -267,6 +267,7 @@ namespace Tests
                 if (!first)
                 {
                     Assert.Equal(new[] { "TotemPower charge Player3", "TotemPower shoot Enemy0" }, combos.Take(2));
+                    Assert.Equal("Totem Power", ComboNameEffect.Instance.comboNameText.text);
                     Assert.InRange(round, 3, 10);
                 }
                 // the win is saved as the battle's group, its reply is the reward; no battle request

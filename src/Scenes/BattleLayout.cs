@@ -7,8 +7,8 @@ using UnityEngine.UI;
 /// The Battle scene's layout: GameController with what it reads that the engine's wiring cannot make up. Six
 /// spawn points per side (each with the point an attacker of that slot stands on), the hand's four
 /// cards under the target of the battle tutorial's steps, the live parent of unit views and texts,
-/// the discard zone at the bottom of the screen, the battle-over chests' animation event, and the controls'
-/// handlers: the end-turn button, each hand card's press and release, the battle-over dialog's buttons.
+/// the discard zone at the bottom of the screen, the combo name's effect, the battle-over chests' animation event, and the controls'
+/// handlers: the end-turn button, each hand card's press and release, the replay's cancel, the battle-over dialog's buttons.
 /// </summary>
 public class BattleLayout : MonoBehaviour
 {
@@ -55,8 +55,13 @@ public class BattleLayout : MonoBehaviour
         zone.sizeDelta = new Vector2(Screen.width, Screen.height / 5f);
         discardZone.AddComponent<Image>();
         NewButton("endTurnButton", transform).onClick.AddListener(gc.OnEndTurn);
+        // the combo name shown over the battle when a combo is played
+        new GameObject("comboNameEffect", typeof(RectTransform)).AddComponent<ComboNameEffect>().transform.SetParent(transform, false);
+        // the replay overlay's cancel button
+        var ui = FindObjectOfType<UIManager>();
+        NewButton("cancelReplayButton", transform).onClick.AddListener(ui.OnBtnCancelReplay);
         // the battle-over chests' clips end in ChestAnimation.OnAnimationEnd (the tutorial's battleWin, the stash alert)
-        var over = FindObjectOfType<UIManager>().battleOverDialog;
+        var over = ui.battleOverDialog;
         foreach (var animator in new[] { over.chestCommonAnimator, over.chestMagicAnimator, over.battleChestsAnimator })
             animator.gameObject.AddComponent<ChestAnimation>();
         NewButton("toCampButton", over.transform).onClick.AddListener(over.ToCamp);

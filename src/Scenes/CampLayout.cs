@@ -86,14 +86,16 @@ public partial class CampLayout : MonoBehaviour
         foreach (var input in new[] { addBot.levelInput, addBot.charIdInput, addBot.winsCountInput, addBot.honorInput, addBot.battlesCountInput })
             input.onEndEdit.AddListener(addBot.OnUpdateInputFields);
         Buttons(addBot.transform, addBot.DumpBotInfo, addBot.AddBot);
-        // the buildings, each with its AudioSource and a position per level (the level tables hold three)
+        // the buildings, each with its AudioSource and a position per level (the mine's and silo's tables hold ten, the workshop's three)
         var buildings = new GameObject("buildings");
         buildings.SetActive(false);
         buildings.transform.SetParent(transform, false);
         // the gold mine and the portal are tutorial targets (a tap on the building)
-        Building<GoldMine>(buildings, TutorialStep.upgradeGoldMine).flagPositions = new Vector3[3];
-        Building<GoldSilo>(buildings).sparcePositions = new Vector3[3]; // its flag shows from level 8
-        Building<MasterCardBuilding>(buildings).flagPositions = new Vector3[3];
+        Building<GoldMine>(buildings, TutorialStep.upgradeGoldMine).flagPositions = new Vector3[10];
+        var silo = Building<GoldSilo>(buildings);
+        silo.sparcePositions = new Vector3[10];
+        silo.flagPositions = new Vector3[3]; // its flag shows from level 8
+        Building<MasterCardBuilding>(buildings).flagPositions = new Vector3[4]; // its flag shows for levels 1 to 4
         var workshop = Building<WorkshopBuilding>(buildings);
         workshop.smokePositions = new Vector3[3];
         workshop.firePositions = new Vector3[3];
