@@ -100,7 +100,7 @@ namespace Tests
         static MagicMirrorMenu Menu()
         {
             var menu = UIManagerCamp.Instance.magicMirror;
-            menu.Show();
+            UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null);
             TestHost.RunFor(0.1);
             return menu;
         }
@@ -383,7 +383,7 @@ namespace Tests
             {
                 using (var watch = new Watch())
                 {
-                    UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>(true).Show();
+                    Menu().searchButton.onClick.Invoke();
                     Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null, 20));
                     var gc = Gc;
                     gc.animCardPlayer.Play("Idle");

@@ -87,7 +87,7 @@ namespace Tests
         static ChestSlotControl SlotControl(int slot)
         {
             if (!Camp.magicMirror.gameObject.activeSelf)
-                Camp.magicMirror.Show();
+                Tap<PortalBuilding>();
             return Camp.magicMirror.chestsSlots[slot];
         }
 
@@ -190,7 +190,7 @@ namespace Tests
 
         static CardsPanel DeckPanel()
         {
-            Camp.masterCardPanel.Show();
+            ItemsTests.TapHud("cardsButton");
             return Camp.masterCardPanel;
         }
 
@@ -237,7 +237,7 @@ namespace Tests
             {
                 var panel = DeckPanel();
                 panel.Hide();
-                panel.Show();
+                ItemsTests.TapHud("cardsButton");
                 var border = panel.deckControls.First(c => CardOf(c).GetId() == 102).border.GetComponent<UnityEngine.UI.Button>();
                 Assert.Equal(2, border.onClick.GetListenerCount()); // its own handler and the tutorial's
                 panel.Hide();
