@@ -35,6 +35,9 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
+        public class OnChangeEvent : UnityEngine.Events.UnityEvent<string> { }
+        /// <summary>The text after a user's edit (raised by whoever edits: the user, or a test).</summary>
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
         public TMP_Text textComponent;
         /// <summary>0 means no limit; a longer text is cut to the limit.</summary>
         public int characterLimit;

@@ -25,6 +25,9 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
+        public class OnChangeEvent : UnityEvent<string> { }
+        /// <summary>The text after a user's edit (raised by whoever edits: the user, or a test).</summary>
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
         public string text = "";
     }
 
