@@ -113,6 +113,7 @@ public class ClansPanel : BasePanel
         // The chat request is aborted so that no chat response arrives while the panel is hidden;
         // the help timer is stopped as well and is restarted by CheckAlm on the next show.
         NetworkManager.Instance.AbortChatRequest();
+        _requestCardsList.gameObject.SetActive(false);
 
         if (_requestTimerTask != null)
         {
@@ -154,7 +155,7 @@ public class ClansPanel : BasePanel
         {
             _tabsPanels[i].SetActive(false);
         }
-        // This assumes _tabsPanels has at least three entries, since index 2 is used for the chat.
+        // This assumes _tabsPanels has at least three entries, since index 2 is used for members.
         _tabsPanels[_lastOpenedTab].SetActive(true);
 
         _tabsControl.UpdateTabs(_lastOpenedTab);
@@ -568,12 +569,12 @@ public class ClansPanel : BasePanel
     }
 
     /// <summary>
-    /// The request button: lists the player's cards by name; the one picked in the list is asked
-    /// for (OnRequestCardSelected).
+    /// The request button: lists by name the player's cards the alms config lets the player ask
+    /// for at this level; the one picked in the list is asked for (OnRequestCardSelected).
     /// </summary>
     public void RequestCards()
     {
-        _requestCards = new List<Card>(MasterCard.Instance.collection);
+        _requestCards = MasterCard.Instance.collection.FindAll(card => GameData.Instance.clanAlmsCardsConfigsData.GetCardCount(PlayerProfile.Instance.Level, card.data.quality, false) > 0);
         _requestCardsList.DataSource = _requestCards.ConvertAll(card => ScriptLocalization.Get(card.data.name)).ToObservableList();
         _requestCardsList.gameObject.SetActive(true);
     }

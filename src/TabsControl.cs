@@ -15,6 +15,14 @@ public class TabsControl : MonoBehaviour
     private int selectedTab = -1;
 
     /// <summary>
+    /// A hidden tab row forgets its selection, so the owner's SelectTab on the next show runs.
+    /// </summary>
+    private void OnDisable()
+    {
+        selectedTab = -1;
+    }
+
+    /// <summary>
     /// Redraws the tabs; with clearSelection no tab is selected, so the next SelectTab always runs.
     /// </summary>
     public void Reset(bool clearSelection)
