@@ -67,6 +67,9 @@ public class BattleJournal {
             JsonObject data = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
             // The server value is capped at 20, so 35 unseen battles are stored as 20.
             unseenBattlesCount = Mathf.Min(data.Get<int>("unseen"), 20);
+            if (OnUnseenBattlesCountChanged != null) {
+                OnUnseenBattlesCountChanged();
+            }
 
             if (callbackResult != null) {
                 callbackResult(true);

@@ -21,12 +21,14 @@ public class SceneLoader : MonoBehaviour
 
 	/// <summary>
 	/// Back from a battle, the chest listing is asked for again: a chest the battle won is in the
-	/// server's listing only.
+	/// server's listing only. The camp asks for the journal's unseen battles each time it opens.
 	/// </summary>
 	public static void LoadScene(SceneType scene)
 	{
 		if (scene == SceneType.Camp && SceneManager.GetActiveScene().name == SceneType.Battle.ToString())
 			MasterCard.Instance.GetChestsInfo();
+		if (scene == SceneType.Camp)
+			BattleJournal.Instance.GetUnseenBattlesCount(null);
 		SceneManager.LoadScene(scene.ToString());
 	}
 

@@ -65,6 +65,8 @@ public class UIManagerCamp : UIManagerBase
     public GameObject _clanPanel;
     public Image _clanImage;
     public TMP_Text _clanName;
+    /// <summary>The battle journal button's count of unseen battles.</summary>
+    public TMP_Text unseenBattlesLabel;
 
     [Header("Debug")]
     public TMP_Text debugStats;
@@ -110,6 +112,7 @@ public class UIManagerCamp : UIManagerBase
 
         runesButton.SetActive(false);
         UpdateRunes();
+        UpdateUnseenBattles();
     }
 
     protected override void OnManagerEnabled()
@@ -139,6 +142,8 @@ public class UIManagerCamp : UIManagerBase
         OnShowWaitPanel += OnShowWait;
 
         TutorialManager.OnTutorialOff += OnTutorialOff;
+
+        BattleJournal.OnUnseenBattlesCountChanged += UpdateUnseenBattles;
     }
 
     protected override void OnManagerDisabled()
@@ -168,6 +173,8 @@ public class UIManagerCamp : UIManagerBase
         OnShowWaitPanel -= OnShowWait;
 
         TutorialManager.OnTutorialOff -= OnTutorialOff;
+
+        BattleJournal.OnUnseenBattlesCountChanged -= UpdateUnseenBattles;
     }
 
     protected override void BlockGame(string data, int statusCode, int errorCode)
@@ -221,6 +228,11 @@ public class UIManagerCamp : UIManagerBase
         // ClanIcon is shifted down by one before the lookup.
         _clanImage.overrideSprite = SpritesConfig.Instance.GetBlazonIcon(Clans.Instance.ClanIcon - 1);
         _clanName.text = Clans.Instance.ClanName;
+    }
+
+    private void UpdateUnseenBattles()
+    {
+        unseenBattlesLabel.text = BattleJournal.Instance.unseenBattlesCount.ToString();
     }
 
     #endregion

@@ -41,6 +41,7 @@ namespace Tests
                 + "{\"dbId\":12,\"itemId\":2,\"slotNum\":-1,\"decayLastSnapshotTs\":1,\"decayLastSnapshotValue\":-1}]}",
             ["api/runes/slots"] = "{\"openedSlots\":1}",
             ["api/profile/friends"] = "[{\"socialId\":\"101\",\"profileId\":11,\"name\":\"Mira Stone\",\"level\":3,\"honor\":120}]",
+            ["api/journal/unseen"] = "{\"unseen\":0}",
             ["api/live-updates"] = "{}",
             ["api/log/event"] = "{}",
         };
