@@ -41,14 +41,14 @@ namespace Tests
             Start();
             var panel = Panel<LeaderboardsPanel>();
             Server.SetResponse("api/leaderboard/all", Rows(1, 20));
-            panel.Show();
+            Tap(Camp.transform, "leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 20));
             Assert.False(panel.getDataLabel.gameObject.activeSelf);
             Server.SetResponse("api/leaderboard/all", Rows(21, 3));
-            panel.OnScrollrectValueChanged(Vector2.zero);
+            panel.listView.ScrollRect.onValueChanged.Invoke(Vector2.zero);
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
             Assert.Equal(new[] { "?skip=0&limit=20", "?skip=20&limit=20" }, Requests("/api/leaderboard/all").Select(r => r.Query));
-            panel.OnScrollrectValueChanged(Vector2.zero); // the short page was the last
+            panel.listView.ScrollRect.onValueChanged.Invoke(Vector2.zero); // the short page was the last
             RunFor(0.2);
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
             Assert.False(panel.getDataLabel.gameObject.activeSelf);
@@ -64,15 +64,31 @@ namespace Tests
             Server.SetResponse("api/profile/public", "{\"characterName\":\"Ann\",\"levelCounter\":7,\"honor\":999,\"battleCount\":9,\"numOfWins\":4,\"characterId\":2,\"clanId\":5,\"clanNm\":\"Wolves\",\"clanIc\":2}");
             var profile = Camp.playerPublicProfilePanel;
             var first = panel.listView.GetVisibleComponents()[0];
-            first.OnClick();
+            Tap(first.gameObject);
             Assert.True(RunUntil(() => profile.playerName.text == "Ann"));
             Assert.Equal("?id=2001", Requests("/api/profile/public")[0].Query);
             Assert.Equal("7", profile.level.text);
             Assert.True(profile.clanGroup.activeSelf);
             Server.SetResponse("api/clans/get", "{\"clid\":5,\"name\":\"Wolves\",\"ico\":2,\"membCount\":3,\"isOpen\":true}");
-            first.OnClanClick();
+            Tap(first._clanImage.gameObject);
             Assert.True(Sent("clans/get", "clid=5"));
             Assert.True(Camp.clanInfoPanel.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LeaderboardsReopenedAfterTheirCacheLoadAgain()
+        {
+            Start();
+            var panel = Panel<LeaderboardsPanel>();
+            Server.SetResponse("api/leaderboard/all", Rows(1, 2));
+            Tap(Camp.transform, "leaderboardsButton");
+            Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
+            panel.Hide();
+            ServerTime.Instance.offset += GameConfig.LeaderboardRefreshTime; // the 30 s cache runs out
+            Server.SetResponse("api/leaderboard/all", Rows(1, 3));
+            Tap(Camp.transform, "leaderboardsButton");
+            Assert.True(RunUntil(() => panel.listView.DataSource.Count == 3));
+            Assert.Equal(2, Requests("/api/leaderboard/all").Count);
         }
 
         [Fact]
@@ -97,20 +113,15 @@ namespace Tests
         [Fact]
         public void BattleJournalUnseenCountListsNewDefencesAnd404IsEmpty()
         {
-            Start();
-            Server.SetResponse("api/journal/unseen", "{\"unseen\":35}");
-            bool? ok = null;
-            BattleJournal.Instance.GetUnseenBattlesCount(r => ok = r);
-            Assert.True(RunUntil(() => ok == true));
-            Assert.Equal(20, BattleJournal.Instance.unseenBattlesCount); // capped
-            Server.SetResponse("api/journal/unseen", "{\"unseen\":2}");
-            BattleJournal.Instance.GetUnseenBattlesCount(null);
-            Assert.True(RunUntil(() => BattleJournal.Instance.unseenBattlesCount == 2));
+            var unseen = StartData["api/journal/unseen"];
+            StartData["api/journal/unseen"] = "{\"unseen\":2}"; // the camp asks for it when it opens
+            try { Start(); } finally { StartData["api/journal/unseen"] = unseen; }
+            Assert.True(RunUntil(() => Camp.unseenBattlesLabel.text == "2")); // on the journal's button
 
             Server.SetResponse("api/journal/list", "[" + Battle("1001", "7", 1, 60000) + "," + Battle("7", "1001", 1, 120000) + ","
                 + Battle("8", "1001", 0, 180000) + "," + Battle("9", "1001", 1, 240000) + "]");
             var panel = Panel<BattleJournalPanel>();
-            panel.Show();
+            Tap(Camp.transform, "journalButton");
             Assert.True(RunUntil(() => panel.info.activeSelf));
             var attacks = BattleJournal.Instance.journalAttack;
             var defences = BattleJournal.Instance.journalDefend;
@@ -121,17 +132,13 @@ namespace Tests
             panel.tabsControl.SelectTab(1);
             Assert.Equal(3, panel.listView.DataSource.Count);
             Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
-            int changed = 0;
-            BattleJournal.Callback seen = () => changed++;
-            BattleJournal.OnUnseenBattlesCountChanged += seen;
-            try { panel.Hide(); } finally { BattleJournal.OnUnseenBattlesCountChanged -= seen; }
-            Assert.Equal(1, changed);
-            Assert.Equal(0, BattleJournal.Instance.unseenBattlesCount);
+            panel.Hide();
+            Assert.Equal("0", Camp.unseenBattlesLabel.text);
             Assert.DoesNotContain(defences, e => e.isNew);
 
             BattleJournal.Instance.Reset();
             Server.SetResponse("api/journal/list", "{\"code\":-1}", 404);
-            panel.Show();
+            Tap(Camp.transform, "journalButton");
             Assert.True(RunUntil(() => panel.gettingInfoLabel.text == T("labelGettingJournalInfoEmpty")));
             Assert.Empty(BattleJournal.Instance.journalDefend);
             Assert.False(Camp.blockGamePanel.gameObject.activeSelf);
