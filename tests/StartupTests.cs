@@ -222,6 +222,7 @@ namespace Tests
         {
             // fault 13: a chat long poll that hit its 20 s timeout went to Reconnect (ping, timeScale 0)
             var server = Start();
+            RunUntil(() => HTTPManager.Pending.Count == 0); // the camp's own requests are answered (the poll would wait behind them)
             server.SetResponse("api/chat/poll", "[]", 200, "X-Stub-Delay: 30000");
             var reconnects = 0;
             int? status = null;
