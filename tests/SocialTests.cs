@@ -54,10 +54,10 @@ namespace Tests
             Assert.False(panel.getDataLabel.gameObject.activeSelf);
 
             Server.SetResponse("api/leaderboard/friends", "[" + Row(1, "2101") + "," + Row(2, "2102") + "]");
-            panel.tabsControl.SelectTab(1);
+            Tap(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
             Assert.Equal("?skip=0&limit=20&ids=101%2C102", Requests("/api/leaderboard/friends")[0].Query);
-            panel.tabsControl.SelectTab(0); // fresh: from the cache
+            Tap(panel.tabsControl.tabsNotActive[0].gameObject); // fresh: from the cache
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
 
@@ -129,7 +129,7 @@ namespace Tests
             Assert.Equal(new[] { true, true, false }, defences.Select(e => e.isNew));
             Assert.Equal(new[] { -50, 20, -50 }, defences.Select(e => e.honorChange)); // a defence lost gives up at most the honor held
             Assert.Equal(1, panel.listView.DataSource.Count); // the attack tab
-            panel.tabsControl.SelectTab(1);
+            Tap(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.Equal(3, panel.listView.DataSource.Count);
             Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
             panel.Hide();
