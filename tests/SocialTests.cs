@@ -41,7 +41,7 @@ namespace Tests
             Start();
             var panel = Panel<LeaderboardsPanel>();
             Server.SetResponse("api/leaderboard/all", Rows(1, 20));
-            Tap(Camp.transform, "leaderboardsButton");
+            Tap(Camp, "leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 20));
             Assert.False(panel.getDataLabel.gameObject.activeSelf);
             Server.SetResponse("api/leaderboard/all", Rows(21, 3));
@@ -54,23 +54,23 @@ namespace Tests
             Assert.False(panel.getDataLabel.gameObject.activeSelf);
 
             Server.SetResponse("api/leaderboard/friends", "[" + Row(1, "2101") + "," + Row(2, "2102") + "]");
-            Tap(panel.tabsControl.tabsNotActive[1].gameObject);
+            Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
             Assert.Equal("?skip=0&limit=20&ids=101%2C102", Requests("/api/leaderboard/friends")[0].Query);
-            Tap(panel.tabsControl.tabsNotActive[0].gameObject); // fresh: from the cache
+            Click(panel.tabsControl.tabsNotActive[0].gameObject); // fresh: from the cache
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
 
             Server.SetResponse("api/profile/public", "{\"characterName\":\"Ann\",\"levelCounter\":7,\"honor\":999,\"battleCount\":9,\"numOfWins\":4,\"characterId\":2,\"clanId\":5,\"clanNm\":\"Wolves\",\"clanIc\":2}");
             var profile = Camp.playerPublicProfilePanel;
             var first = panel.listView.GetVisibleComponents()[0];
-            Tap(first.gameObject);
+            Click(first.gameObject);
             Assert.True(RunUntil(() => profile.playerName.text == "Ann"));
             Assert.Equal("?id=2001", Requests("/api/profile/public")[0].Query);
             Assert.Equal("7", profile.level.text);
             Assert.True(profile.clanGroup.activeSelf);
             Server.SetResponse("api/clans/get", "{\"clid\":5,\"name\":\"Wolves\",\"ico\":2,\"membCount\":3,\"isOpen\":true}");
-            Tap(first._clanImage.gameObject);
+            Click(first._clanImage.gameObject);
             Assert.True(Sent("clans/get", "clid=5"));
             Assert.True(Camp.clanInfoPanel.gameObject.activeSelf);
         }
@@ -81,12 +81,12 @@ namespace Tests
             Start();
             var panel = Panel<LeaderboardsPanel>();
             Server.SetResponse("api/leaderboard/all", Rows(1, 2));
-            Tap(Camp.transform, "leaderboardsButton");
+            Tap(Camp, "leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
             panel.Hide();
             ServerTime.Instance.offset += GameConfig.LeaderboardRefreshTime; // the 30 s cache runs out
             Server.SetResponse("api/leaderboard/all", Rows(1, 3));
-            Tap(Camp.transform, "leaderboardsButton");
+            Tap(Camp, "leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 3));
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
         }
@@ -121,7 +121,7 @@ namespace Tests
             Server.SetResponse("api/journal/list", "[" + Battle("1001", "7", 1, 60000) + "," + Battle("7", "1001", 1, 120000) + ","
                 + Battle("8", "1001", 0, 180000) + "," + Battle("9", "1001", 1, 240000) + "]");
             var panel = Panel<BattleJournalPanel>();
-            Tap(Camp.transform, "journalButton");
+            Tap(Camp, "journalButton");
             Assert.True(RunUntil(() => panel.info.activeSelf));
             var attacks = BattleJournal.Instance.journalAttack;
             var defences = BattleJournal.Instance.journalDefend;
@@ -129,7 +129,7 @@ namespace Tests
             Assert.Equal(new[] { true, true, false }, defences.Select(e => e.isNew));
             Assert.Equal(new[] { -50, 20, -50 }, defences.Select(e => e.honorChange)); // a defence lost gives up at most the honor held
             Assert.Equal(1, panel.listView.DataSource.Count); // the attack tab
-            Tap(panel.tabsControl.tabsNotActive[1].gameObject);
+            Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.Equal(3, panel.listView.DataSource.Count);
             Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
             panel.Hide();
@@ -138,7 +138,7 @@ namespace Tests
 
             BattleJournal.Instance.Reset();
             Server.SetResponse("api/journal/list", "{\"code\":-1}", 404);
-            Tap(Camp.transform, "journalButton");
+            Tap(Camp, "journalButton");
             Assert.True(RunUntil(() => panel.gettingInfoLabel.text == T("labelGettingJournalInfoEmpty")));
             Assert.Empty(BattleJournal.Instance.journalDefend);
             Assert.False(Camp.blockGamePanel.gameObject.activeSelf);

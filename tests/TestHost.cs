@@ -92,5 +92,8 @@ namespace Tests
         public static void RunFor(double seconds) => RunUntil(() => false, seconds);
 
         public static List<StubServer.Request> Requests(string path) => Server.Requests.FindAll(r => r.Path == path);
+
+        /// <summary>Taps the button at the path under the object (a layout names a panel's own buttons after their handlers).</summary>
+        public static void Tap(Component parent, string path) => parent.transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 }

@@ -5,6 +5,7 @@ using TMPro;
 using UI.Clans;
 using UIWidgets;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -71,23 +72,23 @@ public partial class CampLayout
         Bind(Get<Button>(clans, "_findButton"), clans.SearchClan);
         Bind(Get<GameObject>(clans, "_craeteButton").AddComponent<Button>(), () => clans.CreateClan(ui.createClanPanel));
         // the president modifies and dissolves the clan, the others leave it
-        Bind(Child(Get<GameObject>(clans, "_presidentPanel").transform, "modifyButton").AddComponent<Button>(), clans.ModifyClan);
-        Bind(Child(Get<GameObject>(clans, "_presidentPanel").transform, "dissolveButton").AddComponent<Button>(), clans.DissolveClan);
-        Bind(Child(Get<GameObject>(clans, "_soldierPanel").transform, "leaveButton").AddComponent<Button>(), clans.LeaveClan);
+        Buttons(Get<GameObject>(clans, "_presidentPanel").transform, clans.ModifyClan, clans.DissolveClan);
+        Buttons(Get<GameObject>(clans, "_soldierPanel").transform, clans.LeaveClan);
         // a member row's buttons for the president: accept or decline a prospect; kick, promote or demote a member
+        // (each named after its handler)
+        void ByName(GameObject group, params UnityAction[] handlers)
+        {
+            foreach (var handler in handlers)
+                Tap(group.transform.Find(handler.Method.Name).gameObject).onClick.AddListener(handler);
+        }
         var memberRow = Row(Get<MembersListView>(clans, "_membersListView"), row =>
         {
-            var buttons = row.prospectButtons.GetComponentsInChildren<Button>(true);
-            buttons[0].onClick.AddListener(row.OnAccept);
-            buttons[1].onClick.AddListener(row.OnDecline);
-            buttons = row.memberButtons.GetComponentsInChildren<Button>(true);
-            buttons[0].onClick.AddListener(row.OnKick);
-            buttons[1].onClick.AddListener(row.OnPromote);
-            buttons[2].onClick.AddListener(row.OnDemote);
+            ByName(row.prospectButtons, row.OnAccept, row.OnDecline);
+            ByName(row.memberButtons, row.OnKick, row.OnPromote, row.OnDemote);
         });
-        foreach (var name in new[] { "accept", "decline" })
+        foreach (var name in new[] { "OnAccept", "OnDecline" })
             Child(memberRow.prospectButtons.transform, name).AddComponent<Button>();
-        foreach (var name in new[] { "kick", "promote", "demote" })
+        foreach (var name in new[] { "OnKick", "OnPromote", "OnDemote" })
             Child(memberRow.memberButtons.transform, name).AddComponent<Button>();
         // a chat row: one view per ChatMessageType, each holding its texts; the alm and regular views for
         // others' entries and for the player's own; an alm's give button
@@ -137,7 +138,7 @@ public partial class CampLayout
         // the president's form: the type (a tap switches it), save
         var modify = ui.modifyClanPanel;
         Bind(modify.clanType.gameObject.AddComponent<Button>(), modify.ChangeClanType);
-        Bind(Child(modify.transform, "saveButton").AddComponent<Button>(), modify.Save);
+        Buttons(modify.transform, modify.Save);
 
         // the leaderboards (all, friends): a row opens the player's profile, its blazon the clan; a row's
         // name label without and with a clan; the bottom of the list loads the next page

@@ -88,6 +88,13 @@ public partial class CampLayout : MonoBehaviour
         button.onClick.AddListener(onClick);
     }
 
+    /// <summary>A button for each handler, under the parent and named after its handler.</summary>
+    static void Buttons(Transform parent, params UnityAction[] handlers)
+    {
+        foreach (var handler in handlers)
+            Bind(Child(parent, handler.Method.Name).AddComponent<Button>(), handler);
+    }
+
     /// <summary>A tab row's tabs: each tab's selected and not-selected copy.</summary>
     static void Tabs(TabsControl tabs, int count)
     {

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMPro): text value holders; the rendered size is estimated from the text and font size.
+// Stand-in for TextMesh Pro (TMPro): text value holders; the rendered size is estimated from the text and font size; an input field sends a text change to onValueChanged (onEndEdit is the user's, raised by a host).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,18 +35,24 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public class OnChangeEvent : UnityEngine.Events.UnityEvent<string> { }
-        /// <summary>The text after a user's edit (raised by whoever edits: the user, or a test).</summary>
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
         public TMP_Text textComponent;
         /// <summary>0 means no limit; a longer text is cut to the limit.</summary>
         public int characterLimit;
         string _text = "";
+        public class OnChangeEvent : UnityEngine.Events.UnityEvent<string> { }
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public OnChangeEvent onEndEdit = new OnChangeEvent();
 
+        /// <summary>A change is sent to onValueChanged.</summary>
         public string text
         {
             get => _text;
-            set { _text = value ?? ""; if (characterLimit > 0 && _text.Length > characterLimit) _text = _text.Substring(0, characterLimit); }
+            set
+            {
+                var old = _text;
+                _text = value ?? ""; if (characterLimit > 0 && _text.Length > characterLimit) _text = _text.Substring(0, characterLimit);
+                if (_text != old) onValueChanged.Invoke(_text);
+            }
         }
 
         /// <summary>Shows the current text in the label now.</summary>

@@ -26,9 +26,15 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         public class OnChangeEvent : UnityEvent<string> { }
-        /// <summary>The text after a user's edit (raised by whoever edits: the user, or a test).</summary>
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public string text = "";
+        string _text = "";
+
+        /// <summary>A change is sent to onValueChanged.</summary>
+        public string text
+        {
+            get => _text;
+            set { var old = _text; _text = value ?? ""; if (_text != old) onValueChanged.Invoke(_text); }
+        }
     }
 
     public class Slider : Selectable
