@@ -25,7 +25,16 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public string text = "";
+        public class OnChangeEvent : UnityEvent<string> { }
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        string _text = "";
+
+        /// <summary>A change is sent to onValueChanged.</summary>
+        public string text
+        {
+            get => _text;
+            set { var old = _text; _text = value ?? ""; if (_text != old) onValueChanged.Invoke(_text); }
+        }
     }
 
     public class Slider : Selectable
