@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SimpleJson;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The camp's row of friends who play: when first shown (UIManagerCamp hides the row at start) it asks
@@ -43,7 +44,9 @@ public class FriendsList : MonoBehaviour
         {
             var go = new GameObject("FriendListItem");
             go.transform.SetParent(content, false);
-            items.Add(go.AddComponent<FriendListItem>());
+            var item = go.AddComponent<FriendListItem>();
+            go.AddComponent<Button>().onClick.AddListener(item.OnClick);
+            items.Add(item);
         }
         for (int i = 0; i < items.Count; i++)
         {

@@ -194,6 +194,15 @@ namespace Tests
             return Camp.masterCardPanel;
         }
 
+        static void Press(GameObject control) => control.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+        /// <summary>Selects a deck tile and taps its info button.</summary>
+        static void ShowInfo(CardControl tile)
+        {
+            Press(tile.border.gameObject);
+            Press(tile.buttons[0]);
+        }
+
         static Card CardOf(CardControl c) =>
             (Card)typeof(CardControl).GetField("slotCard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
 
@@ -209,17 +218,17 @@ namespace Tests
 
             // swap: select collection card 107, "into deck", then replace deck card 101
             var tile = Tile(107);
-            tile.OnControlClick();
+            Press(tile.border.gameObject);
             Assert.Equal(CardControlViewState.Collection, tile.viewState);
-            tile.OnButtonClick(0);
+            Press(tile.buttons[0]);
             Assert.Equal(CardControlViewState.Exchange, panel.deckControls[0].viewState);
-            panel.deckControls[0].OnButtonClick(0);
+            Press(panel.deckControls[0].buttons[0]);
             Assert.Equal(107, Master.GetActiveDeck()[0].GetId());
             Assert.Equal(107, CardOf(panel.deckControls[0]).GetId());
             Assert.True(Sent("/api/cards/swap", "?deckCard=101&collectionCard=107"));
 
             // switch to deck 1; the switch is sent when the panel closes
-            panel.SelectDeck(1);
+            Press(panel.deckButtons[1].gameObject);
             Assert.Equal(1, Master.activeDeckIndex);
             Assert.Equal(102, CardOf(panel.deckControls[0]).GetId());
             Assert.Empty(Requests("/api/cards/switch-deck"));
@@ -253,7 +262,8 @@ namespace Tests
             var card = Master.GetCardInfoById(101);
             double gold = Gold;
             int exp = PlayerProfile.Instance.Experience;
-            Camp.cardInfoPanel.Show(card);
+            ShowInfo(DeckPanel().deckControls[0]);
+            Assert.Same(card, CardOf(Camp.cardInfoPanel.cardPreview));
 
             Camp.cardInfoPanel.btnUpgrade.button.onClick.Invoke();
 
@@ -271,12 +281,12 @@ namespace Tests
             Boot();
             var panel = DeckPanel();
             var tile = panel.deckControls[0];
-            Camp.cardInfoPanel.Show(CardOf(tile));
+            ShowInfo(tile);
             Camp.cardInfoPanel.btnUpgrade.button.onClick.Invoke();
             Assert.Equal(1, CardOf(tile).level);
 
             Assert.True(tile.isDeckControl);
-            tile.OnControlClick();
+            Press(tile.border.gameObject);
             Assert.Equal(CardControlViewState.Deck, tile.viewState);
         }
 
@@ -294,7 +304,7 @@ namespace Tests
                 Assert.True(RunUntil(() => reloaded));
             }
             finally { MasterCard.OnCardsAssortmentReloaded -= onReload; }
-            Camp.shopPanel.ShowCategory(3);
+            ShopTests.OpenCategory(3);
             var tile = Camp.shopPanel.cardsForSale.Single(c => CardOf(c).GetId() == 103);
             var card = CardOf(tile);
             Assert.Equal(CardControlViewState.OnSale, tile.viewState);
@@ -302,8 +312,8 @@ namespace Tests
             int copies = card.count;
 
             // a common card bought once in this sale costs 1 * 1 * 2, the next one 1 * 2 * 3
-            tile.OnButtonClick(0);
-            tile.OnButtonClick(0);
+            tile.btnBuy.button.onClick.Invoke();
+            tile.btnBuy.button.onClick.Invoke();
 
             GoldIs(gold - 2 - 6);
             Assert.Equal(copies + 2, card.count);

@@ -191,21 +191,21 @@ namespace Tests
             Assert.Equal(0, info.runeSlot);
             Assert.Same(ById(11), info.shownRune);
 
-            info.OnButtonAction(); // unequip
+            info.actionButton.button.onClick.Invoke(); // unequip
             Assert.Null(Items.GetRuneInSlot(0));
             Assert.True(RunUntil(() => Sent("/api/runes/unequip") == 1));
 
             character.runeSlots[1].OnPointerDown(null); // locked: price of the second slot
             Assert.Null(info.shownRune);
             double sapphires = Money.sapphiresAmount;
-            info.OnButtonAction();
+            info.actionButton.button.onClick.Invoke();
             Assert.True(Items.IsRuneSlotOpened(1));
             Assert.Equal(sapphires - GameData.Instance.slotsUnlockPrices.runeSecondSlot, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Sent("/api/runes/buy-slot") == 1));
 
             // now opened and empty: the charged rune 11 is offered (the discharged 12 is not)
             Assert.Same(ById(11), info.shownRune);
-            info.OnButtonAction();
+            info.actionButton.button.onClick.Invoke();
             Assert.Same(ById(11), Items.GetRuneInSlot(1));
             Assert.True(RunUntil(() => Sent("/api/runes/equip") == 1));
             Assert.Equal("?id=11&slot=1", Requests("/api/runes/equip")[0].Query);

@@ -21,11 +21,20 @@ namespace Tests
         static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
         static UIManagerCamp Camp => UIManagerCamp.Instance;
 
+        /// <summary>Opens the shop with the HUD's shop button and taps the category's tab (tabs are in the categories' order).</summary>
+        internal static ShopPanel OpenCategory(int category)
+        {
+            ItemsTests.TapHud("shopButton");
+            var shop = Camp.shopPanel;
+            int index = ShopCategoriesStorage.Instance.GetData().OrderBy(c => c.order).ToList().FindIndex(c => c.GetId() == category);
+            shop.tabsControl.tabsNotActive[index].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            return shop;
+        }
+
         /// <summary>Opens the shop on a category and taps the row holding the lot.</summary>
         static ShopSlotControl TapLot(int category, Func<ShopSlotControl, bool> isLot)
         {
-            var shop = Camp.shopPanel;
-            shop.ShowCategory(category);
+            var shop = OpenCategory(category);
             var row = shop.shopListView.GetVisibleComponents().First(isLot);
             row.slotImage.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             return row;
@@ -231,7 +240,7 @@ namespace Tests
             var post = GameData.Instance.SocialSharing.GetPostData("new_card109");
             Assert.Equal(I2.Loc.ScriptLocalization.Get(post.message), Camp.sharingPanel.messageLabel.text);
             Assert.True(Camp.sharingPanel.photoObject.activeSelf);
-            Camp.sharingPanel.OnButtonShare();
+            Tap(Camp.sharingPanel, "OnButtonShare");
             Assert.False(Camp.sharingPanel.gameObject.activeSelf);
             lock (AndroidJavaObject.calls) Assert.Contains(AndroidJavaObject.calls, c => c.Contains("Share") && c.Contains(post.photo));
         }

@@ -96,12 +96,12 @@ namespace Tests
         {
             Start();
             Server.SetResponse("api/profile/friends", "[{\"socialId\":\"101\",\"profileId\":\"2101\",\"name\":\"Mira\",\"level\":4,\"honor\":50}]");
-            Camp.friendList.transform.parent.gameObject.SetActive(true);
+            ItemsTests.TapHud("friendsButton");
             Assert.True(RunUntil(() => Camp.friendList.items.Count == 1));
             Assert.Equal("?ids=101%2C102", Requests("/api/profile/friends")[0].Query);
             Assert.Equal("Mira", Camp.friendList.items[0].playerName.text);
             Server.SetResponse("api/profile/public", "{\"characterName\":\"Mira\",\"levelCounter\":4,\"clanId\":-1}");
-            Camp.friendList.items[0].OnClick();
+            Camp.friendList.items[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Sent("profile/public", "id=2101"));
         }
 

@@ -44,6 +44,7 @@ namespace Tests
             ["api/runes/slots"] = "{\"openedSlots\":1}",
             ["api/profile/friends"] = "[{\"socialId\":\"101\",\"profileId\":11,\"name\":\"Mira Stone\",\"level\":3,\"honor\":120}]",
             ["api/journal/unseen"] = "{\"unseen\":0}",
+            ["api/cards/assortment"] = "{\"assortmentIds\":[103,104,105],\"yourNs\":[0,0,0],\"_auctionEndTs\":" + (ServerNow + 86400000) + "}",
             ["api/live-updates"] = "{}",
             ["api/log/event"] = "{}",
         };

@@ -25,6 +25,7 @@ public partial class CampLayout : MonoBehaviour
         var friendsPanel = new GameObject("friendsPanel");
         friendsPanel.transform.SetParent(root.transform, false);
         ui.friendList.transform.SetParent(friendsPanel.transform, false);
+        Bind(Child(ui.transform, "friendsButton").AddComponent<Button>(), () => friendsPanel.SetActive(true)); // the HUD's friends button shows it
         // the runes icon's two sprites: active, expired
         ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
         // the price labels' colours: enough currency, not enough
@@ -37,6 +38,7 @@ public partial class CampLayout : MonoBehaviour
             Bind(alert.buttonCancel.AddComponent<Button>(), alert.OnButtonCancel);
         }
         Buttons(ui.rateGamePanel.transform, ui.rateGamePanel.OnButtonRate, ui.rateGamePanel.OnButtonLater, ui.rateGamePanel.OnButtonNever);
+        Buttons(ui.sharingPanel.transform, ui.sharingPanel.OnButtonShare);
         Bind(ui.levelUpPanel.buttonClose, ui.levelUpPanel.CloseDialog);
         Bind(Child(ui.transform, "videoButton").AddComponent<Button>(), ui.videoPanel.Show);
         Bind(ui.videoPanel.GetComponentInChildren<Button>(true), ui.videoPanel.ShowRewardedVideo);
