@@ -124,8 +124,8 @@ namespace Tests
             switch (type)
             {
                 case BuildingUIType.GoldMine:
-                    panel = UnityEngine.Object.FindObjectOfType<GoldMine>().dialog;
-                    panel.Show(Money.goldMine); // a tap collects the mine's gold instead
+                    Tap<GoldMine>(); // a tap collects the mine's gold; the emptied mine's tap opens its dialog
+                    panel = Tap<GoldMine>().dialog;
                     Assert.False(panel.goldsiloFullText.gameObject.activeSelf); // the silo has room
                     level = () => Money.goldMine.levelNum; onUpgrade = Money.IsGoldMineOnUpgrade; upgraded = Money.IsGoldMineUpgraded;
                     break;

@@ -39,9 +39,7 @@ namespace Tests
         /// <summary>Drags the list slot holding the item onto the workshop slot.</summary>
         static void DropInWorkshop(WorkShopPanel panel, PlayerItem item)
         {
-            var slot = ListSlot(panel, item);
-            var p = panel.upSlot.rectTransform.position;
-            Assert.True(panel.DropItemOnSlot(slot, new Vector2(p.x, p.y)));
+            Drag(panel, item, panel.upSlot);
             Assert.Same(item, Items.GetWorkshopWaitItem());
         }
 
@@ -268,9 +266,7 @@ namespace Tests
             Assert.Equal(0, panel.runeSlots[0].runeSlot);
             Assert.Equal(new[] { false, true, true }, panel.runeSlotLocks.Select(l => l.activeSelf));
 
-            var dragged = ListSlot(panel, ById(30));
-            var p = weaponSlot.rectTransform.position;
-            Assert.True(panel.DropItemOnSlot(dragged, new Vector2(p.x, p.y)));
+            Drag(panel, ById(30), weaponSlot);
             Assert.Same(ById(30), weaponSlot.playerItem);
             Assert.Contains(ById(1), Items.GetInventoryItemsEquipment(true));
         }

@@ -169,7 +169,8 @@ namespace Tests
             UnityPurchasing.DeliverPurchase("sapphires_small", Receipt("s1")); // opens the store
             Assert.True(RunUntil(() => Money.sapphiresAmount == 150));
             var lot = GameData.Instance.inAppLots.lots.First(l => l.itemId == "sapphires_big");
-            PlatformPlugins.Instance.payment.BuyInapp(lot); // the stand-in declines it
+            TapLot(1, r => r.inAppData == lot);
+            Camp.shopLotPanel.buyButton.button.onClick.Invoke(); // the stand-in declines it
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":700}");
             PlatformPlugins.Instance.ProcessNativeMessage("{\"module\":\"Payment\",\"method\":\"OnPurchaseInapp\",\"data\":{\"json\":\"{}\",\"signature\":\"s2\"}}");
             Assert.True(RunUntil(() => Money.sapphiresAmount == 700));

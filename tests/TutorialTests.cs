@@ -141,16 +141,17 @@ namespace Tests
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.shop));
                 Assert.Equal(TutorialStep.openShop, Tutor.activeTutorialStep);
                 // completing twice in one frame moves on by one step
-                Tutor.MarkActiveStepAsCompleted();
-                Tutor.MarkActiveStepAsCompleted();
+                Tap(TargetOf(TutorialStep.openShop));
+                Tap(TargetOf(TutorialStep.openShop));
                 Assert.Equal(TutorialStep.openShop, Tutor.activeTutorialStep); // until the frame ends
                 Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.clickShopSlot));
-                Tutor.MarkActiveStepAsCompleted();
+                Tap(UIManagerCamp.Instance.shopPanel.shopListView.GetVisibleComponents().First(r => r.GetComponent<TutorialStepUI>() != null).slotImage.gameObject);
                 Assert.True(RunUntil(() => off));
                 Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
                 Assert.Equal("?group=shop", Requests("/api/character/tutorial")[0].Query);
                 Assert.Equal(6, PlayerProfile.Instance.tutorialStage);
 
+                UIManagerCamp.Instance.HideAllDialogs(); // the player closes the lot and the shop
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
                 Tutor.SaveActiveTutorial();
                 Tutor.SaveActiveTutorial();
