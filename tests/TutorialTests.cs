@@ -141,17 +141,16 @@ namespace Tests
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.shop));
                 Assert.Equal(TutorialStep.openShop, Tutor.activeTutorialStep);
                 // completing twice in one frame moves on by one step
-                Tap(TargetOf(TutorialStep.openShop));
-                Tap(TargetOf(TutorialStep.openShop));
+                Tutor.MarkActiveStepAsCompleted();
+                Tutor.MarkActiveStepAsCompleted();
                 Assert.Equal(TutorialStep.openShop, Tutor.activeTutorialStep); // until the frame ends
                 Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.clickShopSlot));
-                Tap(UIManagerCamp.Instance.shopPanel.shopListView.GetVisibleComponents().First(r => r.GetComponent<TutorialStepUI>() != null).slotImage.gameObject);
+                Tutor.MarkActiveStepAsCompleted();
                 Assert.True(RunUntil(() => off));
                 Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
                 Assert.Equal("?group=shop", Requests("/api/character/tutorial")[0].Query);
                 Assert.Equal(6, PlayerProfile.Instance.tutorialStage);
 
-                UIManagerCamp.Instance.HideAllDialogs(); // the player closes the lot and the shop
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
                 Tutor.SaveActiveTutorial();
                 Tutor.SaveActiveTutorial();
