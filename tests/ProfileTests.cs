@@ -125,6 +125,9 @@ namespace Tests
             Assert.Equal("2", panel.levelNum.text);
             Assert.Equal("+10", panel.sapphiresReward.text);
 
+            Assert.False(panel.buttonClose.interactable);
+            // the clip's end event, as the animator raises it, makes the close button usable
+            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, null);
             panel.buttonClose.onClick.Invoke();
             Assert.Equal(110, PlayerCurrencyManager.Instance.sapphiresAmount);
         }
