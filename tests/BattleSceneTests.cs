@@ -378,7 +378,7 @@ namespace Tests
         public void MirrorFightUsesTheOwnDeckWithNoServer()
         {
             Boot();
-            Cheats.IsMirrorFight = true;
+            UIManagerCamp.Instance.mirrorFightButtonWeb.GetComponent<UIWidgets.Switch>().IsOn = true; // the cheats' switch
             try
             {
                 using (var watch = new Watch())

@@ -178,12 +178,12 @@ namespace Tests
         {
             Boot();
             var journal = Camp.GetComponentInChildren<BattleJournalPanel>(true);
-            journal.Show();
+            Tap(Camp, "journalButton");
             var tabs = journal.tabsControl;
             tabs.SelectTab(0);
             var attack = journal.listView.DataSource;
 
-            tabs.tabsNotActive[1].OnClick(); // the not-selected defence tab is tapped
+            ClansTests.Click(tabs.tabsNotActive[1].gameObject); // the not-selected defence tab is tapped
             var defend = journal.listView.DataSource;
             Assert.NotSame(attack, defend);
             Assert.Equal(new[] { false, true, true, false },
