@@ -154,7 +154,8 @@ namespace Tests
             Menu().searchButton.onClick.Invoke();
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
-            Assert.False(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog.gameObject.activeSelf); // hidden until the battle is over
+            var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
+            Assert.False(ui.battleOverDialog.gameObject.activeSelf || ui.waitPanel.activeSelf || gc._discardHighlight.activeSelf); // hidden until needed
             gc.animCardPlayer.Play("Idle");
             return gc;
         }
@@ -269,6 +270,7 @@ namespace Tests
                 Assert.Equal("+12", dialog.honor.text);
                 Assert.Equal("+30", dialog.gold.text);
                 Assert.False(dialog.chestAlert.activeSelf); // no chest waits in the stash
+                Assert.False(dialog.chestMagicAnimation.activeSelf || dialog.battleChestObject.activeSelf); // only the common chest shows
                 Assert.Equal(12, PlayerProfile.Instance.honor);
                 TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
                 Tap(dialog, "toCampButton");
@@ -337,6 +339,7 @@ namespace Tests
                 gc = EnterBattle();
                 Assert.True(TestHost.RunUntil(() => watch.turns > 0, 20));
             }
+            Assert.Equal("Your turn", UnityEngine.Object.FindObjectOfType<UIManager>().battleText.text);
             var card = gc.playerCards[0].transform;
             var home = card.position = new Vector3(3, -2, 0);
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };

@@ -66,8 +66,11 @@ public class BattleLayout : MonoBehaviour
             animator.gameObject.AddComponent<ChestAnimation>();
         NewButton("toCampButton", over.transform).onClick.AddListener(over.ToCamp);
         NewButton("replayButton", over.transform).onClick.AddListener(over.onBtnWatchReplay);
-        // the dialog and its "no free slot" alert are hidden until the battle is over
-        over.chestAlert.SetActive(false);
+        // the dialog and its "no free slot" alert are hidden until the battle is over, its chests (and their camera) until one plays;
+        // the final sync's wait panel and the discard zone's highlight until they are needed
+        foreach (var hidden in new[] { over.chestAlert, over.chestCommonAnimation, over.chestMagicAnimation, over.battleChestObject, over.chestCamera.gameObject,
+            ui.waitPanel, gc._discardHighlight })
+            hidden.SetActive(false);
         over.gameObject.SetActive(false);
         root.SetActive(true);
     }
