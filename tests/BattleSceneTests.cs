@@ -155,7 +155,8 @@ namespace Tests
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
             var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
-            Assert.False(ui.battleOverDialog.gameObject.activeSelf || ui.waitPanel.activeSelf || gc._discardHighlight.activeSelf); // hidden until needed
+            Assert.False(ui.battleOverDialog.gameObject.activeSelf || ui.waitPanel.activeSelf || gc._discardHighlight.activeSelf
+                || UnityEngine.Object.FindObjectOfType<BattleLayout>().transform.Find("cancelReplayButton").gameObject.activeSelf); // hidden until needed
             gc.animCardPlayer.Play("Idle");
             return gc;
         }

@@ -57,19 +57,23 @@ public class BattleLayout : MonoBehaviour
         NewButton("endTurnButton", transform).onClick.AddListener(gc.OnEndTurn);
         // the combo name shown over the battle when a combo is played
         new GameObject("comboNameEffect", typeof(RectTransform)).AddComponent<ComboNameEffect>().transform.SetParent(transform, false);
-        // the replay overlay's cancel button
+        // the replay overlay's cancel button, shown by the replay button and hidden by its own tap (in a live battle it would end the battle)
         var ui = FindObjectOfType<UIManager>();
-        NewButton("cancelReplayButton", transform).onClick.AddListener(ui.OnBtnCancelReplay);
+        var cancel = NewButton("cancelReplayButton", transform);
+        cancel.onClick.AddListener(ui.OnBtnCancelReplay);
+        cancel.onClick.AddListener(() => cancel.gameObject.SetActive(false));
         // the battle-over chests' clips end in ChestAnimation.OnAnimationEnd (the tutorial's battleWin, the stash alert)
         var over = ui.battleOverDialog;
         foreach (var animator in new[] { over.chestCommonAnimator, over.chestMagicAnimator, over.battleChestsAnimator })
             animator.gameObject.AddComponent<ChestAnimation>();
         NewButton("toCampButton", over.transform).onClick.AddListener(over.ToCamp);
-        NewButton("replayButton", over.transform).onClick.AddListener(over.onBtnWatchReplay);
+        var replay = NewButton("replayButton", over.transform);
+        replay.onClick.AddListener(over.onBtnWatchReplay);
+        replay.onClick.AddListener(() => cancel.gameObject.SetActive(true));
         // the dialog and its "no free slot" alert are hidden until the battle is over, its chests (and their camera) until one plays;
         // the final sync's wait panel and the discard zone's highlight until they are needed
         foreach (var hidden in new[] { over.chestAlert, over.chestCommonAnimation, over.chestMagicAnimation, over.battleChestObject, over.chestCamera.gameObject,
-            ui.waitPanel, gc._discardHighlight })
+            ui.waitPanel, gc._discardHighlight, cancel.gameObject })
             hidden.SetActive(false);
         over.gameObject.SetActive(false);
         root.SetActive(true);
