@@ -74,6 +74,9 @@ public partial class CampLayout
         // the president modifies and dissolves the clan, the others leave it
         Buttons(Get<GameObject>(clans, "_presidentPanel").transform, clans.ModifyClan, clans.DissolveClan);
         Buttons(Get<GameObject>(clans, "_soldierPanel").transform, clans.LeaveClan);
+        // they and the dissolved note show once the player's clan is known (a player with no clan could modify, leave or dissolve none)
+        foreach (var name in new[] { "_presidentPanel", "_soldierPanel", "_clanDissolvedText" })
+            Get<GameObject>(clans, name).SetActive(false);
         // a member row's buttons for the president: accept or decline a prospect; kick, promote or demote a member
         // (each named after its handler)
         void ByName(GameObject group, params UnityAction[] handlers)
