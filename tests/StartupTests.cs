@@ -34,6 +34,8 @@ namespace Tests
             Assert.Contains("/api/master-card/info", paths);
             // server time is the server's
             Assert.InRange((ServerTime.Instance.Now() - GameHelper.ParseDateTime(ServerNow)).TotalSeconds, -1, 30);
+            // the camp is not covered by the wait overlay once its requests are answered
+            Assert.True(RunUntil(() => !UIManagerCamp.Instance.waitPanel.activeSelf));
         }
 
         [Fact]

@@ -28,6 +28,8 @@ public partial class CampLayout : MonoBehaviour
         Bind(Child(ui.transform, "friendsButton").AddComponent<Button>(), () => friendsPanel.SetActive(true)); // the HUD's friends button shows it
         // the runes icon's two sprites: active, expired
         ui.runesSprites = new[] { Resources.Load<Sprite>("Sprites/runesActive"), Resources.Load<Sprite>("Sprites/runesExpired") };
+        // the wait overlay shows only while a request asks for it
+        ui.waitPanel.SetActive(false);
         // the price labels' colours: enough currency, not enough
         ui.buyEnoughCurrencyColor = Color.white;
         ui.buyNotEnoughCurrencyColor = Color.red;
