@@ -51,19 +51,12 @@ public partial class CampLayout
             return view.DefaultItem = row.AddComponent<TItem>();
         }
         Button Tap(GameObject go) => go.GetComponent<Button>();
-        // a tab row: a tab not selected is a button
-        void TabRow(TabsControl tabs, int count)
-        {
-            Tabs(tabs, count);
-            foreach (var tab in tabs.tabsNotActive)
-                Bind(tab.gameObject.AddComponent<Button>(), tab.OnClick);
-        }
 
         // the clans panel: ranking, clan info and members, chat
         var clans = ui.clansPanel;
         Bind(Child(ui.transform, "clansButton").AddComponent<Button>(), clans.Show);
         Objects(clans, "_tabsPanels", 3);
-        TabRow(Get<TabsControl>(clans, "_tabsControl"), 3);
+        Tabs(Get<TabsControl>(clans, "_tabsControl"), 3);
         // the ranking: a row opens its clan, the bottom of the list loads the next page; the search by name
         var clanList = Get<ClansListView>(clans, "_clansListView");
         Row(clanList, row => Tap(row.gameObject).onClick.AddListener(row.OnClick)).gameObject.AddComponent<Button>();
@@ -147,7 +140,7 @@ public partial class CampLayout
         // name label without and with a clan; the bottom of the list loads the next page
         var leaderboards = Child<LeaderboardsPanel>(ui.transform);
         Bind(Child(ui.transform, "leaderboardsButton").AddComponent<Button>(), leaderboards.Show);
-        TabRow(leaderboards.tabsControl, 2);
+        Tabs(leaderboards.tabsControl, 2);
         var leaderRow = Row(leaderboards.listView, row =>
         {
             Tap(row.gameObject).onClick.AddListener(row.OnClick);
@@ -166,7 +159,7 @@ public partial class CampLayout
         var journalButton = Child(ui.transform, "journalButton");
         Bind(journalButton.AddComponent<Button>(), journal.Show);
         ui.unseenBattlesLabel.transform.SetParent(journalButton.transform, false);
-        TabRow(journal.tabsControl, 2);
+        Tabs(journal.tabsControl, 2);
         var journalRow = Row(journal.listView, row =>
         {
             Tap(row.leftClanPanel).onClick.AddListener(() => row.OnClanClick(false));

@@ -41,21 +41,13 @@ public partial class CampLayout
             list.DefaultItem = row;
         }
 
-        // a screen's two tabs (items, runes); a tab not selected is a button, as the shop's
-        void TabRow(TabsControl tabs)
-        {
-            Tabs(tabs, 2);
-            foreach (var tab in tabs.tabsNotActive)
-                tab.gameObject.AddComponent<Button>().onClick.AddListener(tab.OnClick);
-        }
-
         // the workshop: stat rows of the selected item and of its next level; its slot above the list
         var workshop = ui.workshopPanel;
         Bind(Child(ui.transform, "workshopButton").AddComponent<Button>(), workshop.Show, TutorialStep.openWorkshop);
         workshop.itemStats = StatRows(workshop.transform);
         workshop.itemUpStats = StatRows(workshop.transform);
         Rows(workshop.listView);
-        TabRow(workshop.GetComponent<TabsControl>());
+        Tabs(workshop.GetComponent<TabsControl>(), 2); // items, runes
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
         workshop.btnUpgrade.button.onClick.AddListener(workshop.OnButtonUpgrade);
         Target<TutorialStepUI>(workshop.btnUpgrade.gameObject, TutorialStep.instUpgradeItem); // the workshop completes it
@@ -72,7 +64,7 @@ public partial class CampLayout
         Bind(Child(ui.transform, "characterButton").AddComponent<Button>(), character.Show);
         character.itemStats = StatRows(character.transform);
         Rows(character.listView);
-        TabRow(character.GetComponent<TabsControl>());
+        Tabs(character.GetComponent<TabsControl>(), 2);
         character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
         character.runeSlots = Enumerable.Range(3, 3).Select(i => Slot(character.transform, ItemType.Rune, i)).ToArray();
         character.runeSlotLocks = character.runeSlots.Select(slot => Child(slot.transform, "lock")).ToArray();

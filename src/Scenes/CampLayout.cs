@@ -153,12 +153,14 @@ public partial class CampLayout : MonoBehaviour
             Bind(Child(parent, handler.Method.Name).AddComponent<Button>(), handler);
     }
 
-    /// <summary>A tab row's tabs: each tab's selected and not-selected copy.</summary>
+    /// <summary>A tab row's tabs: each tab's selected and not-selected copy; a tab not selected is a button, as the shop's.</summary>
     static void Tabs(TabsControl tabs, int count)
     {
         for (int i = 0; i < count; i++)
             foreach (var list in new[] { tabs.tabsActive, tabs.tabsNotActive })
                 list.Add(Child(tabs.transform, "tab" + i).AddComponent<TabItemControl>());
+        foreach (var tab in tabs.tabsNotActive)
+            Bind(tab.gameObject.AddComponent<Button>(), tab.OnClick);
     }
 
     static T Child<T>(Transform parent) where T : Component => Child(parent, typeof(T).Name).AddComponent<T>();
