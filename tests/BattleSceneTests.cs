@@ -193,7 +193,6 @@ namespace Tests
         internal static void Release(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerUpHandler>().OnPointerUp(null);
 
         /// <summary>A button of the battle-over dialog, tapped.</summary>
-        static void Tap(BattleOverDialog dialog, string button) => dialog.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
         /// <summary>
         /// One battle searched from the portal menu and played to its end, shared by the tests that
@@ -274,7 +273,7 @@ namespace Tests
                 Assert.False(dialog.chestMagicAnimation.activeSelf || dialog.battleChestObject.activeSelf); // only the common chest shows
                 Assert.Equal(12, PlayerProfile.Instance.honor);
                 TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");
-                Tap(dialog, "toCampButton");
+                TestHost.Tap(dialog, "toCampButton");
                 Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Camp"));
                 Assert.True(TestHost.RunUntil(() => MasterCard.Instance.chestsSlots[0].chest?.chestType == "comn")); // the won chest, from the listing
             }
@@ -286,7 +285,7 @@ namespace Tests
                 int seen = watch.results.Count;
                 int requests = TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle"));
                 watch.units.Clear(); // the replay spawns its own units
-                Tap(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog, "replayButton");
+                TestHost.Tap(UnityEngine.Object.FindObjectOfType<UIManager>().battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 Assert.True(TestHost.RunUntil(() => watch.results.Count > seen, 60));
                 TestHost.RunFor(0.3);
@@ -302,7 +301,7 @@ namespace Tests
             {
                 int seen = battle.watch.results.Count;
                 var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
-                Tap(ui.battleOverDialog, "replayButton");
+                TestHost.Tap(ui.battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 EngineLoop.Step(10);
                 TestHost.Tap(UnityEngine.Object.FindObjectOfType<BattleLayout>(), "cancelReplayButton");

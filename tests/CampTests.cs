@@ -194,13 +194,11 @@ namespace Tests
             return Camp.masterCardPanel;
         }
 
-        static void Press(GameObject control) => control.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-
         /// <summary>Selects a deck tile and taps its info button.</summary>
         static void ShowInfo(CardControl tile)
         {
-            Press(tile.border.gameObject);
-            Press(tile.buttons[0]);
+            Click(tile.border.gameObject);
+            Click(tile.buttons[0]);
         }
 
         static Card CardOf(CardControl c) =>
@@ -218,17 +216,17 @@ namespace Tests
 
             // swap: select collection card 107, "into deck", then replace deck card 101
             var tile = Tile(107);
-            Press(tile.border.gameObject);
+            Click(tile.border.gameObject);
             Assert.Equal(CardControlViewState.Collection, tile.viewState);
-            Press(tile.buttons[0]);
+            Click(tile.buttons[0]);
             Assert.Equal(CardControlViewState.Exchange, panel.deckControls[0].viewState);
-            Press(panel.deckControls[0].buttons[0]);
+            Click(panel.deckControls[0].buttons[0]);
             Assert.Equal(107, Master.GetActiveDeck()[0].GetId());
             Assert.Equal(107, CardOf(panel.deckControls[0]).GetId());
             Assert.True(Sent("/api/cards/swap", "?deckCard=101&collectionCard=107"));
 
             // switch to deck 1; the switch is sent when the panel closes
-            Press(panel.deckButtons[1].gameObject);
+            Click(panel.deckButtons[1].gameObject);
             Assert.Equal(1, Master.activeDeckIndex);
             Assert.Equal(102, CardOf(panel.deckControls[0]).GetId());
             Assert.Empty(Requests("/api/cards/switch-deck"));
@@ -286,7 +284,7 @@ namespace Tests
             Assert.Equal(1, CardOf(tile).level);
 
             Assert.True(tile.isDeckControl);
-            Press(tile.border.gameObject);
+            Click(tile.border.gameObject);
             Assert.Equal(CardControlViewState.Deck, tile.viewState);
         }
 

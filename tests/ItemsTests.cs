@@ -51,7 +51,7 @@ namespace Tests
         }
 
         /// <summary>Taps the camp's HUD button.</summary>
-        internal static void TapHud(string name) => UIManagerCamp.Instance.transform.Find(name).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        internal static void TapHud(string name) => Tap(UIManagerCamp.Instance, name);
 
         static int Sent(string path) => Requests(path).Count;
 

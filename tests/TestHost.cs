@@ -97,6 +97,9 @@ namespace Tests
         public static List<StubServer.Request> Requests(string path) => Server.Requests.FindAll(r => r.Path == path);
 
         /// <summary>Taps the button at the path under the object (a layout names a panel's own buttons after their handlers).</summary>
-        public static void Tap(Component parent, string path) => parent.transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        public static void Tap(Component parent, string path) => Click(parent.transform.Find(path).gameObject);
+
+        /// <summary>Taps the object's button.</summary>
+        public static void Click(GameObject control) => control.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 }

@@ -44,8 +44,6 @@ namespace Tests
         static bool Shows(CardControl tile, int cardId) =>
             tile.icon.overrideSprite == Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(cardId).sprite);
 
-        static void Tap(GameObject target) => target.GetComponent<Button>().onClick.Invoke();
-
         static void StepIs(TutorialStep step)
         {
             Assert.True(RunUntil(() => Tutor.activeTutorialStep == step), "step " + Tutor.activeTutorialStep + ", expected " + step);
@@ -64,26 +62,26 @@ namespace Tests
             var panel = UIManagerCamp.Instance.masterCardPanel;
             StepIs(TutorialStep.masterCardIntro);
             Assert.True(Tutor.hint.arrows[(int)TutorialHintArrow.BotCenter].activeSelf);
-            Tap(TargetOf(TutorialStep.masterCardIntro));
+            Click(TargetOf(TutorialStep.masterCardIntro));
             StepIs(TutorialStep.selectCard);
             Assert.False(panel.scrollView.enabled);
 
             CardControl Deck(int id) => panel.deckControls.First(c => Shows(c, id));
             CardControl Collection(int id) => UnityEngine.Object.FindObjectsOfType<CardControl>().First(c => !c.isDeckControl && Shows(c, id));
-            Tap(Deck(102).border.gameObject);
+            Click(Deck(102).border.gameObject);
             StepIs(TutorialStep.showCardUpgrade);
-            Tap(Deck(102).buttons[0]); // opens the card's info
+            Click(Deck(102).buttons[0]); // opens the card's info
             Assert.True(UIManagerCamp.Instance.cardInfoPanel.gameObject.activeSelf);
             UIManagerCamp.Instance.cardInfoPanel.Hide();
             StepIs(TutorialStep.selectCardSwap);
-            Tap(Collection(108).border.gameObject);
+            Click(Collection(108).border.gameObject);
             StepIs(TutorialStep.showDeck);
-            Tap(Collection(108).buttons[0]);
+            Click(Collection(108).buttons[0]);
             StepIs(TutorialStep.replaceCard);
-            Tap(Deck(101).buttons[0]);
+            Click(Deck(101).buttons[0]);
 
             StepIs(TutorialStep.selectDeckOne);
-            Tap(TargetOf(TutorialStep.selectDeckOne));
+            Click(TargetOf(TutorialStep.selectDeckOne));
             // saved with the card upgrade and swap the tutorial made locally
             Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
             Assert.Equal("?group=masterCard", Requests("/api/character/tutorial")[0].Query);
@@ -105,7 +103,7 @@ namespace Tests
             Boot(0);
             Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.masterCard));
             Tutor.hint.minHeight = 150; // the box grows from 100 when the text is set
-            Tap(TargetOf(TutorialStep.masterCardIntro));
+            Click(TargetOf(TutorialStep.masterCardIntro));
             StepIs(TutorialStep.selectCard); // the deck's card, the hint below it
             var box = (RectTransform)Tutor.hint.transform;
             var tip = Tutor.hint.arrows[(int)TutorialHintArrow.TopCenter].transform.localPosition;
@@ -306,8 +304,8 @@ namespace Tests
                 Assert.Equal(first ? "?group=chest" : "?group=secondChest", Requests("/api/character/tutorial")[1].Query);
                 Assert.Equal(stage + 2, PlayerProfile.Instance.tutorialStage);
                 for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
-                    Tap(chests.skipCardButton.gameObject);
-                Tap(chests.skipCardButton.gameObject);
+                    Click(chests.skipCardButton.gameObject);
+                Click(chests.skipCardButton.gameObject);
                 chests.commonChestObj.GetComponent<ChestListener>().OnChestClosed(); // the closing clip; the portal menu comes back
                 Assert.False(chests.gameObject.activeSelf);
                 UIManagerCamp.Instance.magicMirror.Hide();
