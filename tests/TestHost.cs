@@ -97,9 +97,19 @@ namespace Tests
         public static List<StubServer.Request> Requests(string path) => Server.Requests.FindAll(r => r.Path == path);
 
         /// <summary>Taps the button at the path under the object (a layout names a panel's own buttons after their handlers).</summary>
-        public static void Tap(Component parent, string path) => Click(parent.transform.Find(path).gameObject);
+        public static void Tap(Component parent, string path, bool cheat = false) => Click(parent.transform.Find(path).gameObject, cheat);
 
-        /// <summary>Taps the object's button.</summary>
-        public static void Click(GameObject control) => control.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        /// <summary>
+        /// Taps the object's button as a player would: only a shown, interactable one (cheat: the cheats' controls,
+        /// which the first commit hides, are tapped as they are).
+        /// </summary>
+        public static void Click(GameObject control, bool cheat = false)
+        {
+            var button = control.GetComponent<UnityEngine.UI.Button>();
+            if (!cheat) Xunit.Assert.True(button.interactable && button.isActiveAndEnabled, control.name + " is hidden or not interactable");
+            button.onClick.Invoke();
+        }
+
+        public static void Click(Component control, bool cheat = false) => Click(control.gameObject, cheat);
     }
 }
