@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
+using static Tests.TestHost;
 
 namespace Tests
 {
@@ -184,13 +185,6 @@ namespace Tests
                 return false;
             }, 180), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
         }
-
-        /// <summary>The battle's end-turn button, tapped.</summary>
-        internal static void EndTurn() => GameObject.Find("endTurnButton").GetComponent<Button>().onClick.Invoke();
-
-        /// <summary>A hand card pressed and released, as the event system delivers the pointer to it.</summary>
-        internal static void Press(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerDownHandler>().OnPointerDown(null);
-        internal static void Release(GameController gc, int index) => gc.playerCards[index].GetComponent<IPointerUpHandler>().OnPointerUp(null);
 
         /// <summary>A button of the battle-over dialog, tapped.</summary>
 

@@ -190,7 +190,7 @@ namespace Tests
 
         static CardsPanel DeckPanel()
         {
-            ItemsTests.TapHud("cardsButton");
+            TapHud("cardsButton");
             return Camp.masterCardPanel;
         }
 
@@ -244,7 +244,7 @@ namespace Tests
             {
                 var panel = DeckPanel();
                 panel.Hide();
-                ItemsTests.TapHud("cardsButton");
+                TapHud("cardsButton");
                 var border = panel.deckControls.First(c => CardOf(c).GetId() == 102).border.GetComponent<UnityEngine.UI.Button>();
                 Assert.Equal(2, border.onClick.GetListenerCount()); // its own handler and the tutorial's
                 panel.Hide();
@@ -422,7 +422,7 @@ namespace Tests
             double sapphires = Money.sapphiresAmount;
             int copies = Master.GetCardInfoById(102).count, exp = PlayerProfile.Instance.Experience;
 
-            ItemsTests.TapHud("dailyChestButton");
+            TapHud("dailyChestButton");
             Assert.True(Sent("/api/chests/open-daily"));
             Assert.True(RunUntil(() => Money.siloGoldAmount == 210));
             Assert.Equal(sapphires + 4, Money.sapphiresAmount);
@@ -436,7 +436,7 @@ namespace Tests
             Assert.Equal(exp + 3, PlayerProfile.Instance.Experience);
             Assert.False(panel.gameObject.activeSelf);
 
-            ItemsTests.TapHud("kingChestButton");
+            TapHud("kingChestButton");
             Assert.True(Sent("/api/chests/open-king"));
             Assert.True(RunUntil(() => Master.IsCardInCollectionNow(108)));
             Assert.Equal(220, Money.siloGoldAmount);

@@ -51,8 +51,6 @@ namespace Tests
         }
 
         /// <summary>Taps the camp's HUD button.</summary>
-        internal static void TapHud(string name) => Tap(UIManagerCamp.Instance, name);
-
         static int Sent(string path) => Requests(path).Count;
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Tests
         /// <summary>Opens the shop with the HUD's shop button and taps the category's tab (tabs are in the categories' order).</summary>
         internal static ShopPanel OpenCategory(int category)
         {
-            ItemsTests.TapHud("shopButton");
+            TapHud("shopButton");
             var shop = Camp.shopPanel;
             int index = ShopCategoriesStorage.Instance.GetData().OrderBy(c => c.order).ToList().FindIndex(c => c.GetId() == category);
             shop.tabsControl.tabsNotActive[index].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -230,7 +230,7 @@ namespace Tests
             ItemsTests.Start();
             Server.SetResponse("api/chests/open-king", "{\"cards\":{\"109\":1,\"101\":1},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{},\"now\":" + ServerNow + "}");
             var chests = Camp.shopChests;
-            ItemsTests.TapHud("kingChestButton");
+            TapHud("kingChestButton");
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)

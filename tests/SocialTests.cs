@@ -96,7 +96,7 @@ namespace Tests
         {
             Start();
             Server.SetResponse("api/profile/friends", "[{\"socialId\":\"101\",\"profileId\":\"2101\",\"name\":\"Mira\",\"level\":4,\"honor\":50}]");
-            ItemsTests.TapHud("friendsButton");
+            TapHud("friendsButton");
             Assert.True(RunUntil(() => Camp.friendList.items.Count == 1));
             Assert.Equal("?ids=101%2C102", Requests("/api/profile/friends")[0].Query);
             Assert.Equal("Mira", Camp.friendList.items[0].playerName.text);

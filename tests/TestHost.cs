@@ -111,5 +111,15 @@ namespace Tests
         }
 
         public static void Click(Component control, bool cheat = false) => Click(control.gameObject, cheat);
+
+        /// <summary>Taps the camp HUD's button of that name.</summary>
+        public static void TapHud(string name) => Tap(UIManagerCamp.Instance, name);
+
+        /// <summary>The battle's end-turn button, tapped.</summary>
+        public static void EndTurn() => Click(GameObject.Find("endTurnButton"));
+
+        /// <summary>A hand card pressed and released, as the event system delivers the pointer to it.</summary>
+        public static void Press(GameController gc, int index) => gc.playerCards[index].GetComponent<UnityEngine.EventSystems.IPointerDownHandler>().OnPointerDown(null);
+        public static void Release(GameController gc, int index) => gc.playerCards[index].GetComponent<UnityEngine.EventSystems.IPointerUpHandler>().OnPointerUp(null);
     }
 }

@@ -194,10 +194,10 @@ namespace Tests
         static void Drag(GameController gc, int index, bool discard)
         {
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
-            BattleSceneTests.Press(gc, index);
+            Press(gc, index);
             Input.touches = new[] { new Touch { position = new Vector2(100, discard ? 100 : 320) } };
             Input.mousePosition = Input.touches[0].position;
-            BattleSceneTests.Release(gc, index);
+            Release(gc, index);
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Tests
                         if (step == TutorialStep.battleDiscardTroll) { Drag(gc, 0, true); return false; }
                         handled = turns;
                         int i = step == TutorialStep.battleWin ? Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= hero.mp, -1) : 0;
-                        if (i < 0 || gc.playerCards[i].Manacost > hero.mp) BattleSceneTests.EndTurn(); else Drag(gc, i, false);
+                        if (i < 0 || gc.playerCards[i].Manacost > hero.mp) EndTurn(); else Drag(gc, i, false);
                     }
                     return false;
                 }, 180), "at " + Tutor.activeTutorialStep);
