@@ -18,15 +18,19 @@ namespace Tests
     public class CampTests : IDisposable
     {
         /// <summary>
-        /// Hides the panels a test left shown, so their static event handlers do not outlive the
-        /// scene into the next test.
+        /// Closes the dialogs a test left shown through their close buttons, as a player would, so their static
+        /// event handlers do not outlive the scene into the next test; one with none (the chest panel's reveal,
+        /// the block screen) goes with its scene.
         /// </summary>
         public void Dispose() => HideShownPanels();
 
         static void HideShownPanels()
         {
             foreach (var panel in UnityEngine.Object.FindObjectsOfType<BasePanel>())
-                panel.Hide();
+                if (panel is MagicMirrorMenu portal)
+                    Click(portal.portalCloseButton);
+                else if (panel.transform.Find("Hide") != null)
+                    TestHost.Tap(panel, "Hide");
         }
 
         static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
@@ -230,7 +234,7 @@ namespace Tests
             Assert.Equal(1, Master.activeDeckIndex);
             Assert.Equal(102, CardOf(panel.deckControls[0]).GetId());
             Assert.Empty(Requests("/api/cards/switch-deck"));
-            panel.Hide();
+            TestHost.Tap(panel, "Hide");
             Assert.True(Sent("/api/cards/switch-deck", "?deck=1"));
         }
 
@@ -243,11 +247,11 @@ namespace Tests
             try
             {
                 var panel = DeckPanel();
-                panel.Hide();
+                TestHost.Tap(panel, "Hide");
                 TapHud("cardsButton");
                 var border = panel.deckControls.First(c => CardOf(c).GetId() == 102).border.GetComponent<UnityEngine.UI.Button>();
                 Assert.Equal(2, border.onClick.GetListenerCount()); // its own handler and the tutorial's
-                panel.Hide();
+                TestHost.Tap(panel, "Hide");
                 Assert.Equal(1, border.onClick.GetListenerCount());
             }
             finally { TutorialManager.Instance.activeTutorialStep = TutorialStep.unknown; }

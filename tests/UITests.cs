@@ -43,29 +43,28 @@ namespace Tests
         public void DialogShowsAndHidesWithItsEventsAndInitDialogRunsOnce()
         {
             Boot();
-            var panel = Camp.blockGamePanel;
+            var panel = Camp.shopPanel;
             var events = new List<string>();
             BasePanel.DialogCallback onShow = d => events.Add("show " + d.name), onHide = d => events.Add("hide " + d.name);
             BasePanel.OnDialogShow += onShow;
             BasePanel.OnDialogHide += onHide;
             try
             {
-                panel.debugLabelInfo.gameObject.SetActive(true);
-                panel.ShowAFK();
+                TapHud("shopButton");
                 Assert.True(panel.gameObject.activeSelf);
-                Assert.False(panel.debugLabelInfo.gameObject.activeSelf); // InitDialog ran
+                int tabs = panel.activeTabs.childCount;
+                Assert.NotEqual(0, tabs); // InitDialog made the tabs
                 Assert.Equal(1, Camp.shownDialogCount);
                 var audio = panel.GetComponentsInChildren<AudioSource>(true).Single();
                 Assert.Equal(new[] { SoundsConfig.Instance.uiOpenDialog }, audio.oneShots);
 
-                panel.Hide();
+                Tap(panel, "Hide");
                 Assert.False(panel.gameObject.activeSelf);
                 Assert.Equal(0, Camp.shownDialogCount);
                 panel.Hide(); // not shown: nothing happens
 
-                panel.debugLabelInfo.gameObject.SetActive(true);
-                panel.ShowAFK();
-                Assert.True(panel.debugLabelInfo.gameObject.activeSelf); // InitDialog did not run again
+                TapHud("shopButton");
+                Assert.Equal(tabs, panel.activeTabs.childCount); // InitDialog did not run again
                 Assert.Equal(new[] { "show " + panel.name, "hide " + panel.name, "show " + panel.name }, events);
             }
             finally
@@ -136,7 +135,7 @@ namespace Tests
 
             options.musicSlider.value = 0.5f;
             options.sfxSlider.value = 0.25f;
-            options.Hide();
+            Tap(options, "Hide");
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("MusicVolume"));
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("SfxVolume"));
             // the mixer kept the volume: the slider shows it again

@@ -105,16 +105,20 @@ public partial class CampLayout : MonoBehaviour
         workshop.firePositions = new Vector3[3];
         workshop.glowPositions = new Vector3[3];
         Building<Gameplay.Camp.PortalBuilding>(buildings, TutorialStep.openPortal).dialog = ui.magicMirror;
-        // each building's dialog: its action button; the silo-full text shows only when the mine's gold finds the silo full
+        // each building's dialog: its action and close buttons; the silo-full text shows only when the mine's gold finds the silo full
         foreach (var dialog in buildings.GetComponentsInChildren<CampBuildingPanel>(true))
         {
             Bind(dialog.button.button, dialog.OnButtonClick);
+            Buttons(dialog.transform, dialog.Hide);
             dialog.goldsiloFullText.gameObject.SetActive(false);
         }
         LayoutShopAndCards(ui);
         LayoutClans(ui);
         LayoutItems(ui);
         LayoutBattleEntry(ui);
+        // a close button on each of these dialogs
+        foreach (var dialog in new BasePanel[] { options, addBot, ui.videoPanel, ui.sharingPanel, ui.shopPanel, ui.masterCardPanel, ui.cardInfoPanel })
+            Buttons(dialog.transform, dialog.Hide);
         // the scene keeps every dialog inactive until shown
         foreach (var dialog in root.GetComponentsInChildren<BasePanel>(true).Concat(buildings.GetComponentsInChildren<BasePanel>(true)))
             dialog.gameObject.SetActive(false);
