@@ -138,7 +138,10 @@ namespace Tests
             Tap(options, "Hide");
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("MusicVolume"));
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("SfxVolume"));
-            // the mixer kept the volume: the slider shows it again
+            // the mixer, one asset across scenes, kept the volume: after a restart the slider shows it again
+            SceneLoader.RestartGame();
+            Assert.True(RunUntil(() => Requests("/api/profile/android").Count == 2 && ActiveScene == SceneType.Camp.ToString()));
+            options = Camp.GetComponentInChildren<OptionsPanel>(true);
             Tap(Camp, "optionsButton");
             Assert.Equal(0.5f, options.musicSlider.value, 3);
             Assert.Equal(0.25f, options.sfxSlider.value, 3);

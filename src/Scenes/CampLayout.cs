@@ -46,6 +46,7 @@ public partial class CampLayout : MonoBehaviour
         Bind(ui.videoPanel.GetComponentInChildren<Button>(true), ui.videoPanel.ShowRewardedVideo);
         // the dialogs the camp's buttons open that no manager field holds, with their controls
         var options = Child<OptionsPanel>(ui.transform);
+        options.audioMixer = Resources.Load<UnityEngine.Audio.AudioMixer>("AudioMixer"); // the game's one mixer asset, kept across scenes
         Bind(Child(ui.transform, "optionsButton").AddComponent<Button>(), options.Show);
         options.musicSlider.onValueChanged.AddListener(options.SetMusicVolume);
         options.sfxSlider.onValueChanged.AddListener(options.SetSfxVolume);
