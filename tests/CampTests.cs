@@ -150,18 +150,19 @@ namespace Tests
             double gold = Gold;
             int exp = PlayerProfile.Instance.Experience;
 
-            panel.button.button.onClick.Invoke();   // start: 100 gold, 1 minute
+            Click(panel.button.button);   // start: 100 gold, 1 minute; the dialog closes, a tap on the building opens it again
+            panel.GetComponentInParent<CampBuilding>().OnPointerClick(null);
             Assert.True(onUpgrade());
             GoldIs(gold - 100);
             Assert.True(Sent("/api/" + path + "/upgrade"));
 
-            panel.button.button.onClick.Invoke();   // speed up: 10 sapphires for the whole minute
+            Click(panel.button.button);   // speed up: 10 sapphires for the whole minute
             Assert.False(onUpgrade());
             Assert.False(upgraded());
             Assert.Equal(90, Money.sapphiresAmount);
             Assert.True(Sent("/api/" + path + "/upgrade-instantly"));
 
-            panel.button.button.onClick.Invoke();   // collect
+            Click(panel.button.button);   // collect
             Assert.True(upgraded());
             Assert.Equal(2, level());
             Assert.Equal(exp + 20, PlayerProfile.Instance.Experience);
@@ -267,7 +268,7 @@ namespace Tests
             ShowInfo(DeckPanel().deckControls[0]);
             Assert.Same(card, CardOf(Camp.cardInfoPanel.cardPreview));
 
-            Camp.cardInfoPanel.btnUpgrade.button.onClick.Invoke();
+            Click(Camp.cardInfoPanel.btnUpgrade.button);
 
             Assert.Equal(1, card.level);
             Assert.Equal(1, card.count);
@@ -284,7 +285,7 @@ namespace Tests
             var panel = DeckPanel();
             var tile = panel.deckControls[0];
             ShowInfo(tile);
-            Camp.cardInfoPanel.btnUpgrade.button.onClick.Invoke();
+            Click(Camp.cardInfoPanel.btnUpgrade.button);
             Assert.Equal(1, CardOf(tile).level);
 
             Assert.True(tile.isDeckControl);
@@ -314,8 +315,8 @@ namespace Tests
             int copies = card.count;
 
             // a common card bought once in this sale costs 1 * 1 * 2, the next one 1 * 2 * 3
-            tile.btnBuy.button.onClick.Invoke();
-            tile.btnBuy.button.onClick.Invoke();
+            Click(tile.btnBuy.button);
+            Click(tile.btnBuy.button);
 
             GoldIs(gold - 2 - 6);
             Assert.Equal(copies + 2, card.count);
@@ -351,24 +352,24 @@ namespace Tests
             Server.SetResponse("api/chests/open", "{\"cards\":{\"101\":2,\"109\":1},\"gotGold\":30,\"newDust\":5,\"items\":{\"50\":101}}");
 
             // buy the slot for sale: 100 sapphires
-            SlotControl(2).button.onClick.Invoke();
+            Click(SlotControl(2).button);
             Assert.Equal(ChestSlotStatus.Empty, Master.chestsSlots[2].status);
             Assert.Equal(100, Money.sapphiresAmount);
             Assert.True(Sent("/api/chests/buy-slot"));
 
             // decrypt chest 1; chest 2 must wait
             var first = SlotControl(0);
-            first.button.onClick.Invoke();
+            Click(first.button);
             var chest = Master.chestsSlots[0].chest;
             Assert.Equal(ChestStatus.Decrypting, chest.GetStatus());
             Assert.True(Sent("/api/chests/decrypt", "?id=1"));
             Assert.True(RunUntil(() => chest.beginDecryptTs == GameHelper.ParseDateTime(ServerNow)));
-            SlotControl(1).button.onClick.Invoke();
+            Click(SlotControl(1).button);
             Assert.Equal(ChestStatus.Encrypted, Master.chestsSlots[1].chest.GetStatus());
             Assert.DoesNotContain(Requests("/api/chests/decrypt"), r => r.Query == "?id=2");
 
             // speed up: a common chest costs 2 sapphires an hour
-            first.button.onClick.Invoke();
+            Click(first.button);
             Assert.Equal(ChestStatus.Decrypted, chest.GetStatus());
             Assert.Equal(98, Money.sapphiresAmount);
             Assert.True(Sent("/api/chests/decrypt-instantly", "?id=1"));
@@ -376,7 +377,7 @@ namespace Tests
             // open and reveal: cards, the item, gold, exp, summary, close
             double gold = Money.siloGoldAmount, dust = Money.Dust;
             int exp = PlayerProfile.Instance.Experience, copies = Master.GetCardInfoById(101).count;
-            first.button.onClick.Invoke();
+            Click(first.button);
             Assert.Equal(ChestSlotStatus.Empty, Master.chestsSlots[0].status);
             var panel = Camp.shopChests;
             Assert.True(Sent("/api/chests/open", "?id=1"));
@@ -391,7 +392,7 @@ namespace Tests
             var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
-                panel.skipCardButton.onClick.Invoke();
+                Click(panel.skipCardButton);
             Assert.True(panel.summuryObj.activeSelf);
             Assert.Equal(2, panel.sumCards.Count(v => v.gameObject.activeSelf));
             Assert.Single(panel.sumItems, v => v.gameObject.activeSelf);
@@ -411,7 +412,7 @@ namespace Tests
             ChestInfo opened = null;
             ChestSlotControl.ChestStatusCallback onOpen = c => opened = c;
             ChestSlotControl.OnChestOpen += onOpen;
-            try { SlotControl(0).button.onClick.Invoke(); }
+            try { Click(SlotControl(0).button); }
             finally { ChestSlotControl.OnChestOpen -= onOpen; }
             Assert.Same(chest, opened);
         }
@@ -435,7 +436,7 @@ namespace Tests
             var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
-                panel.skipCardButton.onClick.Invoke();
+                Click(panel.skipCardButton);
             listener.OnChestClosed();
             Assert.Equal(exp + 3, PlayerProfile.Instance.Experience);
             Assert.False(panel.gameObject.activeSelf);
@@ -447,8 +448,9 @@ namespace Tests
             Assert.Equal(GameHelper.ParseDateTime(ServerNow + 1000), PlayerProfile.Instance.KingChestReloadingStart);
             panel.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
-                panel.skipCardButton.onClick.Invoke();
-            panel.skipCardButton.onClick.Invoke();
+                Click(panel.skipCardButton);
+            Assert.True(RunUntil(() => panel.skipCardButton.interactable)); // the summary's 2-second lock
+            Click(panel.skipCardButton);
             panel.shopChest.OnChestClosed();
             Assert.Equal(exp + 3 + 20, PlayerProfile.Instance.Experience);
         }
@@ -468,7 +470,7 @@ namespace Tests
             try
             {
                 Money.UpdateActualSapphires(100);
-                SlotControl(2).button.onClick.Invoke();
+                Click(SlotControl(2).button);
                 Assert.True(Sent("/api/chests/unstash"));
                 Assert.True(RunUntil(() => unstashed));
             }
@@ -479,7 +481,7 @@ namespace Tests
 
             // closing the portal throws away a stashed chest
             Master.PutChestInStash(new ChestInfo("comn"));
-            Camp.magicMirror.portalCloseButton.onClick.Invoke();
+            Click(Camp.magicMirror.portalCloseButton);
             Assert.Null(Master.chestInStash);
         }
 
@@ -500,7 +502,7 @@ namespace Tests
             // the first chest's time runs out, and before its loop sees it the next chest starts
             first.beginDecryptTs = ServerTime.Instance.Now().Subtract(first.decryptETA);
             Server.SetResponse("api/chests/decrypt", "{\"cardsChestData\":" + Chest(2, "comn", (long)GameHelper.DateTimeToTimestamp(ServerTime.Instance.Now())) + "}");
-            SlotControl(0).button.onClick.Invoke();
+            Click(SlotControl(0).button);
             Assert.Equal(ChestStatus.Decrypting, Master.chestsSlots[0].chest.GetStatus());
             RunFor(1.5);
             Assert.NotEqual(string.Empty, portal.chestTimer.timerLabel.text);

@@ -89,7 +89,7 @@ namespace Tests
             int ok = 0, cancel = 0;
             UIManagerCamp.ShowAlert("sure?", () => ok++, () => cancel++, ButtonsType.OkCancel);
             Assert.True(alert.buttonCancel.activeSelf);
-            alert.buttonCancel.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(alert.buttonCancel);
             Assert.Equal((0, 1), (ok, cancel));
             Assert.Equal(0, Camp.shownDialogCount);
         }
@@ -168,7 +168,7 @@ namespace Tests
             Assert.False(answered);
             Assert.Equal(sent, Requests("/api/currency/dust").Count);
 
-            panel.buttonClose.button.onClick.Invoke();
+            Click(panel.buttonClose.button);
             Assert.True(RunUntil(() => Requests("/api/profile/android").Count == 2 && ActiveScene == SceneType.Camp.ToString()));
             answered = false;
             NetworkManager.Instance.GetCurrentDust((r, c) => answered = true, null);
@@ -185,7 +185,7 @@ namespace Tests
             tabs.SelectTab(0);
             var attack = journal.listView.DataSource;
 
-            tabs.tabsNotActive[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); // the not-selected defence tab is tapped
+            Click(tabs.tabsNotActive[1]); // the not-selected defence tab is tapped
             var defend = journal.listView.DataSource;
             Assert.NotSame(attack, defend);
             Assert.Equal(new[] { false, true, true, false },
