@@ -72,7 +72,7 @@ namespace Tests
             StepIs(TutorialStep.showCardUpgrade);
             Click(Deck(102).buttons[0]); // opens the card's info
             Assert.True(UIManagerCamp.Instance.cardInfoPanel.gameObject.activeSelf);
-            UIManagerCamp.Instance.cardInfoPanel.Hide();
+            Tap(UIManagerCamp.Instance.cardInfoPanel, "Hide");
             StepIs(TutorialStep.selectCardSwap);
             Click(Collection(108).border.gameObject);
             StepIs(TutorialStep.showDeck);
@@ -90,7 +90,7 @@ namespace Tests
             Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none && !Tutor.hint.gameObject.activeSelf));
 
             // the next group starts once no dialog is open
-            panel.Hide();
+            Tap(panel, "Hide");
             Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.battle));
             Assert.Equal(TutorialStep.openPortal, Tutor.activeTutorialStep);
             Assert.True(Tutor.firstTutorBattle);
@@ -186,6 +186,7 @@ namespace Tests
             Assert.True(Tutor.IsTutorGoldMineCompleted() && Tutor.IsAllTutorialsFinished());
             Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none));
 
+            Tap(mine.dialog, "Hide");
             mine.OnPointerClick(null); // now gold is collected
             Assert.True(PlayerCurrencyManager.Instance.siloGoldAmount > silo);
         }
@@ -233,7 +234,7 @@ namespace Tests
             SharedGameController.OnNewRoundEvent += onRound;
             try
             {
-                UIManagerCamp.Instance.magicMirror.searchButton.onClick.Invoke(); // the search button's target opens the in-battle panel
+                Click(UIManagerCamp.Instance.magicMirror.searchButton); // the search button's target opens the in-battle panel
                 Assert.True(RunUntil(() => ActiveScene == "Battle" && UnityEngine.Object.FindObjectOfType<GameController>() != null));
                 var gc = UnityEngine.Object.FindObjectOfType<GameController>();
                 gc.animCardPlayer.Play("Idle");
@@ -284,7 +285,7 @@ namespace Tests
                 foreach (var path in new[] { "decrypt", "decrypt-instantly" })
                     Server.SetResponse("api/chests/" + path, "{}");
                 Server.SetResponse("api/chests/open", "{\"cards\":{\"101\":2}}");
-                dialog.transform.Find("toCampButton").GetComponent<Button>().onClick.Invoke();
+                Tap(dialog, "toCampButton");
                 Assert.True(RunUntil(() => ActiveScene == "Camp" && Tutor.activeTutorialGroup == (TutorialGroup)(stage + 2)));
                 StepIs(TutorialStep.openPortal);
                 UnityEngine.Object.FindObjectOfType<Gameplay.Camp.PortalBuilding>().OnPointerClick(null);
@@ -293,7 +294,7 @@ namespace Tests
                     : new[] { TutorialStep.decryptSecondChest, TutorialStep.decryptSecondChestInst, TutorialStep.secondChestOpen })
                 {
                     StepIs(step);
-                    UIManagerCamp.Instance.magicMirror.chestsSlots[0].button.onClick.Invoke();
+                    Click(UIManagerCamp.Instance.magicMirror.chestsSlots[0].button);
                 }
                 Assert.True(RunUntil(() => MasterCard.Instance.GetCardInfoById(101).count == copies + 2)); // the opened chest's cards
                 var chests = UIManagerCamp.Instance.shopChests;
@@ -304,11 +305,12 @@ namespace Tests
                 Assert.Equal(first ? "?group=chest" : "?group=secondChest", Requests("/api/character/tutorial")[1].Query);
                 Assert.Equal(stage + 2, PlayerProfile.Instance.tutorialStage);
                 for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
-                    Click(chests.skipCardButton.gameObject);
-                Click(chests.skipCardButton.gameObject);
+                    Click(chests.skipCardButton);
+                Assert.True(RunUntil(() => chests.skipCardButton.interactable)); // the summary's 2-second lock
+                Click(chests.skipCardButton);
                 chests.commonChestObj.GetComponent<ChestListener>().OnChestClosed(); // the closing clip; the portal menu comes back
                 Assert.False(chests.gameObject.activeSelf);
-                UIManagerCamp.Instance.magicMirror.Hide();
+                Click(UIManagerCamp.Instance.magicMirror.portalCloseButton);
                 // the next group starts: the combo battle after the first chest, the shop after the second (its groups have their tests)
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == (TutorialGroup)(stage + 3)));
             }
