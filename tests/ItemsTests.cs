@@ -97,19 +97,19 @@ namespace Tests
             DropInWorkshop(panel, item);
             Assert.DoesNotContain(item, Items.GetInventoryItemsEquipment(true));
 
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
             Assert.Equal(dust - item.UpgradeDust, Money.Dust);
             Assert.True(RunUntil(() => Sent("/api/items/upgrade") == 1));
             Assert.Equal("?id=2", Requests("/api/items/upgrade")[0].Query);
 
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.Upgraded, item.state);
             Assert.True(Money.sapphiresAmount < sapphires);
             Assert.True(RunUntil(() => Sent("/api/items/upgrade-instantly") == 1));
 
             int exp = PlayerProfile.Instance.Experience;
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(1, item.level);
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
@@ -125,10 +125,10 @@ namespace Tests
             var panel = OpenWorkshop();
             var item = ById(2);
             DropInWorkshop(panel, item);
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
 
-            panel.btnCancel.button.onClick.Invoke();
+            Click(panel.btnCancel.button);
             Tap(UIManagerCamp.Instance.alertPanel, "OnButtonOk");
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
@@ -141,18 +141,18 @@ namespace Tests
         {
             Start();
             var panel = OpenWorkshop();
-            panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
             var rune = ById(12);
             Assert.True(rune.CanUpgradeOrCharge());
             DropInWorkshop(panel, rune);
 
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
             Assert.True(Items.IsRune());
             Assert.True(RunUntil(() => Sent("/api/runes/charge") == 1));
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.True(RunUntil(() => Sent("/api/runes/charge-instantly") == 1));
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.RuneCharged, rune.state);
             Assert.True(RunUntil(() => Sent("/api/runes/take-charged") == 1));
             Assert.Contains(rune, Items.GetInventoryItems(ItemType.Rune));
@@ -168,7 +168,7 @@ namespace Tests
             int gain = Mathf.CeilToInt(item.UpgradeDust * 0.2f);
             DropInWorkshop(panel, item);
 
-            panel.btnDisenchant.button.onClick.Invoke();
+            Click(panel.btnDisenchant.button);
             Assert.True(RunUntil(() => !Items.inventory.Contains(item)));
             Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
             Assert.Equal(dust + gain, Money.Dust);
@@ -187,21 +187,21 @@ namespace Tests
             Assert.Equal(0, info.runeSlot);
             Assert.Same(ById(11), info.shownRune);
 
-            info.actionButton.button.onClick.Invoke(); // unequip
+            Click(info.actionButton.button); // unequip
             Assert.Null(Items.GetRuneInSlot(0));
             Assert.True(RunUntil(() => Sent("/api/runes/unequip") == 1));
 
             character.runeSlots[1].OnPointerDown(null); // locked: price of the second slot
             Assert.Null(info.shownRune);
             double sapphires = Money.sapphiresAmount;
-            info.actionButton.button.onClick.Invoke();
+            Click(info.actionButton.button);
             Assert.True(Items.IsRuneSlotOpened(1));
             Assert.Equal(sapphires - GameData.Instance.slotsUnlockPrices.runeSecondSlot, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Sent("/api/runes/buy-slot") == 1));
 
             // now opened and empty: the charged rune 11 is offered (the discharged 12 is not)
             Assert.Same(ById(11), info.shownRune);
-            info.actionButton.button.onClick.Invoke();
+            Click(info.actionButton.button);
             Assert.Same(ById(11), Items.GetRuneInSlot(1));
             Assert.True(RunUntil(() => Sent("/api/runes/equip") == 1));
             Assert.Equal("?id=11&slot=1", Requests("/api/runes/equip")[0].Query);
@@ -284,10 +284,10 @@ namespace Tests
             Items.BuyRuneSlot(1);
             Items.AddItemToInventory(1, 13, 0);
             var panel = CharacterScreen();
-            panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
             Drag(panel, ById(13), panel.runeSlots[1]);
             Assert.Null(Items.GetRuneInSlot(1));
-            BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now());
+            Assert.True(BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now()).characterInfo.equipment.ContainsKey(1)); // the rune's item, once
         }
 
         /// <summary>Issue 29: after an equip, the list slot that now holds another item shows it when pressed.</summary>

@@ -27,7 +27,7 @@ namespace Tests
             TapHud("shopButton");
             var shop = Camp.shopPanel;
             int index = ShopCategoriesStorage.Instance.GetData().OrderBy(c => c.order).ToList().FindIndex(c => c.GetId() == category);
-            shop.tabsControl.tabsNotActive[index].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(shop.tabsControl.tabsNotActive[index]);
             return shop;
         }
 
@@ -36,7 +36,7 @@ namespace Tests
         {
             var shop = OpenCategory(category);
             var row = shop.shopListView.GetVisibleComponents().First(isLot);
-            row.slotImage.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(row.slotImage);
             return row;
         }
 
@@ -49,7 +49,7 @@ namespace Tests
             Assert.True(Camp.shopLotPanel.gameObject.activeSelf);
             Assert.Same(row.shopData, ShopPanel.selectedItemSlot);
 
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
             Assert.Equal("?id=2", Requests("/api/shop/buy-slot")[0].Query);
             Assert.Equal(50, Money.sapphiresAmount);
@@ -64,7 +64,7 @@ namespace Tests
             Money.AddGold(300);
             Server.SetResponse("api/shop/buy-slot", "{\"items\":{\"22\":101}}");
             TapLot(0, r => r.shopData != null && r.shopData.GetId() == 1);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
             Assert.False(Camp.shopPanel.shopListView.DataSource.Any(i => i is ShopSlotData slot && slot.GetId() == 1));
             Assert.Contains(Camp.shopPanel.shopListView.DataSource, i => i is ShopSlotData slot && slot.GetId() == 2);
@@ -86,7 +86,7 @@ namespace Tests
             ItemsTests.Start();
             Server.SetResponse("api/chests/buy-instant", "{\"cards\":{\"101\":2},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
             var chestLot = TapLot(4, r => r.ChestData != null).ChestData;
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
@@ -101,7 +101,7 @@ namespace Tests
             Money.UpdateActualSapphires(300);
             TapLot(4, r => r.EpicChestData != null);
             Assert.Equal("Holds 1 copies of Skeleton Lord.", Camp.shopLotPanel.lotDescription.text);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => Money.sapphiresAmount == 5));
         }
 
@@ -110,7 +110,7 @@ namespace Tests
         {
             ItemsTests.Start();
             TapLot(4, r => r.EpicChestData != null);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(Camp.shopPanel.gameObject.activeSelf);
             RunFor(0.2);
             Assert.Empty(Requests("/api/chests/epic/buy"));
@@ -127,7 +127,7 @@ namespace Tests
             try
             {
                 TapLot(1, r => r.inAppData != null && r.inAppData.itemId == "sapphires_small");
-                Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+                Click(Camp.shopLotPanel.buyButton.button);
             }
             finally { PaymentBase.OnBuyInAppFail -= onFail; }
             Assert.True(failed);
@@ -170,7 +170,7 @@ namespace Tests
             Assert.True(RunUntil(() => Money.sapphiresAmount == 150));
             var lot = GameData.Instance.inAppLots.lots.First(l => l.itemId == "sapphires_big");
             TapLot(1, r => r.inAppData == lot);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke(); // the stand-in declines it
+            Click(Camp.shopLotPanel.buyButton.button); // the stand-in declines it
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":700}");
             PlatformPlugins.Instance.ProcessNativeMessage("{\"module\":\"Payment\",\"method\":\"OnPurchaseInapp\",\"data\":{\"json\":\"{}\",\"signature\":\"s2\"}}");
             Assert.True(RunUntil(() => Money.sapphiresAmount == 700));
@@ -234,8 +234,9 @@ namespace Tests
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
-                chests.skipCardButton.onClick.Invoke();
-            chests.skipCardButton.onClick.Invoke();
+                Click(chests.skipCardButton);
+            Assert.True(RunUntil(() => chests.skipCardButton.interactable)); // the summary's skip unlocks
+            Click(chests.skipCardButton);
             chests.shopChest.OnChestClosed();
             Assert.True(Camp.sharingPanel.gameObject.activeSelf);
             var post = GameData.Instance.SocialSharing.GetPostData("new_card109");
@@ -258,7 +259,8 @@ namespace Tests
             }
             Assert.True(RateGamePanel.NeedToRate);
             Camp.levelUpPanel.ShowWithLevel(2);
-            Camp.levelUpPanel.buttonClose.onClick.Invoke();
+            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Camp.levelUpPanel, null);
+            Click(Camp.levelUpPanel.buttonClose);
             Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
             Tap(Camp.rateGamePanel, "OnButtonLater");
             Assert.False(RateGamePanel.NeedToRate);
