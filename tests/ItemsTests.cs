@@ -43,6 +43,11 @@ namespace Tests
             Assert.Same(item, Items.GetWorkshopWaitItem());
         }
 
+        /// <summary>Issue 34.1: the workshop with nothing held shows no item's name, stat row, upgrade button or timer.</summary>
+        static void ShowsNothingHeld(WorkShopPanel panel) =>
+            Assert.DoesNotContain(panel.itemStats.Concat(panel.itemUpStats).Select(s => s.itemStatObject).Concat(new Component[] { panel.itemName,
+                panel.itemUpName, panel.btnUpgrade, panel.btnCancel, panel.btnDisenchant, panel.timerLabel }.Select(c => c.gameObject)), go => go.activeInHierarchy);
+
         /// <summary>The equipment screen, shown by the camp's character button.</summary>
         static CharacterPanel CharacterScreen()
         {
@@ -92,6 +97,7 @@ namespace Tests
         {
             Start();
             var panel = OpenWorkshop();
+            ShowsNothingHeld(panel);
             var item = ById(2);
             double dust = Money.Dust, sapphires = Money.sapphiresAmount;
             DropInWorkshop(panel, item);
@@ -116,6 +122,7 @@ namespace Tests
             Assert.True(PlayerProfile.Instance.Experience > exp || PlayerProfile.Instance.Level > 1);
             Assert.True(RunUntil(() => Sent("/api/items/take-upgraded") == 1));
             Assert.Contains(item, Items.GetInventoryItemsEquipment(true));
+            ShowsNothingHeld(panel);
         }
 
         [Fact]
@@ -174,6 +181,7 @@ namespace Tests
             Assert.Equal(dust + gain, Money.Dust);
             Assert.Null(Items.GetWorkshopWaitItem());
             Assert.Null(panel.upSlot.playerItem);
+            ShowsNothingHeld(panel);
         }
 
         [Fact]
@@ -297,9 +305,11 @@ namespace Tests
             Start();
             Items.AddItemToInventory(103, 30, 0); // a robe after the shield
             var panel = CharacterScreen();
+            Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject), go => go.activeInHierarchy); // issue 34.2
             var slot = ListSlot(panel, ById(2));
             slot.OnPointerDown(null);
             Assert.Contains("Oak Shield", panel.itemName.text);
+            Assert.True(panel.itemName.gameObject.activeInHierarchy);
             Drag(panel, ById(2), panel.equipSlots.Single(s => s.slotType == ItemType.Shield));
             Assert.Same(ById(30), slot.playerItem);
             slot.OnPointerDown(null);

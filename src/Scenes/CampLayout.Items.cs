@@ -41,11 +41,18 @@ public partial class CampLayout
             list.DefaultItem = row;
         }
 
-        // the workshop: stat rows of the selected item and of its next level; its slot above the list
+        // the workshop: stat rows of the selected item and of its next level, each with its name in its group (the item's
+        // description, the next level's preview, which sits with the upgrade buttons and the timer in the upgrade info);
+        // its slot above the list
         var workshop = ui.workshopPanel;
         Bind(Child(ui.transform, "workshopButton").AddComponent<Button>(), workshop.Show, TutorialStep.openWorkshop);
-        workshop.itemStats = StatRows(workshop.transform);
-        workshop.itemUpStats = StatRows(workshop.transform);
+        workshop.itemStats = StatRows(workshop.descriptionPanel.transform);
+        workshop.itemName.transform.SetParent(workshop.descriptionPanel.transform, false);
+        workshop.itemUpStats = StatRows(workshop.itemUpInfo.transform);
+        workshop.itemUpName.transform.SetParent(workshop.itemUpInfo.transform, false);
+        foreach (var part in new[] { workshop.btnUpgrade.transform, workshop.btnCancel.transform, workshop.btnDisenchant.transform,
+            workshop.timerLabel.transform, workshop.itemUpInfo.transform })
+            part.SetParent(workshop.upgradeInfo.transform, false);
         Rows(workshop.listView);
         Tabs(workshop.GetComponent<TabsControl>(), 2); // items, runes
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
@@ -60,9 +67,12 @@ public partial class CampLayout
         ui.shopLotPanel.itemStats = StatRows(ui.shopLotPanel.transform);
 
         // the equipment screen, which the camp's character button shows: weapon, shield and armour slots, then the three rune slots with their locks, side by side
+        // (the selected item's name and stat rows sit in its description, hidden until an item is selected)
         var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
         Bind(Child(ui.transform, "characterButton").AddComponent<Button>(), character.Show);
-        character.itemStats = StatRows(character.transform);
+        character.itemStats = StatRows(character.descriptionPanel.transform);
+        character.itemName.transform.SetParent(character.descriptionPanel.transform, false);
+        character.descriptionPanel.SetActive(false);
         Rows(character.listView);
         Tabs(character.GetComponent<TabsControl>(), 2);
         character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
