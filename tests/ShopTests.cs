@@ -231,7 +231,9 @@ namespace Tests
             Server.SetResponse("api/chests/open-king", "{\"cards\":{\"109\":1,\"101\":1},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{},\"now\":" + ServerNow + "}");
             var chests = Camp.shopChests;
             TapHud("kingChestButton");
+            Assert.Same(chests.shopChest.chests[4], Assert.Single(chests.shopChest.chests, c => c.activeInHierarchy)); // the king's chest
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
+            Assert.False(chests.chestCardsCanvas.activeInHierarchy); // the reveal waits for the chest to open
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
                 Click(chests.skipCardButton);

@@ -101,11 +101,14 @@ public partial class CampLayout
             return slot;
         }).ToArray();
 
-        // the chest panel: the three chest models start hidden (an opening shows its own); the battle chests'
+        // the chest panel: the three chest models start hidden (an opening shows its own), so do the shop chest's
+        // models, one per index ShowChest is called with (0 and 1 the shop lots' and a battle chest's, 4 the king's,
+        // 5 the epic's), and the reveal's canvas (the opened chest shows it); the battle chests'
         // animation events reach their listeners; the summary's views, one per card and per item of the
         // balance; the skip button (the panel completes its step when the reveal ends)
         var chests = ui.shopChests;
-        foreach (var model in new[] { chests.shopChest.gameObject, chests.commonChestObj, chests.wildChestObj })
+        chests.shopChest.chests = Enumerable.Range(0, 6).Select(i => Child(chests.shopChest.transform, "chest" + i)).ToArray();
+        foreach (var model in chests.shopChest.chests.Concat(new[] { chests.shopChest.gameObject, chests.commonChestObj, chests.wildChestObj, chests.chestCardsCanvas }))
             model.SetActive(false);
         chests.commonChestObj.AddComponent<ChestListener>();
         chests.wildChestObj.AddComponent<ChestListener>();
