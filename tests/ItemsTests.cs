@@ -141,6 +141,8 @@ namespace Tests
             Assert.Null(Items.GetWorkShopActiveItem());
             Assert.Same(item, Items.GetWorkshopWaitItem());
             Assert.True(RunUntil(() => Sent("/api/items/cancel-upgrade") == 1));
+            Tap(panel, "Hide"); // closing the workshop puts the waiting item back
+            Assert.Null(Items.GetWorkshopWaitItem());
         }
 
         [Fact]
@@ -213,6 +215,11 @@ namespace Tests
             Assert.Same(ById(11), Items.GetRuneInSlot(1));
             Assert.True(RunUntil(() => Sent("/api/runes/equip") == 1));
             Assert.Equal("?id=11&slot=1", Requests("/api/runes/equip")[0].Query);
+
+            Tap(info, "Hide"); // back to the equipment screen
+            Assert.False(info.gameObject.activeSelf);
+            Tap(character, "Hide");
+            Assert.False(character.gameObject.activeSelf);
         }
 
         [Fact]

@@ -78,6 +78,9 @@ namespace Tests
             var row = TapLot(4, r => r.ChestData != null);
             Assert.Same(row.ChestData, ShopPanel.selectedItemSlot);
             Assert.True(row.glow.gameObject.activeSelf);
+            Tap(Camp.shopLotPanel, "Hide"); // back to the shop
+            Assert.False(Camp.shopLotPanel.gameObject.activeSelf);
+            Assert.True(Camp.shopPanel.gameObject.activeSelf);
         }
 
         [Fact]

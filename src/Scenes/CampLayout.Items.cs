@@ -43,7 +43,7 @@ public partial class CampLayout
 
         // the workshop: stat rows of the selected item and of its next level, each with its name in its group (the item's
         // description, the next level's preview, which sits with the upgrade buttons and the timer in the upgrade info);
-        // its slot above the list
+        // its slot above the list; its close button
         var workshop = ui.workshopPanel;
         Bind(Child(ui.transform, "workshopButton").AddComponent<Button>(), workshop.Show, TutorialStep.openWorkshop);
         workshop.itemStats = StatRows(workshop.descriptionPanel.transform);
@@ -53,6 +53,7 @@ public partial class CampLayout
         foreach (var part in new[] { workshop.btnUpgrade.transform, workshop.btnCancel.transform, workshop.btnDisenchant.transform,
             workshop.timerLabel.transform, workshop.itemUpInfo.transform })
             part.SetParent(workshop.upgradeInfo.transform, false);
+        Buttons(workshop.transform, workshop.Hide);
         Rows(workshop.listView);
         Tabs(workshop.GetComponent<TabsControl>(), 2); // items, runes
         workshop.upSlot.transform.localPosition = new Vector3(0, 300, 0);
@@ -63,16 +64,19 @@ public partial class CampLayout
 
         ui.runeInfoPanel.actionButton.button.onClick.AddListener(ui.runeInfoPanel.OnButtonAction);
         ui.runeInfoPanel.nextButton.AddComponent<Button>().onClick.AddListener(ui.runeInfoPanel.OnButtonNext);
+        Buttons(ui.runeInfoPanel.transform, ui.runeInfoPanel.Hide);
 
         ui.shopLotPanel.itemStats = StatRows(ui.shopLotPanel.transform);
+        Buttons(ui.shopLotPanel.transform, ui.shopLotPanel.Hide);
 
         // the equipment screen, which the camp's character button shows: weapon, shield and armour slots, then the three rune slots with their locks, side by side
-        // (the selected item's name and stat rows sit in its description, hidden until an item is selected)
+        // (the selected item's name and stat rows sit in its description, hidden until an item is selected); its close button
         var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
         Bind(Child(ui.transform, "characterButton").AddComponent<Button>(), character.Show);
         character.itemStats = StatRows(character.descriptionPanel.transform);
         character.itemName.transform.SetParent(character.descriptionPanel.transform, false);
         character.descriptionPanel.SetActive(false);
+        Buttons(character.transform, character.Hide);
         Rows(character.listView);
         Tabs(character.GetComponent<TabsControl>(), 2);
         character.equipSlots = new[] { ItemType.Weapon, ItemType.Shield, ItemType.Armor }.Select((type, i) => Slot(character.transform, type, i)).ToArray();
