@@ -239,6 +239,9 @@ public class ShopLotPanel : BasePanel
     {
         foreach (ItemStat stat in itemStats)
             stat.itemStatObject.SetActive(false);
+        // The item's base stats, rolled as for an owned item, so an item the player does not own shows them too.
+        if (item != null)
+            BattleDataParser.SetItemStat(item.ItemDataUid, 0, item.StatData, PlayerProfile.Instance.bobSeed, true);
         ItemEffectData e = item != null ? BattleHelper.GetItemEffectData(item.ItemDataUid, false) : null;
         if (e == null)
         {

@@ -59,19 +59,18 @@ namespace Tests
         static int Sent(string path) => Requests(path).Count;
 
         /// <summary>
-        /// The start with this class's items (item 101 equipped, 102 in the inventory, rune 11 charged
-        /// in slot 0, rune 12 discharged, one opened rune slot), tutorials done, plain replies for the
-        /// item requests.
+        /// The start with this class's items (by default item 101 equipped, 102 in the inventory; rune 11
+        /// charged in slot 0, rune 12 discharged, one opened rune slot), tutorials done, plain replies for
+        /// the item requests.
         /// </summary>
-        internal static void Start()
+        internal static void Start(string items = "{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}")
         {
             var replies = new System.Collections.Generic.Dictionary<string, string>
             {
                 ["api/runes/list"] = "{\"runes\":[{\"dbId\":11,\"itemId\":1,\"slotNum\":0,\"decayLastSnapshotTs\":0,\"decayLastSnapshotValue\":-1},"
                     + "{\"dbId\":12,\"itemId\":2,\"slotNum\":-1,\"decayLastSnapshotTs\":1,\"decayLastSnapshotValue\":-1}]}",
                 ["api/runes/slots"] = "{\"openedSlots\":1}",
-                ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},"
-                    + "{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}],\"workshopItem\":null}",
+                ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[" + items + "],\"workshopItem\":null}",
                 ["api/character"] = "{\"tutorialStage\":" + (int)TutorialGroup.upgrading + "," + StartData["api/character"].Substring(1),
             };
             var saved = new System.Collections.Generic.Dictionary<string, string>();

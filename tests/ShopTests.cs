@@ -40,14 +40,16 @@ namespace Tests
             return row;
         }
 
+        /// <summary>Issue 35.4: the lot of an item the player does not own (the shield) shows its base stats, those the bought item gets.</summary>
         [Fact]
         public void BuyShopSlotSyncsCurrenciesAndCountsThePurchase()
         {
-            ItemsTests.Start();
+            ItemsTests.Start("{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0}"); // the sword equipped, no shield
             Server.SetResponse("api/shop/buy-slot", "{\"actualSapphires\":50,\"items\":{\"21\":102}}");
             var row = TapLot(0, r => r.shopData != null && r.shopData.GetId() == 2);
             Assert.True(Camp.shopLotPanel.gameObject.activeSelf);
             Assert.Same(row.shopData, ShopPanel.selectedItemSlot);
+            var shown = Camp.shopLotPanel.itemStats.Where(s => s.itemStatObject.activeSelf).Select(s => s.value.text).ToArray();
 
             Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
@@ -55,6 +57,8 @@ namespace Tests
             Assert.Equal(50, Money.sapphiresAmount);
             Assert.Contains(PlayerItemsManager.Instance.inventory, i => i.dbId == 21 && i.itemId == 102);
             Assert.Equal(1, PlayerProfile.Instance.GetShopSlotPurchaseCount(2));
+            var owned = BattleHelper.GetItemEffectData(102, true);
+            Assert.Equal(new[] { owned.avoidChance, owned.hpMax }.Select(v => v.ToString()), shown);
         }
 
         [Fact]
