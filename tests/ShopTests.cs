@@ -21,13 +21,14 @@ namespace Tests
         static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
         static UIManagerCamp Camp => UIManagerCamp.Instance;
 
-        /// <summary>Opens the shop with the HUD's shop button and taps the category's tab (tabs are in the categories' order).</summary>
+        /// <summary>Opens the shop with the HUD's shop button and taps the category's tab (tabs are in the categories' order), unless the shop opened on it.</summary>
         internal static ShopPanel OpenCategory(int category)
         {
             TapHud("shopButton");
             var shop = Camp.shopPanel;
             int index = ShopCategoriesStorage.Instance.GetData().OrderBy(c => c.order).ToList().FindIndex(c => c.GetId() == category);
-            Click(shop.tabsControl.tabsNotActive[index]);
+            if (shop.tabsControl.tabsNotActive[index].gameObject.activeSelf) // the shop opens on the category shown last, at first the cards
+                Click(shop.tabsControl.tabsNotActive[index]);
             return shop;
         }
 
