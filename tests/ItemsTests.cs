@@ -43,6 +43,11 @@ namespace Tests
             Assert.Same(item, Items.GetWorkshopWaitItem());
         }
 
+        /// <summary>Issue 34.1: the workshop with nothing held shows no item's name, stat row, upgrade button or timer.</summary>
+        static void ShowsNothingHeld(WorkShopPanel panel) =>
+            Assert.DoesNotContain(panel.itemStats.Concat(panel.itemUpStats).Select(s => s.itemStatObject).Concat(new Component[] { panel.itemName,
+                panel.itemUpName, panel.btnUpgrade, panel.btnCancel, panel.btnDisenchant, panel.timerLabel }.Select(c => c.gameObject)), go => go.activeInHierarchy);
+
         /// <summary>The equipment screen, shown by the camp's character button.</summary>
         static CharacterPanel CharacterScreen()
         {
@@ -54,19 +59,18 @@ namespace Tests
         static int Sent(string path) => Requests(path).Count;
 
         /// <summary>
-        /// The start with this class's items (item 101 equipped, 102 in the inventory, rune 11 charged
-        /// in slot 0, rune 12 discharged, one opened rune slot), tutorials done, plain replies for the
-        /// item requests.
+        /// The start with this class's items (by default item 101 equipped, 102 in the inventory; rune 11
+        /// charged in slot 0, rune 12 discharged, one opened rune slot), tutorials done, plain replies for
+        /// the item requests.
         /// </summary>
-        internal static void Start()
+        internal static void Start(string items = "{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}")
         {
             var replies = new System.Collections.Generic.Dictionary<string, string>
             {
                 ["api/runes/list"] = "{\"runes\":[{\"dbId\":11,\"itemId\":1,\"slotNum\":0,\"decayLastSnapshotTs\":0,\"decayLastSnapshotValue\":-1},"
                     + "{\"dbId\":12,\"itemId\":2,\"slotNum\":-1,\"decayLastSnapshotTs\":1,\"decayLastSnapshotValue\":-1}]}",
                 ["api/runes/slots"] = "{\"openedSlots\":1}",
-                ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},"
-                    + "{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}],\"workshopItem\":null}",
+                ["api/workshop/info"] = "{\"levelCounter\":1,\"upgradeStartTimestamp\":null,\"items\":[" + items + "],\"workshopItem\":null}",
                 ["api/character"] = "{\"tutorialStage\":" + (int)TutorialGroup.upgrading + "," + StartData["api/character"].Substring(1),
             };
             var saved = new System.Collections.Generic.Dictionary<string, string>();
@@ -92,30 +96,32 @@ namespace Tests
         {
             Start();
             var panel = OpenWorkshop();
+            ShowsNothingHeld(panel);
             var item = ById(2);
             double dust = Money.Dust, sapphires = Money.sapphiresAmount;
             DropInWorkshop(panel, item);
             Assert.DoesNotContain(item, Items.GetInventoryItemsEquipment(true));
 
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
             Assert.Equal(dust - item.UpgradeDust, Money.Dust);
             Assert.True(RunUntil(() => Sent("/api/items/upgrade") == 1));
             Assert.Equal("?id=2", Requests("/api/items/upgrade")[0].Query);
 
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.Upgraded, item.state);
             Assert.True(Money.sapphiresAmount < sapphires);
             Assert.True(RunUntil(() => Sent("/api/items/upgrade-instantly") == 1));
 
             int exp = PlayerProfile.Instance.Experience;
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(1, item.level);
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
             Assert.True(PlayerProfile.Instance.Experience > exp || PlayerProfile.Instance.Level > 1);
             Assert.True(RunUntil(() => Sent("/api/items/take-upgraded") == 1));
             Assert.Contains(item, Items.GetInventoryItemsEquipment(true));
+            ShowsNothingHeld(panel);
         }
 
         [Fact]
@@ -125,15 +131,17 @@ namespace Tests
             var panel = OpenWorkshop();
             var item = ById(2);
             DropInWorkshop(panel, item);
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, item.state);
 
-            panel.btnCancel.button.onClick.Invoke();
+            Click(panel.btnCancel.button);
             Tap(UIManagerCamp.Instance.alertPanel, "OnButtonOk");
             Assert.Equal(PlayerItemState.Default, item.state);
             Assert.Null(Items.GetWorkShopActiveItem());
             Assert.Same(item, Items.GetWorkshopWaitItem());
             Assert.True(RunUntil(() => Sent("/api/items/cancel-upgrade") == 1));
+            Tap(panel, "Hide"); // closing the workshop puts the waiting item back
+            Assert.Null(Items.GetWorkshopWaitItem());
         }
 
         [Fact]
@@ -141,18 +149,18 @@ namespace Tests
         {
             Start();
             var panel = OpenWorkshop();
-            panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
             var rune = ById(12);
             Assert.True(rune.CanUpgradeOrCharge());
             DropInWorkshop(panel, rune);
 
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
             Assert.True(Items.IsRune());
             Assert.True(RunUntil(() => Sent("/api/runes/charge") == 1));
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.True(RunUntil(() => Sent("/api/runes/charge-instantly") == 1));
-            panel.btnUpgrade.button.onClick.Invoke();
+            Click(panel.btnUpgrade.button);
             Assert.Equal(PlayerItemState.RuneCharged, rune.state);
             Assert.True(RunUntil(() => Sent("/api/runes/take-charged") == 1));
             Assert.Contains(rune, Items.GetInventoryItems(ItemType.Rune));
@@ -168,12 +176,13 @@ namespace Tests
             int gain = Mathf.CeilToInt(item.UpgradeDust * 0.2f);
             DropInWorkshop(panel, item);
 
-            panel.btnDisenchant.button.onClick.Invoke();
+            Click(panel.btnDisenchant.button);
             Assert.True(RunUntil(() => !Items.inventory.Contains(item)));
             Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
             Assert.Equal(dust + gain, Money.Dust);
             Assert.Null(Items.GetWorkshopWaitItem());
             Assert.Null(panel.upSlot.playerItem);
+            ShowsNothingHeld(panel);
         }
 
         [Fact]
@@ -187,24 +196,29 @@ namespace Tests
             Assert.Equal(0, info.runeSlot);
             Assert.Same(ById(11), info.shownRune);
 
-            info.actionButton.button.onClick.Invoke(); // unequip
+            Click(info.actionButton.button); // unequip
             Assert.Null(Items.GetRuneInSlot(0));
             Assert.True(RunUntil(() => Sent("/api/runes/unequip") == 1));
 
             character.runeSlots[1].OnPointerDown(null); // locked: price of the second slot
             Assert.Null(info.shownRune);
             double sapphires = Money.sapphiresAmount;
-            info.actionButton.button.onClick.Invoke();
+            Click(info.actionButton.button);
             Assert.True(Items.IsRuneSlotOpened(1));
             Assert.Equal(sapphires - GameData.Instance.slotsUnlockPrices.runeSecondSlot, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Sent("/api/runes/buy-slot") == 1));
 
             // now opened and empty: the charged rune 11 is offered (the discharged 12 is not)
             Assert.Same(ById(11), info.shownRune);
-            info.actionButton.button.onClick.Invoke();
+            Click(info.actionButton.button);
             Assert.Same(ById(11), Items.GetRuneInSlot(1));
             Assert.True(RunUntil(() => Sent("/api/runes/equip") == 1));
             Assert.Equal("?id=11&slot=1", Requests("/api/runes/equip")[0].Query);
+
+            Tap(info, "Hide"); // back to the equipment screen
+            Assert.False(info.gameObject.activeSelf);
+            Tap(character, "Hide");
+            Assert.False(character.gameObject.activeSelf);
         }
 
         [Fact]
@@ -284,10 +298,10 @@ namespace Tests
             Items.BuyRuneSlot(1);
             Items.AddItemToInventory(1, 13, 0);
             var panel = CharacterScreen();
-            panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
             Drag(panel, ById(13), panel.runeSlots[1]);
             Assert.Null(Items.GetRuneInSlot(1));
-            BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now());
+            Assert.True(BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now()).characterInfo.equipment.ContainsKey(1)); // the rune's item, once
         }
 
         /// <summary>Issue 29: after an equip, the list slot that now holds another item shows it when pressed.</summary>
@@ -297,9 +311,11 @@ namespace Tests
             Start();
             Items.AddItemToInventory(103, 30, 0); // a robe after the shield
             var panel = CharacterScreen();
+            Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject), go => go.activeInHierarchy); // issue 34.2
             var slot = ListSlot(panel, ById(2));
             slot.OnPointerDown(null);
             Assert.Contains("Oak Shield", panel.itemName.text);
+            Assert.True(panel.itemName.gameObject.activeInHierarchy);
             Drag(panel, ById(2), panel.equipSlots.Single(s => s.slotType == ItemType.Shield));
             Assert.Same(ById(30), slot.playerItem);
             slot.OnPointerDown(null);

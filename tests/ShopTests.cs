@@ -21,13 +21,14 @@ namespace Tests
         static PlayerCurrencyManager Money => PlayerCurrencyManager.Instance;
         static UIManagerCamp Camp => UIManagerCamp.Instance;
 
-        /// <summary>Opens the shop with the HUD's shop button and taps the category's tab (tabs are in the categories' order).</summary>
+        /// <summary>Opens the shop with the HUD's shop button and taps the category's tab (tabs are in the categories' order), unless the shop opened on it.</summary>
         internal static ShopPanel OpenCategory(int category)
         {
             TapHud("shopButton");
             var shop = Camp.shopPanel;
             int index = ShopCategoriesStorage.Instance.GetData().OrderBy(c => c.order).ToList().FindIndex(c => c.GetId() == category);
-            shop.tabsControl.tabsNotActive[index].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            if (shop.tabsControl.tabsNotActive[index].gameObject.activeSelf) // the shop opens on the category shown last, at first the cards
+                Click(shop.tabsControl.tabsNotActive[index]);
             return shop;
         }
 
@@ -36,25 +37,29 @@ namespace Tests
         {
             var shop = OpenCategory(category);
             var row = shop.shopListView.GetVisibleComponents().First(isLot);
-            row.slotImage.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(row.slotImage);
             return row;
         }
 
+        /// <summary>Issue 35.4: the lot of an item the player does not own (the shield) shows its base stats, those the bought item gets.</summary>
         [Fact]
         public void BuyShopSlotSyncsCurrenciesAndCountsThePurchase()
         {
-            ItemsTests.Start();
+            ItemsTests.Start("{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0}"); // the sword equipped, no shield
             Server.SetResponse("api/shop/buy-slot", "{\"actualSapphires\":50,\"items\":{\"21\":102}}");
             var row = TapLot(0, r => r.shopData != null && r.shopData.GetId() == 2);
             Assert.True(Camp.shopLotPanel.gameObject.activeSelf);
             Assert.Same(row.shopData, ShopPanel.selectedItemSlot);
+            var shown = Camp.shopLotPanel.itemStats.Where(s => s.itemStatObject.activeSelf).Select(s => s.value.text).ToArray();
 
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
             Assert.Equal("?id=2", Requests("/api/shop/buy-slot")[0].Query);
             Assert.Equal(50, Money.sapphiresAmount);
             Assert.Contains(PlayerItemsManager.Instance.inventory, i => i.dbId == 21 && i.itemId == 102);
             Assert.Equal(1, PlayerProfile.Instance.GetShopSlotPurchaseCount(2));
+            var owned = BattleHelper.GetItemEffectData(102, true);
+            Assert.Equal(new[] { owned.avoidChance, owned.hpMax }.Select(v => v.ToString()), shown);
         }
 
         [Fact]
@@ -64,7 +69,7 @@ namespace Tests
             Money.AddGold(300);
             Server.SetResponse("api/shop/buy-slot", "{\"items\":{\"22\":101}}");
             TapLot(0, r => r.shopData != null && r.shopData.GetId() == 1);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => !Camp.shopLotPanel.gameObject.activeSelf));
             Assert.False(Camp.shopPanel.shopListView.DataSource.Any(i => i is ShopSlotData slot && slot.GetId() == 1));
             Assert.Contains(Camp.shopPanel.shopListView.DataSource, i => i is ShopSlotData slot && slot.GetId() == 2);
@@ -78,6 +83,9 @@ namespace Tests
             var row = TapLot(4, r => r.ChestData != null);
             Assert.Same(row.ChestData, ShopPanel.selectedItemSlot);
             Assert.True(row.glow.gameObject.activeSelf);
+            Tap(Camp.shopLotPanel, "Hide"); // back to the shop
+            Assert.False(Camp.shopLotPanel.gameObject.activeSelf);
+            Assert.True(Camp.shopPanel.gameObject.activeSelf);
         }
 
         [Fact]
@@ -86,7 +94,7 @@ namespace Tests
             ItemsTests.Start();
             Server.SetResponse("api/chests/buy-instant", "{\"cards\":{\"101\":2},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{}}");
             var chestLot = TapLot(4, r => r.ChestData != null).ChestData;
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.Equal(100 - chestLot.PriceGems, Money.sapphiresAmount);
             Assert.True(RunUntil(() => Requests("/api/chests/buy-instant").Count == 1));
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
@@ -101,7 +109,7 @@ namespace Tests
             Money.UpdateActualSapphires(300);
             TapLot(4, r => r.EpicChestData != null);
             Assert.Equal("Holds 1 copies of Skeleton Lord.", Camp.shopLotPanel.lotDescription.text);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(RunUntil(() => Money.sapphiresAmount == 5));
         }
 
@@ -110,7 +118,7 @@ namespace Tests
         {
             ItemsTests.Start();
             TapLot(4, r => r.EpicChestData != null);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+            Click(Camp.shopLotPanel.buyButton.button);
             Assert.True(Camp.shopPanel.gameObject.activeSelf);
             RunFor(0.2);
             Assert.Empty(Requests("/api/chests/epic/buy"));
@@ -127,7 +135,7 @@ namespace Tests
             try
             {
                 TapLot(1, r => r.inAppData != null && r.inAppData.itemId == "sapphires_small");
-                Camp.shopLotPanel.buyButton.button.onClick.Invoke();
+                Click(Camp.shopLotPanel.buyButton.button);
             }
             finally { PaymentBase.OnBuyInAppFail -= onFail; }
             Assert.True(failed);
@@ -170,7 +178,7 @@ namespace Tests
             Assert.True(RunUntil(() => Money.sapphiresAmount == 150));
             var lot = GameData.Instance.inAppLots.lots.First(l => l.itemId == "sapphires_big");
             TapLot(1, r => r.inAppData == lot);
-            Camp.shopLotPanel.buyButton.button.onClick.Invoke(); // the stand-in declines it
+            Click(Camp.shopLotPanel.buyButton.button); // the stand-in declines it
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":700}");
             PlatformPlugins.Instance.ProcessNativeMessage("{\"module\":\"Payment\",\"method\":\"OnPurchaseInapp\",\"data\":{\"json\":\"{}\",\"signature\":\"s2\"}}");
             Assert.True(RunUntil(() => Money.sapphiresAmount == 700));
@@ -231,11 +239,14 @@ namespace Tests
             Server.SetResponse("api/chests/open-king", "{\"cards\":{\"109\":1,\"101\":1},\"gotSapphires\":0,\"gotGold\":0,\"goldSiloSnapshot\":{},\"now\":" + ServerNow + "}");
             var chests = Camp.shopChests;
             TapHud("kingChestButton");
+            Assert.Same(chests.shopChest.chests[4], Assert.Single(chests.shopChest.chests, c => c.activeInHierarchy)); // the king's chest
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
+            Assert.False(chests.chestCardsCanvas.activeInHierarchy); // the reveal waits for the chest to open
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
-                chests.skipCardButton.onClick.Invoke();
-            chests.skipCardButton.onClick.Invoke();
+                Click(chests.skipCardButton);
+            Assert.True(RunUntil(() => chests.skipCardButton.interactable)); // the summary's skip unlocks
+            Click(chests.skipCardButton);
             chests.shopChest.OnChestClosed();
             Assert.True(Camp.sharingPanel.gameObject.activeSelf);
             var post = GameData.Instance.SocialSharing.GetPostData("new_card109");
@@ -258,7 +269,8 @@ namespace Tests
             }
             Assert.True(RateGamePanel.NeedToRate);
             Camp.levelUpPanel.ShowWithLevel(2);
-            Camp.levelUpPanel.buttonClose.onClick.Invoke();
+            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Camp.levelUpPanel, null);
+            Click(Camp.levelUpPanel.buttonClose);
             Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
             Tap(Camp.rateGamePanel, "OnButtonLater");
             Assert.False(RateGamePanel.NeedToRate);
