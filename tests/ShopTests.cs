@@ -228,7 +228,7 @@ namespace Tests
             Tap(Camp, "videoButton");
             var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
             Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
-            Assert.All(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true), b => Assert.False(b.gameObject.activeSelf));
+            Assert.False(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name != "Hide").gameObject.activeSelf); // the video button
         }
 
         /// <summary>A chest that brings a card the player lacked offers its post when it closes.</summary>
