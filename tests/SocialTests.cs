@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal("?ids=101%2C102", Requests("/api/profile/friends")[0].Query);
             Assert.Equal("Mira", Camp.friendList.items[0].playerName.text);
             Server.SetResponse("api/profile/public", "{\"characterName\":\"Mira\",\"levelCounter\":4,\"clanId\":-1}");
-            Camp.friendList.items[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(Camp.friendList.items[0]);
             Assert.True(Sent("profile/public", "id=2101"));
         }
 
@@ -181,7 +181,7 @@ namespace Tests
 
             Server.SetResponse("api/account/unlink", "{}");
             UnityEngine.Debug.logged.Clear();
-            Tap(Panel<CheatsPanel>(), "UnlinkDevice");
+            Tap(Panel<CheatsPanel>(), "UnlinkDevice", cheat: true);
             Assert.True(Sent("account/unlink"));
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
         }
@@ -196,7 +196,7 @@ namespace Tests
                 Server.SetResponse("api/cheats/" + p, "{}");
             var cheats = Panel<CheatsPanel>();
             Cheats.IsMirrorFight = true;
-            Camp.cheatsButtonWeb.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(Camp.cheatsButtonWeb, cheat: true);
             Assert.False(cheats.gameObject.activeSelf); // closes itself on show
             Assert.Single(Camp.GetComponentsInChildren<CheatsPanel>(true));
             Assert.False(Cheats.IsMirrorFight);
@@ -205,11 +205,11 @@ namespace Tests
             money.SpendGold(500); // room in the silo
             double silo = money.siloGoldAmount, dust = money.Dust, sapphires = money.sapphiresAmount;
             cheats.goldValue.text = "100";
-            Tap(cheats, "AddGold");
+            Tap(cheats, "AddGold", cheat: true);
             cheats.dustValue.text = "7";
-            Tap(cheats, "AddDust");
+            Tap(cheats, "AddDust", cheat: true);
             cheats.sapphiresValue.text = "5";
-            Tap(cheats, "AddSapphires");
+            Tap(cheats, "AddSapphires", cheat: true);
             Assert.True(Sent("cheats/sapphires", "amount=5"));
             Assert.Equal("?amount=100", Requests("/api/cheats/gold")[0].Query);
             Assert.Equal("?amount=7", Requests("/api/cheats/dust")[0].Query);
@@ -219,14 +219,14 @@ namespace Tests
 
             cheats.combobox.ListView.Select(cheats.combobox.ListView.DataSource.FindIndex(card => card.StartsWith("103 ")));
             cheats.inputFieldCardCount.text = "2";
-            Tap(cheats, "AddCards");
+            Tap(cheats, "AddCards", cheat: true);
             Assert.True(RunUntil(() => cheats.status.text == "> cards added!"));
             Assert.Equal("{\"103\":2}", Requests("/api/cheats/add-cards")[0].Body);
             Assert.Contains(MasterCard.Instance.collection, c => c.GetId() == 103);
 
-            Tap(cheats.botsButtonsGroup.transform, "DeactivateAllBots");
+            Tap(cheats.botsButtonsGroup.transform, "DeactivateAllBots", cheat: true);
             Assert.True(RunUntil(() => cheats.status.text == "> bots deactivated"));
-            Tap(cheats.botsButtonsGroup.transform, "AddBotsFromFiles");
+            Tap(cheats.botsButtonsGroup.transform, "AddBotsFromFiles", cheat: true);
             Assert.Equal("> Error: not implemented", cheats.status.text);
 
             Cheats.EnableInfinityGold(true);
@@ -251,28 +251,31 @@ namespace Tests
 
             GameConfig.IsTutorialEnabled = false;
             UnityEngine.Debug.logged.Clear();
-            Tap(cheats, "ResetProfile");
+            Tap(cheats, "ResetProfile", cheat: true);
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
             Assert.Single(Requests("/api/cheats/drop-profile"));
             Assert.Single(Requests("/api/cheats/drop-tutorial"));
         }
 
+        /// <summary>Issue 29.5: the bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
         [Fact]
         public void BotDumpWritesEachConfigWithItsOwnDecksCoefficient()
         {
             Start();
             var bots = Panel<CheatsPanelAddBot>();
-            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton");
+            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton", cheat: true);
             // the tool's own lists: one weapon, shield and armour each
             foreach (var box in bots.equipmentBox)
                 box.ListView.Select(0);
-            bots.levelInput.text = "6";
-            bots.levelInput.onEndEdit.Invoke("6");
-            bots.howMuchBotsInput.text = "3";
-            bots.howMuchBotsInput.onEndEdit.Invoke("3");
+            foreach (var (input, value) in new[] { (bots.levelInput, "10"), (bots.howMuchBotsInput, "3"), (bots.goldMineLevelInput, "10"), (bots.goldSiloLevelInput, "12"),
+                (bots.cardLevelInputs[0], "10") })
+            {
+                input.text = value; // the silo's 12 is clamped to 10
+                input.onEndEdit.Invoke(value);
+            }
             var dir = Dump(bots);
             Assert.Equal("> bot config dump success", bots.cheatsPanel.status.text);
-            var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_6")).OrderBy(f => f).ToArray();
+            var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_10")).OrderBy(f => f).ToArray();
             Assert.Equal(3, files.Length);
             foreach (var file in files)
             {
@@ -281,7 +284,11 @@ namespace Tests
                 Assert.Equal(6, cards.Count);
                 int average = cards.Sum(c => CardsDataStorage.Instance.GetById(c.Get<int>("cardId")).GetInfoByLevel(c.Get<int>("cardLevel")).levelWeight) / cards.Count;
                 Assert.Equal(average, bot.Get<int>("cardsCoefficient")); // fault 25: this deck's, not the previous one
-                Assert.Equal(6, bot.Get<int>("levelCounter"));
+                Assert.Equal(10, bot.Get<int>("levelCounter"));
+                var camp = bot.Get<JsonObject>("base");
+                Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));
+                // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
+                Assert.All(cards, c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
             }
         }
 
@@ -295,27 +302,6 @@ namespace Tests
             try { Tap(bots, "DumpBotInfo"); }
             finally { Environment.CurrentDirectory = cwd; }
             return dir;
-        }
-
-        /// <summary>Issue 29.5: the bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
-        [Fact]
-        public void BotFormTakesLevelTenBuildingsAndCards()
-        {
-            Start();
-            var bots = Panel<CheatsPanelAddBot>();
-            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton");
-            foreach (var box in bots.equipmentBox)
-                box.ListView.Select(0);
-            foreach (var (input, value) in new[] { (bots.levelInput, "10"), (bots.goldMineLevelInput, "10"), (bots.goldSiloLevelInput, "12"), (bots.cardLevelInputs[0], "10") })
-            {
-                input.text = value; // the silo's 12 is clamped to 10
-                input.onEndEdit.Invoke(value);
-            }
-            var bot = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(Path.Combine(Dump(bots), "ExportedBotsConfigs", "Level_10", "BotConfig00.json")));
-            var camp = bot.Get<JsonObject>("base");
-            Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));
-            // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
-            Assert.All(bot.Get<JsonArray>("cards").Cast<JsonObject>(), c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
         }
     }
 }
