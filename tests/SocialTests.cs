@@ -83,7 +83,7 @@ namespace Tests
             Server.SetResponse("api/leaderboard/all", Rows(1, 2));
             Tap(Camp, "leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
-            panel.Hide();
+            Tap(panel, "Hide");
             ServerTime.Instance.offset += GameConfig.LeaderboardRefreshTime; // the 30 s cache runs out
             Server.SetResponse("api/leaderboard/all", Rows(1, 3));
             Tap(Camp, "leaderboardsButton");
@@ -132,7 +132,7 @@ namespace Tests
             Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.Equal(3, panel.listView.DataSource.Count);
             Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
-            panel.Hide();
+            Tap(panel, "Hide");
             Assert.Equal("0", Camp.unseenBattlesLabel.text);
             Assert.DoesNotContain(defences, e => e.isNew);
 

@@ -169,5 +169,9 @@ public partial class CampLayout
         Objects(journalRow, "rightCards", 6);
         journalRow.leftClanPanel.AddComponent<Button>();
         journalRow.rightClanPanel.AddComponent<Button>();
+
+        // each of these dialogs closes by its close button
+        foreach (var dialog in new BasePanel[] { clans, ui.clanInfoPanel, create, modify, blazonsPanel, leaderboards, ui.playerPublicProfilePanel, journal })
+            Buttons(dialog.transform, dialog.Hide);
     }
 }

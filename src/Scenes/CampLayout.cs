@@ -51,6 +51,7 @@ public partial class CampLayout : MonoBehaviour
         options.sfxSlider.onValueChanged.AddListener(options.SetSfxVolume);
         var link = Child<LinkAccountPanel>(ui.transform);
         Bind(options.btnLinkAccount.AddComponent<Button>(), link.Show);
+        Buttons(link.transform, link.Hide);
         Buttons(link.groupChoseLinkType.transform, link.GenerateLinkCode, link.DisplayEnterCode, link.OnBtnOldDevice);
         Bind(link.labelDeviceType.gameObject.AddComponent<Button>(), link.OnBtnLinkTypedDevice); // the label is the button's
         link.enterCodeLabel.onValueChanged.AddListener(link.CheckEnterCode);
