@@ -56,6 +56,20 @@ public partial class CampLayout
         var clans = ui.clansPanel;
         Bind(Child(ui.transform, "clansButton").AddComponent<Button>(), clans.Show);
         Objects(clans, "_tabsPanels", 3);
+        // each tab's objects under its panel, as OnTabSelected shows them: 0 the ranking, search and create; 1 the player's
+        // clan and its members; 2 the chat and the card request; the tab row under the tabs, which show only in a clan
+        var tabParts = new[]
+        {
+            new[] { "_raitingPanel", "_clansListView", "_searchClanName", "_findButton", "_resetButton", "_craeteButton" },
+            new[] { "_nameText", "_cup", "_ovHonor", "_population", "_typeText", "_minHonor", "_description", "_blazonImage",
+                "_presidentPanel", "_soldierPanel", "_clanDissolvedText", "_membersListView" },
+            new[] { "_chatListView", "_chatScrollRect", "_messageInputField", "_sendButton", "_requestButton", "_requestCardsList", "_timerLabel" },
+        };
+        for (int i = 0; i < tabParts.Length; i++)
+            foreach (var name in tabParts[i])
+                (Get<object>(clans, name) as GameObject ?? Get<Component>(clans, name).gameObject).transform
+                    .SetParent(Get<GameObject[]>(clans, "_tabsPanels")[i].transform, false);
+        Get<TabsControl>(clans, "_tabsControl").transform.SetParent(Get<GameObject>(clans, "_tabs").transform, false);
         Tabs(Get<TabsControl>(clans, "_tabsControl"), 3);
         // the ranking: a row opens its clan, the bottom of the list loads the next page; the search by name
         var clanList = Get<ClansListView>(clans, "_clansListView");
