@@ -57,6 +57,7 @@ namespace Tests
             Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
             Assert.Equal("?skip=0&limit=20&ids=101%2C102", Requests("/api/leaderboard/friends")[0].Query);
+            Assert.DoesNotContain(panel.listView.GetVisibleComponents()[0].GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == "p2001" || t.text == "Wolves"); // none of the all tab's first row, nor a clan
             Click(panel.tabsControl.tabsNotActive[0].gameObject); // fresh: from the cache
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
@@ -131,7 +132,9 @@ namespace Tests
             Assert.Equal(1, panel.listView.DataSource.Count); // the attack tab
             Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.Equal(3, panel.listView.DataSource.Count);
-            Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
+            var row = panel.listView.GetVisibleComponents()[0];
+            Assert.True(row.ribbonNew.activeSelf);
+            Assert.False(row.rightClanImage.gameObject.activeInHierarchy || row.rightClanName.gameObject.activeInHierarchy); // the attacker has no clan
             Tap(panel, "Hide");
             Assert.Equal("0", Camp.unseenBattlesLabel.text);
             Assert.DoesNotContain(defences, e => e.isNew);

@@ -151,7 +151,8 @@ public partial class CampLayout
         Buttons(modify.transform, modify.Save);
 
         // the leaderboards (all, friends): a row opens the player's profile, its blazon the clan; a row's
-        // name label without and with a clan; the bottom of the list loads the next page
+        // name label under the group without and with a clan, the clan's blazon and name under the latter;
+        // the bottom of the list loads the next page
         var leaderboards = Child<LeaderboardsPanel>(ui.transform);
         Bind(Child(ui.transform, "leaderboardsButton").AddComponent<Button>(), leaderboards.Show);
         Tabs(leaderboards.tabsControl, 2);
@@ -160,7 +161,9 @@ public partial class CampLayout
             Tap(row.gameObject).onClick.AddListener(row.OnClick);
             Tap(row._clanImage.gameObject).onClick.AddListener(row.OnClanClick);
         });
-        Objects(leaderRow, "characterName", 2);
+        Objects(leaderRow, "characterName", 2, i => (i == 0 ? leaderRow._nameWithOutClan : leaderRow._nameWithClan).transform);
+        leaderRow._clanImage.transform.SetParent(leaderRow._nameWithClan.transform, false);
+        leaderRow._clanName.transform.SetParent(leaderRow._nameWithClan.transform, false);
         leaderRow.gameObject.AddComponent<Button>();
         leaderRow._clanImage.gameObject.AddComponent<Button>();
         leaderboards.listView.ScrollRect.onValueChanged.AddListener(leaderboards.OnScrollrectValueChanged);
@@ -183,6 +186,11 @@ public partial class CampLayout
         Objects(journalRow, "rightCards", 6);
         journalRow.leftClanPanel.AddComponent<Button>();
         journalRow.rightClanPanel.AddComponent<Button>();
+        // each side's clan blazon and name under its clan panel, which shows only for a side in a clan
+        journalRow.leftClanImage.transform.SetParent(journalRow.leftClanPanel.transform, false);
+        journalRow.leftClanName.transform.SetParent(journalRow.leftClanPanel.transform, false);
+        journalRow.rightClanImage.transform.SetParent(journalRow.rightClanPanel.transform, false);
+        journalRow.rightClanName.transform.SetParent(journalRow.rightClanPanel.transform, false);
 
         // each of these dialogs closes by its close button
         foreach (var dialog in new BasePanel[] { clans, ui.clanInfoPanel, create, modify, blazonsPanel, leaderboards, ui.playerPublicProfilePanel, journal })
