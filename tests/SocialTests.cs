@@ -153,34 +153,45 @@ namespace Tests
             Start();
             var panel = Panel<LinkAccountPanel>();
             Server.SetResponse("api/account/link-data", "{}");
-            Panel<OptionsPanel>().btnLinkAccount.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.True(RunUntil(() => panel.groupChoseLinkType.activeSelf));
+            // the options' link button opens the panel on the choice of link type
+            LinkAccountPanel Open()
+            {
+                TapHud("optionsButton");
+                Click(Panel<OptionsPanel>().btnLinkAccount);
+                var link = Panel<LinkAccountPanel>();
+                Assert.True(RunUntil(() => link.groupChoseLinkType.activeSelf));
+                return link;
+            }
+            foreach (var (status, code, term) in new[] { (400, 968, "accountLinkErrorYourself"), (400, 983, "accountLinkErrorSamePlatform"),
+                (400, 1, "accountLinkError"), (503, 0, "gameFeatureUnavailable") })
+            {
+                Server.SetResponse("api/account/link", "{\"code\":" + code + "}", status);
+                Tap(Open().groupChoseLinkType.transform, "DisplayEnterCode");
+                panel.enterCodeLabel.text = "Xy9Z";
+                Click(panel.btnLinkCode);
+                Assert.True(RunUntil(() => panel.infoLabel.gameObject.activeSelf && panel.infoLabel.text == T(term)), term);
+                Tap(panel, "Hide");
+            }
+            Assert.Equal("?code=xy9z", Requests("/api/account/link")[0].Query);
+            Server.SetResponse("api/account/link", "{}");
+            Tap(Open().groupChoseLinkType.transform, "DisplayEnterCode");
+            panel.enterCodeLabel.text = "Xy9Z";
+            Click(panel.btnLinkCode);
+            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
+            Assert.True(RunUntil(() => ActiveScene == "Camp" && UIManagerCamp.Instance != null));
+
+            panel = Open();
             Server.SetResponse("api/account/link-code", "{\"theCode\":\"ab12c\",\"until\":" + (ServerNow / 1000 + 120) + "}");
             Tap(panel.groupChoseLinkType.transform, "GenerateLinkCode");
             Assert.True(RunUntil(() => panel.groupViewCode.activeSelf));
             Assert.Equal("AB12C", panel.viewCodeLabel.text);
             Assert.Contains(panel.viewCodeTimerLabel.text, new[] { 120, 119, 118 }.Select(t => GameHelper.TimeSpanToString(TimeSpan.FromSeconds(t))));
+            ServerTime.Instance.offset += TimeSpan.FromMinutes(3); // the code runs out: its countdown closes the panel
+            Assert.True(RunUntil(() => !panel.gameObject.activeSelf));
             Server.SetResponse("api/account/link-code", "{\"code\":234}", 400);
-            Tap(panel.groupChoseLinkType.transform, "GenerateLinkCode");
+            Tap(Open().groupChoseLinkType.transform, "GenerateLinkCode");
             Assert.True(RunUntil(() => panel.infoLabel.text == T("accountLinked")));
-
-            foreach (var (status, code, term) in new[] { (400, 968, "accountLinkErrorYourself"), (400, 983, "accountLinkErrorSamePlatform"),
-                (400, 1, "accountLinkError"), (503, 0, "gameFeatureUnavailable") })
-            {
-                Server.SetResponse("api/account/link", "{\"code\":" + code + "}", status);
-                Tap(panel.groupChoseLinkType.transform, "DisplayEnterCode");
-                panel.enterCodeLabel.text = "Xy9Z";
-                Assert.True(panel.btnLinkCode.interactable);
-                panel.btnLinkCode.onClick.Invoke();
-                Assert.True(RunUntil(() => panel.infoLabel.gameObject.activeSelf && panel.infoLabel.text == T(term)), term);
-            }
-            Assert.Equal("?code=xy9z", Requests("/api/account/link")[0].Query);
-            Server.SetResponse("api/account/link", "{}");
-            Tap(panel.groupChoseLinkType.transform, "DisplayEnterCode");
-            panel.enterCodeLabel.text = "Xy9Z";
-            panel.btnLinkCode.onClick.Invoke();
-            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
-            Assert.True(RunUntil(() => ActiveScene == "Camp" && UIManagerCamp.Instance != null));
+            Assert.False(panel.btnLinkCode.isActiveAndEnabled); // already linked: no code to enter
 
             Server.SetResponse("api/account/unlink", "{}");
             UnityEngine.Debug.logged.Clear();

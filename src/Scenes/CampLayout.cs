@@ -52,6 +52,10 @@ public partial class CampLayout : MonoBehaviour
         var link = Child<LinkAccountPanel>(ui.transform);
         Bind(options.btnLinkAccount.AddComponent<Button>(), link.Show);
         Buttons(link.transform, link.Hide);
+        // each view's parts under the group SetViewMode shows for it
+        foreach (var (part, group) in new (Component, GameObject)[] { (link.labelDeviceType, link.groupChoseDevice), (link.viewCodeLabel, link.groupViewCode),
+            (link.viewCodeTimerLabel, link.groupViewCode), (link.enterCodeLabel, link.groupEnterCode), (link.btnLinkCode, link.groupEnterCode) })
+            part.transform.SetParent(group.transform, false);
         Buttons(link.groupChoseLinkType.transform, link.GenerateLinkCode, link.DisplayEnterCode, link.OnBtnOldDevice);
         Bind(link.labelDeviceType.gameObject.AddComponent<Button>(), link.OnBtnLinkTypedDevice); // the label is the button's
         link.enterCodeLabel.onValueChanged.AddListener(link.CheckEnterCode);
