@@ -57,6 +57,7 @@ namespace Tests
             Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
             Assert.Equal("?skip=0&limit=20&ids=101%2C102", Requests("/api/leaderboard/friends")[0].Query);
+            Assert.DoesNotContain(panel.listView.GetVisibleComponents()[0].GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == "p2001" || t.text == "Wolves"); // none of the all tab's first row, nor a clan
             Click(panel.tabsControl.tabsNotActive[0].gameObject); // fresh: from the cache
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 23));
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
@@ -83,7 +84,7 @@ namespace Tests
             Server.SetResponse("api/leaderboard/all", Rows(1, 2));
             Tap(Camp, "leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
-            panel.Hide();
+            Tap(panel, "Hide");
             ServerTime.Instance.offset += GameConfig.LeaderboardRefreshTime; // the 30 s cache runs out
             Server.SetResponse("api/leaderboard/all", Rows(1, 3));
             Tap(Camp, "leaderboardsButton");
@@ -101,7 +102,7 @@ namespace Tests
             Assert.Equal("?ids=101%2C102", Requests("/api/profile/friends")[0].Query);
             Assert.Equal("Mira", Camp.friendList.items[0].playerName.text);
             Server.SetResponse("api/profile/public", "{\"characterName\":\"Mira\",\"levelCounter\":4,\"clanId\":-1}");
-            Camp.friendList.items[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(Camp.friendList.items[0]);
             Assert.True(Sent("profile/public", "id=2101"));
         }
 
@@ -131,8 +132,10 @@ namespace Tests
             Assert.Equal(1, panel.listView.DataSource.Count); // the attack tab
             Click(panel.tabsControl.tabsNotActive[1].gameObject);
             Assert.Equal(3, panel.listView.DataSource.Count);
-            Assert.True(panel.listView.GetVisibleComponents()[0].ribbonNew.activeSelf);
-            panel.Hide();
+            var row = panel.listView.GetVisibleComponents()[0];
+            Assert.True(row.ribbonNew.activeSelf);
+            Assert.False(row.rightClanImage.gameObject.activeInHierarchy || row.rightClanName.gameObject.activeInHierarchy); // the attacker has no clan
+            Tap(panel, "Hide");
             Assert.Equal("0", Camp.unseenBattlesLabel.text);
             Assert.DoesNotContain(defences, e => e.isNew);
 
@@ -150,38 +153,49 @@ namespace Tests
             Start();
             var panel = Panel<LinkAccountPanel>();
             Server.SetResponse("api/account/link-data", "{}");
-            Panel<OptionsPanel>().btnLinkAccount.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.True(RunUntil(() => panel.groupChoseLinkType.activeSelf));
+            // the options' link button opens the panel on the choice of link type
+            LinkAccountPanel Open()
+            {
+                TapHud("optionsButton");
+                Click(Panel<OptionsPanel>().btnLinkAccount);
+                var link = Panel<LinkAccountPanel>();
+                Assert.True(RunUntil(() => link.groupChoseLinkType.activeSelf));
+                return link;
+            }
+            foreach (var (status, code, term) in new[] { (400, 968, "accountLinkErrorYourself"), (400, 983, "accountLinkErrorSamePlatform"),
+                (400, 1, "accountLinkError"), (503, 0, "gameFeatureUnavailable") })
+            {
+                Server.SetResponse("api/account/link", "{\"code\":" + code + "}", status);
+                Tap(Open().groupChoseLinkType.transform, "DisplayEnterCode");
+                panel.enterCodeLabel.text = "Xy9Z";
+                Click(panel.btnLinkCode);
+                Assert.True(RunUntil(() => panel.infoLabel.gameObject.activeSelf && panel.infoLabel.text == T(term)), term);
+                Tap(panel, "Hide");
+            }
+            Assert.Equal("?code=xy9z", Requests("/api/account/link")[0].Query);
+            Server.SetResponse("api/account/link", "{}");
+            Tap(Open().groupChoseLinkType.transform, "DisplayEnterCode");
+            panel.enterCodeLabel.text = "Xy9Z";
+            Click(panel.btnLinkCode);
+            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
+            Assert.True(RunUntil(() => ActiveScene == "Camp" && UIManagerCamp.Instance != null));
+
+            panel = Open();
             Server.SetResponse("api/account/link-code", "{\"theCode\":\"ab12c\",\"until\":" + (ServerNow / 1000 + 120) + "}");
             Tap(panel.groupChoseLinkType.transform, "GenerateLinkCode");
             Assert.True(RunUntil(() => panel.groupViewCode.activeSelf));
             Assert.Equal("AB12C", panel.viewCodeLabel.text);
             Assert.Contains(panel.viewCodeTimerLabel.text, new[] { 120, 119, 118 }.Select(t => GameHelper.TimeSpanToString(TimeSpan.FromSeconds(t))));
+            ServerTime.Instance.offset += TimeSpan.FromMinutes(3); // the code runs out: its countdown closes the panel
+            Assert.True(RunUntil(() => !panel.gameObject.activeSelf));
             Server.SetResponse("api/account/link-code", "{\"code\":234}", 400);
-            Tap(panel.groupChoseLinkType.transform, "GenerateLinkCode");
+            Tap(Open().groupChoseLinkType.transform, "GenerateLinkCode");
             Assert.True(RunUntil(() => panel.infoLabel.text == T("accountLinked")));
-
-            foreach (var (status, code, term) in new[] { (400, 968, "accountLinkErrorYourself"), (400, 983, "accountLinkErrorSamePlatform"),
-                (400, 1, "accountLinkError"), (503, 0, "gameFeatureUnavailable") })
-            {
-                Server.SetResponse("api/account/link", "{\"code\":" + code + "}", status);
-                Tap(panel.groupChoseLinkType.transform, "DisplayEnterCode");
-                panel.enterCodeLabel.text = "Xy9Z";
-                Assert.True(panel.btnLinkCode.interactable);
-                panel.btnLinkCode.onClick.Invoke();
-                Assert.True(RunUntil(() => panel.infoLabel.gameObject.activeSelf && panel.infoLabel.text == T(term)), term);
-            }
-            Assert.Equal("?code=xy9z", Requests("/api/account/link")[0].Query);
-            Server.SetResponse("api/account/link", "{}");
-            Tap(panel.groupChoseLinkType.transform, "DisplayEnterCode");
-            panel.enterCodeLabel.text = "Xy9Z";
-            panel.btnLinkCode.onClick.Invoke();
-            Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
-            Assert.True(RunUntil(() => ActiveScene == "Camp" && UIManagerCamp.Instance != null));
+            Assert.False(panel.btnLinkCode.isActiveAndEnabled); // already linked: no code to enter
 
             Server.SetResponse("api/account/unlink", "{}");
             UnityEngine.Debug.logged.Clear();
-            Tap(Panel<CheatsPanel>(), "UnlinkDevice");
+            Tap(Panel<CheatsPanel>(), "UnlinkDevice", cheat: true);
             Assert.True(Sent("account/unlink"));
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
         }
@@ -196,7 +210,7 @@ namespace Tests
                 Server.SetResponse("api/cheats/" + p, "{}");
             var cheats = Panel<CheatsPanel>();
             Cheats.IsMirrorFight = true;
-            Camp.cheatsButtonWeb.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(Camp.cheatsButtonWeb, cheat: true);
             Assert.False(cheats.gameObject.activeSelf); // closes itself on show
             Assert.Single(Camp.GetComponentsInChildren<CheatsPanel>(true));
             Assert.False(Cheats.IsMirrorFight);
@@ -205,11 +219,11 @@ namespace Tests
             money.SpendGold(500); // room in the silo
             double silo = money.siloGoldAmount, dust = money.Dust, sapphires = money.sapphiresAmount;
             cheats.goldValue.text = "100";
-            Tap(cheats, "AddGold");
+            Tap(cheats, "AddGold", cheat: true);
             cheats.dustValue.text = "7";
-            Tap(cheats, "AddDust");
+            Tap(cheats, "AddDust", cheat: true);
             cheats.sapphiresValue.text = "5";
-            Tap(cheats, "AddSapphires");
+            Tap(cheats, "AddSapphires", cheat: true);
             Assert.True(Sent("cheats/sapphires", "amount=5"));
             Assert.Equal("?amount=100", Requests("/api/cheats/gold")[0].Query);
             Assert.Equal("?amount=7", Requests("/api/cheats/dust")[0].Query);
@@ -219,14 +233,14 @@ namespace Tests
 
             cheats.combobox.ListView.Select(cheats.combobox.ListView.DataSource.FindIndex(card => card.StartsWith("103 ")));
             cheats.inputFieldCardCount.text = "2";
-            Tap(cheats, "AddCards");
+            Tap(cheats, "AddCards", cheat: true);
             Assert.True(RunUntil(() => cheats.status.text == "> cards added!"));
             Assert.Equal("{\"103\":2}", Requests("/api/cheats/add-cards")[0].Body);
             Assert.Contains(MasterCard.Instance.collection, c => c.GetId() == 103);
 
-            Tap(cheats.botsButtonsGroup.transform, "DeactivateAllBots");
+            Tap(cheats.botsButtonsGroup.transform, "DeactivateAllBots", cheat: true);
             Assert.True(RunUntil(() => cheats.status.text == "> bots deactivated"));
-            Tap(cheats.botsButtonsGroup.transform, "AddBotsFromFiles");
+            Tap(cheats.botsButtonsGroup.transform, "AddBotsFromFiles", cheat: true);
             Assert.Equal("> Error: not implemented", cheats.status.text);
 
             Cheats.EnableInfinityGold(true);
@@ -251,28 +265,31 @@ namespace Tests
 
             GameConfig.IsTutorialEnabled = false;
             UnityEngine.Debug.logged.Clear();
-            Tap(cheats, "ResetProfile");
+            Tap(cheats, "ResetProfile", cheat: true);
             Assert.True(RunUntil(() => UnityEngine.Debug.logged.Contains("Restart game")));
             Assert.Single(Requests("/api/cheats/drop-profile"));
             Assert.Single(Requests("/api/cheats/drop-tutorial"));
         }
 
+        /// <summary>Issue 29.5: the bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
         [Fact]
         public void BotDumpWritesEachConfigWithItsOwnDecksCoefficient()
         {
             Start();
             var bots = Panel<CheatsPanelAddBot>();
-            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton");
+            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton", cheat: true);
             // the tool's own lists: one weapon, shield and armour each
             foreach (var box in bots.equipmentBox)
                 box.ListView.Select(0);
-            bots.levelInput.text = "6";
-            bots.levelInput.onEndEdit.Invoke("6");
-            bots.howMuchBotsInput.text = "3";
-            bots.howMuchBotsInput.onEndEdit.Invoke("3");
+            foreach (var (input, value) in new[] { (bots.levelInput, "10"), (bots.howMuchBotsInput, "3"), (bots.goldMineLevelInput, "10"), (bots.goldSiloLevelInput, "12"),
+                (bots.cardLevelInputs[0], "10") })
+            {
+                input.text = value; // the silo's 12 is clamped to 10
+                input.onEndEdit.Invoke(value);
+            }
             var dir = Dump(bots);
             Assert.Equal("> bot config dump success", bots.cheatsPanel.status.text);
-            var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_6")).OrderBy(f => f).ToArray();
+            var files = Directory.GetFiles(Path.Combine(dir, "ExportedBotsConfigs", "Level_10")).OrderBy(f => f).ToArray();
             Assert.Equal(3, files.Length);
             foreach (var file in files)
             {
@@ -281,7 +298,11 @@ namespace Tests
                 Assert.Equal(6, cards.Count);
                 int average = cards.Sum(c => CardsDataStorage.Instance.GetById(c.Get<int>("cardId")).GetInfoByLevel(c.Get<int>("cardLevel")).levelWeight) / cards.Count;
                 Assert.Equal(average, bot.Get<int>("cardsCoefficient")); // fault 25: this deck's, not the previous one
-                Assert.Equal(6, bot.Get<int>("levelCounter"));
+                Assert.Equal(10, bot.Get<int>("levelCounter"));
+                var camp = bot.Get<JsonObject>("base");
+                Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));
+                // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
+                Assert.All(cards, c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
             }
         }
 
@@ -295,27 +316,6 @@ namespace Tests
             try { Tap(bots, "DumpBotInfo"); }
             finally { Environment.CurrentDirectory = cwd; }
             return dir;
-        }
-
-        /// <summary>Issue 29.5: the bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
-        [Fact]
-        public void BotFormTakesLevelTenBuildingsAndCards()
-        {
-            Start();
-            var bots = Panel<CheatsPanelAddBot>();
-            Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton");
-            foreach (var box in bots.equipmentBox)
-                box.ListView.Select(0);
-            foreach (var (input, value) in new[] { (bots.levelInput, "10"), (bots.goldMineLevelInput, "10"), (bots.goldSiloLevelInput, "12"), (bots.cardLevelInputs[0], "10") })
-            {
-                input.text = value; // the silo's 12 is clamped to 10
-                input.onEndEdit.Invoke(value);
-            }
-            var bot = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(Path.Combine(Dump(bots), "ExportedBotsConfigs", "Level_10", "BotConfig00.json")));
-            var camp = bot.Get<JsonObject>("base");
-            Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));
-            // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
-            Assert.All(bot.Get<JsonArray>("cards").Cast<JsonObject>(), c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
         }
     }
 }

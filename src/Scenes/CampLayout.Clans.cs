@@ -56,6 +56,20 @@ public partial class CampLayout
         var clans = ui.clansPanel;
         Bind(Child(ui.transform, "clansButton").AddComponent<Button>(), clans.Show);
         Objects(clans, "_tabsPanels", 3);
+        // each tab's objects under its panel, as OnTabSelected shows them: 0 the ranking, search and create; 1 the player's
+        // clan and its members; 2 the chat and the card request; the tab row under the tabs, which show only in a clan
+        var tabParts = new[]
+        {
+            new[] { "_raitingPanel", "_clansListView", "_searchClanName", "_findButton", "_resetButton", "_craeteButton" },
+            new[] { "_nameText", "_cup", "_ovHonor", "_population", "_typeText", "_minHonor", "_description", "_blazonImage",
+                "_presidentPanel", "_soldierPanel", "_clanDissolvedText", "_membersListView" },
+            new[] { "_chatListView", "_chatScrollRect", "_messageInputField", "_sendButton", "_requestButton", "_requestCardsList", "_timerLabel" },
+        };
+        for (int i = 0; i < tabParts.Length; i++)
+            foreach (var name in tabParts[i])
+                (Get<object>(clans, name) as GameObject ?? Get<Component>(clans, name).gameObject).transform
+                    .SetParent(Get<GameObject[]>(clans, "_tabsPanels")[i].transform, false);
+        Get<TabsControl>(clans, "_tabsControl").transform.SetParent(Get<GameObject>(clans, "_tabs").transform, false);
         Tabs(Get<TabsControl>(clans, "_tabsControl"), 3);
         // the ranking: a row opens its clan, the bottom of the list loads the next page; the search by name
         var clanList = Get<ClansListView>(clans, "_clansListView");
@@ -137,7 +151,8 @@ public partial class CampLayout
         Buttons(modify.transform, modify.Save);
 
         // the leaderboards (all, friends): a row opens the player's profile, its blazon the clan; a row's
-        // name label without and with a clan; the bottom of the list loads the next page
+        // name label under the group without and with a clan, the clan's blazon and name under the latter;
+        // the bottom of the list loads the next page
         var leaderboards = Child<LeaderboardsPanel>(ui.transform);
         Bind(Child(ui.transform, "leaderboardsButton").AddComponent<Button>(), leaderboards.Show);
         Tabs(leaderboards.tabsControl, 2);
@@ -146,7 +161,9 @@ public partial class CampLayout
             Tap(row.gameObject).onClick.AddListener(row.OnClick);
             Tap(row._clanImage.gameObject).onClick.AddListener(row.OnClanClick);
         });
-        Objects(leaderRow, "characterName", 2);
+        Objects(leaderRow, "characterName", 2, i => (i == 0 ? leaderRow._nameWithOutClan : leaderRow._nameWithClan).transform);
+        leaderRow._clanImage.transform.SetParent(leaderRow._nameWithClan.transform, false);
+        leaderRow._clanName.transform.SetParent(leaderRow._nameWithClan.transform, false);
         leaderRow.gameObject.AddComponent<Button>();
         leaderRow._clanImage.gameObject.AddComponent<Button>();
         leaderboards.listView.ScrollRect.onValueChanged.AddListener(leaderboards.OnScrollrectValueChanged);
@@ -169,5 +186,14 @@ public partial class CampLayout
         Objects(journalRow, "rightCards", 6);
         journalRow.leftClanPanel.AddComponent<Button>();
         journalRow.rightClanPanel.AddComponent<Button>();
+        // each side's clan blazon and name under its clan panel, which shows only for a side in a clan
+        journalRow.leftClanImage.transform.SetParent(journalRow.leftClanPanel.transform, false);
+        journalRow.leftClanName.transform.SetParent(journalRow.leftClanPanel.transform, false);
+        journalRow.rightClanImage.transform.SetParent(journalRow.rightClanPanel.transform, false);
+        journalRow.rightClanName.transform.SetParent(journalRow.rightClanPanel.transform, false);
+
+        // each of these dialogs closes by its close button
+        foreach (var dialog in new BasePanel[] { clans, ui.clanInfoPanel, create, modify, blazonsPanel, leaderboards, ui.playerPublicProfilePanel, journal })
+            Buttons(dialog.transform, dialog.Hide);
     }
 }
