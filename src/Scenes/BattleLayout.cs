@@ -34,6 +34,7 @@ public class BattleLayout : MonoBehaviour
 
         var hand = new GameObject("hand").AddComponent<RectTransform>();
         hand.SetParent(transform, false);
+        hand.gameObject.SetActive(false); // its tutorial target wakes with its steps set, as the scene holds them
         gc.playerCards = Enumerable.Range(0, 4).Select(i =>
         {
             var card = new GameObject("card" + i);
@@ -47,6 +48,7 @@ public class BattleLayout : MonoBehaviour
         hand.gameObject.AddComponent<TutorialStepUI>().steps = new[] { TutorialStep.battleViperSummon, TutorialStep.battleOrfSummon, TutorialStep.battleDiscardTroll,
             TutorialStep.comboPickTotemH, TutorialStep.comboPickTotemV, TutorialStep.comboFinalPickTotemH }
             .Select(s => new TutorialStepObject { tutorialStep = s, arrowType = TutorialHintArrow.BotCenter }).ToArray();
+        hand.gameObject.SetActive(true);
 
         var discardZone = new GameObject("discardZone") { tag = "DiscardZone" };
         var zone = discardZone.AddComponent<RectTransform>();
@@ -71,9 +73,9 @@ public class BattleLayout : MonoBehaviour
         replay.onClick.AddListener(over.onBtnWatchReplay);
         replay.onClick.AddListener(() => cancel.gameObject.SetActive(true));
         // the dialog and its "no free slot" alert are hidden until the battle is over, its chests (and their camera) until one plays;
-        // the final sync's wait panel and the discard zone's highlight until they are needed
+        // the final sync's wait panel, the discard zone's highlight and the sudden death's animation until they are needed
         foreach (var hidden in new[] { over.chestAlert, over.chestCommonAnimation, over.chestMagicAnimation, over.battleChestObject, over.chestCamera.gameObject,
-            ui.waitPanel, gc._discardHighlight, cancel.gameObject })
+            ui.waitPanel, gc._discardHighlight, cancel.gameObject, ui.suddenDeathAnimation })
             hidden.SetActive(false);
         over.gameObject.SetActive(false);
         root.SetActive(true);
