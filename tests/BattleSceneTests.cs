@@ -164,7 +164,7 @@ namespace Tests
 
         /// <summary>
         /// Plays to the end as a player would: some frames after the cards are enabled, taps the first
-        /// card the character can pay for, or ends the turn.
+        /// card the character can pay for, or lets the round's timeout end the turn.
         /// </summary>
         static void PlayToTheEnd(GameController gc, Watch watch)
         {
@@ -176,7 +176,7 @@ namespace Tests
                 {
                     handled = watch.turns; wait = 0;
                     int i = Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= watch.playerCharacter.mp, -1);
-                    if (i < 0) { EndTurn(); return false; }
+                    if (i < 0) return false; // the round's timeout passes the turn
                     Input.touches = new[] { new Touch { position = new Vector2(100, 0) } };
                     Press(gc, i);
                     Input.touches = new[] { new Touch { position = new Vector2(100, 20) } };
@@ -334,6 +334,7 @@ namespace Tests
                 Assert.True(TestHost.RunUntil(() => watch.turns > 0, 20));
             }
             Assert.Equal("Your turn", UnityEngine.Object.FindObjectOfType<UIManager>().battleText.text);
+            Assert.False(gc.tutorialButton.activeInHierarchy); // outside the tutorial no button ends the turn: the round's timeout does
             var card = gc.playerCards[0].transform;
             var home = card.position = new Vector3(3, -2, 0);
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };

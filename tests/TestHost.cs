@@ -115,8 +115,8 @@ namespace Tests
         /// <summary>Taps the camp HUD's button of that name.</summary>
         public static void TapHud(string name) => Tap(UIManagerCamp.Instance, name);
 
-        /// <summary>The battle's end-turn button, tapped.</summary>
-        public static void EndTurn() => Click(GameObject.Find("endTurnButton"));
+        /// <summary>The battle's end-turn button (shown in the tutorial only), tapped.</summary>
+        public static void EndTurn() => Click(UnityEngine.Object.FindObjectOfType<GameController>().tutorialButton);
 
         /// <summary>A hand card pressed and released, as the event system delivers the pointer to it.</summary>
         public static void Press(GameController gc, int index) => gc.playerCards[index].GetComponent<UnityEngine.EventSystems.IPointerDownHandler>().OnPointerDown(null);

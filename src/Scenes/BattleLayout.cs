@@ -56,7 +56,7 @@ public class BattleLayout : MonoBehaviour
         zone.pivot = Vector2.zero;
         zone.sizeDelta = new Vector2(Screen.width, Screen.height / 5f);
         discardZone.AddComponent<Image>();
-        NewButton("endTurnButton", transform).onClick.AddListener(gc.OnEndTurn);
+        gc.tutorialButton.AddComponent<Button>().onClick.AddListener(gc.OnEndTurn); // the end-turn button, shown in the tutorial only
         // the combo name shown over the battle when a combo is played
         new GameObject("comboNameEffect", typeof(RectTransform)).AddComponent<ComboNameEffect>().transform.SetParent(transform, false);
         // the replay overlay's cancel button, shown by the replay button and hidden by its own tap (in a live battle it would end the battle)
