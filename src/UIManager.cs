@@ -19,6 +19,7 @@ public class UIManager : MonoBehaviour
 
     public BattleOverDialog battleOverDialog;
     public GameObject waitPanel;
+    public GameObject cancelReplayButton;
     public GameObject suddenDeathAnimation;
     public TMP_Text battleText;
 
@@ -57,6 +58,7 @@ public class UIManager : MonoBehaviour
     private void OnBattleOver(BattleResultInfo result)
     {
         waitPanel.SetActive(false);
+        cancelReplayButton.SetActive(false);
         battleOverDialog.UpdateInfo(result);
         battleOverDialog.Show();
         battleOverDialog.ShowChest();

@@ -157,7 +157,7 @@ namespace Tests
             var gc = Gc;
             var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
             Assert.False(ui.battleOverDialog.gameObject.activeSelf || ui.waitPanel.activeSelf || gc._discardHighlight.activeSelf
-                || UnityEngine.Object.FindObjectOfType<BattleLayout>().transform.Find("cancelReplayButton").gameObject.activeSelf); // hidden until needed
+                || ui.cancelReplayButton.activeSelf || ui.suddenDeathAnimation.activeSelf); // hidden until needed
             gc.animCardPlayer.Play("Idle");
             return gc;
         }
@@ -283,6 +283,7 @@ namespace Tests
                 battle.gc.animCardPlayer.Play("Idle");
                 Assert.True(TestHost.RunUntil(() => watch.results.Count > seen, 60));
                 TestHost.RunFor(0.3);
+                Assert.False(UnityEngine.Object.FindObjectOfType<UIManager>().cancelReplayButton.activeSelf); // a replay that ended by itself has nothing to cancel
                 Assert.Equal(seen + 1, watch.results.Count);
                 Assert.Same(battle.liveResults[0], watch.results[seen]);
                 Assert.Equal(battle.liveEnd, watch.State);
@@ -298,7 +299,7 @@ namespace Tests
                 TestHost.Tap(ui.battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 EngineLoop.Step(10);
-                TestHost.Tap(UnityEngine.Object.FindObjectOfType<BattleLayout>(), "cancelReplayButton");
+                Click(ui.cancelReplayButton);
                 TestHost.RunFor(0.3);
                 Assert.Equal(seen + 1, battle.watch.results.Count);
             }

@@ -59,11 +59,10 @@ public class BattleLayout : MonoBehaviour
         gc.tutorialButton.AddComponent<Button>().onClick.AddListener(gc.OnEndTurn); // the end-turn button, shown in the tutorial only
         // the combo name shown over the battle when a combo is played
         new GameObject("comboNameEffect", typeof(RectTransform)).AddComponent<ComboNameEffect>().transform.SetParent(transform, false);
-        // the replay overlay's cancel button, shown by the replay button and hidden by its own tap (in a live battle it would end the battle)
+        // the replay overlay's cancel button, shown by the replay button and hidden when the battle is over (in a live battle it would end the battle)
         var ui = FindObjectOfType<UIManager>();
-        var cancel = NewButton("cancelReplayButton", transform);
+        var cancel = ui.cancelReplayButton.AddComponent<Button>();
         cancel.onClick.AddListener(ui.OnBtnCancelReplay);
-        cancel.onClick.AddListener(() => cancel.gameObject.SetActive(false));
         // the battle-over chests' clips end in ChestAnimation.OnAnimationEnd (the tutorial's battleWin, the stash alert)
         var over = ui.battleOverDialog;
         foreach (var animator in new[] { over.chestCommonAnimator, over.chestMagicAnimator, over.battleChestsAnimator })
