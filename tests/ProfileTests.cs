@@ -20,6 +20,9 @@ namespace Tests
             SceneManager.LoadScene(SceneType.SceneLoader.ToString());
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.CreateCharacter.ToString()));
             var scene = Object.FindObjectOfType<CreateCharacterScene>();
+            var dialogs = Object.FindObjectOfType<UIManagerBase>();
+            Assert.False(scene.characterWomanButton.particles.activeSelf || scene.tooltip.gameObject.activeSelf
+                || dialogs.blockGamePanel.gameObject.activeSelf || dialogs.updateClientPanel.gameObject.activeSelf); // hidden until needed
             TestHost.RunUntil(() => scene.nameField.text == "Alex", 1);
             Assert.Equal("Alex", scene.nameField.text);
 
@@ -36,6 +39,7 @@ namespace Tests
             scene.startButton.onClick.Invoke();
             Assert.False(scene.startButton.interactable);
             Assert.True(TestHost.RunUntil(() => scene.nameWarningLabel.gameObject.activeSelf));
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("characterNameTaken"), scene.nameWarningLabel.text);
             Assert.True(scene.startButton.interactable);
 
             // The woman this time; the camp opens only once the character's state is loaded, as from the start.

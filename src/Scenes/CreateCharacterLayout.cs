@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>The CreateCharacter scene's layout: the two skin buttons' character ids, the buttons' handlers, and the photo's default avatar.</summary>
+/// <summary>The CreateCharacter scene's layout: the two skin buttons' character ids, the buttons' handlers, the photo's default avatar, and the starting states.</summary>
 public class CreateCharacterLayout : MonoBehaviour
 {
     void Awake()
@@ -13,5 +13,9 @@ public class CreateCharacterLayout : MonoBehaviour
             skin.button.onClick.AddListener(() => scene.OnSelectCharacter(skin));
         // the photo shows the man's avatar until a social photo loads, so a skin's choice can swap it
         scene.photo.SetDefaultAvatar(scene.characterManButton.id);
+        // the woman's particles show once she is picked, the name hint once asked for; the name-taken warning has its text
+        scene.characterWomanButton.particles.SetActive(false);
+        scene.tooltip.gameObject.SetActive(false);
+        scene.nameWarningLabel.text = I2.Loc.ScriptLocalization.Get("characterNameTaken");
     }
 }
