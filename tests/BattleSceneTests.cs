@@ -323,7 +323,8 @@ namespace Tests
             menu.Hide();
         }
 
-        // Fault 8: a card dragged down and released over nothing goes back to the hand.
+        // Fault 8: a card dragged down and released over nothing goes back to the hand. The round then passes by its timeout;
+        // a server error on its request blocks the battle behind the battle's text and its restart.
         [Fact]
         public void CardReleasedOverNothingIsPutBack()
         {
@@ -346,6 +347,12 @@ namespace Tests
             Release(gc, 0);
             Assert.Null(gc.CardTransform);
             Assert.Equal(home, card.position);
+            TestHost.Server.SetResponse("api/battle/round", "{}", 500);
+            var block = UnityEngine.Object.FindObjectOfType<UIManagerBase>().blockGamePanel;
+            Assert.True(TestHost.RunUntil(() => block.gameObject.activeSelf, 30));
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("gameErrorBattle"), block.labelInfo.text);
+            Click(block.buttonClose.button);
+            Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.SceneLoader.ToString()));
         }
 
         // Fault 9: a text made when the pool is full is claimed, so the next one is another text.

@@ -12,7 +12,7 @@ public static class GameScenes
         SceneManager.RegisterScene(SceneType.SceneLoader.ToString(), typeof(SceneLoader), typeof(UIManagerBase), typeof(BaseDialogsLayout));
         SceneManager.RegisterScene(SceneType.CreateCharacter.ToString(), typeof(CreateCharacterScene), typeof(UIManagerBase), typeof(CreateCharacterLayout), typeof(BaseDialogsLayout));
         SceneManager.RegisterScene(SceneType.Camp.ToString(), typeof(CampLayout), typeof(BaseDialogsLayout));
-        SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(UIManager), typeof(BattleLayout));
+        SceneManager.RegisterScene(SceneType.Battle.ToString(), typeof(UIManager), typeof(UIManagerBase), typeof(BattleLayout), typeof(BaseDialogsLayout));
         SceneManager.RegisterScene("EquipmentTool", typeof(EquipmentToolLayout)); // the equipment positions tool's scene (editor only)
     }
 }
