@@ -152,7 +152,7 @@ namespace Tests
         /// <summary>Search from the portal menu and wait for the Battle scene; then let the deck intro end.</summary>
         static GameController EnterBattle()
         {
-            Menu().searchButton.onClick.Invoke();
+            Click(Menu().searchButton);
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
             var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
@@ -312,15 +312,15 @@ namespace Tests
             server.SetResponse("api/battle/find", "{\"code\":-1}", 404);
             var menu = Menu();
             MasterCard.Instance.PutChestInStash(new ChestInfo("comn"));
-            menu.searchButton.onClick.Invoke();
+            Click(menu.searchButton);
             Assert.Null(MasterCard.Instance.chestInStash); // searching throws away any stashed chest
             var panel = UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>();
             Assert.True(TestHost.RunUntil(() => panel.statusLabel.text == I2.Loc.ScriptLocalization.Get("labelNoEnemy")));
             Assert.Equal("Camp", TestHost.ActiveScene);
             Assert.Empty(TestHost.Requests("/api/battle/start"));
-            panel.closeButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); // the player leaves the panel
+            Click(panel.closeButton); // the player leaves the panel
             Assert.False(panel.gameObject.activeSelf);
-            menu.Hide();
+            Click(menu.portalCloseButton);
         }
 
         // Fault 8: a card dragged down and released over nothing goes back to the hand. The round then passes by its timeout;
@@ -389,7 +389,7 @@ namespace Tests
             {
                 using (var watch = new Watch())
                 {
-                    Menu().searchButton.onClick.Invoke();
+                    Click(Menu().searchButton);
                     Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null, 20));
                     var gc = Gc;
                     gc.animCardPlayer.Play("Idle");

@@ -28,7 +28,7 @@ namespace Tests
 
             // Too short: the hint shows and nothing is sent.
             scene.nameField.text = "A";
-            scene.startButton.onClick.Invoke();
+            TestHost.Click(scene.startButton);
             Assert.True(scene.tooltip.gameObject.activeSelf);
             TestHost.RunFor(0.2);
             Assert.Empty(TestHost.Requests("/api/character/add"));
@@ -36,7 +36,7 @@ namespace Tests
             // 403: the name is taken; the controls come back.
             server.SetResponse("api/character/add", "{\"code\":1}", 403);
             scene.nameField.text = "Aria";
-            scene.startButton.onClick.Invoke();
+            TestHost.Click(scene.startButton);
             Assert.False(scene.startButton.interactable);
             Assert.True(TestHost.RunUntil(() => scene.nameWarningLabel.gameObject.activeSelf));
             Assert.Equal(I2.Loc.ScriptLocalization.Get("characterNameTaken"), scene.nameWarningLabel.text);
@@ -44,9 +44,9 @@ namespace Tests
 
             // The woman this time; the camp opens only once the character's state is loaded, as from the start.
             server.SetResponse("api/character/add", TestHost.StartData["api/character"]);
-            scene.characterWomanButton.button.onClick.Invoke();
+            TestHost.Click(scene.characterWomanButton.button);
             Assert.Same(SpritesConfig.Instance.characterAvatars.female, scene.photo.photo.overrideSprite);
-            scene.startButton.onClick.Invoke();
+            TestHost.Click(scene.startButton);
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.Camp.ToString()));
             var bodies = TestHost.Requests("/api/character/add").Select(r => SimpleJson.SimpleJson.DeserializeObject<JsonObject>(r.Body)).ToList();
             Assert.Equal("Aria", bodies.Last().Get<string>("characterName"));
@@ -132,7 +132,7 @@ namespace Tests
             Assert.False(panel.buttonClose.interactable);
             // the clip's end event, as the animator raises it, makes the close button usable
             typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, null);
-            panel.buttonClose.onClick.Invoke();
+            TestHost.Click(panel.buttonClose);
             Assert.Equal(110, PlayerCurrencyManager.Instance.sapphiresAmount);
         }
 

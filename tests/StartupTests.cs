@@ -123,7 +123,7 @@ namespace Tests
             Debug.logged.Clear();
             NetworkManager.Instance.GetCurrentDust((r, c) => { }, null);
             Assert.True(RunUntil(() => Debug.logged.Any(l => l.Contains("ShowUpdateAlert"))));
-            panel.button.button.onClick.Invoke(); // the restart panel's button
+            Click(panel.button.button); // the restart panel's button
             Assert.Contains("Restart game", Debug.logged);
         }
 
@@ -226,7 +226,7 @@ namespace Tests
         {
             // fault 13: a chat long poll that hit its 20 s timeout went to Reconnect (ping, timeScale 0)
             var server = Start();
-            RunUntil(() => HTTPManager.Pending.Count == 0); // the camp's own requests are answered (the poll would wait behind them)
+            Assert.True(RunUntil(() => HTTPManager.Pending.Count == 0)); // the camp's own requests are answered (the poll would wait behind them)
             server.SetResponse("api/chat/poll", "[]", 200, "X-Stub-Delay: 30000");
             var reconnects = 0;
             int? status = null;
