@@ -152,19 +152,19 @@ namespace Tests
         /// <summary>Search from the portal menu and wait for the Battle scene; then let the deck intro end.</summary>
         static GameController EnterBattle()
         {
-            Menu().searchButton.onClick.Invoke();
+            Click(Menu().searchButton);
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null), string.Join("\n", Debug.logged.Take(60)));
             var gc = Gc;
             var ui = UnityEngine.Object.FindObjectOfType<UIManager>();
             Assert.False(ui.battleOverDialog.gameObject.activeSelf || ui.waitPanel.activeSelf || gc._discardHighlight.activeSelf
-                || UnityEngine.Object.FindObjectOfType<BattleLayout>().transform.Find("cancelReplayButton").gameObject.activeSelf); // hidden until needed
+                || ui.cancelReplayButton.activeSelf || ui.suddenDeathAnimation.activeSelf); // hidden until needed
             gc.animCardPlayer.Play("Idle");
             return gc;
         }
 
         /// <summary>
         /// Plays to the end as a player would: some frames after the cards are enabled, taps the first
-        /// card the character can pay for, or ends the turn.
+        /// card the character can pay for, or lets the round's timeout end the turn.
         /// </summary>
         static void PlayToTheEnd(GameController gc, Watch watch)
         {
@@ -176,7 +176,7 @@ namespace Tests
                 {
                     handled = watch.turns; wait = 0;
                     int i = Enumerable.Range(0, 3).FirstOrDefault(k => gc.playerCards[k].Manacost <= watch.playerCharacter.mp, -1);
-                    if (i < 0) { EndTurn(); return false; }
+                    if (i < 0) return false; // the round's timeout passes the turn
                     Input.touches = new[] { new Touch { position = new Vector2(100, 0) } };
                     Press(gc, i);
                     Input.touches = new[] { new Touch { position = new Vector2(100, 20) } };
@@ -283,6 +283,7 @@ namespace Tests
                 battle.gc.animCardPlayer.Play("Idle");
                 Assert.True(TestHost.RunUntil(() => watch.results.Count > seen, 60));
                 TestHost.RunFor(0.3);
+                Assert.False(UnityEngine.Object.FindObjectOfType<UIManager>().cancelReplayButton.activeSelf); // a replay that ended by itself has nothing to cancel
                 Assert.Equal(seen + 1, watch.results.Count);
                 Assert.Same(battle.liveResults[0], watch.results[seen]);
                 Assert.Equal(battle.liveEnd, watch.State);
@@ -298,7 +299,7 @@ namespace Tests
                 TestHost.Tap(ui.battleOverDialog, "replayButton");
                 battle.gc.animCardPlayer.Play("Idle");
                 EngineLoop.Step(10);
-                TestHost.Tap(UnityEngine.Object.FindObjectOfType<BattleLayout>(), "cancelReplayButton");
+                Click(ui.cancelReplayButton);
                 TestHost.RunFor(0.3);
                 Assert.Equal(seen + 1, battle.watch.results.Count);
             }
@@ -311,18 +312,19 @@ namespace Tests
             server.SetResponse("api/battle/find", "{\"code\":-1}", 404);
             var menu = Menu();
             MasterCard.Instance.PutChestInStash(new ChestInfo("comn"));
-            menu.searchButton.onClick.Invoke();
+            Click(menu.searchButton);
             Assert.Null(MasterCard.Instance.chestInStash); // searching throws away any stashed chest
             var panel = UIManagerCamp.Instance.GetComponentInChildren<InBattlePanel>();
             Assert.True(TestHost.RunUntil(() => panel.statusLabel.text == I2.Loc.ScriptLocalization.Get("labelNoEnemy")));
             Assert.Equal("Camp", TestHost.ActiveScene);
             Assert.Empty(TestHost.Requests("/api/battle/start"));
-            panel.closeButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); // the player leaves the panel
+            Click(panel.closeButton); // the player leaves the panel
             Assert.False(panel.gameObject.activeSelf);
-            menu.Hide();
+            Click(menu.portalCloseButton);
         }
 
-        // Fault 8: a card dragged down and released over nothing goes back to the hand.
+        // Fault 8: a card dragged down and released over nothing goes back to the hand. The round then passes by its timeout;
+        // a server error on its request blocks the battle behind the battle's text and its restart.
         [Fact]
         public void CardReleasedOverNothingIsPutBack()
         {
@@ -334,6 +336,7 @@ namespace Tests
                 Assert.True(TestHost.RunUntil(() => watch.turns > 0, 20));
             }
             Assert.Equal("Your turn", UnityEngine.Object.FindObjectOfType<UIManager>().battleText.text);
+            Assert.False(gc.tutorialButton.activeInHierarchy); // outside the tutorial no button ends the turn: the round's timeout does
             var card = gc.playerCards[0].transform;
             var home = card.position = new Vector3(3, -2, 0);
             Input.touches = new[] { new Touch { position = new Vector2(100, 300) } };
@@ -344,6 +347,12 @@ namespace Tests
             Release(gc, 0);
             Assert.Null(gc.CardTransform);
             Assert.Equal(home, card.position);
+            TestHost.Server.SetResponse("api/battle/round", "{}", 500);
+            var block = UnityEngine.Object.FindObjectOfType<UIManagerBase>().blockGamePanel;
+            Assert.True(TestHost.RunUntil(() => block.gameObject.activeSelf, 30));
+            Assert.Equal(I2.Loc.ScriptLocalization.Get("gameErrorBattle"), block.labelInfo.text);
+            Click(block.buttonClose.button);
+            Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.SceneLoader.ToString()));
         }
 
         // Fault 9: a text made when the pool is full is claimed, so the next one is another text.
@@ -380,7 +389,7 @@ namespace Tests
             {
                 using (var watch = new Watch())
                 {
-                    Menu().searchButton.onClick.Invoke();
+                    Click(Menu().searchButton);
                     Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == "Battle" && Gc != null, 20));
                     var gc = Gc;
                     gc.animCardPlayer.Play("Idle");
