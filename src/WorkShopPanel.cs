@@ -203,7 +203,8 @@ public class WorkShopPanel : InventoryScreen
 	}
 
 	/// <summary>
-	/// Re-selecting the same slot is ignored, but null always runs so the panel can be reset.
+	/// Re-selecting the same slot is ignored, but null always runs so the panel can be reset, and
+	/// forgets the selection, so the next slot selected (the workshop slot again) is shown.
 	/// </summary>
 	public override void OnSlotSelected(InventorySlotControl slot)
 	{
@@ -214,6 +215,7 @@ public class WorkShopPanel : InventoryScreen
 
 		if (slot == null)
 		{
+			prevSelectedSlot = null;
 			selectItemLabel.gameObject.SetActive(true);
 			descriptionPanel.SetActive(false);
 			upgradeInfo.SetActive(false);

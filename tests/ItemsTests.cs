@@ -55,7 +55,6 @@ namespace Tests
             return UIManagerCamp.Instance.GetComponentInChildren<CharacterPanel>();
         }
 
-        /// <summary>Taps the camp's HUD button.</summary>
         static int Sent(string path) => Requests(path).Count;
 
         /// <summary>

@@ -24,13 +24,13 @@ namespace Tests
             + "{\"cardId\":106,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},{\"cardId\":108,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[]}]";
 
         /// <summary>Starts at the camp with the tutorial on and the given number of tutorial groups saved.</summary>
-        static void Boot(int tutorialStage, bool enabled = true)
+        static void Boot(int tutorialStage, bool enabled = true, string items = null)
         {
             string character = StartData["api/character"];
             int at = character.IndexOf("\"cards\":");
             StartData["api/character"] = character.Substring(0, at) + "\"tutorialStage\":" + tutorialStage + ",\"cards\":" + Cards + "}";
             GameConfig.IsTutorialEnabled = enabled;
-            try { ItemsTests.Start(); }
+            try { if (items == null) ItemsTests.Start(); else ItemsTests.Start(items); }
             finally { StartData["api/character"] = character; }
             foreach (var path in new[] { "character/tutorial", "cards/upgrade", "cards/swap", "cards/switch-deck", "gold-mine/move-to-silo" })
                 Server.SetResponse("api/" + path, "{}");
@@ -159,6 +159,53 @@ namespace Tests
             finally { TutorialManager.OnTutorialOff -= onOff; }
         }
 
+        /// <summary>
+        /// The shop and workshop groups on their targets, with a new player's items as the server stand-in's start holds them
+        /// (the sword equipped, a spare sword, the shield): the robe is bought, the shield broken, the spare sword upgraded at once.
+        /// </summary>
+        [Fact]
+        public void ShopAndWorkshopGroupsRunOnTheirTargets()
+        {
+            Boot(5, items: "{\"dbId\":1,\"itemId\":101,\"level\":0,\"slotNum\":0},{\"dbId\":3,\"itemId\":101,\"level\":0,\"slotNum\":-1},"
+                + "{\"dbId\":2,\"itemId\":102,\"level\":0,\"slotNum\":-1}");
+            Server.SetResponse("api/shop/buy-slot", "{\"items\":{\"4\":103}}");
+            StepIs(TutorialStep.openShop);
+            Click(TargetOf(TutorialStep.openShop));
+            StepIs(TutorialStep.clickShopSlot);
+            Click(TargetOf(TutorialStep.clickShopSlot).GetComponent<ShopSlotControl>().slotImage);
+            var lot = UIManagerCamp.Instance.shopLotPanel;
+            Click(lot.buyButton.button);
+            Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
+            Assert.Equal("?group=shop", Requests("/api/character/tutorial")[0].Query);
+            Assert.True(RunUntil(() => !lot.gameObject.activeSelf));
+            // the workshop group starts once the shop is closed: the shield is broken, the spare sword upgraded at once
+            Tap(UIManagerCamp.Instance.shopPanel, "Hide");
+            StepIs(TutorialStep.openWorkshop);
+            Click(TargetOf(TutorialStep.openWorkshop));
+            var workshop = UIManagerCamp.Instance.workshopPanel;
+            void DropInWorkshop(TutorialStep step)
+            {
+                StepIs(step);
+                var p = workshop.upSlot.rectTransform.position;
+                TargetOf(step).GetComponent<InventorySlotControl>().OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(p.x, p.y) });
+            }
+            DropInWorkshop(TutorialStep.pickShieldForDis);
+            Assert.Equal(102, PlayerItemsManager.Instance.GetWorkshopWaitItem().itemId);
+            Click(workshop.btnDisenchant.button);
+            Assert.True(RunUntil(() => Requests("/api/items/break").Count == 1));
+            Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
+            DropInWorkshop(TutorialStep.pickItemForUpgrade);
+            Assert.Equal(3, PlayerItemsManager.Instance.GetWorkshopWaitItem().dbId);
+            StepIs(TutorialStep.instUpgradeItem);
+            Click(workshop.btnUpgrade.button); // start, saved with the group
+            Assert.True(RunUntil(() => Requests("/api/items/upgrade").Count == 1 && Requests("/api/character/tutorial").Count == 2));
+            Assert.Equal("?group=workshop", Requests("/api/character/tutorial")[1].Query);
+            Click(workshop.btnUpgrade.button); // speed up: the sword is taken at once
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none));
+            Assert.Equal(7, PlayerProfile.Instance.tutorialStage);
+            Assert.Equal(1, PlayerItemsManager.Instance.inventory.First(i => i.dbId == 3).level);
+        }
+
         [Fact]
         public void GoldMineGroupStartsOnTheFirstCollectionOnlyAfterTheMainTutorial()
         {
@@ -242,6 +289,7 @@ namespace Tests
                 var deck = first ? BattleController._tutorPlayerCards : BattleController._tutorSecondPlayerCards;
                 var scripted = deck.Take(3).Select(uid => Resources.Load<Sprite>(CardsDataStorage.Instance.GetById(BattleHelper.GetBattleCard(uid).id).sprite));
                 Assert.Equal(scripted, gc.playerCards.Take(3).Select(c => c.icon.overrideSprite));
+                StepIs(first ? TutorialStep.battleViperSummon : TutorialStep.comboPickTotemH); // the hand's hint shows from the first step
 
                 var done = new List<TutorialStep>();
                 int handled = 0, wait = 0;
