@@ -46,7 +46,8 @@ namespace Tests
         /// <summary>Issue 34.1: the workshop with nothing held shows no item's name, stat row, upgrade button or timer.</summary>
         static void ShowsNothingHeld(WorkShopPanel panel) =>
             Assert.DoesNotContain(panel.itemStats.Concat(panel.itemUpStats).Select(s => s.itemStatObject).Concat(new Component[] { panel.itemName,
-                panel.itemUpName, panel.btnUpgrade, panel.btnCancel, panel.btnDisenchant, panel.timerLabel }.Select(c => c.gameObject)), go => go.activeInHierarchy);
+                panel.itemQualityName, panel.itemUpName, panel.upLevelCurr, panel.upgradeExpReward, panel.btnUpgrade, panel.btnCancel, panel.btnDisenchant,
+                panel.timerLabel }.Select(c => c.gameObject)), go => go.activeInHierarchy);
 
         /// <summary>The equipment screen, shown by the camp's character button.</summary>
         static CharacterPanel CharacterScreen()
@@ -310,7 +311,7 @@ namespace Tests
             Start();
             Items.AddItemToInventory(103, 30, 0); // a robe after the shield
             var panel = CharacterScreen();
-            Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject), go => go.activeInHierarchy); // issue 34.2
+            Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject).Append(panel.itemQualityName.gameObject), go => go.activeInHierarchy); // issue 34.2
             var slot = ListSlot(panel, ById(2));
             slot.OnPointerDown(null);
             Assert.Contains("Oak Shield", panel.itemName.text);

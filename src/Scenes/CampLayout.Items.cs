@@ -41,18 +41,26 @@ public partial class CampLayout
             list.DefaultItem = row;
         }
 
-        // the workshop: stat rows of the selected item and of its next level, each with its name in its group (the item's
-        // description, the next level's preview, which sits with the upgrade buttons and the timer in the upgrade info);
-        // its slot above the list; its close button
+        // the parts a screen shows and hides with their group
+        void Under(GameObject group, params Component[] parts)
+        {
+            foreach (var part in parts)
+                part.transform.SetParent(group.transform, false);
+        }
+
+        // the workshop: stat rows of the selected item and of its next level, each with its name, preview and quality in its
+        // group (the item's description, the next level's preview, which sits with the levels, the exp reward, the level lock,
+        // the upgrade buttons and the timer in the upgrade info); its slot above the list; its close button
         var workshop = ui.workshopPanel;
         Bind(Child(ui.transform, "workshopButton").AddComponent<Button>(), workshop.Show, TutorialStep.openWorkshop);
         workshop.itemStats = StatRows(workshop.descriptionPanel.transform);
-        workshop.itemName.transform.SetParent(workshop.descriptionPanel.transform, false);
+        Under(workshop.descriptionPanel, workshop.itemName, workshop.itemQualityName, workshop.itemPreview);
         workshop.itemUpStats = StatRows(workshop.itemUpInfo.transform);
-        workshop.itemUpName.transform.SetParent(workshop.itemUpInfo.transform, false);
-        foreach (var part in new[] { workshop.btnUpgrade.transform, workshop.btnCancel.transform, workshop.btnDisenchant.transform,
-            workshop.timerLabel.transform, workshop.itemUpInfo.transform })
-            part.SetParent(workshop.upgradeInfo.transform, false);
+        Under(workshop.itemUpInfo, workshop.itemUpName, workshop.itemUpPreview);
+        Under(workshop.levelsPreview, workshop.upLevelCurr, workshop.upLevelNext);
+        Under(workshop.expRewardGroup, workshop.upgradeExpReward);
+        Under(workshop.upgradeInfo, workshop.btnUpgrade, workshop.btnCancel, workshop.btnDisenchant, workshop.timerLabel, workshop.levelLockLabel,
+            workshop.itemUpInfo.transform, workshop.levelsPreview.transform, workshop.expRewardGroup.transform);
         Buttons(workshop.transform, workshop.Hide);
         Rows(workshop.listView);
         Tabs(workshop.GetComponent<TabsControl>(), 2); // items, runes
@@ -70,11 +78,11 @@ public partial class CampLayout
         Buttons(ui.shopLotPanel.transform, ui.shopLotPanel.Hide);
 
         // the equipment screen, which the camp's character button shows: weapon, shield and armour slots, then the three rune slots with their locks, side by side
-        // (the selected item's name and stat rows sit in its description, hidden until an item is selected); its close button
+        // (the selected item's name, quality, preview and stat rows sit in its description, hidden until an item is selected); its close button
         var character = Child(ui.transform, "characterPanel").AddComponent<CharacterPanel>();
         Bind(Child(ui.transform, "characterButton").AddComponent<Button>(), character.Show);
         character.itemStats = StatRows(character.descriptionPanel.transform);
-        character.itemName.transform.SetParent(character.descriptionPanel.transform, false);
+        Under(character.descriptionPanel, character.itemName, character.itemQualityName, character.itemPreview);
         character.descriptionPanel.SetActive(false);
         Buttons(character.transform, character.Hide);
         Rows(character.listView);
