@@ -186,8 +186,6 @@ namespace Tests
             }, 180), string.Join("\n", Debug.logged.Where(l => l.Contains("xception")).Take(20)));
         }
 
-        /// <summary>A button of the battle-over dialog, tapped.</summary>
-
         /// <summary>
         /// One battle searched from the portal menu and played to its end, shared by the tests that
         /// need a finished battle: a replay ends as it did, with the same result and no request.
