@@ -162,8 +162,7 @@ public partial class CampLayout
             Tap(row._clanImage.gameObject).onClick.AddListener(row.OnClanClick);
         });
         Objects(leaderRow, "characterName", 2, i => (i == 0 ? leaderRow._nameWithOutClan : leaderRow._nameWithClan).transform);
-        leaderRow._clanImage.transform.SetParent(leaderRow._nameWithClan.transform, false);
-        leaderRow._clanName.transform.SetParent(leaderRow._nameWithClan.transform, false);
+        Under(leaderRow._nameWithClan, leaderRow._clanImage, leaderRow._clanName);
         leaderRow.gameObject.AddComponent<Button>();
         leaderRow._clanImage.gameObject.AddComponent<Button>();
         leaderboards.listView.ScrollRect.onValueChanged.AddListener(leaderboards.OnScrollrectValueChanged);
@@ -187,10 +186,8 @@ public partial class CampLayout
         journalRow.leftClanPanel.AddComponent<Button>();
         journalRow.rightClanPanel.AddComponent<Button>();
         // each side's clan blazon and name under its clan panel, which shows only for a side in a clan
-        journalRow.leftClanImage.transform.SetParent(journalRow.leftClanPanel.transform, false);
-        journalRow.leftClanName.transform.SetParent(journalRow.leftClanPanel.transform, false);
-        journalRow.rightClanImage.transform.SetParent(journalRow.rightClanPanel.transform, false);
-        journalRow.rightClanName.transform.SetParent(journalRow.rightClanPanel.transform, false);
+        Under(journalRow.leftClanPanel, journalRow.leftClanImage, journalRow.leftClanName);
+        Under(journalRow.rightClanPanel, journalRow.rightClanImage, journalRow.rightClanName);
 
         // each of these dialogs closes by its close button
         foreach (var dialog in new BasePanel[] { clans, ui.clanInfoPanel, create, modify, blazonsPanel, leaderboards, ui.playerPublicProfilePanel, journal })

@@ -41,13 +41,6 @@ public partial class CampLayout
             list.DefaultItem = row;
         }
 
-        // the parts a screen shows and hides with their group
-        void Under(GameObject group, params Component[] parts)
-        {
-            foreach (var part in parts)
-                part.transform.SetParent(group.transform, false);
-        }
-
         // the workshop: stat rows of the selected item and of its next level, each with its name, preview and quality in its
         // group (the item's description, the next level's preview, which sits with the levels, the exp reward, the level lock,
         // the upgrade buttons and the timer in the upgrade info); its slot above the list; its close button

@@ -54,9 +54,9 @@ public partial class CampLayout : MonoBehaviour
         Bind(options.btnLinkAccount.AddComponent<Button>(), link.Show);
         Buttons(link.transform, link.Hide);
         // each view's parts under the group SetViewMode shows for it
-        foreach (var (part, group) in new (Component, GameObject)[] { (link.labelDeviceType, link.groupChoseDevice), (link.viewCodeLabel, link.groupViewCode),
-            (link.viewCodeTimerLabel, link.groupViewCode), (link.enterCodeLabel, link.groupEnterCode), (link.btnLinkCode, link.groupEnterCode) })
-            part.transform.SetParent(group.transform, false);
+        Under(link.groupChoseDevice, link.labelDeviceType);
+        Under(link.groupViewCode, link.viewCodeLabel, link.viewCodeTimerLabel);
+        Under(link.groupEnterCode, link.enterCodeLabel, link.btnLinkCode);
         Buttons(link.groupChoseLinkType.transform, link.GenerateLinkCode, link.DisplayEnterCode, link.OnBtnOldDevice);
         Bind(link.labelDeviceType.gameObject.AddComponent<Button>(), link.OnBtnLinkTypedDevice); // the label is the button's
         link.enterCodeLabel.onValueChanged.AddListener(link.CheckEnterCode);
@@ -171,6 +171,13 @@ public partial class CampLayout : MonoBehaviour
                 list.Add(Child(tabs.transform, "tab" + i).AddComponent<TabItemControl>());
         foreach (var tab in tabs.tabsNotActive)
             Bind(tab.gameObject.AddComponent<Button>(), tab.OnClick);
+    }
+
+    /// <summary>Puts the parts under the group that the panel's code shows and hides with them.</summary>
+    static void Under(GameObject group, params Component[] parts)
+    {
+        foreach (var part in parts)
+            part.transform.SetParent(group.transform, false);
     }
 
     static T Child<T>(Transform parent) where T : Component => Child(parent, typeof(T).Name).AddComponent<T>();
