@@ -663,6 +663,7 @@ public class Clans
             }
             alms.Remove(entry);
             Panel.RemoveAlm(entry);
+            Panel.StopRequestTimer(); // refused: the player may ask again
             UIManagerCamp.ShowAlert(ScriptLocalization.Get($"clan/{ReadError(response, code)}"));
             return true;
         });

@@ -447,6 +447,12 @@ public class ClansPanel : BasePanel
         Clans.Instance.RemoveClanData(clanEntry);
         _chatListView.DataSource.Clear();
         _membersListView.DataSource.Clear();
+        StopRequestTimer();
+    }
+
+    /// <summary>Stops the help request's timer and frees the request button.</summary>
+    public void StopRequestTimer()
+    {
         _requestButton.interactable = true;
         _timerLabel.gameObject.SetActive(false);
         if (_requestTimerTask != null)
@@ -665,7 +671,7 @@ public class ClansPanel : BasePanel
         _clansListView.DataSource = Clans.Instance.clans.ToObservableList();
     }
 
-    private void SendChatMessage()
+    public void SendChatMessage()
     {
         if (string.IsNullOrEmpty(_messageInputField.text))
         {

@@ -225,7 +225,7 @@ namespace Tests
         {
             ItemsTests.Start();
             Server.SetResponse("api/chests/daily-acceleration", "{\"aval\":3}");
-            Tap(Camp, "videoButton");
+            TapHud("videoButton");
             var expected = string.Format(I2.Loc.ScriptLocalization.Get("accelerateNotAvailable"), 3);
             Assert.True(RunUntil(() => Camp.videoPanel.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.gameObject.activeSelf && t.text == expected)));
             Assert.False(Camp.videoPanel.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name != "Hide").gameObject.activeSelf); // the video button

@@ -41,7 +41,7 @@ namespace Tests
             Start();
             var panel = Panel<LeaderboardsPanel>();
             Server.SetResponse("api/leaderboard/all", Rows(1, 20));
-            Tap(Camp, "leaderboardsButton");
+            TapHud("leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 20));
             Assert.False(panel.getDataLabel.gameObject.activeSelf);
             Server.SetResponse("api/leaderboard/all", Rows(21, 3));
@@ -82,12 +82,12 @@ namespace Tests
             Start();
             var panel = Panel<LeaderboardsPanel>();
             Server.SetResponse("api/leaderboard/all", Rows(1, 2));
-            Tap(Camp, "leaderboardsButton");
+            TapHud("leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 2));
             Tap(panel, "Hide");
             ServerTime.Instance.offset += GameConfig.LeaderboardRefreshTime; // the 30 s cache runs out
             Server.SetResponse("api/leaderboard/all", Rows(1, 3));
-            Tap(Camp, "leaderboardsButton");
+            TapHud("leaderboardsButton");
             Assert.True(RunUntil(() => panel.listView.DataSource.Count == 3));
             Assert.Equal(2, Requests("/api/leaderboard/all").Count);
         }
@@ -122,7 +122,7 @@ namespace Tests
             Server.SetResponse("api/journal/list", "[" + Battle("1001", "7", 1, 60000) + "," + Battle("7", "1001", 1, 120000) + ","
                 + Battle("8", "1001", 0, 180000) + "," + Battle("9", "1001", 1, 240000) + "]");
             var panel = Panel<BattleJournalPanel>();
-            Tap(Camp, "journalButton");
+            TapHud("journalButton");
             Assert.True(RunUntil(() => panel.info.activeSelf));
             var attacks = BattleJournal.Instance.journalAttack;
             var defences = BattleJournal.Instance.journalDefend;
@@ -141,7 +141,7 @@ namespace Tests
 
             BattleJournal.Instance.Reset();
             Server.SetResponse("api/journal/list", "{\"code\":-1}", 404);
-            Tap(Camp, "journalButton");
+            TapHud("journalButton");
             Assert.True(RunUntil(() => panel.gettingInfoLabel.text == T("labelGettingJournalInfoEmpty")));
             Assert.Empty(BattleJournal.Instance.journalDefend);
             Assert.False(Camp.blockGamePanel.gameObject.activeSelf);

@@ -126,7 +126,7 @@ namespace Tests
         {
             Boot();
             var options = Camp.GetComponentInChildren<OptionsPanel>(true);
-            Tap(Camp, "optionsButton");
+            TapHud("optionsButton");
             var network = NetworkManager.Instance;
             Assert.Contains("7-1001", options.versionLabel.text);
             Assert.Contains("client v" + BuildConfig.Instance.GetVersion() + " b" + network.ResourcesVersionClient, options.versionLabel.text);
@@ -142,7 +142,7 @@ namespace Tests
             SceneLoader.RestartGame();
             Assert.True(RunUntil(() => Requests("/api/profile/android").Count == 2 && ActiveScene == SceneType.Camp.ToString()));
             options = Camp.GetComponentInChildren<OptionsPanel>(true);
-            Tap(Camp, "optionsButton");
+            TapHud("optionsButton");
             Assert.Equal(0.5f, options.musicSlider.value, 3);
             Assert.Equal(0.25f, options.sfxSlider.value, 3);
         }
@@ -180,7 +180,7 @@ namespace Tests
         {
             Boot();
             var journal = Camp.GetComponentInChildren<BattleJournalPanel>(true);
-            Tap(Camp, "journalButton");
+            TapHud("journalButton");
             var tabs = journal.tabsControl;
             tabs.SelectTab(0);
             var attack = journal.listView.DataSource;

@@ -118,6 +118,7 @@ public partial class CampLayout
         foreach (var send in Get<GameObject[]>(chatRow, "_sendButton"))
             send.AddComponent<Button>();
         Get<InputField>(clans, "_messageInputField").onValueChanged.AddListener(clans.OnValueChatChaged);
+        Bind(Get<Button>(clans, "_sendButton"), clans.SendChatMessage);
         Get<ScrollRect>(clans, "_chatScrollRect").onValueChanged.AddListener(clans.OnScrollAlmsRectValueChanged);
         // the request button lists the player's cards; the one picked is asked for
         Get<Button>(clans, "_requestButton").onClick.AddListener(clans.RequestCards);
