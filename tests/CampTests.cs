@@ -42,6 +42,10 @@ namespace Tests
         /// <summary>The mine keeps producing (a coin a minute) while a test runs.</summary>
         static void GoldIs(double expected) => Assert.InRange(Gold, expected, expected + 1);
 
+        /// <summary>Any of the chest reveal's parts shown: the card, the item, their names, the gold label, the skip, the summary.</summary>
+        internal static bool RevealShown(ShopChestsPanel p) => new Component[] { p.chestCardItem, p.chestCardName, p.chestItem, p.chestItemName,
+            p.chestItemQuality, p.chestGoldLabel, p.skipCardButton, p.summuryObj.transform }.Any(c => c.gameObject.activeInHierarchy);
+
         const string Cards = "[{\"cardId\":101,\"cardLevel\":0,\"consumables\":5,\"isInDeck\":[0]},"
             + "{\"cardId\":102,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},{\"cardId\":103,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},"
             + "{\"cardId\":104,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},{\"cardId\":105,\"cardLevel\":0,\"consumables\":1,\"isInDeck\":[0,1]},"
@@ -389,6 +393,7 @@ namespace Tests
 
             // the first chest after the start shows only its own model; the summary shows its cards and item
             Assert.False(panel.shopChest.gameObject.activeSelf || panel.wildChestObj.activeSelf);
+            Assert.False(RevealShown(panel)); // the reveal waits for the chest to open
             var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
@@ -433,6 +438,7 @@ namespace Tests
             Assert.Equal(sapphires + 4, Money.sapphiresAmount);
             Assert.Equal(copies + 3, Master.GetCardInfoById(102).count);
             Assert.Equal(GameHelper.ParseDateTime(ServerNow), PlayerProfile.Instance.DailyChestReloadingStart);
+            Assert.False(RevealShown(panel));
             var listener = panel.commonChestObj.GetComponent<ChestListener>();
             listener.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
@@ -446,6 +452,7 @@ namespace Tests
             Assert.True(RunUntil(() => Master.IsCardInCollectionNow(108)));
             Assert.Equal(220, Money.siloGoldAmount);
             Assert.Equal(GameHelper.ParseDateTime(ServerNow + 1000), PlayerProfile.Instance.KingChestReloadingStart);
+            Assert.False(RevealShown(panel)); // not the daily chest's card
             panel.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !panel.summuryObj.activeSelf; i++)
                 Click(panel.skipCardButton);

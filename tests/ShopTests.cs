@@ -241,7 +241,7 @@ namespace Tests
             TapHud("kingChestButton");
             Assert.Same(chests.shopChest.chests[4], Assert.Single(chests.shopChest.chests, c => c.activeInHierarchy)); // the king's chest
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
-            Assert.False(chests.chestCardsCanvas.activeInHierarchy); // the reveal waits for the chest to open
+            Assert.False(CampTests.RevealShown(chests)); // the reveal waits for the chest to open
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
                 Click(chests.skipCardButton);

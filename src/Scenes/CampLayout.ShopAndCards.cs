@@ -103,13 +103,15 @@ public partial class CampLayout
 
         // the chest panel: the three chest models start hidden (an opening shows its own), so do the shop chest's
         // models, one per index ShowChest is called with (0 and 1 the shop lots' and a battle chest's, 4 the king's,
-        // 5 the epic's), and the reveal's canvas (the opened chest shows it); the battle chests'
+        // 5 the epic's), and the reveal's canvas (the opened chest shows it) with the reveal under it; the battle chests'
         // animation events reach their listeners; the summary's views, one per card and per item of the
         // balance; the skip button (the panel completes its step when the reveal ends)
         var chests = ui.shopChests;
         chests.shopChest.chests = Enumerable.Range(0, 6).Select(i => Child(chests.shopChest.transform, "chest" + i)).ToArray();
         foreach (var model in chests.shopChest.chests.Concat(new[] { chests.shopChest.gameObject, chests.commonChestObj, chests.wildChestObj, chests.chestCardsCanvas }))
             model.SetActive(false);
+        Under(chests.chestCardsCanvas, chests.chestCardItem, chests.chestCardName, chests.chestItem, chests.chestItemName, chests.chestItemQuality,
+            chests.chestGoldLabel, chests.skipCardButton, chests.summuryObj.transform);
         chests.commonChestObj.AddComponent<ChestListener>();
         chests.wildChestObj.AddComponent<ChestListener>();
         chests.sumCards = Children<ChestCardView>(chests.summuryObj.transform, 9);
