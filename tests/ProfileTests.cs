@@ -18,13 +18,15 @@ namespace Tests
             var server = TestHost.Start(null);
             server.SetResponse("api/profile/android", "{\"unicorn\":\"u1\",\"profileId\":7,\"characterSysId\":null}");
             SceneManager.LoadScene(SceneType.SceneLoader.ToString());
-            Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.CreateCharacter.ToString()));
-            var scene = Object.FindObjectOfType<CreateCharacterScene>();
+            SocialInterface.Instance.playerProfile.sex = UserSex.Female; // a woman's social profile, read when the scene starts
+            CreateCharacterScene scene = null;
+            try { Assert.True(TestHost.RunUntil(() => (scene = Object.FindObjectOfType<CreateCharacterScene>()) != null && scene.nameField.text == "Alex")); }
+            finally { SocialInterface.Instance.playerProfile.sex = UserSex.Male; }
             var dialogs = Object.FindObjectOfType<UIManagerBase>();
-            Assert.False(scene.characterWomanButton.particles.activeSelf || scene.tooltip.gameObject.activeSelf
+            Assert.False(scene.characterManButton.particles.activeSelf || scene.tooltip.gameObject.activeSelf
                 || dialogs.blockGamePanel.gameObject.activeSelf || dialogs.updateClientPanel.gameObject.activeSelf); // hidden until needed
-            TestHost.RunUntil(() => scene.nameField.text == "Alex", 1);
-            Assert.Equal("Alex", scene.nameField.text);
+            Assert.True(scene.characterWomanButton.particles.activeSelf); // she is picked, her avatar shows
+            Assert.Same(SpritesConfig.Instance.characterAvatars.female, scene.photo.photo.overrideSprite);
 
             // Too short: the hint shows and nothing is sent.
             scene.nameField.text = "A";
@@ -42,15 +44,16 @@ namespace Tests
             Assert.Equal(I2.Loc.ScriptLocalization.Get("characterNameTaken"), scene.nameWarningLabel.text);
             Assert.True(scene.startButton.interactable);
 
-            // The woman this time; the camp opens only once the character's state is loaded, as from the start.
+            // The man this time; the camp opens only once the character's state is loaded, as from the start.
             server.SetResponse("api/character/add", TestHost.StartData["api/character"]);
-            TestHost.Click(scene.characterWomanButton.button);
-            Assert.Same(SpritesConfig.Instance.characterAvatars.female, scene.photo.photo.overrideSprite);
+            TestHost.Click(scene.characterManButton.button);
+            Assert.Same(SpritesConfig.Instance.characterAvatars.male, scene.photo.photo.overrideSprite);
+            Assert.False(scene.characterWomanButton.particles.activeSelf);
             TestHost.Click(scene.startButton);
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.Camp.ToString()));
             var bodies = TestHost.Requests("/api/character/add").Select(r => SimpleJson.SimpleJson.DeserializeObject<JsonObject>(r.Body)).ToList();
             Assert.Equal("Aria", bodies.Last().Get<string>("characterName"));
-            Assert.Equal(new[] { 0, AvatarImage.FemaleCharacterId }, bodies.Select(b => b.Get<int>("characterId")));
+            Assert.Equal(new[] { AvatarImage.FemaleCharacterId, 0 }, bodies.Select(b => b.Get<int>("characterId")));
             Assert.Equal("Hero", PlayerProfile.Instance.characterInfo.name);
             Assert.Equal(1001, PlayerProfile.Instance.CharacterSysIdInt);
             Assert.Equal(100, PlayerCurrencyManager.Instance.sapphiresAmount);

@@ -11,9 +11,10 @@ public class CreateCharacterLayout : MonoBehaviour
         scene.startButton.onClick.AddListener(scene.OnButtonStartGame);
         foreach (var skin in new[] { scene.characterManButton, scene.characterWomanButton })
             skin.button.onClick.AddListener(() => scene.OnSelectCharacter(skin));
-        // the photo shows the man's avatar until a social photo loads, so a skin's choice can swap it
-        scene.photo.SetDefaultAvatar(scene.characterManButton.id);
-        // the woman's particles show once she is picked, the name hint once asked for; the name-taken warning has its text
+        // the photo shows the avatar of the profile's sex until a social photo loads, so a skin's choice can swap it
+        scene.photo.SetDefaultAvatar(SocialInterface.Instance.playerProfile.sex == UserSex.Female ? scene.characterWomanButton.id : scene.characterManButton.id);
+        // a skin's particles show once it is picked (Start picks the profile's), the name hint once asked for; the name-taken warning has its text
+        scene.characterManButton.particles.SetActive(false);
         scene.characterWomanButton.particles.SetActive(false);
         scene.tooltip.gameObject.SetActive(false);
         scene.nameWarningLabel.text = I2.Loc.ScriptLocalization.Get("characterNameTaken");
