@@ -262,6 +262,7 @@ namespace Tests
                 Assert.Equal("+12", dialog.honor.text);
                 Assert.Equal("+30", dialog.gold.text);
                 Assert.False(dialog.chestAlert.activeSelf); // no chest waits in the stash
+                Assert.Equal(I2.Loc.ScriptLocalization.Get("alertNoFreeChestSlot"), dialog.chestAlert.GetComponentInChildren<TMPro.TMP_Text>(true)?.text); // the alert holds its text for when one does
                 Assert.False(dialog.chestMagicAnimation.activeSelf || dialog.battleChestObject.activeSelf); // only the common chest shows
                 Assert.Equal(12, PlayerProfile.Instance.honor);
                 TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");

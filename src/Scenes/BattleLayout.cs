@@ -71,6 +71,10 @@ public class BattleLayout : MonoBehaviour
         var replay = NewButton("replayButton", over.transform);
         replay.onClick.AddListener(over.onBtnWatchReplay);
         replay.onClick.AddListener(() => cancel.gameObject.SetActive(true));
+        // the "no free slot" alert holds its text
+        var alertText = new GameObject("text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI));
+        alertText.transform.SetParent(over.chestAlert.transform, false);
+        alertText.GetComponent<TMPro.TMP_Text>().text = I2.Loc.ScriptLocalization.Get("alertNoFreeChestSlot");
         // the dialog and its "no free slot" alert are hidden until the battle is over, its chests (and their camera) until one plays;
         // the final sync's wait panel, the discard zone's highlight and the sudden death's animation until they are needed
         foreach (var hidden in new[] { over.chestAlert, over.chestCommonAnimation, over.chestMagicAnimation, over.battleChestObject, over.chestCamera.gameObject,
