@@ -278,9 +278,15 @@ namespace Tests
             Start();
             var bots = Panel<CheatsPanelAddBot>();
             Tap(Panel<CheatsPanel>().botsButtonsGroup.transform, "addBotButton", cheat: true);
+            var equipment = bots.equipmentBox.Concat<Component>(bots.equipmentLevelInputs).Concat(bots.runesBox).ToArray();
+            var deck = bots.cardBox.Concat<Component>(bots.cardLevelInputs).ToArray();
+            Assert.True(equipment.All(c => c.gameObject.activeInHierarchy) && deck.All(c => !c.gameObject.activeInHierarchy)); // the switch starts off, on the equipment page
             // the tool's own lists: one weapon, shield and armour each
             foreach (var box in bots.equipmentBox)
                 box.ListView.Select(0);
+            bots.switchEquipDeck.IsOn = true; // the deck page: a card picked (the dump draws its own deck) and the first card's level
+            Assert.True(deck.All(c => c.gameObject.activeInHierarchy) && equipment.All(c => !c.gameObject.activeInHierarchy));
+            bots.cardBox[0].ListView.Select(0);
             foreach (var (input, value) in new[] { (bots.levelInput, "10"), (bots.howMuchBotsInput, "3"), (bots.goldMineLevelInput, "10"), (bots.goldSiloLevelInput, "12"),
                 (bots.cardLevelInputs[0], "10") })
             {

@@ -74,11 +74,15 @@ public partial class CampLayout : MonoBehaviour
         Bind(Child(cheats.botsButtonsGroup.transform, "addBotButton").AddComponent<Button>(), addBot.Show);
         Destroy(addBot.cheatsPanel.gameObject); // the one the engine made up: the panel logs to the camp's
         addBot.cheatsPanel = cheats;
-        addBot.equipmentBox = Children<UIWidgets.Combobox>(addBot, 3);
-        addBot.equipmentLevelInputs = Children<TMPro.TMP_InputField>(addBot, 3);
-        addBot.runesBox = Children<UIWidgets.Combobox>(addBot, 3);
-        addBot.cardBox = Children<UIWidgets.Combobox>(addBot, 6);
-        addBot.cardLevelInputs = Children<TMPro.TMP_InputField>(addBot, 6);
+        // its switch shows the equipment page or the deck page, each holding its boxes and levels; the switch starts off, so the deck page starts hidden
+        addBot.equipmentBox = Children<UIWidgets.Combobox>(addBot.equipment.transform, 3);
+        addBot.equipmentLevelInputs = Children<TMPro.TMP_InputField>(addBot.equipment.transform, 3);
+        addBot.runesBox = Children<UIWidgets.Combobox>(addBot.equipment.transform, 3);
+        addBot.cardBox = Children<UIWidgets.Combobox>(addBot.deck.transform, 6);
+        addBot.cardLevelInputs = Children<TMPro.TMP_InputField>(addBot.deck.transform, 6);
+        addBot.deck.SetActive(false);
+        foreach (var box in addBot.runesBox.Concat(addBot.cardBox))
+            box.gameObject.AddComponent<InputField>(); // the box's field, which the panel reads the pick from (also while its page is hidden)
         addBot.equipmentBox[0].OnSelect.AddListener(addBot.OnWeaponSelect);
         addBot.equipmentBox[1].OnSelect.AddListener(addBot.OnShieldSelect);
         addBot.equipmentBox[2].OnSelect.AddListener(addBot.OnArmorSelect);
