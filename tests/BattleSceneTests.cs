@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;

@@ -134,7 +134,7 @@ namespace Tests
 
             Assert.False(panel.buttonClose.interactable);
             // the clip's end event, as the animator raises it, makes the close button usable
-            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, null);
+            TestHost.LevelUpClipEnds(panel);
             TestHost.Click(panel.buttonClose);
             Assert.Equal(110, PlayerCurrencyManager.Instance.sapphiresAmount);
         }

@@ -269,7 +269,7 @@ namespace Tests
             }
             Assert.True(RateGamePanel.NeedToRate);
             Camp.levelUpPanel.ShowWithLevel(2);
-            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Camp.levelUpPanel, null);
+            LevelUpClipEnds(Camp.levelUpPanel);
             Click(Camp.levelUpPanel.buttonClose);
             Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
             Tap(Camp.rateGamePanel, "OnButtonLater");

@@ -118,6 +118,10 @@ namespace Tests
         /// <summary>The battle's end-turn button (shown in the tutorial only), tapped.</summary>
         public static void EndTurn() => Click(UnityEngine.Object.FindObjectOfType<GameController>().tutorialButton);
 
+        /// <summary>The level-up clip's end event (OnAnimationEnd), raised on the panel by its name as the animator raises it.</summary>
+        public static void LevelUpClipEnds(LevelUpPanel panel) =>
+            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, null);
+
         /// <summary>A hand card pressed and released, as the event system delivers the pointer to it.</summary>
         public static void Press(GameController gc, int index) => gc.playerCards[index].GetComponent<UnityEngine.EventSystems.IPointerDownHandler>().OnPointerDown(null);
         public static void Release(GameController gc, int index) => gc.playerCards[index].GetComponent<UnityEngine.EventSystems.IPointerUpHandler>().OnPointerUp(null);
