@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleJson;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -262,6 +260,7 @@ namespace Tests
                 Assert.Equal("+12", dialog.honor.text);
                 Assert.Equal("+30", dialog.gold.text);
                 Assert.False(dialog.chestAlert.activeSelf); // no chest waits in the stash
+                Assert.Equal(I2.Loc.ScriptLocalization.Get("alertNoFreeChestSlot"), dialog.chestAlert.GetComponentInChildren<TMPro.TMP_Text>(true)?.text); // the alert holds its text for when one does
                 Assert.False(dialog.chestMagicAnimation.activeSelf || dialog.battleChestObject.activeSelf); // only the common chest shows
                 Assert.Equal(12, PlayerProfile.Instance.honor);
                 TestHost.Server.SetResponse("api/chests/info", "{\"cardsChestListing\":[{\"id\":5,\"chestType\":\"comn\",\"beginDecryptTs\":null}]}");

@@ -241,7 +241,7 @@ namespace Tests
             TapHud("kingChestButton");
             Assert.Same(chests.shopChest.chests[4], Assert.Single(chests.shopChest.chests, c => c.activeInHierarchy)); // the king's chest
             Assert.True(RunUntil(() => MasterCard.Instance.IsCardInCollectionNow(109)));
-            Assert.False(chests.chestCardsCanvas.activeInHierarchy); // the reveal waits for the chest to open
+            Assert.False(CampTests.RevealShown(chests)); // the reveal waits for the chest to open
             chests.shopChest.OnChestOpened();
             for (int i = 0; i < 10 && !chests.summuryObj.activeSelf; i++)
                 Click(chests.skipCardButton);
@@ -269,7 +269,7 @@ namespace Tests
             }
             Assert.True(RateGamePanel.NeedToRate);
             Camp.levelUpPanel.ShowWithLevel(2);
-            typeof(LevelUpPanel).GetMethod("OnAnimationEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Camp.levelUpPanel, null);
+            LevelUpClipEnds(Camp.levelUpPanel);
             Click(Camp.levelUpPanel.buttonClose);
             Assert.True(Camp.rateGamePanel.gameObject.activeSelf);
             Tap(Camp.rateGamePanel, "OnButtonLater");
