@@ -36,6 +36,18 @@ public class CharacterPanel : InventoryScreen
         PlayerItemsManager.OnEquipmentChanged -= OnEquipmentChanged;
     }
 
+    /// <summary>Clears the selection and its description on every tab selection (the show's too), because list slots belong to the old tab.</summary>
+    public override void OnTabSelected(int tabIndex)
+    {
+        descriptionPanel.SetActive(false);
+        if (prevSelectedSlot != null)
+        {
+            prevSelectedSlot.glowImg.gameObject.SetActive(false);
+        }
+        prevSelectedSlot = null;
+        base.OnTabSelected(tabIndex);
+    }
+
     /// <summary>The reload reuses the list's slots, so the selection is cleared for a press on one to show its new item.</summary>
     private void OnEquipmentChanged()
     {

@@ -304,14 +304,18 @@ namespace Tests
             Assert.True(BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now()).characterInfo.equipment.ContainsKey(1)); // the rune's item, once
         }
 
-        /// <summary>Issue 29: after an equip, the list slot that now holds another item shows it when pressed.</summary>
+        /// <summary>
+        /// Issue 29: after an equip, the list slot that now holds another item shows it when pressed; issue 38.3: a tab switch and
+        /// a close and reopen clear the description, and a rune pressed on the runes tab shows.
+        /// </summary>
         [Fact]
         public void PressAfterAnEquipShowsTheSlotsNewItem()
         {
             Start();
             Items.AddItemToInventory(103, 30, 0); // a robe after the shield
             var panel = CharacterScreen();
-            Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject).Append(panel.itemQualityName.gameObject), go => go.activeInHierarchy); // issue 34.2
+            void ShowsNoItem() => Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject).Append(panel.itemQualityName.gameObject), go => go.activeInHierarchy);
+            ShowsNoItem(); // issue 34.2
             var slot = ListSlot(panel, ById(2));
             slot.OnPointerDown(null);
             Assert.Contains("Oak Shield", panel.itemName.text);
@@ -320,6 +324,13 @@ namespace Tests
             Assert.Same(ById(30), slot.playerItem);
             slot.OnPointerDown(null);
             Assert.Contains("Robe", panel.itemName.text);
+            Click(panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
+            ShowsNoItem();
+            ListSlot(panel, ById(12)).OnPointerDown(null);
+            Assert.Equal(I2.Loc.ScriptLocalization.Get(ById(12).runeData.name), panel.itemName.text);
+            Tap(panel, "Hide");
+            Assert.Same(panel, CharacterScreen());
+            ShowsNoItem();
         }
     }
 }
