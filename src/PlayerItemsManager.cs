@@ -267,7 +267,6 @@ public class PlayerItemsManager
             return;
         }
         PlayerCurrencyManager.Instance.SpendSapphires((int)price);
-        item.UpgradeOrCharge();
 
         NetworkManager.RequestCallback callback = (response, code) =>
         {
@@ -281,6 +280,8 @@ public class PlayerItemsManager
             NetworkManager.Instance.ChargeRuneInstantly(callback);
         else
             NetworkManager.Instance.UpgradeItemInstantly(callback);
+        // After the request: the upgrade's end can send the take (the tutorial's instUpgradeItem step).
+        item.UpgradeOrCharge();
     }
 
     /// <summary>The item goes back to waiting in the slot; nothing is refunded locally.</summary>

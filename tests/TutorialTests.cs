@@ -200,8 +200,10 @@ namespace Tests
             Click(workshop.btnUpgrade.button); // start, saved with the group
             Assert.True(RunUntil(() => Requests("/api/items/upgrade").Count == 1 && Requests("/api/character/tutorial").Count == 2));
             Assert.Equal("?group=workshop", Requests("/api/character/tutorial")[1].Query);
-            Click(workshop.btnUpgrade.button); // speed up: the sword is taken at once
-            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none));
+            Click(workshop.btnUpgrade.button); // speed up: the sword is taken at once, after the speed-up is sent
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none && Requests("/api/items/take-upgraded").Count == 1));
+            Assert.Equal(new[] { "/api/items/break", "/api/items/upgrade", "/api/items/upgrade-instantly", "/api/items/take-upgraded" },
+                Server.Requests.Select(r => r.Path).Where(path => path.StartsWith("/api/items/")));
             Assert.Equal(7, PlayerProfile.Instance.tutorialStage);
             Assert.Equal(1, PlayerItemsManager.Instance.inventory.First(i => i.dbId == 3).level);
         }
