@@ -203,8 +203,7 @@ public class WorkShopPanel : InventoryScreen
 	}
 
 	/// <summary>
-	/// Re-selecting the same slot is ignored, but null always runs so the panel can be reset, and
-	/// forgets the selection, so the next slot selected (the workshop slot again) is shown.
+	/// Re-selecting the same slot is ignored, but null always runs so the panel can be reset.
 	/// </summary>
 	public override void OnSlotSelected(InventorySlotControl slot)
 	{
@@ -215,7 +214,6 @@ public class WorkShopPanel : InventoryScreen
 
 		if (slot == null)
 		{
-			prevSelectedSlot = null;
 			selectItemLabel.gameObject.SetActive(true);
 			descriptionPanel.SetActive(false);
 			upgradeInfo.SetActive(false);

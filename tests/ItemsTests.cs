@@ -39,7 +39,7 @@ namespace Tests
         /// <summary>Drags the list slot holding the item onto the workshop slot.</summary>
         static void DropInWorkshop(WorkShopPanel panel, PlayerItem item)
         {
-            Drag(panel, item, panel.upSlot);
+            Drop(ListSlot(panel, item), panel.upSlot);
             Assert.Same(item, Items.GetWorkshopWaitItem());
         }
 
@@ -278,16 +278,9 @@ namespace Tests
             Assert.Equal(0, panel.runeSlots[0].runeSlot);
             Assert.Equal(new[] { false, true, true }, panel.runeSlotLocks.Select(l => l.activeSelf));
 
-            Drag(panel, ById(30), weaponSlot);
+            Drop(ListSlot(panel, ById(30)), weaponSlot);
             Assert.Same(ById(30), weaponSlot.playerItem);
             Assert.Contains(ById(1), Items.GetInventoryItemsEquipment(true));
-        }
-
-        /// <summary>Drags the list slot holding the item onto the target slot, as the player's finger ends a drag there.</summary>
-        static void Drag(InventoryScreen panel, PlayerItem item, InventorySlotControl target)
-        {
-            var p = target.rectTransform.position;
-            ListSlot(panel, item).OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(p.x, p.y) });
         }
 
         /// <summary>Issue 29: a rune of an item already equipped (rune 11, item 1, in slot 0) is refused in another slot.</summary>
@@ -299,7 +292,7 @@ namespace Tests
             Items.AddItemToInventory(1, 13, 0);
             var panel = CharacterScreen();
             Click(panel.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
-            Drag(panel, ById(13), panel.runeSlots[1]);
+            Drop(ListSlot(panel, ById(13)), panel.runeSlots[1]);
             Assert.Null(Items.GetRuneInSlot(1));
             Assert.True(BattleDataParser.GetPlayerBattleInfo(ServerTime.Instance.Now()).characterInfo.equipment.ContainsKey(1)); // the rune's item, once
         }
@@ -320,7 +313,7 @@ namespace Tests
             slot.OnPointerDown(null);
             Assert.Contains("Oak Shield", panel.itemName.text);
             Assert.True(panel.itemName.gameObject.activeInHierarchy);
-            Drag(panel, ById(2), panel.equipSlots.Single(s => s.slotType == ItemType.Shield));
+            Drop(slot, panel.equipSlots.Single(s => s.slotType == ItemType.Shield));
             Assert.Same(ById(30), slot.playerItem);
             slot.OnPointerDown(null);
             Assert.Contains("Robe", panel.itemName.text);

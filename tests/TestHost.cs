@@ -115,6 +115,14 @@ namespace Tests
         /// <summary>Taps the camp HUD's button of that name.</summary>
         public static void TapHud(string name) => Tap(UIManagerCamp.Instance, name);
 
+        /// <summary>An inventory slot dragged onto the target slot as a finger does it: pressed, then the drag ends over the target.</summary>
+        public static void Drop(InventorySlotControl slot, InventorySlotControl target)
+        {
+            slot.OnPointerDown(null);
+            var p = target.rectTransform.position;
+            slot.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(p.x, p.y) });
+        }
+
         /// <summary>The battle's end-turn button (shown in the tutorial only), tapped.</summary>
         public static void EndTurn() => Click(UnityEngine.Object.FindObjectOfType<GameController>().tutorialButton);
 

@@ -183,18 +183,14 @@ namespace Tests
             StepIs(TutorialStep.openWorkshop);
             Click(TargetOf(TutorialStep.openWorkshop));
             var workshop = UIManagerCamp.Instance.workshopPanel;
-            void DropInWorkshop(TutorialStep step)
-            {
-                StepIs(step);
-                var p = workshop.upSlot.rectTransform.position;
-                TargetOf(step).GetComponent<InventorySlotControl>().OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(p.x, p.y) });
-            }
-            DropInWorkshop(TutorialStep.pickShieldForDis);
+            StepIs(TutorialStep.pickShieldForDis);
+            Drop(TargetOf(TutorialStep.pickShieldForDis).GetComponent<InventorySlotControl>(), workshop.upSlot);
             Assert.Equal(102, PlayerItemsManager.Instance.GetWorkshopWaitItem().itemId);
             Click(workshop.btnDisenchant.button);
             Assert.True(RunUntil(() => Requests("/api/items/break").Count == 1));
             Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
-            DropInWorkshop(TutorialStep.pickItemForUpgrade);
+            StepIs(TutorialStep.pickItemForUpgrade);
+            Drop(TargetOf(TutorialStep.pickItemForUpgrade).GetComponent<InventorySlotControl>(), workshop.upSlot);
             Assert.Equal(3, PlayerItemsManager.Instance.GetWorkshopWaitItem().dbId);
             StepIs(TutorialStep.instUpgradeItem);
             Click(workshop.btnUpgrade.button); // start, saved with the group
