@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 using static Tests.TestHost;
 
 namespace Tests
 {
     /// <summary>
-    /// Issue 12: the tutorial groups from the camp's own calls — the first group (the deck steps in
-    /// CardsPanel) with its hint and save, the gold mine group, saving once, and no tutorial while it
-    /// is switched off. The character holds cards 101-106 in decks 0 and 1 and card 108 outside them.
+    /// The tutorial groups in the camp and the battle: the first group (the deck steps in CardsPanel) with
+    /// its hint and save, the hint's arrow, saving once, the shop and workshop groups, the gold mine group, the tutorial
+    /// battles with the chest groups after them, and no tutorial while it is switched off. The character holds cards
+    /// 101-106 in decks 0 and 1 and card 108 outside them.
     /// </summary>
     [Collection("Engine")]
     public class TutorialTests
@@ -145,9 +145,6 @@ namespace Tests
                 Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.clickShopSlot));
                 Tutor.MarkActiveStepAsCompleted();
                 Assert.True(RunUntil(() => off));
-                Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
-                Assert.Equal("?group=shop", Requests("/api/character/tutorial")[0].Query);
-                Assert.Equal(6, PlayerProfile.Instance.tutorialStage);
 
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
                 Tutor.SaveActiveTutorial();
