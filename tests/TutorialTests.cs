@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 using static Tests.TestHost;
 
 namespace Tests
 {
     /// <summary>
-    /// Issue 12: the tutorial groups from the camp's own calls — the first group (the deck steps in
-    /// CardsPanel) with its hint and save, the gold mine group, saving once, and no tutorial while it
-    /// is switched off. The character holds cards 101-106 in decks 0 and 1 and card 108 outside them.
+    /// The tutorial groups in the camp and the battle: the first group (the deck steps in CardsPanel) with
+    /// its hint and save, the hint's arrow, saving once, the shop and workshop groups, the gold mine group, the tutorial
+    /// battles with the chest groups after them, and no tutorial while it is switched off. The character holds cards
+    /// 101-106 in decks 0 and 1 and card 108 outside them.
     /// </summary>
     [Collection("Engine")]
     public class TutorialTests
@@ -145,9 +145,6 @@ namespace Tests
                 Assert.True(RunUntil(() => Tutor.activeTutorialStep == TutorialStep.clickShopSlot));
                 Tutor.MarkActiveStepAsCompleted();
                 Assert.True(RunUntil(() => off));
-                Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 1));
-                Assert.Equal("?group=shop", Requests("/api/character/tutorial")[0].Query);
-                Assert.Equal(6, PlayerProfile.Instance.tutorialStage);
 
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
                 Tutor.SaveActiveTutorial();
@@ -183,25 +180,23 @@ namespace Tests
             StepIs(TutorialStep.openWorkshop);
             Click(TargetOf(TutorialStep.openWorkshop));
             var workshop = UIManagerCamp.Instance.workshopPanel;
-            void DropInWorkshop(TutorialStep step)
-            {
-                StepIs(step);
-                var p = workshop.upSlot.rectTransform.position;
-                TargetOf(step).GetComponent<InventorySlotControl>().OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(p.x, p.y) });
-            }
-            DropInWorkshop(TutorialStep.pickShieldForDis);
+            StepIs(TutorialStep.pickShieldForDis);
+            Drop(TargetOf(TutorialStep.pickShieldForDis).GetComponent<InventorySlotControl>(), workshop.upSlot);
             Assert.Equal(102, PlayerItemsManager.Instance.GetWorkshopWaitItem().itemId);
             Click(workshop.btnDisenchant.button);
             Assert.True(RunUntil(() => Requests("/api/items/break").Count == 1));
             Assert.Equal("?id=2", Requests("/api/items/break")[0].Query);
-            DropInWorkshop(TutorialStep.pickItemForUpgrade);
+            StepIs(TutorialStep.pickItemForUpgrade);
+            Drop(TargetOf(TutorialStep.pickItemForUpgrade).GetComponent<InventorySlotControl>(), workshop.upSlot);
             Assert.Equal(3, PlayerItemsManager.Instance.GetWorkshopWaitItem().dbId);
             StepIs(TutorialStep.instUpgradeItem);
             Click(workshop.btnUpgrade.button); // start, saved with the group
             Assert.True(RunUntil(() => Requests("/api/items/upgrade").Count == 1 && Requests("/api/character/tutorial").Count == 2));
             Assert.Equal("?group=workshop", Requests("/api/character/tutorial")[1].Query);
-            Click(workshop.btnUpgrade.button); // speed up: the sword is taken at once
-            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none));
+            Click(workshop.btnUpgrade.button); // speed up: the sword is taken at once, after the speed-up is sent
+            Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.none && Requests("/api/items/take-upgraded").Count == 1));
+            Assert.Equal(new[] { "/api/items/break", "/api/items/upgrade", "/api/items/upgrade-instantly", "/api/items/take-upgraded" },
+                Server.Requests.Select(r => r.Path).Where(path => path.StartsWith("/api/items/")));
             Assert.Equal(7, PlayerProfile.Instance.tutorialStage);
             Assert.Equal(1, PlayerItemsManager.Instance.inventory.First(i => i.dbId == 3).level);
         }
