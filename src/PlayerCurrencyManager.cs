@@ -250,7 +250,9 @@ public class PlayerCurrencyManager {
         JsonObject siloSnapshot = data.Get<JsonObject>("goldSiloSnapshot");
         if (siloSnapshot != null && siloSnapshot.ContainsKey("goldAmount")) {
             double amount = siloSnapshot.Get<double>("goldAmount");
-            this.siloGoldAmount += amount - snapshot.siloAmount;
+            // The backing field takes the base change: the getter and the snapshot's siloAmount
+            // both count above gold, which is synced on its own below.
+            this.siloGoldAmount = this._siloGoldAmount + amount - (snapshot.siloAmount - snapshot.siloGoldAbove);
             double aboveGold = siloSnapshot.Get<double>("aboveGold");
             SiloGoldAbove += aboveGold - snapshot.siloGoldAbove;
         }

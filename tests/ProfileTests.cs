@@ -85,6 +85,11 @@ namespace Tests
             pcm.SyncGold(reply, snapshot);
             Assert.Equal(200 - 20 + 60 + 15, pcm.siloGoldAmount);
             Assert.Equal(15, pcm.SiloGoldAbove);
+            // Above gold spent after the snapshot is not counted again in the base amount.
+            snapshot = pcm.GetGoldSnapshot();
+            pcm.SpendGold(pcm.GetGoldMineGoldAmount() + 10);
+            pcm.SyncGold(SimpleJson.SimpleJson.DeserializeObject<JsonObject>("{\"goldSiloSnapshot\":{\"goldAmount\":240,\"aboveGold\":15}}"), snapshot);
+            Assert.Equal(240 + 5, pcm.siloGoldAmount);
 
             server.SetResponse("api/currency/dust", "{\"dust\":75}");
             server.SetResponse("api/gold-silo/info", "{\"levelCounter\":2,\"upgradeStartTimestamp\":null,\"goldSnapshotAmount\":900,\"aboveGold\":0}");
