@@ -175,6 +175,9 @@ public class UIManagerCamp : UIManagerBase
         TutorialManager.OnTutorialOff -= OnTutorialOff;
 
         BattleJournal.OnUnseenBattlesCountChanged -= UpdateUnseenBattles;
+
+        // Deactivation stops the pending tutorial check; its handle goes so later tries can start one.
+        _tutorCoroutine = null;
     }
 
     protected override void BlockGame(string data, int statusCode, int errorCode)
