@@ -254,8 +254,11 @@ public class ChestSlotControl : MonoBehaviour
             return;
         }
         
-        // Local state changes first so the view updates at once; the server reply only fills in
-        // the chest data afterwards.
+        // The gold is checked and spent as the tutorial spends it. Local state changes first so the
+        // view updates at once; the server reply then syncs the gold and fills in the chest data.
+        if (!PlayerCurrencyManager.Instance.CanSpendCurrency(slotData.chest.CalculateDecryptPrice(), CurrencyType.Gold))
+            return;
+        GoldSnapshot snapshot = PlayerCurrencyManager.Instance.SpendGold(slotData.chest.CalculateDecryptPrice());
         slotData.chest.StartDecrypt();
         ReloadView();
 
@@ -266,6 +269,7 @@ public class ChestSlotControl : MonoBehaviour
             (string response, int code) =>
             {
                 JsonObject resp = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
+                PlayerCurrencyManager.Instance.SyncGold(resp, snapshot);
                 slotData.chest.UpdateStartDecryptStatus(resp.Get<JsonObject>("cardsChestData"));
             });
     }

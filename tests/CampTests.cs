@@ -361,11 +361,13 @@ namespace Tests
             Assert.Equal(100, Money.sapphiresAmount);
             Assert.True(Sent("/api/chests/buy-slot"));
 
-            // decrypt chest 1; chest 2 must wait
+            // decrypt chest 1 for 50 gold; chest 2 must wait
             var first = SlotControl(0);
+            double held = Money.siloGoldAmount + Money.GetGoldMineGoldAmount();
             Click(first.button);
             var chest = Master.chestsSlots[0].chest;
             Assert.Equal(ChestStatus.Decrypting, chest.GetStatus());
+            Assert.Equal(held - 50, Money.siloGoldAmount + Money.GetGoldMineGoldAmount());
             Assert.True(Sent("/api/chests/decrypt", "?id=1"));
             Assert.True(RunUntil(() => chest.beginDecryptTs == GameHelper.ParseDateTime(ServerNow)));
             Click(SlotControl(1).button);
