@@ -515,6 +515,12 @@ public class WorkShopPanel : InventoryScreen
 	/// </summary>
 	private void OnItemUpgradeFinished(PlayerItem item)
 	{
+		// A rune charged by the subscription skips OnUpgradeEnded, so its timer may still run here.
+		if (upgradeCoroutine != null)
+		{
+			StopCoroutine(upgradeCoroutine);
+			upgradeCoroutine = null;
+		}
 		upSlot.UpdateInfo(null);
 		OnSlotSelected(null);
 

@@ -197,8 +197,11 @@ namespace Tests
             Server.SetResponse("api/shop/purchase", "{\"actualSapphires\":100}");
             Server.SetResponse("api/character/runes-power", "{\"runesPowerTs\":" + ServerNow + "}");
             var rune = PlayerItemsManager.Instance.inventory.First(i => i.dbId == 12);
-            PlayerItemsManager.Instance.HoldItemForUpgradeOrCharge(rune);
-            PlayerItemsManager.Instance.StartUpgradeOrChargeCurrentItem();
+            TapHud("workshopButton"); // the rune charges in the workshop, which stays open
+            var workshop = Camp.workshopPanel;
+            Click(workshop.GetComponent<TabsControl>().tabsNotActive[(int)InventoryScrollTab.Runes]);
+            Drop(workshop.listView.GetVisibleComponents().SelectMany(r => r.slots).First(s => s.playerItem == rune), workshop.upSlot);
+            Click(workshop.btnUpgrade.button);
             Assert.Equal(PlayerItemState.OnUpgrade, rune.state);
 
             var lot = GameData.Instance.inAppLots.lots.Find(l => l.itemId == GameData.Instance.subscribeLots.itemId);
@@ -218,6 +221,11 @@ namespace Tests
             Assert.True(RunUntil(() => !string.IsNullOrEmpty(Camp.runesTimerLabel.text)));
             Assert.Same(Camp.runesSprites[0], Camp.runesIcon.sprite); // the icon follows the subscription
             Assert.False(Camp.shopLotPanel.gameObject.activeSelf);
+            // taken at once, the rune leaves the workshop's timer with nothing to read
+            Click(workshop.btnUpgrade.button);
+            Assert.Equal(PlayerItemState.RuneCharged, rune.state);
+            RunFor(1.5);
+            Assert.DoesNotContain(Debug.logged, l => l.Contains("NullReferenceException"));
         }
 
         [Fact]
