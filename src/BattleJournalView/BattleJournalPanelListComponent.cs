@@ -65,8 +65,9 @@ namespace BattleJournalView {
 
 			BattleJournalEntryCardInfo[] cards = data.playerCards;
 			// Card slots map by index to leftCards, so the entry must not hold more cards than the
-			// prefab has slots. Null slots are skipped and keep the previous item's card view.
+			// prefab has slots. The card views of null slots are hidden.
 			for (int indexCard = 0; indexCard < cards.Length; indexCard++) {
+				this.leftCards[indexCard].gameObject.SetActive(cards[indexCard] != null);
 				if (cards[indexCard] == null) {
 					continue;
 				}
@@ -91,6 +92,7 @@ namespace BattleJournalView {
 			
 			cards = data.opponentCards;
 			for (int indexCard = 0; indexCard < cards.Length; indexCard++) {
+				this.rightCards[indexCard].gameObject.SetActive(cards[indexCard] != null);
 				if (cards[indexCard] == null) {
 					continue;
 				}
