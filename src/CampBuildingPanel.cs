@@ -549,8 +549,7 @@ public class CampBuildingPanel : BasePanel
 			currentLevel.ShowStatsLabels(onlyInfo: true, bonusInfo: false);
 			nextLevel.ShowStatsLabels(onlyInfo: true, bonusInfo: false);
 			currentLevel.levelLabel.text = string.Format(ScriptLocalization.Get("labelLevel"), data.levelNum);
-			// The shown count is the level plus one, e.g. level 3 allows 4 cards. At max level the
-			// raw level is shown instead.
+			// The shown count is the level plus one, e.g. level 3 allows 4 cards.
 			currentLevel.infoLabel.text = $"{ScriptLocalization.Get("labelCardsForLevel")}   <color=#ffffff>{data.levelNum + 1}</color>";
 			currentLevel.UpdateImage(GameHelper.GetPathMasterCardSprite(data.levelNum));
 			nextLevel.levelLabel.text = string.Format(ScriptLocalization.Get("labelLevel"), infoByLevel.levelNum);
@@ -596,7 +595,7 @@ public class CampBuildingPanel : BasePanel
 			ShowBase(PanelMode.MaxLevel);
 			maxLevel.ShowStatsLabels(onlyInfo: true, bonusInfo: false);
 			maxLevel.levelLabel.text = ScriptLocalization.Get("maxLevelLabel");
-			maxLevel.infoLabel.text = $"{ScriptLocalization.Get("labelCardsForLevel")}   {data.levelNum}";
+			maxLevel.infoLabel.text = $"{ScriptLocalization.Get("labelCardsForLevel")}   {data.levelNum + 1}";
 			maxLevel.UpdateImage(GameHelper.GetPathMasterCardSprite(data.levelNum));
 			upgradeExpRewardGroup.SetActive(value: false);
 		}
@@ -681,7 +680,7 @@ public class CampBuildingPanel : BasePanel
 			ShowBase(PanelMode.MaxLevel);
 			maxLevel.ShowStatsLabels(onlyInfo: true, bonusInfo: false);
 			maxLevel.levelLabel.text = ScriptLocalization.Get("maxLevelLabel");
-			maxLevel.infoLabel.text = $"{ScriptLocalization.Get("labelItemsForLevel")}   {data.levelNum}";
+			maxLevel.infoLabel.text = $"{ScriptLocalization.Get("labelItemsForLevel")}   {data.levelNum + 1}";
 			maxLevel.UpdateImage(GameHelper.GetPathWorkshopSprite(data.levelNum));
 			upgradeExpRewardGroup.SetActive(value: false);
 		}
