@@ -294,8 +294,10 @@ public class CardInfoPanel : BasePanel
         // tracked either way.
         if (!TutorialManager.Instance.IsTutorialActive())
         {
+            // The reply tracks the card upgraded here, not the one the panel shows by then.
+            Card upgradedCard = card;
             NetworkManager.Instance.UpgradeCard(card.GetId(), (response, code) => {
-                Analytics.TrackUpgradeCard(card, usedGold);
+                Analytics.TrackUpgradeCard(upgradedCard, usedGold);
 
                 var respJson = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(response);
                 PlayerCurrencyManager.Instance.SyncGold(respJson, snapshot);
