@@ -359,7 +359,7 @@ public class ShopPanel : BasePanel
                 return -1;
             }
 
-            return 1;
+            return b.data.quality == CardQuality.Rare ? 1 : 0;
         });
 
         for (int i = 0; i < assortment.Length; i++)
