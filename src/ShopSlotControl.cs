@@ -95,6 +95,7 @@ public class ShopSlotControl : ListViewItem
         shopData = data;
         inAppData = null;
         ChestData = null;
+        EpicChestData = null;
 
         // The border is turned on before the null check, so a hidden row keeps it on.
         borderImage.gameObject.SetActive(true);
@@ -308,9 +309,9 @@ public class ShopSlotControl : ListViewItem
         }
         else if (ChestData != null)
         {
-            // Chest lots are checked only against gems and epic chests only against gold, whatever
-            // the displayed price.
-            if (PlayerCurrencyManager.Instance.CanSpendCurrency(ChestData.PriceGems, CurrencyType.Sapphires, false))
+            // Chest lots, like shop slots, are coloured affordable only when both prices pass.
+            if (PlayerCurrencyManager.Instance.CanSpendCurrency(ChestData.PriceGold, CurrencyType.Gold, false) &&
+                PlayerCurrencyManager.Instance.CanSpendCurrency(ChestData.PriceGems, CurrencyType.Sapphires, false))
             {
                 priceLabel.color = GameConfig.enoughCurrencyPriceLabelColor;
             }
@@ -321,7 +322,8 @@ public class ShopSlotControl : ListViewItem
         } 
         else if (EpicChestData != null)
         {
-            if (PlayerCurrencyManager.Instance.CanSpendCurrency(EpicChestData.PriceGold, CurrencyType.Gold, false))
+            if (PlayerCurrencyManager.Instance.CanSpendCurrency(EpicChestData.PriceGold, CurrencyType.Gold, false) &&
+                PlayerCurrencyManager.Instance.CanSpendCurrency(EpicChestData.PriceGems, CurrencyType.Sapphires, false))
             {
                 priceLabel.color = GameConfig.enoughCurrencyPriceLabelColor;
             }
