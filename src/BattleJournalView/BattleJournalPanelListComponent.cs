@@ -65,12 +65,15 @@ namespace BattleJournalView {
 
 			BattleJournalEntryCardInfo[] cards = data.playerCards;
 			// Card slots map by index to leftCards, so the entry must not hold more cards than the
-			// prefab has slots. The card views of null slots are hidden.
+			// prefab has slots. The card views of null or missing slots are hidden.
+			foreach (BattleJournalPanelCard cardView in this.leftCards) {
+				cardView.gameObject.SetActive(false);
+			}
 			for (int indexCard = 0; indexCard < cards.Length; indexCard++) {
-				this.leftCards[indexCard].gameObject.SetActive(cards[indexCard] != null);
 				if (cards[indexCard] == null) {
 					continue;
 				}
+				this.leftCards[indexCard].gameObject.SetActive(true);
 				this.leftCards[indexCard].UpdateInfo(cards[indexCard]);
 			}
 
@@ -91,11 +94,14 @@ namespace BattleJournalView {
 			}
 			
 			cards = data.opponentCards;
+			foreach (BattleJournalPanelCard cardView in this.rightCards) {
+				cardView.gameObject.SetActive(false);
+			}
 			for (int indexCard = 0; indexCard < cards.Length; indexCard++) {
-				this.rightCards[indexCard].gameObject.SetActive(cards[indexCard] != null);
 				if (cards[indexCard] == null) {
 					continue;
 				}
+				this.rightCards[indexCard].gameObject.SetActive(true);
 				this.rightCards[indexCard].UpdateInfo(cards[indexCard]);
 			}
 			
