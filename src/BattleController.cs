@@ -672,7 +672,7 @@ public static class BattleController
         }
 
         //этот блок отвечает за итемы из OssibleItems
-        if (Unit.IsCharacter(creature))//если это наш главный персонаж
+        if (Unit.IsCharacter(creature) && info.equipment != null)//если это наш главный персонаж
         {
             foreach(var equipItem in info.equipment)//перебираем доступные итемы(надетые) из итема персонажа PossibleItems
             {

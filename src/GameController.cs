@@ -350,7 +350,7 @@ public class GameController : MonoBehaviour
         }
         // The enemy array is sized to the enemy's full item list, and only rune items fill their
         // slots.
-        if (!Cheats.IsMirrorFight)
+        if (!Cheats.IsMirrorFight && battleInfo.enemyInfo.characterInfo.itemsId != null)
         {
             enemyBattleRunes = new BattleRune[battleInfo.enemyInfo.characterInfo.itemsId.Count];
 
@@ -435,7 +435,7 @@ public class GameController : MonoBehaviour
 
         //schedule enemy equipment
         playerEquipmentVisual = battleInfo.playerInfo.characterInfo.equipmentVisual;
-        enemyEquipmentVisual = battleInfo.enemyInfo.characterInfo.equipmentVisual;
+        enemyEquipmentVisual = battleInfo.enemyInfo.characterInfo.equipmentVisual ?? new Dictionary<ItemType, string>();
 
         playerUnits = new UnitView[battleInfo.maxSpawnPoints];
         enemyUnits = new UnitView[battleInfo.maxSpawnPoints];

@@ -13,7 +13,8 @@ namespace Tests
     [Collection("Engine")]
     public class BattleSceneTests
     {
-        const string Opp = "{\"sysid\":2002,\"character\":{\"id\":0,\"equipment\":[]},\"cards\":[{\"id\":101,\"level\":0},{\"id\":102,\"level\":0},{\"id\":103,\"level\":0},{\"id\":104,\"level\":0},{\"id\":105,\"level\":1},{\"id\":106,\"level\":0},{\"id\":109,\"level\":0},{\"id\":102,\"level\":1}]}";
+        // The opponent's character comes with no item list ("equipment" absent), which the parser allows.
+        const string Opp = "{\"sysid\":2002,\"character\":{\"id\":0},\"cards\":[{\"id\":101,\"level\":0},{\"id\":102,\"level\":0},{\"id\":103,\"level\":0},{\"id\":104,\"level\":0},{\"id\":105,\"level\":1},{\"id\":106,\"level\":0},{\"id\":109,\"level\":0},{\"id\":102,\"level\":1}]}";
         const string Config = "{\"maxRounds\":3,\"maxSpawnPoints\":6,\"sudden_death\":{\"name\":\"SuddenDeath\",\"uid\":-100,\"lifetime\":-1,\"type\":\"SuddenDeath\",\"damage\":40,\"damageMultiplier\":2}}";
         const string Final = "{\"isAttackingWon\":true,\"noWinner\":false,\"receivedHonor\":12,\"stolenGold\":30,\"stolenGoldB\":5,\"gotChest\":\"comn\",\"stashed\":0}";
 
