@@ -441,8 +441,8 @@ public static class BattleController
             }
             if (BattleHelper.CheckChance(model, chance * 100) && !model.isGameOver)
             {
-                // Schedules the swap for absolute tick 10.
-                model.enemyDiscardTick = 10;
+                // Schedules the swap ten ticks from now.
+                model.enemyDiscardTick = model.roundTick + 10;
             }
         }
     }

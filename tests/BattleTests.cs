@@ -268,6 +268,18 @@ namespace Tests
             Assert.Equal("succa", m.playerSpawnPoints[activator.slotId].animationName);
         }
 
+        // Issue 42.18: an enemy that cannot pay for its card may swap it in a sudden-death round too, whose turns start after tick 10.
+        [Fact]
+        public void EnemySwapsAnUnaffordableCardInSuddenDeath()
+        {
+            var info = BattleRig.Info(14, BattleRig.User(7, 0, Deck), BattleRig.User(8, 0, (int[])Deck.Clone()), maxRounds: 1);
+            info.enemyInfo.characterInfo.manaRegeneration = 0; // after the first round it never has the 1 mana a card costs
+            info.enemyInfo.characterInfo.mForce = info.enemyInfo.characterInfo.pForce; // a swap chance of 50%
+            var swaps = new List<int>();
+            BattleRig.Play(info, m => -1, maxRounds: 6, onTick: (m, t) => { if (m.enemyDiscardState != CardDiscardState.Idle) swaps.Add(m.roundCounter); });
+            Assert.Contains(swaps, r => r > 1);
+        }
+
         // Fault 5: an enemy summon in a replay (player card preset, enemy card not yet picked).
         [Fact]
         public void EnemySpawnReadsTheEnemyCardIndex()
