@@ -339,8 +339,11 @@ public static class Unit
                     }
                     SetState(model, unit, UnitState.Idle);
                     // After a spawn, a pending instakill chance on the opposite side makes that
-                    // side's character strike the newly spawned unit at sideRoundList[0].
-                    if (unit.side == PlayerSide.Player && model.enemyInstaKillChance > 0) {
+                    // side's character strike the newly spawned unit at sideRoundList[0], which a
+                    // frog never is.
+                    if (unit.animationName.Equals("frog")) {
+                        SetTurnState(model, unit, UnitTurnState.Idle);
+                    } else if (unit.side == PlayerSide.Player && model.enemyInstaKillChance > 0) {
                         SetState(model, Player.GetCharacter(model, PlayerSide.Enemy), UnitState.InstakillStart);
                     } else if (unit.side == PlayerSide.Enemy && model.playerInstaKillChance > 0) {
                         SetState(model, Player.GetCharacter(model, PlayerSide.Player), UnitState.InstakillStart);

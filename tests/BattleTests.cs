@@ -280,6 +280,26 @@ namespace Tests
             Assert.Contains(swaps, r => r > 1);
         }
 
+        // Issue 42.28: a frog (a polymorphed enemy) passes by its caster's pending instakill, which strikes units that join the round.
+        [Fact]
+        public void PolymorphedFrogPassesByAPendingInstakill()
+        {
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 20010, type = ActionType.InstantKill, manaCost = 1, targetType = ActionTarget.Self, targetCount = 1, chance = 100 });
+            BattleHelper.battleData.AddBattleCardInfo(new BattleCardInfo { uid = 2001, id = 2001, actionUID = 20010, cardType = CardType.Spell, cardSchool = CardSchool.Death });
+            var frog = new BattleUnitInfo { animationName = "frog", hpMax = 5, specialActionUID = -1, deathActionUID = -1 };
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 20020, type = ActionType.Polymorf, manaCost = 1, targetType = ActionTarget.Creatures, targetEnemy = true, targetCount = 1, ignoreMiss = true, creatureInfo = frog });
+            BattleHelper.battleData.AddBattleCardInfo(new BattleCardInfo { uid = 2002, id = 2002, actionUID = 20020, cardType = CardType.Spell, cardSchool = CardSchool.Forest });
+            var info = BattleRig.Info(11, BattleRig.User(7, 0, BattleRig.Summon, 2001, 2002, 2001), BattleRig.User(8, 0, BattleRig.Summon, BattleRig.Summon, BattleRig.Summon, BattleRig.Summon));
+            info.enemyInfo.characterInfo.manaRegeneration = 0; info.enemyInfo.characterInfo.manaValue = 1; // one wolf, in the first round
+            int[] plays = { BattleRig.Summon, 2001, 2002 }; // a wolf, the instakill, then the enemy wolf polymorphed
+            var run = BattleRig.Play(info, m => m.roundCounter > 3 ? -1 : Array.FindIndex(m.playerCards, 0, 3, c => BattleHelper.GetBattleCard(c).id == plays[m.roundCounter - 1]), maxRounds: 3);
+            Assert.Equal(3, run.rounds);
+            var wolf = run.model.playerSpawnPoints[1];
+            Assert.False(wolf == null || wolf.isDead, "the player's own wolf was struck");
+            Assert.Contains(run.model.enemySpawnPoints, u => u != null && u.animationName == "frog");
+            Assert.Equal(100, run.model.playerInstaKillChance); // it waits for the enemy's next summon
+        }
+
         // Fault 5: an enemy summon in a replay (player card preset, enemy card not yet picked).
         [Fact]
         public void EnemySpawnReadsTheEnemyCardIndex()
