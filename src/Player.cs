@@ -128,22 +128,22 @@ public static class Player
 		
 		for (int i = 0; i < unitsWithPower.Count; i++) {
 			// calculate damage
-			double totalDamageChange = 0;
+			double totalDamageChange = unitsWithPower [i].damageDefault - unitsWithPower [i].damage;
 			// calculate hp
-			double totalHpChange = 0;
+			double totalHpChange = unitsWithPower [i].hpDefault - unitsWithPower [i].hpMax;
 			double hpPercentChange = 1;
 			List<int> skillIds = unitsWithPower [i].equipmentEffects [ItemSpecialType.SkeletonPower];
 			for (int j = 0; j < skillIds.Count; j++) {
 				ItemEffectSkeletonPowerData skeletonPowerData = (ItemEffectSkeletonPowerData)BattleHelper.GetItemEffectData (skillIds [j], false);
 				
 				// The target is based on the default stats, so repeated calls move the value
-				// toward the target instead of stacking. For example, hpDefault 100, count 2 and
-				// hpFactor 10% give a new max of 120.
+				// toward the target instead of stacking, while each skill adds its own part. For
+				// example, hpDefault 100, count 2 and hpFactor 10% give a new max of 120.
 				double newHpMax = unitsWithPower [i].hpDefault + unitsWithPower [i].hpDefault * (skeletonsCount * BattleHelper.GetPercent (skeletonPowerData.hpFactor));
-				totalHpChange += (newHpMax - unitsWithPower [i].hpMax);
+				totalHpChange += (newHpMax - unitsWithPower [i].hpDefault);
 				
 				double newDamage = unitsWithPower [i].damageDefault + unitsWithPower [i].damageDefault * (skeletonsCount * BattleHelper.GetPercent (skeletonPowerData.damageFactor));
-				totalDamageChange += (newDamage - unitsWithPower [i].damage);
+				totalDamageChange += (newDamage - unitsWithPower [i].damageDefault);
 			}
 			
 			totalHpChange = BattleHelper.RoundDouble (totalHpChange);

@@ -300,6 +300,24 @@ namespace Tests
             Assert.Equal(100, run.model.playerInstaKillChance); // it waits for the enemy's next summon
         }
 
+        // Issue 42.12: a skeleton with two SkeletonPower skills and another skeleton on the field keeps both skills' bonus (10% each a skeleton).
+        [Fact]
+        public void SkeletonWithTwoPowerSkillsKeepsItsBonus()
+        {
+            foreach (int uid in new[] { 3001, 3002 })
+            {
+                var power = new ItemEffectSkeletonPowerData { uid = uid, hpFactor = 10, damageFactor = 10 };
+                BattleHelper.battleData.AddItemEffectData(power, power);
+            }
+            var skeleton = new BattleUnitInfo { animationName = "skeleton", hasNormalAttack = true, hpMax = 50, damage = 10, specialActionUID = -1, deathActionUID = -1, equipmentEffects = new List<int> { 3001, 3002 } };
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 30030, type = ActionType.Summon, manaCost = 1, targetType = ActionTarget.Self, targetCount = 1, creatureInfo = skeleton, creaturesAmount = 1 });
+            BattleHelper.battleData.AddBattleCardInfo(new BattleCardInfo { uid = 3003, id = 3003, actionUID = 30030, cardType = CardType.Creature, cardSchool = CardSchool.Death });
+            var info = BattleRig.Info(12, BattleRig.User(7, 0, 3003, 3003, 3003, 3003), BattleRig.User(8, 0, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal));
+            var stats = new HashSet<string>();
+            BattleRig.Play(info, m => m.roundCounter <= 2 ? 0 : -1, maxRounds: 4, onTick: (m, t) => { if (m.roundCounter > 2) stats.Add(m.playerSpawnPoints[1].hpMax + "/" + m.playerSpawnPoints[1].damage); });
+            Assert.Equal(new[] { "60/12" }, stats); // on every tick of rounds 3 and 4
+        }
+
         // Fault 5: an enemy summon in a replay (player card preset, enemy card not yet picked).
         [Fact]
         public void EnemySpawnReadsTheEnemyCardIndex()
