@@ -109,7 +109,7 @@ public class BattleFX : MonoBehaviour
             spineAnim.state.SetAnimation(0, "Special", false);
         }
         
-        if (!particles.main.loop)
+        if (particles == null || !particles.main.loop)
             StopFx(true);
     }
 
