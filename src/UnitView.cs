@@ -125,7 +125,7 @@ public class UnitView : MonoBehaviour
             audioSource.Play();
         }
 
-        // Status effects end with death; the shield is stopped without returning to the pool.
+        // Status effects end with death; the shield plays its turn-off, which returns it to the pool.
         RemoveAllFx();
     }
 
@@ -141,6 +141,7 @@ public class UnitView : MonoBehaviour
         {
             // False because the shield returns to the pool through its own turn-off animation.
             fxShield.StopFx(false);
+            ((BattleFxShield)fxShield).TurnOff();
             fxShield = null;
         }
 
