@@ -82,8 +82,8 @@ public class UnitViewSpriteAltar : UnitViewSprite
 
     private void ClearParticles()
     {
-        var red  = redParticleEffect.GetComponentInChildren<ParticleSystem>();
-        var blue = blueParticleEffect.GetComponentInChildren<ParticleSystem>();
+        var red  = redParticleEffect.GetComponentInChildren<ParticleSystem>(true);
+        var blue = blueParticleEffect.GetComponentInChildren<ParticleSystem>(true);
 
         red.Stop(true);
         red.Clear(true);
