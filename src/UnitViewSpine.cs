@@ -790,10 +790,14 @@ public class UnitViewSpineArcaneBlacksmith : UnitViewSpine
 
     /// <summary>
     /// Does not call the base, so particle renderers and the Unity Animator are not collected for
-    /// this unit.
+    /// this unit; the transform list gets the base's default entry here.
     /// </summary>
     protected override void OnAwake()
     {
+        if (_transforms.Length == 0)
+        {
+            _transforms = new Transform[] { GetComponent<Transform>() };
+        }
         animator = GetComponent<SkeletonAnimation>();
         _hammerRectTransform = hammer.GetComponentInChildren<RectTransform>();
         viewRenderers = new MeshRenderer[2];
@@ -811,8 +815,8 @@ public class UnitViewSpineArcaneBlacksmith : UnitViewSpine
         // Stops short of the target by the hammer offset on the side the unit faces, and 0.5
         // lower.
         targetPosition = IsFlipped() ?
-                    new Vector3(targetPosition.x + _hammerDefaultRectPosition.x, targetPosition.y - 0.5f, targetPosition.y) :
-                    new Vector3(targetPosition.x - _hammerDefaultRectPosition.x, targetPosition.y - 0.5f, targetPosition.y);
+                    new Vector3(targetPosition.x + _hammerDefaultRectPosition.x, targetPosition.y - 0.5f, targetPosition.z) :
+                    new Vector3(targetPosition.x - _hammerDefaultRectPosition.x, targetPosition.y - 0.5f, targetPosition.z);
 
         base.MoveToTarget(unitLineId, targetPosition, unitTargetLineId, targetLayer, unitsLines, side, indexForSwarm);
     }
