@@ -1818,7 +1818,7 @@ public class GameController : MonoBehaviour
             var tt = Mathf.Clamp01(t/duration);
 
             var shakePos = gameScene.transform.position;
-            shakePos = dir*critShakeAmplitude.Evaluate(tt)*force;
+            shakePos = savedShakePos + dir*critShakeAmplitude.Evaluate(tt)*force;
             gameScene.transform.position = shakePos;
 
             t += Time.deltaTime;
