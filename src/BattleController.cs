@@ -441,8 +441,8 @@ public static class BattleController
             }
             if (BattleHelper.CheckChance(model, chance * 100) && !model.isGameOver)
             {
-                // Schedules the swap for absolute tick 10.
-                model.enemyDiscardTick = 10;
+                // Schedules the swap ten ticks from now.
+                model.enemyDiscardTick = model.roundTick + 10;
             }
         }
     }
@@ -672,7 +672,7 @@ public static class BattleController
         }
 
         //этот блок отвечает за итемы из OssibleItems
-        if (Unit.IsCharacter(creature))//если это наш главный персонаж
+        if (Unit.IsCharacter(creature) && info.equipment != null)//если это наш главный персонаж
         {
             foreach(var equipItem in info.equipment)//перебираем доступные итемы(надетые) из итема персонажа PossibleItems
             {

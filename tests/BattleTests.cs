@@ -268,6 +268,56 @@ namespace Tests
             Assert.Equal("succa", m.playerSpawnPoints[activator.slotId].animationName);
         }
 
+        // Issue 42.18: an enemy that cannot pay for its card may swap it in a sudden-death round too, whose turns start after tick 10.
+        [Fact]
+        public void EnemySwapsAnUnaffordableCardInSuddenDeath()
+        {
+            var info = BattleRig.Info(14, BattleRig.User(7, 0, Deck), BattleRig.User(8, 0, (int[])Deck.Clone()), maxRounds: 1);
+            info.enemyInfo.characterInfo.manaRegeneration = 0; // after the first round it never has the 1 mana a card costs
+            info.enemyInfo.characterInfo.mForce = info.enemyInfo.characterInfo.pForce; // a swap chance of 50%
+            var swaps = new List<int>();
+            BattleRig.Play(info, m => -1, maxRounds: 6, onTick: (m, t) => { if (m.enemyDiscardState != CardDiscardState.Idle) swaps.Add(m.roundCounter); });
+            Assert.Contains(swaps, r => r > 1);
+        }
+
+        // Issue 42.28: a frog (a polymorphed enemy) passes by its caster's pending instakill, which strikes units that join the round.
+        [Fact]
+        public void PolymorphedFrogPassesByAPendingInstakill()
+        {
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 20010, type = ActionType.InstantKill, manaCost = 1, targetType = ActionTarget.Self, targetCount = 1, chance = 100 });
+            BattleHelper.battleData.AddBattleCardInfo(new BattleCardInfo { uid = 2001, id = 2001, actionUID = 20010, cardType = CardType.Spell, cardSchool = CardSchool.Death });
+            var frog = new BattleUnitInfo { animationName = "frog", hpMax = 5, specialActionUID = -1, deathActionUID = -1 };
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 20020, type = ActionType.Polymorf, manaCost = 1, targetType = ActionTarget.Creatures, targetEnemy = true, targetCount = 1, ignoreMiss = true, creatureInfo = frog });
+            BattleHelper.battleData.AddBattleCardInfo(new BattleCardInfo { uid = 2002, id = 2002, actionUID = 20020, cardType = CardType.Spell, cardSchool = CardSchool.Forest });
+            var info = BattleRig.Info(11, BattleRig.User(7, 0, BattleRig.Summon, 2001, 2002, 2001), BattleRig.User(8, 0, BattleRig.Summon, BattleRig.Summon, BattleRig.Summon, BattleRig.Summon));
+            info.enemyInfo.characterInfo.manaRegeneration = 0; info.enemyInfo.characterInfo.manaValue = 1; // one wolf, in the first round
+            int[] plays = { BattleRig.Summon, 2001, 2002 }; // a wolf, the instakill, then the enemy wolf polymorphed
+            var run = BattleRig.Play(info, m => m.roundCounter > 3 ? -1 : Array.FindIndex(m.playerCards, 0, 3, c => BattleHelper.GetBattleCard(c).id == plays[m.roundCounter - 1]), maxRounds: 3);
+            Assert.Equal(3, run.rounds);
+            var wolf = run.model.playerSpawnPoints[1];
+            Assert.False(wolf == null || wolf.isDead, "the player's own wolf was struck");
+            Assert.Contains(run.model.enemySpawnPoints, u => u != null && u.animationName == "frog");
+            Assert.Equal(100, run.model.playerInstaKillChance); // it waits for the enemy's next summon
+        }
+
+        // Issue 42.12: a skeleton with two SkeletonPower skills and another skeleton on the field keeps both skills' bonus (10% each a skeleton).
+        [Fact]
+        public void SkeletonWithTwoPowerSkillsKeepsItsBonus()
+        {
+            foreach (int uid in new[] { 3001, 3002 })
+            {
+                var power = new ItemEffectSkeletonPowerData { uid = uid, hpFactor = 10, damageFactor = 10 };
+                BattleHelper.battleData.AddItemEffectData(power, power);
+            }
+            var skeleton = new BattleUnitInfo { animationName = "skeleton", hasNormalAttack = true, hpMax = 50, damage = 10, specialActionUID = -1, deathActionUID = -1, equipmentEffects = new List<int> { 3001, 3002 } };
+            BattleHelper.battleData.AddSpecialActionInfo(new BattleActionInfo { uid = 30030, type = ActionType.Summon, manaCost = 1, targetType = ActionTarget.Self, targetCount = 1, creatureInfo = skeleton, creaturesAmount = 1 });
+            BattleHelper.battleData.AddBattleCardInfo(new BattleCardInfo { uid = 3003, id = 3003, actionUID = 30030, cardType = CardType.Creature, cardSchool = CardSchool.Death });
+            var info = BattleRig.Info(12, BattleRig.User(7, 0, 3003, 3003, 3003, 3003), BattleRig.User(8, 0, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal, BattleRig.Heal));
+            var stats = new HashSet<string>();
+            BattleRig.Play(info, m => m.roundCounter <= 2 ? 0 : -1, maxRounds: 4, onTick: (m, t) => { if (m.roundCounter > 2) stats.Add(m.playerSpawnPoints[1].hpMax + "/" + m.playerSpawnPoints[1].damage); });
+            Assert.Equal(new[] { "60/12" }, stats); // on every tick of rounds 3 and 4
+        }
+
         // Fault 5: an enemy summon in a replay (player card preset, enemy card not yet picked).
         [Fact]
         public void EnemySpawnReadsTheEnemyCardIndex()
