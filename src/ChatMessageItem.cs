@@ -150,19 +150,21 @@ public class ChatMessageItem : UIWidgets.ListViewItem
             // owned 3 gives 3.
             int amount = Mathf.Min(GameData.Instance.clanAlmsCardsConfigsData.GetCardCount(PlayerProfile.Instance.Level, _littleCardControl[_index].Quality, true), _data.goal - _data.progress);
             amount = Mathf.Min(card.count, amount);
-            NetworkManager.Instance.GiveAlms(_data.stringId, delegate (string response, int code)
+            // The replies act on the entry tapped, which this row may no longer show by then.
+            ChatMessageEntry data = _data;
+            NetworkManager.Instance.GiveAlms(data.stringId, delegate (string response, int code)
             {
-                // On success the button is hidden and the entry flagged first, so a redrawn row
-                // does not offer the donation again.
-                _sendButton[_index].SetActive(false);
-                _data.isGave = true;
+                // On success the button is hidden (if this row still shows the entry) and the
+                // entry flagged first, so a redrawn row does not offer the donation again.
+                if (_data == data) _sendButton[_index].SetActive(false);
+                data.isGave = true;
                 SimpleJson.JsonObject jsonObject = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(response);
                 // "clsd" true means the request was completed by this gift, so it is taken out of
                 // the chat.
                 bool val = jsonObject.Get<bool>("clsd");
                 if (val)
                 {
-                    UIManagerCamp.Instance.clansPanel.RemoveAlm(_data);
+                    UIManagerCamp.Instance.clansPanel.RemoveAlm(data);
                 }
                 // Experience is paid for the number of cards actually given, not for the config
                 // limit.
@@ -171,7 +173,7 @@ public class ChatMessageItem : UIWidgets.ListViewItem
                 CurrencyFx.ShowExpFx(_sendButton[_index].transform.position, experienceReward, null);
                 // Local cards are removed only after the server accepted the gift; a failure
                 // leaves the collection unchanged.
-                MasterCard.Instance.RemoveCard(_data.cardId, amount);
+                MasterCard.Instance.RemoveCard(data.cardId, amount);
             }, delegate (string response, int code)
             {
                 // Returning false leaves a non-400 reply, or an unrecognized error code, unhandled
@@ -197,14 +199,14 @@ public class ChatMessageItem : UIWidgets.ListViewItem
                 {
                     UIManagerCamp.ShowAlert(ScriptLocalization.Get($"clan/{errorType}"), delegate
                     {
-                        UIManagerCamp.Instance.clansPanel.RemoveAlm(_data);
+                        UIManagerCamp.Instance.clansPanel.RemoveAlm(data);
                     }, null, ButtonsType.Ok);
                 }
                 else if (errorType == ErrorTypes.AlreadyGaveHim)
                 {
                     UIManagerCamp.ShowAlert(ScriptLocalization.Get($"clan/{errorType}"), delegate
                     {
-                        _sendButton[_index].SetActive(false);
+                        if (_data == data) _sendButton[_index].SetActive(false);
                     }, null, ButtonsType.Ok);
                 }
                 else
