@@ -128,6 +128,10 @@ public class CreateClanPanel : BasePanel
                     return false;
                 }
 
+                // The clan was not made, so the gold spent above is read again from the server.
+                PlayerCurrencyManager.Instance.ReloadGoldMineInfo(null);
+                PlayerCurrencyManager.Instance.ReloadGoldSiloInfo(null);
+
                 var result = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(response);
 
                 var err = result.Get<int>("code");
