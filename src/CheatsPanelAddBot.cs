@@ -593,14 +593,14 @@ public class CheatsPanelAddBot : BasePanel
 			int cardLvl;
 			// The int Random.Range excludes its upper bound, so +1 makes max reachable. For
 			// example, min 2 and max 5 pick from 2..5. When min is not below max, the card gets
-			// its highest level instead.
+			// max, the capped level.
 			if (mincardLvl < maxcardLvl)
 			{
 				cardLvl = UnityEngine.Random.Range(mincardLvl, maxcardLvl + 1);
 			}
 			else
 			{
-				cardLvl = levelIndex;
+				cardLvl = maxcardLvl;
 			}
 
 			cardsIds[i] = tempCardData.GetId();

@@ -310,6 +310,10 @@ namespace Tests
                 // a level-10 bot's cards are drawn from their upper levels (5-9 by quality), up to the last (9, shown as 10)
                 Assert.All(cards, c => Assert.InRange(c.Get<int>("cardLevel"), 5, 9));
             }
+            bots.levelInput.text = "1";
+            bots.levelInput.onEndEdit.Invoke("1");
+            foreach (var file in Directory.GetFiles(Path.Combine(Dump(bots), "ExportedBotsConfigs", "Level_1"))) // a level-1 bot's cards are at their first level (its cap)
+                Assert.All(SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(file)).Get<JsonArray>("cards").Cast<JsonObject>(), c => Assert.Equal(0, c.Get<int>("cardLevel")));
         }
 
         /// <summary>Taps the bot form's dump button in a folder standing for the Unity project; the folder the dump went to.</summary>
