@@ -132,9 +132,8 @@ public class CheatsPanel : BasePanel
 
 				PlayerCurrencyManager.Instance.SyncGold(jsonObject2, snapshot);
 			});
+			LogCheat("added gold!");
 		}
-
-		LogCheat("added gold!");
 	}
 
 	public void AddSapphires()
@@ -176,8 +175,8 @@ public class CheatsPanel : BasePanel
 	public void LogCheat(string msg, bool error = false)
 	{
 		status.DOKill();
-		status.alpha = 0f;
 		status.color = error ? Color.red : Color.white;
+		status.alpha = 0f;
 		status.DOFade(1f, 0.25f).OnComplete(delegate
 		{
 			status.DOFade(0f, 0.5f).SetDelay(0.5f);

@@ -220,6 +220,7 @@ namespace Tests
             double silo = money.siloGoldAmount, dust = money.Dust, sapphires = money.sapphiresAmount;
             cheats.goldValue.text = "100";
             Tap(cheats, "AddGold", cheat: true);
+            Assert.Equal(0f, cheats.status.alpha); // its status fades in
             cheats.dustValue.text = "7";
             Tap(cheats, "AddDust", cheat: true);
             cheats.sapphiresValue.text = "5";
