@@ -133,7 +133,7 @@ public class ClanInfoPanel : BasePanel
     private IEnumerator ActiveJoinButton()
     {
         yield return new WaitForSeconds(JoinWait);
-        _joinButton.interactable = true;
+        _joinButton.interactable = PlayerProfile.Instance.honor >= _clanInfo.minHonor && _clanInfo.membCount < GameConfig.MaxClanPopulation;
     }
 
     /// <summary>

@@ -424,6 +424,10 @@ public class ClansPanel : BasePanel
                     // clan state stays as it is.
                     UIManagerCamp.ShowAlert(ScriptLocalization.Get("clan/stayOtherPresident"));
                 }
+                else
+                {
+                    return false;
+                }
 
                 return true;
             });
@@ -694,8 +698,9 @@ public class ClansPanel : BasePanel
     {
         if (_messageInputField.text.Length > 0)
         {
-            // Enter sends the message only when the input is not empty.
-            if (Input.GetKeyDown(KeyCode.Return))
+            // Enter sends the message only when the input is not empty and the send button is not
+            // throttled.
+            if (Input.GetKeyDown(KeyCode.Return) && _sendButton.interactable)
             {
                 SendChatMessage();
             }
