@@ -715,6 +715,8 @@ public class CheatsPanelAddBot : BasePanel
 			{
 				cheatsPanel.LogCheat("ERROR: see console for more information");
 				Debug.LogError($"can not dump bot config #{i}");
+				// The level's folder goes, so a dump after the form is mended is not refused.
+				Directory.Delete(generationPath, true);
 				// break the method execution
 				return;
 			}

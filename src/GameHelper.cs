@@ -187,7 +187,7 @@ public static class GameHelper
 
     public static string md5_hash(string value)
     {
-        MD5 _md5 = MD5.Create();
+        using MD5 _md5 = MD5.Create();
         byte[] _value = Encoding.UTF8.GetBytes(value);
         byte[] hash = _md5.ComputeHash(_value);
 

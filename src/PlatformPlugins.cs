@@ -67,11 +67,13 @@ public class PlatformPlugins : Singleton<PlatformPlugins>
     /// </summary>
     public static AndroidJavaObject ListToJavaArray(List<string> data)
     {
-        AndroidJavaClass arrayClass = new AndroidJavaClass("java.lang.reflect.Array");
-        AndroidJavaObject array = arrayClass.CallStatic<AndroidJavaObject>("newInstance", new AndroidJavaClass("java.lang.String"), data.Count);
+        using AndroidJavaClass arrayClass = new AndroidJavaClass("java.lang.reflect.Array");
+        using AndroidJavaClass stringClass = new AndroidJavaClass("java.lang.String");
+        AndroidJavaObject array = arrayClass.CallStatic<AndroidJavaObject>("newInstance", stringClass, data.Count);
         for (int i = 0; i < data.Count; ++i)
         {
-            arrayClass.CallStatic("set", array, i, new AndroidJavaObject("java.lang.String", data[i]));
+            using AndroidJavaObject item = new AndroidJavaObject("java.lang.String", data[i]);
+            arrayClass.CallStatic("set", array, i, item);
         }
 
         return array;
