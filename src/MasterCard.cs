@@ -228,6 +228,8 @@ public class MasterCard
 		hasActiveReloadAssortmentRequest = true;
 
 		NetworkManager.Instance.GetCardsAssortment(delegate (string response, int code) {
+			// Cleared first, so a reply that fails to parse does not block later reloads.
+			hasActiveReloadAssortmentRequest = false;
 			JsonObject json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
 
 			cardsOnSale.Clear();
@@ -239,8 +241,6 @@ public class MasterCard
 				cardsOnSale.Add(ids[i].ParseInt(), counts[i].ParseInt());
 
 			cardsSaleEndTime = GameHelper.ParseDateTime(json["_auctionEndTs"].ToString());
-
-			hasActiveReloadAssortmentRequest = false;
 
 			if (OnCardsAssortmentReloaded != null)
 				OnCardsAssortmentReloaded();
