@@ -2035,12 +2035,12 @@ public class NetworkManager
           case (HTTPRequestStates.TimedOut):
             // A read timeout leaves _activeRequest set and returns before the queue is processed.
             // That keeps the queue stopped until Reconnect decides what happens to this request. A
-            // connection timeout is treated as an ordinary failure instead, and so is a timed-out
-            // long poll, which holds no sequence number to recover.
+            // connection timeout is treated as an ordinary failure instead. A timed-out long poll
+            // holds no sequence number to recover and had no new messages: it is sent again.
             if (gameRequest.isLPRequest)
             {
-              failed = true;
-              break;
+              SendGameRequest(gameRequest);
+              return;
             }
             Reconnect(gameRequest);
             return;
@@ -2191,8 +2191,8 @@ public class NetworkManager
       else
       {
         _chatRequest = request;
-        // Chat long-polls are cut off after 20 s. A timed-out poll fails like any other request
-        // and does not pass through Reconnect.
+        // Chat long-polls are cut off after 20 s. A timed-out poll is sent again and does not
+        // pass through Reconnect.
         _chatRequest.Timeout = TimeSpan.FromSeconds(20);
         _chatRequest.Send();
         Debug.Log("~~> " + _chatRequest.Uri + " : #" + "CHAT REQUEST");

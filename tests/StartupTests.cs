@@ -222,24 +222,29 @@ namespace Tests
         }
 
         [Fact]
-        public void TimedOutChatPollFailsWithoutReconnect()
+        public void TimedOutChatPollIsSentAgainWithoutReconnectOrError()
         {
-            // fault 13: a chat long poll that hit its 20 s timeout went to Reconnect (ping, timeScale 0)
+            // fault 13, issue 47.11: a chat long poll that hit its 20 s timeout went to Reconnect (ping, timeScale 0),
+            // then failed with a server error that blocked the game
             var server = Start();
             Assert.True(RunUntil(() => HTTPManager.Pending.Count == 0)); // the camp's own requests are answered (the poll would wait behind them)
             server.SetResponse("api/chat/poll", "[]", 200, "X-Stub-Delay: 30000");
             var reconnects = 0;
             int? status = null;
+            string got = null;
             NetworkManager.ReconnectCallback onReconnect = inProgress => reconnects++;
             NetworkManager.ServerError onError = (data, code, error) => status = code;
             NetworkManager.OnReconnectCallback += onReconnect;
             NetworkManager.OnServerError += onError;
             try
             {
-                NetworkManager.Instance.FetchMessagesLP((r, c) => { }, (r, c) => true);
+                NetworkManager.Instance.FetchMessagesLP((r, c) => got = r, (r, c) => true);
                 ClansTests.Field<HTTPRequest>(NetworkManager.Instance, "_chatRequest").Timeout = TimeSpan.FromMilliseconds(300); // the poll's own timeout, short
-                Assert.True(RunUntil(() => status != null, 30));
-                Assert.Equal(-1, status);
+                Assert.True(RunUntil(() => Requests("/api/chat/poll").Count == 1));
+                server.SetResponse("api/chat/poll", "[1]"); // for the poll sent again
+                Assert.True(RunUntil(() => got != null || status != null, 30));
+                Assert.Equal("[1]", got);
+                Assert.Null(status);
                 Assert.Equal(0, reconnects);
                 Assert.Empty(Requests("/api/ping"));
                 Assert.Equal(1f, Time.timeScale);
