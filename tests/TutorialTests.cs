@@ -149,6 +149,7 @@ namespace Tests
                 Assert.True(RunUntil(() => Tutor.activeTutorialGroup == TutorialGroup.workshop));
                 Tutor.SaveActiveTutorial();
                 Tutor.SaveActiveTutorial();
+                Assert.True(RunUntil(() => Requests("/api/character/tutorial").Count == 2));
                 RunFor(0.3);
                 Assert.Equal(2, Requests("/api/character/tutorial").Count);
                 Assert.Equal(TutorialGroup.workshop, Tutor.activeTutorialGroup); // saving does not end the group
