@@ -256,9 +256,10 @@ public class ChestSlotControl : MonoBehaviour
         
         // The gold is checked and spent as the tutorial spends it. Local state changes first so the
         // view updates at once; the server reply then syncs the gold and fills in the chest data.
-        if (!PlayerCurrencyManager.Instance.CanSpendCurrency(slotData.chest.CalculateDecryptPrice(), CurrencyType.Gold))
+        int decryptPrice = slotData.chest.CalculateDecryptPrice();
+        if (!PlayerCurrencyManager.Instance.CanSpendCurrency(decryptPrice, CurrencyType.Gold))
             return;
-        GoldSnapshot snapshot = PlayerCurrencyManager.Instance.SpendGold(slotData.chest.CalculateDecryptPrice());
+        GoldSnapshot snapshot = PlayerCurrencyManager.Instance.SpendGold(decryptPrice);
         slotData.chest.StartDecrypt();
         ReloadView();
 
