@@ -643,7 +643,7 @@ public static class Unit
                         }
                     }
                 }
-                unit.stateEndTick = model.roundTick + (int)time8;
+                unit.stateEndTick = model.roundTick + time8;
                 break;
             case UnitState.DeathSpecialEnd:
                 BattleActionInfo actionInfo2 = BattleHelper.GetSpecialActionInfo(unit.deathActionUID);
@@ -1095,7 +1095,7 @@ public static class Unit
         double lifesteal = 0;
         if (unit.effects != null) {
             foreach (EffectObject effObj in unit.effects) {
-                EffectInfo eff = (EffectInfo)BattleHelper.GetEffectInfo(effObj.effectUID);
+                EffectInfo eff = BattleHelper.GetEffectInfo(effObj.effectUID);
                 if (eff.type.Equals(EffectType.Lifesteal)) {
                     lifesteal += eff.damage;
                 }
@@ -1117,7 +1117,7 @@ public static class Unit
         double revenge = 0;
         if (unit.effects != null) {
             foreach (EffectObject effObj in unit.effects) {
-                EffectInfo eff = (EffectInfo)BattleHelper.GetEffectInfo(effObj.effectUID);
+                EffectInfo eff = BattleHelper.GetEffectInfo(effObj.effectUID);
                 if (eff.type.Equals(EffectType.Revenge)) {
                     revenge += eff.damage;
                 }
@@ -1229,7 +1229,7 @@ public static class Unit
         // shield.
         List<EffectObject> leftEffects = new List<EffectObject>();
         for (int i = 0; i < unit.effects.Count; i++) {
-            EffectInfo data = (EffectInfo)BattleHelper.GetEffectInfo(unit.effects[i].effectUID);
+            EffectInfo data = BattleHelper.GetEffectInfo(unit.effects[i].effectUID);
             if (data.type == EffectType.SuddenDeath) {
                 leftEffects.Add(unit.effects[i]);
                 break;
@@ -1259,7 +1259,7 @@ public static class Unit
         List<EffectObject> leftEffects = new List<EffectObject>();
         for (int i = 0; i < unit.effects.Count; i++) {
             EffectObject effObj = unit.effects[i];
-            EffectInfo data = (EffectInfo)BattleHelper.GetEffectInfo(unit.effects[i].effectUID);
+            EffectInfo data = BattleHelper.GetEffectInfo(unit.effects[i].effectUID);
             if (data.type != EffectType.Buff) {
                 leftEffects.Add(effObj);
             }
@@ -1504,7 +1504,7 @@ public static class Unit
             return;
         }
         for (int i = 0; i < unit.effects.Count; i++) {
-            EffectInfo data = (EffectInfo)BattleHelper.GetEffectInfo(unit.effects[i].effectUID);
+            EffectInfo data = BattleHelper.GetEffectInfo(unit.effects[i].effectUID);
             if (data.name == "Spores") {
                 ApplySporesLogic(model, unit, i, state);
                 break;
