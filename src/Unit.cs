@@ -30,13 +30,11 @@ public static class Unit
 
     #region Stat getters
     public static double GetHpMax(UnitModel model) {
-        double val = model.hpMax;
-        return val;
+        return model.hpMax;
     }
 
     public static double GetMpMax(UnitModel model) {
-        double val = model.mpMax;
-        return val;
+        return model.mpMax;
     }
 
     public static double GetManaRegen(UnitModel model) {
@@ -46,26 +44,22 @@ public static class Unit
     }
 
     public static double GetManaRegenChange(UnitModel model) {
-        double val = BattleHelper.RoundDouble(model.latestEffManaRegen);
-        return val;
+        return BattleHelper.RoundDouble(model.latestEffManaRegen);
     }
 
     public static double GetHpRegen(UnitModel model) {
-        double val = model.hpRegeneration;
-        return val;
+        return model.hpRegeneration;
     }
 
     /// <summary>
     /// Returns final value in % of unit's avoid chance
     /// </summary>
     public static double GetAvoidChance(UnitModel model) {
-        double val = BattleHelper.RoundDouble(model.avoidChance + model.bonusAvoidChance + model.effAvoidChance);
-        return val;
+        return BattleHelper.RoundDouble(model.avoidChance + model.bonusAvoidChance + model.effAvoidChance);
     }
 
     private static double GetPrecisionValue(UnitModel model) {
-        double val = model.precisionValue;
-        return val;
+        return model.precisionValue;
     }
 
     public static double GetDamage(UnitModel model) {
@@ -75,13 +69,11 @@ public static class Unit
     }
 
     public static double GetCritChance(UnitModel model) {
-        double val = BattleHelper.RoundDouble(model.critChance + model.bonusCritChance + model.effCritChance);
-        return val;
+        return BattleHelper.RoundDouble(model.critChance + model.bonusCritChance + model.effCritChance);
     }
 
     public static double GetCritMultiplier(UnitModel model) {
-        double val = BattleHelper.RoundDouble(model.critMultiplier + model.effCritMultiplier);
-        return val;
+        return BattleHelper.RoundDouble(model.critMultiplier + model.effCritMultiplier);
     }
     #endregion
 
@@ -1401,9 +1393,7 @@ public static class Unit
         }
         echoeChance = BattleHelper.RoundDouble(echoeChance);
 
-        bool result = BattleHelper.CheckChance(model, echoeChance);
-
-        return result;
+        return BattleHelper.CheckChance(model, echoeChance);
     }
 
     private static bool WillUseSpecial(BattleModel model, UnitModel unit) {
@@ -1813,8 +1803,7 @@ public static class Unit
     }
 
     public static string GetUnitDebugName(UnitModel unit) {
-        string name = unit.side.ToString() + " "  + unit.animationName;
-        return name;
+        return unit.side.ToString() + " "  + unit.animationName;
     }
 
     private static void ClearEffects(UnitModel unit) {
