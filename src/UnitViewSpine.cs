@@ -566,7 +566,7 @@ public class UnitViewSpine : UnitView
     /// </summary>
     public virtual void MoveFromComplete(int indexForSwarm)
     {
-        SetOrderInLayer(-100);
+        SetOrderInLayer(DefaultOrderInLayer);
         SetRenderLayer(DefaultSortingLayer, false);
     }
 
@@ -867,7 +867,7 @@ public class UnitViewSpineArcaneBlacksmith : UnitViewSpine
             canvas.overrideSorting = true;
             canvas.sortingLayerName = layer;
             // The canvas is forced above the unit, 100 orders over the body renderer.
-            canvas.sortingOrder = GetOrderInLayer() + 100;
+            canvas.sortingOrder = GetOrderInLayer() + CanvasOrderDelta;
         }
 
         if (layer.Equals(GetSortingLayer()))

@@ -142,7 +142,7 @@ public class UnitViewSpineLostSouls : UnitViewSpine
 
 	public override void MoveFromComplete(int indexForSwarm)
 	{
-		SetOrderInLayer(-100);
+		SetOrderInLayer(DefaultOrderInLayer);
 		SetRenderLayerForSwarm(indexForSwarm, DefaultSortingLayer);
 		// indexForSwarm is 0-based here, while the idle helper takes a 1-based index.
 		skullsObjects[indexForSwarm].GetComponent<RectTransform>().anchoredPosition = skullPositionCorrection[indexForSwarm];
