@@ -591,7 +591,7 @@ public class GameController : MonoBehaviour
             {
                 mainInfoText.text = I2.Loc.ScriptLocalization.Get("tooManyUnits");
                 mainInfoText.GetComponent<RectTransform>().anchoredPosition = _mainInfoDefaultPosition;
-                AnimateInfoText(playerUnits[0], mainInfoText.gameObject, false);
+                AnimateInfoText(playerUnits[BattleController.CharacterSlotIndex], mainInfoText.gameObject, false);
                 // Resetting the index keeps a refused card from being played this round.
                 battleModel.playerCardIndex = -1;
             }
@@ -603,7 +603,7 @@ public class GameController : MonoBehaviour
             {
                 mainInfoText.text = I2.Loc.ScriptLocalization.Get("lowMana");
                 mainInfoText.GetComponent<RectTransform>().anchoredPosition = _mainInfoDefaultPosition;
-                AnimateInfoText(playerUnits[0], mainInfoText.gameObject, false);
+                AnimateInfoText(playerUnits[BattleController.CharacterSlotIndex], mainInfoText.gameObject, false);
                 battleModel.playerCardIndex = -1;
             }
             ClearCardData(); 
@@ -1424,7 +1424,7 @@ public class GameController : MonoBehaviour
         SetUnitMana(unitModel, true);
         SetUnitHp(unitModel, true);
         //в случае с игроками еще надо обновить статлист
-        if (unitModel.slotId == 0)
+        if (unitModel.slotId == BattleController.CharacterSlotIndex)
         {
             PlayerStatsUI status = unitModel.side == PlayerSide.Player ? playerStatsUI : enemyStatsUI;
             status.UpdateManaRegen(Unit.GetManaRegen(unitModel), 0);
@@ -1445,7 +1445,7 @@ public class GameController : MonoBehaviour
         uv.UpdateMp(unitModel.mp, manaMax);
 
         //обновляем иконки на картах
-        if (unitModel.slotId == 0)
+        if (unitModel.slotId == BattleController.CharacterSlotIndex)
         {
             if (unitModel.side == PlayerSide.Enemy)
             {
@@ -1482,7 +1482,7 @@ public class GameController : MonoBehaviour
         UnitView unitview = GetUnit(unitModel.side, unitModel.slotId);
         double hpMax = Unit.GetHpMax(unitModel);
         unitview.UpdateHp(unitModel.hp, hpMax, initial);
-        if (unitModel.slotId == 0)
+        if (unitModel.slotId == BattleController.CharacterSlotIndex)
         {
             PlayerStatsUI status = unitModel.side == PlayerSide.Player ? playerStatsUI : enemyStatsUI;
             status.UpdateHp(unitModel.hp, hpMax, initial);

@@ -19,7 +19,7 @@ public static class Player
 			Unit.PrepareForTurn (model, unit);
 		}
 		
-		UnitModel playerCharacter = units [0];
+		UnitModel playerCharacter = units [BattleController.CharacterSlotIndex];
 		
 		if (playerCharacter != null && !playerCharacter.isDead) {
 			playerCharacter.isFreeSpecial = CheckFreeCardChance (model, playerCharacter);
@@ -248,7 +248,7 @@ public static class Player
 
 	public static UnitModel GetCharacter (BattleModel model, PlayerSide side)
 	{
-		return GetUnit (model, side, 0);
+		return GetUnit (model, side, BattleController.CharacterSlotIndex);
 	}
 	
 	public static UnitModel GetUnitByInstanceId (BattleModel model, PlayerSide side, int instanceId)
@@ -288,7 +288,7 @@ public static class Player
 	/// </summary>
 	public static List<ItemEffectCardSchoolData> GetSchoolEffectBonus (BattleModel model, PlayerSide side, CardSchool school)
 	{
-		UnitModel character = GetUnit (model, side, 0);
+		UnitModel character = GetUnit (model, side, BattleController.CharacterSlotIndex);
 		if (school == CardSchool.None || character == null || character.isDead || !Unit.HasEquipmentEffects (character, ItemSpecialType.CardSchool)) {
 			return null;
 		}
@@ -305,7 +305,7 @@ public static class Player
 
 	public static List<ItemEffectCardSchoolData> GetSchoolSummonBonus (BattleModel model, PlayerSide side, CardSchool school)
 	{
-		UnitModel character = GetUnit (model, side, 0);
+		UnitModel character = GetUnit (model, side, BattleController.CharacterSlotIndex);
 		if (school == CardSchool.None || character == null || character.isDead || !Unit.HasEquipmentEffects (character, ItemSpecialType.CardSchool)) {
 			return null;
 		}
@@ -466,7 +466,7 @@ public static class Player
 			}
 			if (spawnUnit.instanceId == currUnit.instanceId) {
 				spawnPoints [i] = null;
-			} else if (spawnUnit.priority > currUnit.priority && i != 0) {
+			} else if (spawnUnit.priority > currUnit.priority && i != BattleController.CharacterSlotIndex) {
 				spawnUnit.priority--;
 			}
 		}

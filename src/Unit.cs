@@ -1799,7 +1799,7 @@ public static class Unit
 
     public static bool IsCharacter(UnitModel unit) {
         // The character always occupies slot 0.
-        return unit.slotId == 0;
+        return unit.slotId == BattleController.CharacterSlotIndex;
     }
 
     public static string GetUnitDebugName(UnitModel unit) {
