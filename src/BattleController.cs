@@ -527,8 +527,8 @@ public static class BattleController
     /// </summary>
     public static UnitModel SpawnUnit(BattleModel model, PlayerSide side, BattleUnitInfo info, int targetSlot, bool unknownCard = false)
     {
-        int maxSide = -1;
-        int maxPriority = 0;
+        int highestPriority = -1;
+        int lowestPriority = 0;
         int spawnSlot = -1;
         int spawnCardId = -1;
         CardSchool spawnSchool = CardSchool.Unknown;
@@ -546,13 +546,13 @@ public static class BattleController
             }
             else if(i != CharacterSlotIndex)
             {
-                if (unit.priority > maxSide) // тут находим старший приоритет юнита
+                if (unit.priority > highestPriority) // тут находим старший приоритет юнита
                 {
-                    maxSide = unit.priority;
+                    highestPriority = unit.priority;
                 }
-                else if (unit.priority < maxPriority)
+                else if (unit.priority < lowestPriority)
                 {
-                    maxPriority = unit.priority;
+                    lowestPriority = unit.priority;
                 }
             }
         }
@@ -630,11 +630,11 @@ public static class BattleController
                     unit.priority++;
                 }
             }
-            creature.priority = maxPriority; // если тянка то кладет в максимально правый слот
+            creature.priority = lowestPriority; // если тянка то кладет в максимально правый слот
         }
         else
         {
-            creature.priority = maxSide + 1; // меняем приоритет для наших существ нашей стороны
+            creature.priority = highestPriority + 1; // меняем приоритет для наших существ нашей стороны
         }
         creature.precisionValue = 0;
         if (info.equipmentEffects != null) //итемы из ид-шников тоест таблицы DigitalItemEffects
