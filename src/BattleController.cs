@@ -747,9 +747,9 @@ public static class BattleController
     /// </summary>
     static int GenerateUnitInstanceId(BattleModel model)
     {
-        int z = model.unitInstanceIdCounter;
+        int id = model.unitInstanceIdCounter;
         model.unitInstanceIdCounter++;
-        return z;
+        return id;
     }
 
     public static bool IsPlayerWon(BattleModel model)
