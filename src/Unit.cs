@@ -1559,7 +1559,7 @@ public static class Unit
     /// Returns null when targetCount is 0 or when targetType is not handled. Callers treat null as
     /// having no targets.
     /// </summary>
-    public static UnitModel[] FindTargets(BattleModel model, UnitModel customer, PlayerSide targetSide, ActionTarget targetType, int targetCount, double targetManaCost) {
+    public static UnitModel[] FindTargets(BattleModel model, UnitModel owner, PlayerSide targetSide, ActionTarget targetType, int targetCount, double targetManaCost) {
 
         if (targetCount == 0) {
             return null;
@@ -1573,7 +1573,7 @@ public static class Unit
                 // MinHP drops swarm units for heals and friendly effects, prefers units that are
                 // damaged, and sorts by ascending hp.
                 if (targetType == ActionTarget.MinHP) {
-                    BattleActionInfo actionInfo = BattleHelper.GetSpecialActionInfo(customer.specialActionUID);
+                    BattleActionInfo actionInfo = BattleHelper.GetSpecialActionInfo(owner.specialActionUID);
                     aliveUnits = RemoveSwarmUnits(aliveUnits, actionInfo);
                     List<UnitModel> damagedUnits = new List<UnitModel>();
                     for (int i = 0; i < aliveUnits.Count; i++) {
@@ -1668,7 +1668,7 @@ public static class Unit
                 }
                 return targetsList1.ToArray();
             case ActionTarget.Self:
-                return new UnitModel[] { customer };
+                return new UnitModel[] { owner };
             case ActionTarget.ManaCost:
             case ActionTarget.ManaCostLess:
             case ActionTarget.ManaCostMore:
