@@ -261,10 +261,10 @@ public static class SharedGameController
 		}
 	}
 
-	public static void PlayComboNameEffect (string fxName)
+	public static void PlayComboNameEffect (string comboName)
 	{
 		if (OnPlayComboNameEffect != null) {
-			OnPlayComboNameEffect (fxName);
+			OnPlayComboNameEffect (comboName);
 		}
 	}
 
@@ -367,5 +367,5 @@ public static class SharedGameController
 
 	public delegate void PlayComboEffectOnUnit (UnitModel[] fromUnits, UnitModel[] toUnits, ComboInfo combo, string fxName);
 
-	public delegate void PlayComboName (string fxName);
+	public delegate void PlayComboName (string comboName);
 }
