@@ -968,10 +968,10 @@ public class GameController : MonoBehaviour
 
     public static ItemVisualInfo GetItemVisualInfo(string key)
     {
-        ItemVisualInfo fx;
-        if (equipmentConfig.TryGetValue(key, out fx))
+        ItemVisualInfo info;
+        if (equipmentConfig.TryGetValue(key, out info))
         {
-            return fx;
+            return info;
         }
 
         return null;
