@@ -189,7 +189,7 @@ public class CardInfoPanel : BasePanel
 
             if (bonus > 0)
             {
-                creatureHp.text = string.Format("{0:F0} <{1}>+{2:F0}</color>", stats.hpMax, "#00FA12FF", bonus);
+                creatureHp.text = string.Format("{0:F0} <{1}>+{2:F0}</color>", stats.hpMax, GameConfig.CardsUpValueColor, bonus);
             }
             else
             {
@@ -200,7 +200,7 @@ public class CardInfoPanel : BasePanel
 
             if (bonus > 0)
             {
-                creatureDmg.text = string.Format("{0:F0} <{1}>+{2:F0}</color>", stats.damage, "#00FA12FF", bonus);
+                creatureDmg.text = string.Format("{0:F0} <{1}>+{2:F0}</color>", stats.damage, GameConfig.CardsUpValueColor, bonus);
             }
             else
             {
@@ -211,7 +211,7 @@ public class CardInfoPanel : BasePanel
 
             if (bonus > 0)
             {
-                creatureCritChance.text = string.Format("{0:F0}% <{1}>+{2:F0}</color>", stats.critChance, "#00FA12FF", bonus);
+                creatureCritChance.text = string.Format("{0:F0}% <{1}>+{2:F0}</color>", stats.critChance, GameConfig.CardsUpValueColor, bonus);
             }
             else
             {
@@ -222,7 +222,7 @@ public class CardInfoPanel : BasePanel
 
             if (bonus > 0)
             {
-                creatureAvoidChance.text = string.Format("{0:F0}% <{1}>+{2:F0}</color>", stats.avoidChance, "#00FA12FF", bonus);
+                creatureAvoidChance.text = string.Format("{0:F0}% <{1}>+{2:F0}</color>", stats.avoidChance, GameConfig.CardsUpValueColor, bonus);
             }
             else
             {
