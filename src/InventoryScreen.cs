@@ -305,7 +305,7 @@ public abstract class InventoryScreen : BasePanel
         float statsValue = (float)value;
         while (levelTemp < level)
         {
-            statsValue *= 1.11f;
+            statsValue *= GameConfig.UpgradeCoefficient;
             levelTemp++;
         }
 

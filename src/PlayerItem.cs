@@ -703,13 +703,13 @@ public class PlayerItem
 		// of 100 gives 111 at level 1 and 124 at level 2.
 		for (int i = 0; i < level; i++) {
 
-			UpgradeTime = TimeSpan.FromSeconds (Mathf.CeilToInt ((float)UpgradeTime.TotalSeconds * 1.11f));
+			UpgradeTime = TimeSpan.FromSeconds (Mathf.CeilToInt ((float)UpgradeTime.TotalSeconds * GameConfig.UpgradeCoefficient));
 
-			UpgradePrice = Mathf.CeilToInt (UpgradePrice * 1.11f);
+			UpgradePrice = Mathf.CeilToInt (UpgradePrice * GameConfig.UpgradeCoefficient);
 
-			UpgradeDust = Mathf.CeilToInt (UpgradeDust * 1.11f);
+			UpgradeDust = Mathf.CeilToInt (UpgradeDust * GameConfig.UpgradeCoefficient);
 
-			UpgradeExp = Mathf.CeilToInt (UpgradeExp * 1.11f);
+			UpgradeExp = Mathf.CeilToInt (UpgradeExp * GameConfig.UpgradeCoefficient);
 
 		}
 

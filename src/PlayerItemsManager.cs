@@ -260,7 +260,7 @@ public class PlayerItemsManager
         bool isRune = item.runeData != null;
         TimeSpan duration = isRune ? item.runeData.GetInfoByLevel(0).upgradeTime : item.UpgradeTime;
         double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(duration,
-            item.upgradeJob.finishTime.Subtract(duration), duration.TotalSeconds / (isRune ? 12000d : 240d));
+            item.upgradeJob.finishTime.Subtract(duration), duration.TotalSeconds / (isRune ? GameConfig.DividerForInstantUpgradeRunePrice : GameConfig.DividerForInstantUpgradePrice));
         price = Math.Max(0, price);
         if (!PlayerCurrencyManager.Instance.CanSpendCurrency(price, CurrencyType.Sapphires))
         {
@@ -328,7 +328,7 @@ public class PlayerItemsManager
         {
             return;
         }
-        int dust = Mathf.CeilToInt(item.UpgradeDust * 0.2f);
+        int dust = Mathf.CeilToInt(item.UpgradeDust * GameConfig.BreakCoefficient);
         NetworkManager.Instance.BreakItem(item.dbId, (response, code) =>
         {
             if (itemOnWaitUpgrade == item)

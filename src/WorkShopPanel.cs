@@ -308,9 +308,9 @@ public class WorkShopPanel : InventoryScreen
 				// The starting speed-up price scales with duration: a 1-hour gear upgrade is
 				// 3600/240 = 15 sapphires, and a rune is charged at 3600/12000 = 0.3.
 				if (!isRuneUpgrading)
-					btnUpgrade.SetPrice(upSlot.playerItem.UpgradeTime.TotalSeconds / 240d, CurrencyType.Sapphires, true);
+					btnUpgrade.SetPrice(upSlot.playerItem.UpgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradePrice, CurrencyType.Sapphires, true);
 				else
-					btnUpgrade.SetPrice(upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime.TotalSeconds / 12000d, CurrencyType.Sapphires, true);
+					btnUpgrade.SetPrice(upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradeRunePrice, CurrencyType.Sapphires, true);
 				btnCancel.gameObject.SetActive(true);
 				btnDisenchant.gameObject.SetActive(false);
 				timerLabel.gameObject.SetActive(true);
@@ -342,7 +342,7 @@ public class WorkShopPanel : InventoryScreen
 						btnDisenchant.gameObject.SetActive(true);
 						// Disenchant is priced at 20% of the upgrade dust, rounded up: 13 dust
 						// gives ceil(2.6) = 3.
-						btnDisenchant.SetPrice(Mathf.CeilToInt(selectedItem.UpgradeDust*0.2f), CurrencyType.Dust, false);
+						btnDisenchant.SetPrice(Mathf.CeilToInt(selectedItem.UpgradeDust * GameConfig.BreakCoefficient), CurrencyType.Dust, false);
 						timerLabel.text = GameHelper.TimeSpanToString(selectedItem.UpgradeTime, ":");
 					}
 					else
@@ -411,7 +411,7 @@ public class WorkShopPanel : InventoryScreen
 				// The start time is taken back from the finish time using the full duration, so
 				// the price formula can work out how much time is left.
 				var startTime = upSlot.playerItem.upgradeJob.finishTime.Subtract(initUpgradeTime);
-				var d = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.UpgradeTime.TotalSeconds / 240d);
+				var d = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.UpgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradePrice);
 				btnUpgrade.SetPrice(d, CurrencyType.Sapphires, true);
 			}
 			else
@@ -419,7 +419,7 @@ public class WorkShopPanel : InventoryScreen
 				timerLabel.text = GameHelper.TimeSpanToString(upSlot.playerItem.GetTimeToUpgrade(), ":");
 				var initUpgradeTime = upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime;
 				var startTime = upSlot.playerItem.upgradeJob.finishTime.Subtract(initUpgradeTime);
-				var d = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime.TotalSeconds / 12000d);
+				var d = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradeRunePrice);
 				btnUpgrade.SetPrice(d, CurrencyType.Sapphires, true);
 			}
 			// Realtime wait, so the countdown keeps going while timeScale is paused.
@@ -647,7 +647,7 @@ public class WorkShopPanel : InventoryScreen
 	{
 		int i = 0;
 		float result = (float)value;
-		for (; i < level; i++) result *= 1.11f;
+		for (; i < level; i++) result *= GameConfig.UpgradeCoefficient;
 
 		return Mathf.CeilToInt(result);
 	}
