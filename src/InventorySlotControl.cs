@@ -42,7 +42,7 @@ public class InventorySlotControl : MonoBehaviour, IPointerDownHandler, IDragHan
 
         slotType = item.GetItemType();
         itemIcon.gameObject.SetActive(true);
-        itemIcon.overrideSprite = Resources.Load<Sprite>("Sprites/ItemsIcons/" + item.GetIcon());
+        itemIcon.overrideSprite = Resources.Load<Sprite>(GameConfig.ItemIconsPath + item.GetIcon());
         if (item.data != null)
             borderImg.overrideSprite = SpritesConfig.Instance.GetSlotBorder((int)item.data.Quality);
         else
