@@ -446,8 +446,8 @@ public class UIManagerCamp : UIManagerBase
 
     void NotEnoughCurrencyShopRedirect()
     {
-        // Running short of currency opens shop category 1.
-        shopPanel.ShowCategory(1);
+        // Running short of currency opens the shop's currency category.
+        shopPanel.ShowCategory(ShopCategoriesStorage.CurrencyCategoryNum);
     }
 
     void ShowShopLotPanel(ShopSlotData data)
