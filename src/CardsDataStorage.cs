@@ -28,10 +28,10 @@ public class CardsDataStorage : BaseDataStorage<CardData>
     public List<CardData> GetCardsByCharLevel(int level)
     {
         var result = new List<CardData>();
-        var cardsFirst = GetData();
-        for(int i = 0; i < cardsFirst.Count; i++)
+        var cards = GetData();
+        for(int i = 0; i < cards.Count; i++)
         {
-            var card = cardsFirst[i];
+            var card = cards[i];
             if (card.MinCharLevel <= level)
             {
                 result.Add(card);

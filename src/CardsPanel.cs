@@ -255,8 +255,8 @@ public class CardsPanel : BasePanel
         var controlPosition = control.GetComponent<RectTransform>().anchoredPosition;
         // Converts the slot position into the coordinates of the content's parent, where
         // content.localPosition is measured.
-        Vector3 vector3 = control.transform.parent.TransformPoint(new Vector3(controlPosition.x, controlPosition.y, 0f));
-        Vector3 point = content.parent.InverseTransformPoint(vector3);
+        Vector3 worldPoint = control.transform.parent.TransformPoint(new Vector3(controlPosition.x, controlPosition.y, 0f));
+        Vector3 point = content.parent.InverseTransformPoint(worldPoint);
         var scrollRect = scrollView.GetComponent<RectTransform>();
         var delta = content.sizeDelta.y - scrollRect.sizeDelta.y;
         var targetY = content.localPosition.y - point.y;

@@ -15,10 +15,10 @@ public class CardsStealingData : BaseGameData
 	public override void Init(JsonArray json)
 	{
 		// Requires at least one element in the array, otherwise the index throws.
-		JsonObject game0 = (JsonObject)json[0];
-		Kt = game0.Get<int>("Kt");
-		T0 = game0.Get<int>("T0");
-		X = game0.Get<int>("X");
-		Cd = game0.Get<int>("Cd");
+		JsonObject data = (JsonObject)json[0];
+		Kt = data.Get<int>("Kt");
+		T0 = data.Get<int>("T0");
+		X = data.Get<int>("X");
+		Cd = data.Get<int>("Cd");
 	}
 }

@@ -89,11 +89,11 @@ public class ItemData : IDataStorageObject
 		}
 		if (info.ContainsKey("vFxCache"))
 		{
-			JsonArray jsonArray2 = (JsonArray)info["vFxCache"];
-			vFxCache = new string[jsonArray2.Count];
-			for (int j = 0; j < jsonArray2.Count; j++)
+			JsonArray vFxArray = (JsonArray)info["vFxCache"];
+			vFxCache = new string[vFxArray.Count];
+			for (int j = 0; j < vFxArray.Count; j++)
 			{
-				vFxCache[j] = SimpleJsonExtensions.ParseString(jsonArray2[j]);
+				vFxCache[j] = SimpleJsonExtensions.ParseString(vFxArray[j]);
 			}
 		}
 		else

@@ -411,16 +411,16 @@ public class WorkShopPanel : InventoryScreen
 				// The start time is taken back from the finish time using the full duration, so
 				// the price formula can work out how much time is left.
 				var startTime = upSlot.playerItem.upgradeJob.finishTime.Subtract(initUpgradeTime);
-				var d = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.UpgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradePrice);
-				btnUpgrade.SetPrice(d, CurrencyType.Sapphires, true);
+				var price = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.UpgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradePrice);
+				btnUpgrade.SetPrice(price, CurrencyType.Sapphires, true);
 			}
 			else
 			{
 				timerLabel.text = GameHelper.TimeSpanToString(upSlot.playerItem.GetTimeToUpgrade(), ":");
 				var initUpgradeTime = upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime;
 				var startTime = upSlot.playerItem.upgradeJob.finishTime.Subtract(initUpgradeTime);
-				var d = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradeRunePrice);
-				btnUpgrade.SetPrice(d, CurrencyType.Sapphires, true);
+				var price = PlayerCurrencyManager.CalculateInstantUpgradePrice(initUpgradeTime, startTime, upSlot.playerItem.runeData.GetInfoByLevel(0).upgradeTime.TotalSeconds / GameConfig.DividerForInstantUpgradeRunePrice);
+				btnUpgrade.SetPrice(price, CurrencyType.Sapphires, true);
 			}
 			// Realtime wait, so the countdown keeps going while timeScale is paused.
 			yield return new WaitForSecondsRealtime(1);
