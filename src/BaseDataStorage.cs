@@ -25,10 +25,9 @@ public abstract class BaseDataStorage<T> : IDataStorage where T : IDataStorageOb
         }
         for (int i = 0; i < json.Count; i++) {
             T itemInfo = new T();
-            bool result = itemInfo.Init((SimpleJson.JsonObject)json[i]);
             // Objects whose Init returns false are skipped. A duplicate id throws from
             // Dictionary.Add.
-            if (result) {
+            if (itemInfo.Init((SimpleJson.JsonObject)json[i])) {
                 data.Add(itemInfo.GetId(), itemInfo);
                 DataObjectReaded(itemInfo);
             }   

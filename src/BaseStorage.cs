@@ -117,9 +117,7 @@ public class MasterCardDataStorage : BaseDataStorage<MasterCardLevelData>
     /// </summary>
     public MasterCardLevelData GetInfoByLevel(int level)
     {
-        var info = data.Values.Where(v => v.levelNum == level).FirstOrDefault();
-
-        return info;
+        return data.Values.Where(v => v.levelNum == level).FirstOrDefault();
     }
 }
 
@@ -265,9 +263,7 @@ public class WorkshopDataStorage : BaseDataStorage<WorkshopLevelData>
 
     public WorkshopLevelData GetInfoByLevel(int level)
     {
-        var info = data.Values.Where(v => v.levelNum == level).FirstOrDefault();
-
-        return info;
+        return data.Values.Where(v => v.levelNum == level).FirstOrDefault();
     }
 
     /// <summary>

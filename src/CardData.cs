@@ -74,9 +74,7 @@ public class CardLevelData
             return _description;
         }
 
-        BattleActionInfo battleActionLevel = BattleHelper.GetSpecialActionInfo(actionInfoId);
-
-        _description = GameHelper.CreateCardDescription(battleActionLevel, I2.Loc.ScriptLocalization.Get(DescriptionFmt));
+        _description = GameHelper.CreateCardDescription(BattleHelper.GetSpecialActionInfo(actionInfoId), I2.Loc.ScriptLocalization.Get(DescriptionFmt));
 
         return _description;
     }

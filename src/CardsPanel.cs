@@ -66,8 +66,7 @@ public class CardsPanel : BasePanel
             }
             var control = Instantiate(controlPrefab, position, Quaternion.identity);
             control.transform.SetParent(contentCards, false);
-            var controlComponent = control.GetComponent<CardControl>();
-            cardControls.Add(controlComponent);
+            cardControls.Add(control.GetComponent<CardControl>());
             position += new Vector3(scrollCellSize.x + scrollSpacing.x, 0f, 0f);
         }
         // Turns the last row index into a row count (+1) and adds one extra row of height on top

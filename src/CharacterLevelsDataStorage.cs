@@ -31,8 +31,7 @@ public class CharacterLevelsDataStorage : BaseDataStorage<CharacterLevelData>
     /// </summary>
     public CharacterLevelData GetByLevel(int level)
     {
-        var result = data.Values.Where(v => v.level == level).FirstOrDefault();
-        return result;
+        return data.Values.Where(v => v.level == level).FirstOrDefault();
     }
 
     protected override void DataObjectReaded(CharacterLevelData obj)

@@ -89,8 +89,7 @@ public static class GameHelper
         double m;
         if (System.Double.TryParse(value, out m))
         {
-            System.DateTime dt = _epoch.AddMilliseconds(m);
-            return dt;
+            return _epoch.AddMilliseconds(m);
         }
         return System.DateTime.MinValue;
     }
@@ -99,12 +98,10 @@ public static class GameHelper
     {
         if (value != null)
         {
-            string tmp = value.ToString();
             double m;
-            if (System.Double.TryParse(tmp, out m))
+            if (System.Double.TryParse(value.ToString(), out m))
             {
-                System.DateTime dt = _epoch.AddMilliseconds(m);
-                return dt;
+                return _epoch.AddMilliseconds(m);
             }
         }
         return null;
@@ -122,8 +119,7 @@ public static class GameHelper
 
     public static DateTime ParseDateTime(double timestampMs)
     {
-        System.DateTime dt = _epoch.AddMilliseconds(timestampMs);
-        return dt;
+        return _epoch.AddMilliseconds(timestampMs);
     }
 
     public static double DateTimeToTimestamp(System.DateTime time)
@@ -157,26 +153,22 @@ public static class GameHelper
 
     public static string GetPathSiloSprite(int level, bool full)
     {
-        string path = string.Format("Sprites/Camp/Silo/Silo_{0}_{1}",level, full ? "F" : "E");
-        return path;
+        return string.Format("Sprites/Camp/Silo/Silo_{0}_{1}",level, full ? "F" : "E");
     }
 
     public static string GetPathMineSprite(int level)
     {
-        string path = string.Format("Sprites/Camp/Mine/Mine{0}", level);
-        return path;
+        return string.Format("Sprites/Camp/Mine/Mine{0}", level);
     }
 
     public static string GetPathWorkshopSprite(int level)
     {
-        string path = string.Format("Sprites/Camp/Workshop/Workshop{0}", level);
-        return path;
+        return string.Format("Sprites/Camp/Workshop/Workshop{0}", level);
     }
 
     public static string GetPathMasterCardSprite(int level)
     {
-        string path = string.Format("Sprites/Camp/MasterCard/MasterCard{0}", level);
-        return path;
+        return string.Format("Sprites/Camp/MasterCard/MasterCard{0}", level);
     }
 
     public static string GenerateVKAuthKey()
@@ -533,7 +525,6 @@ public static class GameHelper
 
     public static float ConverDecibelsToLinear(float value)
     {
-        float result = Mathf.Pow(10, value / 20);
-        return result;
+        return Mathf.Pow(10, value / 20);
     }
 }

@@ -40,10 +40,9 @@ public class ItemData : IDataStorageObject
 		name = info.Get<string>("name");
 		AnalyticsKey = info.Get<string>("analyticsKey");
 		description = info.Get<string>("description");
-		string a = info.Get<string>("type");
 		// Type strings must match exactly in lowercase; any other value becomes ItemType.Unknown
 		// rather than failing.
-		switch (a)
+		switch (info.Get<string>("type"))
 		{
 		case "weapon":
 			type = ItemType.Weapon;
@@ -65,8 +64,7 @@ public class ItemData : IDataStorageObject
 		levels = new ItemLevelData[jsonArray.Count];
 		for (int i = 0; i < jsonArray.Count; i++)
 		{
-			ItemLevelData itemLevelData = new ItemLevelData((JsonObject)jsonArray[i]);
-			levels[i] = itemLevelData;
+			levels[i] = new ItemLevelData((JsonObject)jsonArray[i]);
 		}
 		// Non-rune items stop here, so order, sprite, icon and lifetime stay unset.
 		if (type != ItemType.Rune)

@@ -24,8 +24,7 @@ public class ItemLevelData
         }
 
         // Эффект
-        ItemEffectData itemEffectInfo = BattleDataParser.ParseItemEffect(info);
-        itemDataId = itemEffectInfo.uid;
+        itemDataId = BattleDataParser.ParseItemEffect(info).uid;
     }
 
     public double upgradePrice {

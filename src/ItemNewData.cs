@@ -79,8 +79,7 @@ public class ItemNewData : IDataStorageObject
         StatData = new StatData(info.Get<JsonObject>("stats"));
         // The effect is parsed from the same item object and only its uid is kept, linking the
         // item to its effect data.
-        ItemEffectData itemEffectData = BattleDataParser.ParseItemEffect(info);
-        ItemDataUid = itemEffectData.uid;
+        ItemDataUid = BattleDataParser.ParseItemEffect(info).uid;
 
         return true;
     }

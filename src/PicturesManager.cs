@@ -43,9 +43,7 @@ public class PicturesManager
 		if( string.IsNullOrEmpty( userSocId ) ) return;
 
 		string result;
-		bool exists = photoUrlsCache.TryGetValue( userSocId, out result );
-
-		if( exists )
+		if( photoUrlsCache.TryGetValue( userSocId, out result ) )
         {
 			if( OnGotSocialPhoto != null ) OnGotSocialPhoto( result, userSocId );
         }
