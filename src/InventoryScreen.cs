@@ -132,7 +132,7 @@ public abstract class InventoryScreen : BasePanel
         List<PlayerItem> tempList = new List<PlayerItem>();
 
         // Runes are shown in ascending runeData.order, not in the order the manager returns them.
-        runeItems.Sort((a, b) => a.runeData.order.CompareTo(b.runeData.order)); ;
+        runeItems.Sort((a, b) => a.runeData.order.CompareTo(b.runeData.order));
 
         InventoryEntry newEntry;
         int lastElementIndex = runeItems.Count - 1;
