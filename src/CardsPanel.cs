@@ -66,8 +66,7 @@ public class CardsPanel : BasePanel
             }
             var control = Instantiate(controlPrefab, position, Quaternion.identity);
             control.transform.SetParent(contentCards, false);
-            var controlComponent = control.GetComponent<CardControl>();
-            cardControls.Add(controlComponent);
+            cardControls.Add(control.GetComponent<CardControl>());
             position += new Vector3(scrollCellSize.x + scrollSpacing.x, 0f, 0f);
         }
         // Turns the last row index into a row count (+1) and adds one extra row of height on top
@@ -255,8 +254,8 @@ public class CardsPanel : BasePanel
         var controlPosition = control.GetComponent<RectTransform>().anchoredPosition;
         // Converts the slot position into the coordinates of the content's parent, where
         // content.localPosition is measured.
-        Vector3 vector3 = control.transform.parent.TransformPoint(new Vector3(controlPosition.x, controlPosition.y, 0f));
-        Vector3 point = content.parent.InverseTransformPoint(vector3);
+        Vector3 worldPoint = control.transform.parent.TransformPoint(new Vector3(controlPosition.x, controlPosition.y, 0f));
+        Vector3 point = content.parent.InverseTransformPoint(worldPoint);
         var scrollRect = scrollView.GetComponent<RectTransform>();
         var delta = content.sizeDelta.y - scrollRect.sizeDelta.y;
         var targetY = content.localPosition.y - point.y;
