@@ -112,7 +112,7 @@ public static class HttpRequestsHelper
 	public static string GetApiPathAccountUnlink() { return Url("account/unlink"); }
 	public static string GetApiPathMakeNewClan() { return Url("clans/create"); }
 	public static string GetApiPathModifyClan(string clid) { return Url("clans/modify", "clid", clid); }
-	public static string GetApiPathGet(string clanId) { return Url("clans/get", "clid", clanId); }
+	public static string GetApiPathGetClan(string clanId) { return Url("clans/get", "clid", clanId); }
 	public static string GetApiPathJoinInClan(string clanId) { return Url("clans/join", "clid", clanId); }
 	public static string GetApiPathApplyRequest(string clanId) { return Url("clans/apply", "clid", clanId); }
 	public static string GetApiPathGetCurrentRequest() { return Url("clans/current-request"); }

@@ -1492,7 +1492,7 @@ public class NetworkManager
 
     public void GetClan(string clanId, RequestCallback callbackSuccess, RequestCallbackError callbackError)
     {
-      var apiPath = HttpRequestsHelper.GetApiPathGet( clanId);
+      var apiPath = HttpRequestsHelper.GetApiPathGetClan( clanId);
 
       var req = new GameRequest
       {
