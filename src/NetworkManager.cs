@@ -2065,13 +2065,13 @@ public class NetworkManager
           Debug.LogWarning("url: " + request.Uri + " : " + (response != null ? response.StatusCode : -1));
           Debug.Log("response: " + (response != null ? response.DataAsText : "null"));
 
-          var forbidden = response != null ? response.DataAsText : null;
-          if (forbidden != null && response.StatusCode == 400)
+          var responseText = response != null ? response.DataAsText : null;
+          if (responseText != null && response.StatusCode == 400)
           {
             var code = -1;
             try
             {
-              var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(forbidden);
+              var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(responseText);
               code = jsonObject.Get<int>("code");
             }
             catch
@@ -2092,12 +2092,12 @@ public class NetworkManager
             }
           }
 
-          if (forbidden != null && response.StatusCode == 503)
+          if (responseText != null && response.StatusCode == 503)
           {
             var code = -1;
             try
             {
-              var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(forbidden);
+              var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(responseText);
               code = jsonObject.Get<int>("code");
             }
             catch
@@ -2124,15 +2124,15 @@ public class NetworkManager
           // callbackError returns true when it has handled the failure. Then processing goes on to
           // CheckNeedRestart and the next queued request. A missing callback, or a false return,
           // leads to logging and OnServerError, and the queue is not advanced.
-          if (serverError || gameRequest.callbackError == null || !gameRequest.callbackError(forbidden, response.StatusCode))
+          if (serverError || gameRequest.callbackError == null || !gameRequest.callbackError(responseText, response.StatusCode))
           {
             var status = response != null ? response.StatusCode : -1;
             int code = -1;
-            if (forbidden != null)
+            if (responseText != null)
             {
               try
               {
-                var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(forbidden);
+                var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(responseText);
                 code = jsonObject.Get<int>("code");
               }
               catch
@@ -2143,7 +2143,7 @@ public class NetworkManager
               // Lockdown is reported before the logging below, so it never sends a LogEvent.
               if (code == (int)EResposeCode.WRSC_API_LOCKDOWN && OnServerError != null)
               {
-                OnServerError(forbidden, status, code);
+                OnServerError(responseText, status, code);
                 return;
               }
             }
@@ -2151,12 +2151,12 @@ public class NetworkManager
             Debug.LogError("request state: " + request1.State);
             Debug.LogError("request exception: " + (request1.Exception != null ? request1.Exception.ToString() : "null"));
 
-            if (forbidden != null || request1.Exception != null)
+            if (responseText != null || request1.Exception != null)
             {
               JsonObject jsonLog = new JsonObject();
-              if (forbidden != null)
+              if (responseText != null)
               {
-                jsonLog["error"] = forbidden;
+                jsonLog["error"] = responseText;
               }
               if (request1.Exception != null)
               {
@@ -2168,7 +2168,7 @@ public class NetworkManager
             }
             if (OnServerError != null)
             {
-              OnServerError(forbidden, status, code);
+              OnServerError(responseText, status, code);
             }
             return;
           }
