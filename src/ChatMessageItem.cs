@@ -161,8 +161,8 @@ public class ChatMessageItem : UIWidgets.ListViewItem
                 SimpleJson.JsonObject jsonObject = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(response);
                 // "clsd" true means the request was completed by this gift, so it is taken out of
                 // the chat.
-                bool val = jsonObject.Get<bool>("clsd");
-                if (val)
+                bool closed = jsonObject.Get<bool>("clsd");
+                if (closed)
                 {
                     UIManagerCamp.Instance.clansPanel.RemoveAlm(data);
                 }

@@ -88,9 +88,9 @@ public class CreateClanPanel : BasePanel
 
         NetworkManager.Instance.CheckClanName(_name.text, (responseName, codeName) =>
         {
-            var callbacks = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(responseName);
+            var nameCheck = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>(responseName);
 
-            var isAvailable = callbacks.Get<bool>("free");
+            var isAvailable = nameCheck.Get<bool>("free");
 
             if (!isAvailable)
             {
