@@ -125,12 +125,12 @@ public class CheatsPanel : BasePanel
 				// in that shape rather than the bare reply.
 				var jsonObject = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
 
-				var jsonObject2 = new JsonObject
+				var syncJson = new JsonObject
 				{
 					{"goldSiloSnapshot", jsonObject}
 				};
 
-				PlayerCurrencyManager.Instance.SyncGold(jsonObject2, snapshot);
+				PlayerCurrencyManager.Instance.SyncGold(syncJson, snapshot);
 			});
 			LogCheat("added gold!");
 		}

@@ -662,17 +662,17 @@ public class CheatsPanelAddBot : BasePanel
 
 		jsonElements.Add("equipedRunes", runesArray);
 
-		var campArray = new JsonObject();
+		var campObj = new JsonObject();
 
-		campArray.Add("cardsMasterLevel", mastercardLvl);
-		campArray.Add("workshopLevel", workshopLvl);
+		campObj.Add("cardsMasterLevel", mastercardLvl);
+		campObj.Add("workshopLevel", workshopLvl);
 
-		campArray.Add("goldMineLevel", goldMineLvl);
-		campArray.Add("goldMineGold", goldMineGold);
-		campArray.Add("goldSiloLevel", goldSiloLvl);
-		campArray.Add("goldSiloGold", goldSiloGold);
+		campObj.Add("goldMineLevel", goldMineLvl);
+		campObj.Add("goldMineGold", goldMineGold);
+		campObj.Add("goldSiloLevel", goldSiloLvl);
+		campObj.Add("goldSiloGold", goldSiloGold);
 
-		jsonElements.Add("base", campArray);
+		jsonElements.Add("base", campObj);
 
 		jsonElements.Add("cloneThatSynthNumOfTimes", 1);
 		
