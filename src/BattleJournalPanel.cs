@@ -16,7 +16,7 @@ public class BattleJournalPanel : BasePanel {
 		BattleJournal.OnGotBattleJournalList += this.OnGetBattleJournalList;
 
 		this.gettingInfoLabel.text = I2.Loc.ScriptLocalization.Get("labelGettingJournalInfo");
-		((UnityEngine.Component)this.gettingInfoLabel).gameObject.SetActive(true);
+		this.gettingInfoLabel.gameObject.SetActive(true);
 		this.info.SetActive(false);
 
 		// Reset before each request so a failed load does not clear the unseen-battles count on
@@ -68,14 +68,14 @@ public class BattleJournalPanel : BasePanel {
 		this.attackList.Clear();
 		this.defendList.Clear();
 
-		System.Collections.Generic.List<BattleJournalEntry> attackNew = BattleJournal.Instance.journalAttack;
-		for (int indexEntry = 0; indexEntry < attackNew.Count; indexEntry++) {
-			this.attackList.Add(attackNew[indexEntry]);
+		System.Collections.Generic.List<BattleJournalEntry> entries = BattleJournal.Instance.journalAttack;
+		for (int indexEntry = 0; indexEntry < entries.Count; indexEntry++) {
+			this.attackList.Add(entries[indexEntry]);
 		}
 
-		attackNew = BattleJournal.Instance.journalDefend;
-		for (int indexEntry = 0; indexEntry < attackNew.Count; indexEntry++) {
-			this.defendList.Add(attackNew[indexEntry]);
+		entries = BattleJournal.Instance.journalDefend;
+		for (int indexEntry = 0; indexEntry < entries.Count; indexEntry++) {
+			this.defendList.Add(entries[indexEntry]);
 		}
 
 		// Set only after a successful load, so hiding the panel resets the unseen count only when
@@ -85,7 +85,7 @@ public class BattleJournalPanel : BasePanel {
 		// Selecting tab 0 runs OnTabSelected through the tab control, which binds the attack list
 		// as the data source.
 		this.tabsControl.SelectTab(0, true);
-		((UnityEngine.Component)this.gettingInfoLabel).gameObject.SetActive(false);
+		this.gettingInfoLabel.gameObject.SetActive(false);
 		this.info.SetActive(true);
 	}
 }
