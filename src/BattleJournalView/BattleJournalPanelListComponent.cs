@@ -89,7 +89,7 @@ namespace BattleJournalView {
 			if (!data.opponentIsBot) {
 				this.rightAvatar.LoadUserSocialPhoto(data.opponentSocId);
 			} else {
-				string url = String.Format("https://api.adorable.io/avatars/100/cradle-of-magic-bot-{0}", _battleJournalEntry.opponentProfileId);
+				string url = String.Format(GameConfig.BotAvatarUrl, _battleJournalEntry.opponentProfileId);
 				rightAvatar.LoadPhoto(url);
 			}
 			
