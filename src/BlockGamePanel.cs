@@ -26,7 +26,7 @@ public class BlockGamePanel : BasePanel
     {
         // This error code selects the downtime message; the close button is hidden only while the
         // loader scene is active.
-        if (errorCode == 937)
+        if (errorCode == (int)EResposeCode.WRSC_API_LOCKDOWN)
         {
             this.labelInfo.text = ScriptLocalization.Get("downtimeInfo");
             this.buttonClose.gameObject.SetActive(SceneManager.GetActiveScene().name != SceneType.SceneLoader.ToString());
@@ -39,7 +39,7 @@ public class BlockGamePanel : BasePanel
         else
         {
 	        // This error code hides the close button, leaving restart as the only way out.
-	        this.buttonClose.gameObject.SetActive(errorCode != -322);
+	        this.buttonClose.gameObject.SetActive(errorCode != GameConfig.SpeedhackErrorCode);
 
 	        if (statusCode == 401)
 	        {
