@@ -46,8 +46,7 @@ public class LinkAccountPanel : BasePanel
             return;
         }
 
-        bool isLinked = _isAlreadyLinked;
-        if (isLinked)
+        if (_isAlreadyLinked)
         {
             SetViewMode(LinkAccountViewMode.ShowInfo);
             infoLabel.text = ScriptLocalization.Get("accountLinked");

@@ -296,9 +296,7 @@ namespace AndroidPlugins
         {
             using (AndroidJavaClass helper = new AndroidJavaClass(NativeClass))
             {
-                bool isNetwork = helper.CallStatic<bool>("IsOnline");
-
-                return isNetwork;
+                return helper.CallStatic<bool>("IsOnline");
             }
         }
     }
