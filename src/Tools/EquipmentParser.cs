@@ -41,7 +41,7 @@ namespace Tools
 			{
 				// A missing or unreadable config falls back to an empty object, so items keep
 				// their prefab transforms and the next dump writes a fresh file.
-				json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(System.IO.File.ReadAllText("Assets/ResourcesLocal/config_equipment.json"));
+				json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(System.IO.File.ReadAllText(GameConfig.LocalEquipmentConfigPath));
 			}
 			catch (Exception e)
 			{
@@ -56,7 +56,7 @@ namespace Tools
 		{
 			// The dropdown caption must equal a prefab name under Resources/Prefabs/Units; an
 			// unknown name loads nothing to instantiate.
-			GameObject go = Instantiate(Resources.Load<UnitViewSpine>("Prefabs/Units/" + charactersList.captionText.text).gameObject, transform.parent);
+			GameObject go = Instantiate(Resources.Load<UnitViewSpine>(GameConfig.UnitsPrefabsPath + charactersList.captionText.text).gameObject, transform.parent);
 			go.transform.position = Vector3.zero;
 			unit = go.GetComponent<UnitViewSpine>();
 			unit.PrefabName = charactersList.captionText.text;
@@ -73,8 +73,7 @@ namespace Tools
 		
 		private void LoadItemSprite(SpriteRenderer target, string name)
 		{
-			Sprite newSprite = Resources.Load<Sprite>("Sprites/Items/" + name);			
-			target.sprite = newSprite;
+			target.sprite = Resources.Load<Sprite>(GameConfig.EquipmentSpritesPath + name);
 			
 			string jsonKey = GenerateJsonKey(name);
 
@@ -142,8 +141,7 @@ namespace Tools
 				DumpItem(shieldsList.captionText.text, unit.spriteShield.gameObject.transform);
 				// Only the whole object is written, so entries for other items and units loaded at
 				// start are kept.
-				string fileData = json.ToString();
-				System.IO.File.WriteAllText("Assets/ResourcesLocal/config_equipment.json", fileData);
+				System.IO.File.WriteAllText(GameConfig.LocalEquipmentConfigPath, json.ToString());
 			}
 			catch (Exception e)
 			{
