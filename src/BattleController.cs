@@ -408,7 +408,7 @@ public static class BattleController
     }
 
     /// <summary>
-    /// Picks the enemy card index from 0 to 3. If the enemy cannot afford that card and has not
+    /// Picks the enemy card index from 0 to 2. If the enemy cannot afford that card and has not
     /// already checked it, it may schedule a swap.
     /// </summary>
     public static void CheckDiscardEnemyCard(BattleModel model)

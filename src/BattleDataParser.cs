@@ -235,17 +235,17 @@ public class BattleDataParser
         {
             if (i + 1 == level)
             {
-                itemEffect.damage = Mathf.CeilToInt((float)itemEffect.damage*1.11f);
-                itemEffect.hpMax = Mathf.CeilToInt((float)itemEffect.hpMax * 1.11f);
-                itemEffect.critChance = Mathf.CeilToInt((float)itemEffect.critChance * 1.11f);
-                itemEffect.avoidChance = Mathf.CeilToInt((float)itemEffect.avoidChance * 1.11f);
+                itemEffect.damage = Mathf.CeilToInt((float)itemEffect.damage * GameConfig.UpgradeCoefficient);
+                itemEffect.hpMax = Mathf.CeilToInt((float)itemEffect.hpMax * GameConfig.UpgradeCoefficient);
+                itemEffect.critChance = Mathf.CeilToInt((float)itemEffect.critChance * GameConfig.UpgradeCoefficient);
+                itemEffect.avoidChance = Mathf.CeilToInt((float)itemEffect.avoidChance * GameConfig.UpgradeCoefficient);
             }
             else
             {
-                itemEffect.damage = (float)itemEffect.damage * 1.11f;
-                itemEffect.hpMax = (float)itemEffect.hpMax * 1.11f;
-                itemEffect.critChance = (float)itemEffect.critChance * 1.11f;
-                itemEffect.avoidChance = (float)itemEffect.avoidChance * 1.11f;
+                itemEffect.damage = (float)itemEffect.damage * GameConfig.UpgradeCoefficient;
+                itemEffect.hpMax = (float)itemEffect.hpMax * GameConfig.UpgradeCoefficient;
+                itemEffect.critChance = (float)itemEffect.critChance * GameConfig.UpgradeCoefficient;
+                itemEffect.avoidChance = (float)itemEffect.avoidChance * GameConfig.UpgradeCoefficient;
             }
         }
     }

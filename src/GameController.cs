@@ -470,7 +470,7 @@ public class GameController : MonoBehaviour
             }
             else
             {
-                enemyStatsUI.LoadPhoto(string.Format("https://api.adorable.io/avatars/100/cradle-of-magic-bot-{0}", _enemyProfileId));
+                enemyStatsUI.LoadPhoto(string.Format(GameConfig.BotAvatarUrl, _enemyProfileId));
             }
         }
         pauseUpdate = true;

@@ -29,7 +29,7 @@ public class PrefabsPool : MonoBehaviour
         if (!units.ContainsKey(prefabName))
         {
             // A missing resource registers nothing, so a later GetUnit with that name throws.
-            var prefab = Resources.Load<UnitView>("Prefabs/Units/" + prefabName);
+            var prefab = Resources.Load<UnitView>(GameConfig.UnitsPrefabsPath + prefabName);
             if (prefab == null) return;
             var obj = Instantiate(prefab.gameObject, transform, true);
 

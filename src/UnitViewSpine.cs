@@ -583,11 +583,11 @@ public class UnitViewSpine : UnitView
             {
                 case ItemType.Weapon:
                     spriteRender = spriteWeapon;
-                    sprite = Resources.Load<Sprite>("Sprites/Items/" + item.Value);
+                    sprite = Resources.Load<Sprite>(GameConfig.EquipmentSpritesPath + item.Value);
                     break;
                 case ItemType.Shield:
                     spriteRender = spriteShield;
-                    sprite = Resources.Load<Sprite>("Sprites/Items/" + item.Value);
+                    sprite = Resources.Load<Sprite>(GameConfig.EquipmentSpritesPath + item.Value);
                     break;
                 case ItemType.Armor:
                     try
