@@ -288,7 +288,7 @@ namespace Tests
                 Assert.Equal(requests, TestHost.Server.Requests.Count(r => r.Path.StartsWith("/api/battle")));
             }
 
-            // Fault 7: cancelling a replay raises the battle-over events once, not again on the next tick.
+            // Cancelling a replay raises the battle-over events once, not again on the next tick.
             [Fact]
             public void CancelledReplayEndsOnce()
             {
@@ -321,7 +321,7 @@ namespace Tests
             Click(menu.portalCloseButton);
         }
 
-        // Fault 8: a card dragged down and released over nothing goes back to the hand. The round then passes by its timeout;
+        // A card dragged down and released over nothing goes back to the hand. The round then passes by its timeout;
         // a server error on its request blocks the battle behind the battle's text and its restart.
         [Fact]
         public void CardReleasedOverNothingIsPutBack()
@@ -353,7 +353,7 @@ namespace Tests
             Assert.True(TestHost.RunUntil(() => TestHost.ActiveScene == SceneType.SceneLoader.ToString()));
         }
 
-        // Fault 9: a text made when the pool is full is claimed, so the next one is another text.
+        // A text made when the pool is full is claimed, so the next one is another text.
         [Fact]
         public void FullTextPoolGrowsByDistinctTexts()
         {
@@ -364,7 +364,7 @@ namespace Tests
             Assert.Equal(7, texts.Distinct().Count());
         }
 
-        // Fault 10: the projectile flies for the Hit-StartBullet time scaled by timeScale, like the moves.
+        // The projectile flies for the Hit-StartBullet time scaled by timeScale, like the moves.
         [Fact]
         public void BulletFlightFollowsTheAnimationSpeed()
         {

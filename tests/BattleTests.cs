@@ -224,11 +224,11 @@ namespace Tests
             Assert.Equal(1, fired);
             // 3 mana spent, 5 back from the combo.
             Assert.Equal(5, Player.GetCharacter(run.model, PlayerSide.Player).mp);
-            // Fault 1: ComboStart waits its 100 ticks before ComboEnd.
+            // ComboStart waits its 100 ticks before ComboEnd.
             Assert.True(comboStartTicks >= 99, "ComboStart lasted " + comboStartTicks + " ticks");
         }
 
-        // Fault 2: a BuffAndAttack special ends in the normal attack; before, the round stalled.
+        // A BuffAndAttack special ends in the normal attack; before, the round stalled.
         [Fact]
         public void BuffAndAttackSpecialAttacksAndEndsTheTurn()
         {
@@ -240,7 +240,7 @@ namespace Tests
             Assert.Equal(58, Player.GetCharacter(run.model, PlayerSide.Enemy).hp);
         }
 
-        // Fault 3: HasNormalAttack targets with fewer such units than targetCount returns them all.
+        // HasNormalAttack targets with fewer such units than targetCount returns them all.
         [Fact]
         public void HasNormalAttackTargetsWithFewUnitsReturns()
         {
@@ -250,7 +250,7 @@ namespace Tests
             Assert.Single(task.Result);
         }
 
-        // Fault 4: the Sacrifice combo absorbs another imp, never the activator itself.
+        // The Sacrifice combo absorbs another imp, never the activator itself.
         [Fact]
         public void SacrificeComboAbsorbsAnotherCreature()
         {
@@ -268,7 +268,7 @@ namespace Tests
             Assert.Equal("succa", m.playerSpawnPoints[activator.slotId].animationName);
         }
 
-        // Issue 42.18: an enemy that cannot pay for its card may swap it in a sudden-death round too, whose turns start after tick 10.
+        // An enemy that cannot pay for its card may swap it in a sudden-death round too, whose turns start after tick 10.
         [Fact]
         public void EnemySwapsAnUnaffordableCardInSuddenDeath()
         {
@@ -280,7 +280,7 @@ namespace Tests
             Assert.Contains(swaps, r => r > 1);
         }
 
-        // Issue 42.28: a frog (a polymorphed enemy) passes by its caster's pending instakill, which strikes units that join the round.
+        // A frog (a polymorphed enemy) passes by its caster's pending instakill, which strikes units that join the round.
         [Fact]
         public void PolymorphedFrogPassesByAPendingInstakill()
         {
@@ -300,7 +300,7 @@ namespace Tests
             Assert.Equal(100, run.model.playerInstaKillChance); // it waits for the enemy's next summon
         }
 
-        // Issue 42.12: a skeleton with two SkeletonPower skills and another skeleton on the field keeps both skills' bonus (10% each a skeleton).
+        // A skeleton with two SkeletonPower skills and another skeleton on the field keeps both skills' bonus (10% each a skeleton).
         [Fact]
         public void SkeletonWithTwoPowerSkillsKeepsItsBonus()
         {
@@ -318,7 +318,7 @@ namespace Tests
             Assert.Equal(new[] { "60/12" }, stats); // on every tick of rounds 3 and 4
         }
 
-        // Fault 5: an enemy summon in a replay (player card preset, enemy card not yet picked).
+        // An enemy summon in a replay (player card preset, enemy card not yet picked).
         [Fact]
         public void EnemySpawnReadsTheEnemyCardIndex()
         {

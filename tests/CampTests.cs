@@ -9,7 +9,7 @@ using static Tests.TestHost;
 namespace Tests
 {
     /// <summary>
-    /// Issue 7: the camp's jobs from their UI handlers through the requests to the server stand-in
+    /// The camp's jobs from their UI handlers through the requests to the server stand-in
     /// (gold mine, building upgrades, decks, card upgrade and sale, chests), and faults 14, 19-22.
     /// The character holds cards 101-106 in deck 0, 102-107 in deck 1 (108 and 109 are not owned);
     /// card 101 has enough copies to upgrade; the tutorial is done. Two chest slots are bought, one is for sale.
@@ -243,7 +243,7 @@ namespace Tests
             Assert.True(Sent("/api/cards/switch-deck", "?deck=1"));
         }
 
-        /// <summary>Fault 20: the master-card intro's tutorial listeners do not stack up over repeated shows.</summary>
+        /// <summary>The master-card intro's tutorial listeners do not stack up over repeated shows.</summary>
         [Fact]
         public void IntroTutorialListenersDoNotStackOverShows()
         {
@@ -281,7 +281,7 @@ namespace Tests
             Assert.True(Sent("/api/cards/upgrade", "?id=101"));
         }
 
-        /// <summary>Fault 21: a deck tile refreshed after its card's upgrade stays a deck tile.</summary>
+        /// <summary>A deck tile refreshed after its card's upgrade stays a deck tile.</summary>
         [Fact]
         public void DeckTileStaysADeckTileAfterItsCardIsUpgraded()
         {
@@ -330,7 +330,7 @@ namespace Tests
             Assert.True(Sent("/api/cards/buy", "?id=103&n=2"));
         }
 
-        /// <summary>Fault 14: a failed assortment request does not stop the card sale from reloading after a restart.</summary>
+        /// <summary>A failed assortment request does not stop the card sale from reloading after a restart.</summary>
         [Fact]
         public void CardSaleReloadsAfterAFailedRequestAndARestart()
         {
@@ -408,7 +408,7 @@ namespace Tests
             Assert.False(panel.gameObject.activeSelf);
         }
 
-        /// <summary>Fault 19: the chest-open event carries the opened chest, not the emptied slot's.</summary>
+        /// <summary>The chest-open event carries the opened chest, not the emptied slot's.</summary>
         [Fact]
         public void ChestOpenEventCarriesTheOpenedChest()
         {
@@ -495,7 +495,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Fault 22 and ChestStatus.Ready: the portal follows the decrypting chest, not the waiting one
+        /// ChestStatus.Ready: the portal follows the decrypting chest, not the waiting one
         /// before it; when the next chest starts as the first one's time runs out, the first loop
         /// is stopped and does not end the second chest's countdown.
         /// </summary>

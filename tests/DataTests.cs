@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 4: the balance shipped in Resources loads into every storage and table, and a reload
+    /// The balance shipped in Resources loads into every storage and table, and a reload
     /// after ResetAll gives the same tables.
     /// </summary>
     [Collection("Engine")]

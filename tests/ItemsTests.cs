@@ -7,7 +7,7 @@ using static Tests.TestHost;
 namespace Tests
 {
     /// <summary>
-    /// Issue 9: workshop upgrade, rune charge, disenchant, rune slots and the equipment loaded at the
+    /// Workshop upgrade, rune charge, disenchant, rune slots and the equipment loaded at the
     /// start (replies: TestHost.StartData — item 101 equipped, item 102 in the inventory, rune 11
     /// charged in slot 0, rune 12 discharged in the inventory, one opened rune slot).
     /// </summary>
@@ -43,7 +43,7 @@ namespace Tests
             Assert.Same(item, Items.GetWorkshopWaitItem());
         }
 
-        /// <summary>Issue 34.1: the workshop with nothing held shows no item's name, stat row, upgrade button or timer.</summary>
+        /// <summary>The workshop with nothing held shows no item's name, stat row, upgrade button or timer.</summary>
         static void ShowsNothingHeld(WorkShopPanel panel) =>
             Assert.DoesNotContain(panel.itemStats.Concat(panel.itemUpStats).Select(s => s.itemStatObject).Concat(new Component[] { panel.itemName,
                 panel.itemQualityName, panel.itemUpName, panel.upLevelCurr, panel.upgradeExpReward, panel.btnUpgrade, panel.btnCancel, panel.btnDisenchant,
@@ -242,7 +242,7 @@ namespace Tests
             Assert.True(info.characterInfo.equipment.ContainsKey(1));
         }
 
-        /// <summary>Fault 6: a fully charged rune goes into the battle, so it must get its rune view too.</summary>
+        /// <summary>A fully charged rune goes into the battle, so it must get its rune view too.</summary>
         [Fact]
         public void ChargedRuneInTheBattleIsAvailableForItsView()
         {
@@ -283,7 +283,7 @@ namespace Tests
             Assert.Contains(ById(1), Items.GetInventoryItemsEquipment(true));
         }
 
-        /// <summary>Issue 29: a rune of an item already equipped (rune 11, item 1, in slot 0) is refused in another slot.</summary>
+        /// <summary>A rune of an item already equipped (rune 11, item 1, in slot 0) is refused in another slot.</summary>
         [Fact]
         public void RuneOfAnEquippedItemIsRefusedInAnotherSlot()
         {
@@ -298,7 +298,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Issue 29: after an equip, the list slot that now holds another item shows it when pressed; issue 38.3: a tab switch and
+        /// After an equip, the list slot that now holds another item shows it when pressed; a tab switch and
         /// a close and reopen clear the description, and a rune pressed on the runes tab shows.
         /// </summary>
         [Fact]
@@ -308,7 +308,7 @@ namespace Tests
             Items.AddItemToInventory(103, 30, 0); // a robe after the shield
             var panel = CharacterScreen();
             void ShowsNoItem() => Assert.DoesNotContain(panel.itemStats.Select(s => s.itemStatObject).Append(panel.itemName.gameObject).Append(panel.itemQualityName.gameObject), go => go.activeInHierarchy);
-            ShowsNoItem(); // issue 34.2
+            ShowsNoItem();
             var slot = ListSlot(panel, ById(2));
             slot.OnPointerDown(null);
             Assert.Contains("Oak Shield", panel.itemName.text);

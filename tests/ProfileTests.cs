@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 5: character creation, the currencies following the server, and the level-up reward.
+    /// Character creation, the currencies following the server, and the level-up reward.
     /// </summary>
     [Collection("Engine")]
     public class ProfileTests

@@ -9,7 +9,7 @@ using static Tests.TestHost;
 
 namespace Tests
 {
-    /// <summary>Issue 8: shop lots, in-app purchases on the billing stand-in, rune power, video, sharing and rating.</summary>
+    /// <summary>Shop lots, in-app purchases on the billing stand-in, rune power, video, sharing and rating.</summary>
     [Collection("Engine")]
     public class ShopTests : IDisposable
     {
@@ -41,7 +41,7 @@ namespace Tests
             return row;
         }
 
-        /// <summary>Issue 35.4: the lot of an item the player does not own (the shield) shows its base stats, those the bought item gets.</summary>
+        /// <summary>The lot of an item the player does not own (the shield) shows its base stats, those the bought item gets.</summary>
         [Fact]
         public void BuyShopSlotSyncsCurrenciesAndCountsThePurchase()
         {
@@ -75,7 +75,7 @@ namespace Tests
             Assert.Contains(Camp.shopPanel.shopListView.DataSource, i => i is ShopSlotData slot && slot.GetId() == 2);
         }
 
-        /// <summary>Fault 23: a chest lot tapped in the shop is the selected one and glows.</summary>
+        /// <summary>A chest lot tapped in the shop is the selected one and glows.</summary>
         [Fact]
         public void ChestLotTappedInShopGlows()
         {
@@ -100,7 +100,7 @@ namespace Tests
             Assert.Equal("?id=1", Requests("/api/chests/buy-instant")[0].Query);
         }
 
-        /// <summary>Issue 28: from the start the chests tab lists the epic lot, whose panel names its guaranteed card and buys it.</summary>
+        /// <summary>From the start the chests tab lists the epic lot, whose panel names its guaranteed card and buys it.</summary>
         [Fact]
         public void EpicChestLotFromTheStart()
         {
@@ -166,7 +166,7 @@ namespace Tests
         static int TrackedAs(InAppLots.Lot lot) => Debug.logged.Count(l => l.Contains("SapphiresIncome") && l.Contains(lot.itemId));
 
         /// <summary>
-        /// Fault 16: a lot declined by the store and then delivered is tracked once; the success
+        /// A lot declined by the store and then delivered is tracked once; the success
         /// clears it, so a later native delivery is not reported as that lot again.
         /// </summary>
         [Fact]

@@ -10,8 +10,8 @@ using static Tests.TestHost;
 namespace Tests
 {
     /// <summary>
-    /// Issue 14: leaderboards, public profile, friends, battle journal, account link and cheats from their
-    /// handlers through the requests to the server stand-in; fault 25 (the dumped bot's cards coefficient).
+    /// Leaderboards, public profile, friends, battle journal, account link and cheats from their
+    /// handlers through the requests to the server stand-in; the dumped bot's cards coefficient.
     /// </summary>
     [Collection("Engine")]
     public class SocialTests : IDisposable
@@ -272,7 +272,7 @@ namespace Tests
             Assert.Single(Requests("/api/cheats/drop-tutorial"));
         }
 
-        /// <summary>Issue 29.5: the bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
+        /// <summary>The bot form's highest levels (1-10) are in the mine, silo and card tables; the dump takes them.</summary>
         [Fact]
         public void BotDumpWritesEachConfigWithItsOwnDecksCoefficient()
         {
@@ -304,7 +304,7 @@ namespace Tests
                 var cards = bot.Get<JsonArray>("cards").Cast<JsonObject>().ToList();
                 Assert.Equal(6, cards.Count);
                 int average = cards.Sum(c => CardsDataStorage.Instance.GetById(c.Get<int>("cardId")).GetInfoByLevel(c.Get<int>("cardLevel")).levelWeight) / cards.Count;
-                Assert.Equal(average, bot.Get<int>("cardsCoefficient")); // fault 25: this deck's, not the previous one
+                Assert.Equal(average, bot.Get<int>("cardsCoefficient")); // this deck's, not the previous one
                 Assert.Equal(10, bot.Get<int>("levelCounter"));
                 var camp = bot.Get<JsonObject>("base");
                 Assert.Equal(new[] { 10, 153600, 10, 1152000 }, new[] { "goldMineLevel", "goldMineGold", "goldSiloLevel", "goldSiloGold" }.Select(k => camp.Get<int>(k)));

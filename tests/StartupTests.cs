@@ -7,7 +7,7 @@ using static Tests.TestHost;
 
 namespace Tests
 {
-    /// <summary>Issue 3: the start, request recovery and native messages, against the server stand-in.</summary>
+    /// <summary>The start, request recovery and native messages, against the server stand-in.</summary>
     [Collection("Engine")]
     public class StartupTests
     {
@@ -130,7 +130,7 @@ namespace Tests
         [Fact]
         public void NewBalanceAsksForRestartDespiteAnApiPatchChange()
         {
-            // fault 11: the API-version branch overwrote the balance check
+            // The API-version branch overwrote the balance check
             var server = Start();
             var restarts = 0;
             NetworkManager.Callback onRestart = () => restarts++;
@@ -150,7 +150,7 @@ namespace Tests
         [Fact]
         public void ResetDropsAParkedBusyRequest()
         {
-            // fault 12: a request parked by a 503 survived Reset and was sent later
+            // A request parked by a 503 survived Reset and was sent later
             var server = Start();
             var before = Requests(Dust).Count;
             server.SetResponse("api/currency/dust", "{\"code\":936}", 503);
@@ -224,7 +224,7 @@ namespace Tests
         [Fact]
         public void TimedOutChatPollIsSentAgainWithoutReconnectOrError()
         {
-            // fault 13, issue 47.11: a chat long poll that hit its 20 s timeout went to Reconnect (ping, timeScale 0),
+            // A chat long poll that hit its 20 s timeout went to Reconnect (ping, timeScale 0),
             // then failed with a server error that blocked the game
             var server = Start();
             Assert.True(RunUntil(() => HTTPManager.Pending.Count == 0)); // the camp's own requests are answered (the poll would wait behind them)

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 14 job 5: the equipment positions tool, from its scene, spawns a unit and dumps the item positions to
+    /// The equipment positions tool, from its scene, spawns a unit and dumps the item positions to
     /// Assets/ResourcesLocal/config_equipment.json under the working folder (the Unity project root).
     /// </summary>
     [Collection("Engine")]
@@ -44,7 +44,7 @@ namespace Tests
                 unit.spriteWeapon.transform.localPosition = new Vector3(0.5f, 0.7f, 0); // moved in the editor
                 tool.DumpPositions();
                 Assert.Equal("config updated", tool.statusLabel.text);
-                Assert.Equal(0f, tool.statusLabel.alpha); // fault 26: the status fades in
+                Assert.Equal(0f, tool.statusLabel.alpha); // the status fades in
                 EngineLoop.Step(20);
                 Assert.True(tool.statusLabel.alpha > 0.5f);
                 var json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(File.ReadAllText(config));

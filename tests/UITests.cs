@@ -7,7 +7,7 @@ using static Tests.TestHost;
 namespace Tests
 {
     /// <summary>
-    /// Issue 6: dialogs through BasePanel and the camp's UIManagerBase (events, dialog count, InitDialog
+    /// Dialogs through BasePanel and the camp's UIManagerBase (events, dialog count, InitDialog
     /// once, alerts, screen lock), the options panel, the server-error block; tabs, bars and buttons.
     /// </summary>
     [Collection("Engine")]
