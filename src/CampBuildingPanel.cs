@@ -49,8 +49,7 @@ public class CampBuildingPanel : BasePanel
 	private Sequence _textMoveAnimation;
 
 	/// <summary>
-	/// Both constants are unused; Awake repeats 220 and 1.5 as literals, so changing these alone
-	/// changes nothing.
+	/// How far up the storage-full text rises and over how many seconds.
 	/// </summary>
 	private const float _textMoveDistance = 220f;
 
@@ -102,7 +101,7 @@ public class CampBuildingPanel : BasePanel
 	private void Awake()
 	{
 		_textMoveAnimation = DOTween.Sequence();
-		_textMoveAnimation.Append(goldsiloFullText.rectTransform.DOAnchorPosY(goldsiloFullText.rectTransform.anchoredPosition.y + 220f, 1.5f));
+		_textMoveAnimation.Append(goldsiloFullText.rectTransform.DOAnchorPosY(goldsiloFullText.rectTransform.anchoredPosition.y + _textMoveDistance, _textMoveDuration));
 		_textMoveAnimation.SetAutoKill(false);
 		// Hides the text once it has risen, so only one flight is visible per call.
 		_textMoveAnimation.OnComplete(delegate
