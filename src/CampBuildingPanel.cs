@@ -259,10 +259,10 @@ public class CampBuildingPanel : BasePanel
 			{
 				TimeSpan dt = PlayerCurrencyManager.Instance.GetTimeToUpgradeGoldSilo();
 				upgradeTimeLabel.text = GameHelper.TimeSpanToString(dt, ":");
-				GoldSiloLevelData levelInfo2 = PlayerCurrencyManager.Instance.goldSilo;
-				TimeSpan eta2 = levelInfo2.upgradeTime;
-				DateTime start2 = PlayerCurrencyManager.Instance.siloUpgradeJob.finishTime.Subtract(eta2);
-				double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(eta2, start2, levelInfo2.instantUpgradePrice);
+				GoldSiloLevelData levelInfo = PlayerCurrencyManager.Instance.goldSilo;
+				TimeSpan eta = levelInfo.upgradeTime;
+				DateTime start = PlayerCurrencyManager.Instance.siloUpgradeJob.finishTime.Subtract(eta);
+				double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(eta, start, levelInfo.instantUpgradePrice);
 				button.SetPrice(price, CurrencyType.Sapphires, true);
 				yield return new WaitForSecondsRealtime(1f);
 			}
@@ -272,10 +272,10 @@ public class CampBuildingPanel : BasePanel
 			{
 				TimeSpan dt = MasterCard.Instance.GetTimeToUpgrade();
 				upgradeTimeLabel.text = GameHelper.TimeSpanToString(dt, ":");
-				MasterCardLevelData levelInfo3 = MasterCard.Instance.levelInfo;
-				TimeSpan eta3 = levelInfo3.upgradeTime;
-				DateTime start3 = MasterCard.Instance.upgradeJob.finishTime.Subtract(eta3);
-				double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(eta3, start3, levelInfo3.instantUpgradePrice);
+				MasterCardLevelData levelInfo = MasterCard.Instance.levelInfo;
+				TimeSpan eta = levelInfo.upgradeTime;
+				DateTime start = MasterCard.Instance.upgradeJob.finishTime.Subtract(eta);
+				double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(eta, start, levelInfo.instantUpgradePrice);
 				button.SetPrice(price, CurrencyType.Sapphires, true);
 				yield return new WaitForSecondsRealtime(1f);
 			}
@@ -285,10 +285,10 @@ public class CampBuildingPanel : BasePanel
 			{
 				TimeSpan dt = Workshop.Instance.GetTimeToUpgrade();
 				upgradeTimeLabel.text = GameHelper.TimeSpanToString(dt, ":");
-				WorkshopLevelData levelInfo4 = Workshop.Instance.levelInfo;
-				TimeSpan eta4 = levelInfo4.upgradeTime;
-				DateTime start4 = Workshop.Instance.upgradeJob.finishTime.Subtract(eta4);
-				double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(eta4, start4, levelInfo4.instantUpgradePrice);
+				WorkshopLevelData levelInfo = Workshop.Instance.levelInfo;
+				TimeSpan eta = levelInfo.upgradeTime;
+				DateTime start = Workshop.Instance.upgradeJob.finishTime.Subtract(eta);
+				double price = PlayerCurrencyManager.CalculateInstantUpgradePrice(eta, start, levelInfo.instantUpgradePrice);
 				button.SetPrice(price, CurrencyType.Sapphires, true);
 				yield return new WaitForSecondsRealtime(1f);
 			}
@@ -436,14 +436,14 @@ public class CampBuildingPanel : BasePanel
 			upgradeCoroutine = null;
 		}
 		GoldSiloLevelData infoByLevel = GoldSiloDataStorage.Instance.GetInfoByLevel(data.levelNum + 1);
-		bool flag = infoByLevel != null;
+		bool hasNextLevel = infoByLevel != null;
 		// The group and button toggles are repeated by ShowBase below; the button is hidden again
 		// when the upgrade is locked.
-		twoLevelsGroup.SetActive(flag);
-		maxLevelGroup.SetActive(!flag);
-		button.gameObject.SetActive(flag);
+		twoLevelsGroup.SetActive(hasNextLevel);
+		maxLevelGroup.SetActive(!hasNextLevel);
+		button.gameObject.SetActive(hasNextLevel);
 		button.SetMode(UIButtonMode.LabelPrice);
-		if (flag)
+		if (hasNextLevel)
 		{
 			ShowBase(PanelMode.TwoLevels);
 			currentLevel.ShowStatsLabels(onlyInfo: false, bonusInfo: false);
@@ -537,12 +537,12 @@ public class CampBuildingPanel : BasePanel
 			upgradeCoroutine = null;
 		}
 		MasterCardLevelData infoByLevel = MasterCardDataStorage.Instance.GetInfoByLevel(data.levelNum + 1);
-		bool flag = infoByLevel != null;
-		twoLevelsGroup.SetActive(flag);
-		maxLevelGroup.SetActive(!flag);
-		button.gameObject.SetActive(flag);
+		bool hasNextLevel = infoByLevel != null;
+		twoLevelsGroup.SetActive(hasNextLevel);
+		maxLevelGroup.SetActive(!hasNextLevel);
+		button.gameObject.SetActive(hasNextLevel);
 		button.SetMode(UIButtonMode.LabelPrice);
-		if (flag)
+		if (hasNextLevel)
 		{
 			ShowBase(PanelMode.TwoLevels);
 			currentLevel.ShowStatsLabels(onlyInfo: true, bonusInfo: false);
@@ -624,12 +624,12 @@ public class CampBuildingPanel : BasePanel
 			upgradeCoroutine = null;
 		}
 		WorkshopLevelData infoByLevel = WorkshopDataStorage.Instance.GetInfoByLevel(data.levelNum + 1);
-		bool flag = infoByLevel != null;
-		twoLevelsGroup.SetActive(flag);
-		maxLevelGroup.SetActive(!flag);
-		button.gameObject.SetActive(flag);
+		bool hasNextLevel = infoByLevel != null;
+		twoLevelsGroup.SetActive(hasNextLevel);
+		maxLevelGroup.SetActive(!hasNextLevel);
+		button.gameObject.SetActive(hasNextLevel);
 		button.SetMode(UIButtonMode.LabelPrice);
-		if (flag)
+		if (hasNextLevel)
 		{
 			ShowBase(PanelMode.TwoLevels);
 			currentLevel.ShowStatsLabels(onlyInfo: true, bonusInfo: false);
