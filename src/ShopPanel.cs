@@ -34,7 +34,7 @@ public class ShopPanel : BasePanel
     /// Holds a category id, not a tab index; 3 is the cards tab and is the tab selected on first
     /// show.
     /// </summary>
-    private int activeTabId = 3;
+    private int activeTabId = ShopCategoriesStorage.CardsCategoryNum;
     
     /// <summary>
     /// Static so every ShopSlotControl can compare against it in UpdateGlow; cleared on hide so no
@@ -115,7 +115,7 @@ public class ShopPanel : BasePanel
         
         // Category 0 holds item lots; ones no longer purchasable are left out here and removed
         // again after a purchase.
-        var itemLots = ShopSlotsDataStorage.Instance.GetLotsByCategory(0);
+        var itemLots = ShopSlotsDataStorage.Instance.GetLotsByCategory(ShopCategoriesStorage.ItemsCategoryNum);
         foreach (var lot in itemLots)
         {
             if (lot.IsAvailableForPurchase())
@@ -129,7 +129,7 @@ public class ShopPanel : BasePanel
         // anyway.
         currencyList.AddRange(GameData.Instance.inAppLots.lots.ToArray());
         
-        var currencyLots = ShopSlotsDataStorage.Instance.GetLotsByCategory(1);
+        var currencyLots = ShopSlotsDataStorage.Instance.GetLotsByCategory(ShopCategoriesStorage.CurrencyCategoryNum);
         foreach (var lot in currencyLots)
         {
             currencyList.Add(lot);
@@ -144,7 +144,7 @@ public class ShopPanel : BasePanel
         // The tutorial always forces the items tab and points at the lot with id 140.
         if (TutorialManager.Instance.IsTutorialActive())
         {
-            activeTabId = 0;
+            activeTabId = ShopCategoriesStorage.ItemsCategoryNum;
                 
             ShopCategoryData cat = ShopCategoriesStorage.Instance.GetById(activeTabId);
             int index = categories.IndexOf(cat);
@@ -251,7 +251,7 @@ public class ShopPanel : BasePanel
         activeTabId = categories[tabIndex].GetId();
 
         // The countdown is kept running only on the cards tab; other tabs stop it.
-        if (activeTabId != 3 && (cardsTimerTask != null))
+        if (activeTabId != ShopCategoriesStorage.CardsCategoryNum && (cardsTimerTask != null))
         {
             StopCoroutine(cardsTimerTask);
             cardsTimerTask = null;
@@ -263,16 +263,16 @@ public class ShopPanel : BasePanel
         
         switch (activeTabId)
         {
-            case 3:
+            case ShopCategoriesStorage.CardsCategoryNum:
                 cardsGroup.SetActive(true);
                 ShowCardsForSale();
                 break;
-            case 1:
+            case ShopCategoriesStorage.CurrencyCategoryNum:
                 shopListView.DataSource = currencyList;
                 shopListView.gameObject.SetActive(true);
                 break;
 
-            case 4:
+            case ShopCategoriesStorage.ChestsCategoryNum:
                 // Opening the chest tab marks the epic chest offer as seen before listeners hear
                 // about it.
                 GameData.Instance.epicChestShopLotData.SetIsSaw();
@@ -324,7 +324,7 @@ public class ShopPanel : BasePanel
     {
         // Also called from assortment-reload events, so it does nothing unless the cards tab is
         // open.
-        if (activeTabId != 3)
+        if (activeTabId != ShopCategoriesStorage.CardsCategoryNum)
         {
             return;
         }
@@ -401,7 +401,7 @@ public class ShopPanel : BasePanel
 
     public void GetCardsAssortmentFailed()
     {
-        if (activeTabId != 3)
+        if (activeTabId != ShopCategoriesStorage.CardsCategoryNum)
         {
             return;
         }
