@@ -387,13 +387,13 @@ public class ShopChestsPanel : BasePanel
         // -1 plays the common chest animation, -2 the wild one; any other value falls back to shop
         // chest 0.
         int prefabId = chestInfo.GetAnimationPrefabId();
-        if (prefabId == -1)
+        if (prefabId == AfterBattleChests.CommonPrefabId)
         {
             commonChestObj.SetActive(true);
             commonChestAnimator.speed = 1;
             commonChestAnimator.Play("Open Common Chest", -1, 0);
         }
-        else if (prefabId == -2)
+        else if (prefabId == AfterBattleChests.BigPrefabId)
         {
             wildChestObj.SetActive(true);
             wildChestAnimator.speed = 1;
@@ -519,7 +519,7 @@ public class ShopChestsPanel : BasePanel
 
             // Items are credited only while the inventory holds fewer than 100; at 100 or more,
             // every item in this reply is skipped rather than trimmed.
-            if (rv.ContainsKey("items") && PlayerItemsManager.Instance.GetAmountOfItemsInInventory() < 100)
+            if (rv.ContainsKey("items") && PlayerItemsManager.Instance.GetAmountOfItemsInInventory() < GameConfig.MaxItemsAmount)
             {
                 IDictionary<string, object> items = (IDictionary<string, object>)rv["items"];
 
