@@ -470,8 +470,8 @@ public class MasterCard
 
 		TimeSpan totalUnlockLenth = levelInfo.upgradeTime;
 		// Finish time minus the full duration equals the start time of the running upgrade.
-		DateTime remainigTime = upgradeJob.finishTime.Subtract(totalUnlockLenth);
-		int price = (int)PlayerCurrencyManager.CalculateInstantUpgradePrice(totalUnlockLenth, remainigTime, levelInfo.instantUpgradePrice);
+		DateTime upgradeStart = upgradeJob.finishTime.Subtract(totalUnlockLenth);
+		int price = (int)PlayerCurrencyManager.CalculateInstantUpgradePrice(totalUnlockLenth, upgradeStart, levelInfo.instantUpgradePrice);
 
 		if (!PlayerCurrencyManager.Instance.CanSpendCurrency(price, CurrencyType.Sapphires))
 			return;
