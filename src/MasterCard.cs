@@ -494,7 +494,7 @@ public class MasterCard
 		NetworkManager.Instance.GetMasterCardInfo(delegate (string response, int code) {
 			JsonObject json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
 
-			int levelNumber = (int)json.Get<int>("levelCounter");
+			int levelNumber = json.Get<int>("levelCounter");
 			levelInfo = MasterCardDataStorage.Instance.GetInfoByLevel(levelNumber);
 
 			upgradeStartTs = GameHelper.ParseDateTimeOrNull(json["upgradeStartTimestamp"]);
