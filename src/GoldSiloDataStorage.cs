@@ -27,7 +27,6 @@ public class GoldSiloDataStorage : BaseDataStorage<GoldSiloLevelData>
     /// </summary>
     public GoldSiloLevelData GetInfoByLevel(int level)
     {
-        var result = data.Values.Where(v => v.levelNum == level).FirstOrDefault();
-        return result;
+        return data.Values.Where(v => v.levelNum == level).FirstOrDefault();
     }
 }

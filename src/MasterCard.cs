@@ -281,8 +281,7 @@ public class MasterCard
 	{
 		int result = cardsSaleEndTime.CompareTo(ServerTime.Instance.Now());
 		// Past sale ends, and the MinValue set by InvalidateCardsSaleTimer, give zero.
-		TimeSpan remainingTime = result > 0 ? cardsSaleEndTime.Subtract(ServerTime.Instance.Now()) : TimeSpan.Zero;
-		return remainingTime;
+		return result > 0 ? cardsSaleEndTime.Subtract(ServerTime.Instance.Now()) : TimeSpan.Zero;
 	}
 
 	public int CalculateCardSalePrice(Card card)

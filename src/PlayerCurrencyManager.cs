@@ -205,8 +205,7 @@ public class PlayerCurrencyManager {
             this.mineSnapshotTimeStamp = currentTimestamp;
         }
         Singleton<SoundsController>.Instance.PlaySpendGold();
-        GoldSnapshot res = GetGoldSnapshot();
-        return res;
+        return GetGoldSnapshot();
     }
 
     public void AddDust(int howMuch) {
@@ -226,8 +225,7 @@ public class PlayerCurrencyManager {
         // Adds to the backing field because the property getter includes SiloGoldAbove, and
         // writing through it would move that amount into the base.
         this.siloGoldAmount = this._siloGoldAmount + howMuch;
-        GoldSnapshot res = GetGoldSnapshot();
-        return res;
+        return GetGoldSnapshot();
     }
 
     public void SyncGold(JsonObject data, GoldSnapshot snapshot) {
@@ -332,8 +330,7 @@ public class PlayerCurrencyManager {
         double deltaTicks = endTicks - startTicks;
         // The cap applies to snapshot plus production, so a snapshot already above capacity is
         // also reported as capacity.
-        double siloGold = Math.Min(this.goldMine.capacity, this.mineSnapshotAmount + Math.Floor((deltaTicks) * (this.goldMine.goldPerHour / 60.0)));
-        return siloGold;
+        return Math.Min(this.goldMine.capacity, this.mineSnapshotAmount + Math.Floor((deltaTicks) * (this.goldMine.goldPerHour / 60.0)));
     }
 
     public void MoveMineGoldToSilo(UnityEngine.Vector3 fxPos) {
@@ -532,8 +529,7 @@ public class PlayerCurrencyManager {
     /// Above gold counts as occupied space.
     /// </summary>
     public bool HasSiloFreeSpace() {
-        var has = this.goldSilo.capacity > this.siloGoldAmount;
-        return has;
+        return this.goldSilo.capacity > this.siloGoldAmount;
     }
 
     public bool StartUpgradeGoldSilo() {
