@@ -42,12 +42,12 @@ public class ShopSlotData : IDataStorageObject, IShopItem
 		description = data.Get<string>("description");
 		icon = data.Get<string>("icon");
 		buyLimit = data.Get<int>("buyLimit");
-		JsonArray jsonArray = (JsonArray)data["price"];
+		JsonArray priceArray = (JsonArray)data["price"];
 		// Prices are summed per currency; Gold goes to priceGold and every other currency to
 		// priceSapphires, e.g. 100 gold and 50 gold give priceGold 150.
-		for (int i = 0; i < jsonArray.Count; i++)
+		for (int i = 0; i < priceArray.Count; i++)
 		{
-			JsonObject jsonObject = (JsonObject)jsonArray[i];
+			JsonObject jsonObject = (JsonObject)priceArray[i];
 			switch (GameHelper.ParseEnum(jsonObject.Get<string>("currency"), CurrencyType.Gold, true))
 			{
 			case CurrencyType.Gold:
@@ -59,11 +59,11 @@ public class ShopSlotData : IDataStorageObject, IShopItem
 			}
 		}
 		lots = new List<ShopLotInfo>();
-		JsonArray jsonArray2 = (JsonArray)data["lots"];
-		for (int j = 0; j < jsonArray2.Count; j++)
+		JsonArray lotArray = (JsonArray)data["lots"];
+		for (int j = 0; j < lotArray.Count; j++)
 		{
 			ShopLotInfo shopLotInfo = new ShopLotInfo();
-			if (!shopLotInfo.Init((JsonObject)jsonArray2[j]))
+			if (!shopLotInfo.Init((JsonObject)lotArray[j]))
 			{
 				return false;
 			}
