@@ -281,8 +281,7 @@ public class MasterCard
 	{
 		int result = cardsSaleEndTime.CompareTo(ServerTime.Instance.Now());
 		// Past sale ends, and the MinValue set by InvalidateCardsSaleTimer, give zero.
-		TimeSpan remainingTime = result > 0 ? cardsSaleEndTime.Subtract(ServerTime.Instance.Now()) : TimeSpan.Zero;
-		return remainingTime;
+		return result > 0 ? cardsSaleEndTime.Subtract(ServerTime.Instance.Now()) : TimeSpan.Zero;
 	}
 
 	public int CalculateCardSalePrice(Card card)
@@ -470,8 +469,8 @@ public class MasterCard
 
 		TimeSpan totalUnlockLenth = levelInfo.upgradeTime;
 		// Finish time minus the full duration equals the start time of the running upgrade.
-		DateTime remainigTime = upgradeJob.finishTime.Subtract(totalUnlockLenth);
-		int price = (int)PlayerCurrencyManager.CalculateInstantUpgradePrice(totalUnlockLenth, remainigTime, levelInfo.instantUpgradePrice);
+		DateTime upgradeStart = upgradeJob.finishTime.Subtract(totalUnlockLenth);
+		int price = (int)PlayerCurrencyManager.CalculateInstantUpgradePrice(totalUnlockLenth, upgradeStart, levelInfo.instantUpgradePrice);
 
 		if (!PlayerCurrencyManager.Instance.CanSpendCurrency(price, CurrencyType.Sapphires))
 			return;
@@ -494,7 +493,7 @@ public class MasterCard
 		NetworkManager.Instance.GetMasterCardInfo(delegate (string response, int code) {
 			JsonObject json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>(response);
 
-			int levelNumber = (int)json.Get<int>("levelCounter");
+			int levelNumber = json.Get<int>("levelCounter");
 			levelInfo = MasterCardDataStorage.Instance.GetInfoByLevel(levelNumber);
 
 			upgradeStartTs = GameHelper.ParseDateTimeOrNull(json["upgradeStartTimestamp"]);
