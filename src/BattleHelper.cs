@@ -93,7 +93,7 @@ public static class BattleHelper
         double[] v = { Roll(rnd, data.DamageMin, data.DamageMax), Roll(rnd, data.HpMin, data.HpMax), Roll(rnd, data.CritChanceMin, data.CritChanceMax), Roll(rnd, data.AvoidChanceMin, data.AvoidChanceMax) };
         for (int i = 0; i < level; i++)
             for (int j = 0; j < v.Length; j++)
-                v[j] = i + 1 == level ? Mathf.CeilToInt((float)v[j] * 1.11f) : (float)v[j] * 1.11f;
+                v[j] = i + 1 == level ? Mathf.CeilToInt((float)v[j] * GameConfig.UpgradeCoefficient) : (float)v[j] * GameConfig.UpgradeCoefficient;
         stats.damage = v[0];
         stats.hpMax = v[1];
         stats.critChance = v[2];

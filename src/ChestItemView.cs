@@ -9,7 +9,7 @@ public class ChestItemView : MonoBehaviour
 
 	public void UpdateInfo(ItemNewData data)
 	{
-		icon.overrideSprite = Resources.Load<Sprite>("Sprites/ItemsIcons/" + data.Icon);
+		icon.overrideSprite = Resources.Load<Sprite>(GameConfig.ItemIconsPath + data.Icon);
 		border.overrideSprite = SpritesConfig.Instance.GetSlotBorder((int)data.Quality);
 	}
 }

@@ -47,7 +47,7 @@ public class ShopLotPanel : BasePanel
         ItemNewData item = data.lots.Count == 1 && data.lots[0].lotType == ShopLotType.Item
             ? ItemsNewDataStorage.Instance.GetById(data.lots[0].itemId) : null;
         ShowInfo(item != null ? item.Name : data.name, item != null ? item.Description : data.description,
-            item != null ? "Sprites/ItemsIcons/" + item.Icon : data.icon);
+            item != null ? GameConfig.ItemIconsPath + item.Icon : data.icon);
         ShowItemStats(item);
         ShowPrice(data.priceGold, data.priceSapphires);
         Show();

@@ -132,7 +132,7 @@ public class ShopSlotControl : ListViewItem
         {
             icon.gameObject.SetActive(true);
             ItemNewData item = ItemsNewDataStorage.Instance.GetById(data.lots[0].itemId);
-            icon.overrideSprite = Resources.Load<Sprite>("Sprites/ItemsIcons/" + item.Icon);
+            icon.overrideSprite = Resources.Load<Sprite>(GameConfig.ItemIconsPath + item.Icon);
             borderImage.overrideSprite = SpritesConfig.Instance.GetShopItemSlotBorder((int)item.Quality);
 
             nameLabel.text = I2.Loc.ScriptLocalization.Get(item.Name);

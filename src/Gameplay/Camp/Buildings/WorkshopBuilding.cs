@@ -189,13 +189,13 @@ namespace Gameplay.Camp.Buildings
 			if(!isRune)
 			{
 				upgradeItemTimer.icon.overrideSprite =
-					Resources.Load<Sprite>("Sprites/ItemsIcons/"
+					Resources.Load<Sprite>(GameConfig.ItemIconsPath
 					                       + PlayerItemsManager.Instance.GetWorkShopActiveItem().data.Icon);
 			}
 			else
 			{
 				upgradeItemTimer.icon.overrideSprite =
-					Resources.Load<Sprite>("Sprites/ItemsIcons/"
+					Resources.Load<Sprite>(GameConfig.ItemIconsPath
 					                       + PlayerItemsManager.Instance.GetWorkShopActiveItem().runeData.icon);
 			}
 
